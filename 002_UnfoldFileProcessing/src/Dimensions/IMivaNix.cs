@@ -1,0 +1,25 @@
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using devDept.Eyeshot;
+using UnfoldFileProcessing.CADSettings;
+using IxreZa;
+using UnfoldSettings;
+
+namespace UnfoldFileProcessing.Dimensions
+{
+    /// <summary>
+    /// Contract for annotation wrappers around an Eyeshot Dimension, pairing it with a style,
+    /// measured value and extra data.
+    /// </summary>
+    internal interface IMivaNix
+    {
+        Dimension ReferenceDim {get; set;}
+        MivaNixStyle DimensionStyle {get; set;}
+        /// <summary>
+        /// Returns the measured value of the wrapped dimension.
+        /// </summary>
+        double GetMeasurement();
+        void ApplyPFDimStyle( MivaNixStyle style );
+        void FillXData();
+    }
+}

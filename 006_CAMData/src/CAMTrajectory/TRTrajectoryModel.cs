@@ -1,0 +1,9 @@
+namespace CAMData.CAMTrajectory
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class TRTrajectoryModel
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace CAMData.Data
+{
+    public class TNestedSheetXmlPic
+    {
+		
+		 public virtual int? IDNESTEDSHEET { get; set; } 
+		
+		 public virtual string XMLPIC { get; set; }
+    }
+}
