@@ -1,7 +1,6 @@
 namespace GalviLia
 {
     using devDept.Eyeshot;
-    using PFCADSettings;
     using System;
     using System.Linq;
     using System.Windows.Media;

@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using log4net;
 using GalviLia.CADSettings;
-using PFCADDWGView;
 using IxreZa;
 
 namespace GalviLia.CADSettings

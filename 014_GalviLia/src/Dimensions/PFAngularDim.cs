@@ -1,7 +1,6 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using GalviLia.Constantes;
 using IxreZa;
 
 using System.Linq;
@@ -203,7 +202,7 @@ namespace GalviLia.Dimensions
             }
             else
             {
-                string dimDefaultGroupFontName = IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings",
+                string dimDefaultGroupFontName = IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings",
                                                                                                           "CotationNom",
                                                                                                           "Arial");
                 dimTextstyle = new TextStyle("COTATION",
@@ -211,19 +210,19 @@ namespace GalviLia.Dimensions
                                              System.Drawing.FontStyle.Regular,
                                              1.0);
                 // On recupere les autres attributs de la police par defaut des cotations
-                if (IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings",
+                if (IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings",
                                                                              "CotationGras",
                                                                              "0") == "1")
                 {
                     dimTextstyle.Style |= System.Drawing.FontStyle.Bold;
                 }
-                if (IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings",
+                if (IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings",
                                                                              "CotationItalique",
                                                                              "0") == "1")
                 {
                     dimTextstyle.Style |= System.Drawing.FontStyle.Italic;
                 }
-                if (IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings",
+                if (IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings",
                                                                              "CotationSouligne",
                                                                              "0") == "1")
                 {

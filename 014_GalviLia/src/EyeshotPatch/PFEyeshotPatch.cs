@@ -19,7 +19,7 @@ namespace GalviLia.EyeshotPatch
             if (IsPatched)
                 return;
 
-            var HarmonyInstance = Harmony.HarmonyInstance.Create("com.bralerix.CAD.PROFIRST");
+            var HarmonyInstance = new HarmonyLib.Harmony("com.bralerix.CAD.PROFIRST");
             MethodInfo Originalregen;
 
             // The exact Regen(RegenParams) overload is chosen so that only this method gets the
@@ -28,13 +28,13 @@ namespace GalviLia.EyeshotPatch
                                                                     null, CallingConventions.Any,
                                                                     new Type[] { typeof(devDept.Eyeshot.RegenParams) }, null);
             MethodInfo postfix = typeof(TextPatch).GetMethod("RegenPostfixText");
-            HarmonyInstance.Patch(Originalregen, null, new Harmony.HarmonyMethod(postfix));
+            HarmonyInstance.Patch(Originalregen, null, new HarmonyLib.HarmonyMethod(postfix));
 
             Originalregen = typeof(devDept.Eyeshot.Entities.MultilineText).GetMethod("Regen", BindingFlags.Instance | BindingFlags.Public,
                                                                     null, CallingConventions.Any,
                                                                     new Type[] { typeof(devDept.Eyeshot.RegenParams) }, null);
             postfix = typeof(TextPatch).GetMethod("RegenPostfixMLText");
-            HarmonyInstance.Patch(Originalregen, null, new Harmony.HarmonyMethod(postfix));
+            HarmonyInstance.Patch(Originalregen, null, new HarmonyLib.HarmonyMethod(postfix));
             IsPatched = true;
         }
     }

@@ -1,5 +1,4 @@
 using log4net;
-using ODA_module.TypesAndExtensions;
 using System;
 using System.Collections.Generic;
 using System.IO;

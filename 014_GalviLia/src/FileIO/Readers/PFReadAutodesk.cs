@@ -1,15 +1,12 @@
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using devDept.Graphics;
 using log4net;
 using GalviLia.CADSettings;
 using GalviLia.Dimensions;
 using GalviLia.Geometry;
 using GalviLia.Geometry.Helpers;
-using GalviLia.Settings;
 using GalviLia.Tools;
-using GalviLia.Types;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -21,7 +18,6 @@ using System.Reflection;
 using Teigha.Core;
 using Teigha.TD;
 
-using COLOR = GalviLia.Types.COLOR;
 using Point = devDept.Eyeshot.Entities.Point;
 using Region = devDept.Eyeshot.Entities.Region;
 

@@ -11,7 +11,6 @@ using System.Text.RegularExpressions;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using devDept.Serialization;
 using log4net;
 using GalviLia.Tools;
 using IxreZa;

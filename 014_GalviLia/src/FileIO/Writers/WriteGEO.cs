@@ -14,7 +14,6 @@ using GalviLia.FileIO.Readers;
 using GalviLia.Geometry;
 using GalviLia.Geometry.Data;
 using GalviLia.Geometry.Keep;
-using GalviLia.MAJPIC;
 using GalviLia.Texts.Informations;
 using GalviLia.Tools;
 

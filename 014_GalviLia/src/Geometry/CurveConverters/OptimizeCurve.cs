@@ -21,7 +21,7 @@ namespace GalviLia.Geometry.CurveConverters
 		{
             // The threshold comes from settings and falls back to 100000. It is parsed with the
             // invariant culture so a decimal point reads the same on every locale.
-            double CARmaxArc  = double.Parse(IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "CARmaxArc", "100000"), System.Globalization.CultureInfo.InvariantCulture);
+            double CARmaxArc  = double.Parse(IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "CARmaxArc", "100000"), System.Globalization.CultureInfo.InvariantCulture);
             // The && binds tighter than ||, so this picks arcs over the limit or circles over the
             // limit. ToList is taken so lstResult can be changed inside the loop.
             foreach (var item in lstResult.Where(P => P is Arc && ((Arc)P as Arc).Radius > CARmaxArc || P is Circle && (P as Circle).Radius > CARmaxArc).ToList())

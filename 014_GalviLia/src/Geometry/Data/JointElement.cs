@@ -3,9 +3,6 @@ using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using System;
 using System.Linq;
-using GalviLia.ProfileBuilder;
-using GalviLia.Output;
-using IxreZa.Helpers;
 
 namespace GalviLia.Geometry.Data
 {

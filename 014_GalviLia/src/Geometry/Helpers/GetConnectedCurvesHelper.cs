@@ -6,10 +6,7 @@ using devDept.Eyeshot.Entities;
 using GalviLia.Geometry.Data;
 using devDept.Geometry;
 using System.Diagnostics;
-using IxreZa.Settings.Logger.Core;
 using devDept.Eyeshot;
-using devDept.Graphics;
-using IxreZa.Settings.Logger;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 

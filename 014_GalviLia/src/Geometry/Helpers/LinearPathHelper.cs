@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using devDept.Serialization;
 using GalviLia.Geometry.Data;
 using devDept.Eyeshot;
-using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 

@@ -4,7 +4,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using GalviLia.Geometry.Data;
 using devDept.Eyeshot;
-using devDept.Graphics;
 
 namespace GalviLia.Geometry.Helpers
 {

@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using GalviLia.Geometry.Data;
 using devDept.Eyeshot;
-using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 

@@ -100,12 +100,12 @@ namespace GalviLia.Texts.Informations
             AddCartouTxt("THK", IxreZa.IxreZa.DefaultSettings.GetText(237), "");
             AddCartouTxt("MACH", IxreZa.IxreZa.DefaultSettings.GetText(2747), "");
             AddCartouTxt("RULE", IxreZa.IxreZa.DefaultSettings.GetText(2748), "");
-            AddCartouTxt("FIELD1", IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel1", IxreZa.IxreZa.DefaultSettings.GetText(1647)), "");
-            AddCartouTxt("FIELD2", IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel2", IxreZa.IxreZa.DefaultSettings.GetText(1648)), "");
-            AddCartouTxt("FIELD3", IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel3", IxreZa.IxreZa.DefaultSettings.GetText(1649)), "");
-            AddCartouTxt("FIELD4", IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel4", IxreZa.IxreZa.DefaultSettings.GetText(1650)), "");
-            AddCartouTxt("FIELD5", IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel5", IxreZa.IxreZa.DefaultSettings.GetText(1651)), "");
-            AddCartouTxt("FIELD6", IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel6", IxreZa.IxreZa.DefaultSettings.GetText(1652)), "");
+            AddCartouTxt("FIELD1", IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel1", IxreZa.IxreZa.DefaultSettings.GetText(1647)), "");
+            AddCartouTxt("FIELD2", IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel2", IxreZa.IxreZa.DefaultSettings.GetText(1648)), "");
+            AddCartouTxt("FIELD3", IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel3", IxreZa.IxreZa.DefaultSettings.GetText(1649)), "");
+            AddCartouTxt("FIELD4", IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel4", IxreZa.IxreZa.DefaultSettings.GetText(1650)), "");
+            AddCartouTxt("FIELD5", IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel5", IxreZa.IxreZa.DefaultSettings.GetText(1651)), "");
+            AddCartouTxt("FIELD6", IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel6", IxreZa.IxreZa.DefaultSettings.GetText(1652)), "");
             AddCartouTxt("DESC", IxreZa.IxreZa.DefaultSettings.GetText(1030), "");
             AddCartouTxt("SYM", IxreZa.IxreZa.DefaultSettings.GetText(238), "");
             AddCartouTxt("ROT", IxreZa.IxreZa.DefaultSettings.GetText(239), "");
@@ -353,7 +353,7 @@ namespace GalviLia.Texts.Informations
 
             // Labelled-field parsing by text number and "#nn" code runs only when LimiteTxtTOL is
             // "1" or "2".
-            if (IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "LimiteTxtTOL", "0") == "1" || IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "LimiteTxtTOL", "0") == "2")
+            if (IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "LimiteTxtTOL", "0") == "1" || IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "LimiteTxtTOL", "0") == "2")
             {
                 PutValue("FIELD1", ab, 229, "#11", ref bTrouve, ref bTrouveTol);
                 PutValue("FIELD2", ab, 230, "#12", ref bTrouve, ref bTrouveTol);
@@ -378,12 +378,12 @@ namespace GalviLia.Texts.Informations
             }
 
             // Verification TOUJOURS champ Fixe
-            PutValue("FIELD1", ab, IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel1", IxreZa.IxreZa.DefaultSettings.GetText(1647)), "", ref bTrouve, ref bTrouveFlash);
-            PutValue("FIELD2", ab, IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel2", IxreZa.IxreZa.DefaultSettings.GetText(1648)), "", ref bTrouve, ref bTrouveFlash);
-            PutValue("FIELD3", ab, IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel3", IxreZa.IxreZa.DefaultSettings.GetText(1649)), "", ref bTrouve, ref bTrouveFlash);
-            PutValue("FIELD4", ab, IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel4", IxreZa.IxreZa.DefaultSettings.GetText(1650)), "", ref bTrouve, ref bTrouveFlash);
-            PutValue("FIELD5", ab, IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel5", IxreZa.IxreZa.DefaultSettings.GetText(1651)), "", ref bTrouve, ref bTrouveFlash);
-            PutValue("FIELD6", ab, IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "PartUserLabel6", IxreZa.IxreZa.DefaultSettings.GetText(1652)), "", ref bTrouve, ref bTrouveFlash);
+            PutValue("FIELD1", ab, IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel1", IxreZa.IxreZa.DefaultSettings.GetText(1647)), "", ref bTrouve, ref bTrouveFlash);
+            PutValue("FIELD2", ab, IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel2", IxreZa.IxreZa.DefaultSettings.GetText(1648)), "", ref bTrouve, ref bTrouveFlash);
+            PutValue("FIELD3", ab, IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel3", IxreZa.IxreZa.DefaultSettings.GetText(1649)), "", ref bTrouve, ref bTrouveFlash);
+            PutValue("FIELD4", ab, IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel4", IxreZa.IxreZa.DefaultSettings.GetText(1650)), "", ref bTrouve, ref bTrouveFlash);
+            PutValue("FIELD5", ab, IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel5", IxreZa.IxreZa.DefaultSettings.GetText(1651)), "", ref bTrouve, ref bTrouveFlash);
+            PutValue("FIELD6", ab, IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "PartUserLabel6", IxreZa.IxreZa.DefaultSettings.GetText(1652)), "", ref bTrouve, ref bTrouveFlash);
 
             return bTrouve;
         }
@@ -418,52 +418,5 @@ namespace GalviLia.Texts.Informations
         }
 
         #endregion Xml CARTOUCHE PERSONNALISE
-    }
-
-    /// <summary>
-    /// Key names shared by both classes. Renaming a value breaks the lookups there and in any
-    /// stored data.
-    /// </summary>
-    public sealed class PartInfoType
-    {
-        public const string IdPart = "IDPART";
-        public const string Description = "DESC";
-        public const string Customer = "CUST";
-        public const string Programmer = "PROGRAMMER";
-        public const string Material = "MAT";
-        public const string MaterialType = "MATTYP";
-        public const string Thickness = "THK";
-        public const string Symetry = "SYM";
-        public const string Rotation = "ROT";
-        public const string Machine = "MACH";
-        public const string Rule = "RULE";
-        public const string Quantity = "QTY";
-        public const string MiniNesting = "MINIIMB";
-        public const string DrawingComment = "DRAWINGCOMMENT";
-
-        public const string Order = "ORDER";
-        public const string Group = "GROUP";
-        public const string Plan = "PLAN";
-        public const string Index = "INDEX";
-        public const string Repere = "REPERE";
-        public const string Bulletin = "BULLETIN";
-        public const string MatStock = "MATSTOCK";
-        public const string Delay = "DELAY";
-        public const string DelayYear = "DELAY_YEAR";
-        public const string DelayMonth = "DELAY_MONTH";
-        public const string DelayDay = "DELAY_DAY";
-        public const string AllowAutoMarking = "MAUTO";
-        public const string AllowAutoFillet = "FAUTO";
-        public const string Var1 = "VAR1";
-        public const string Var2 = "VAR2";
-        public const string Field1 = "FIELD1";
-        public const string Field2 = "FIELD2";
-        public const string Field3 = "FIELD3";
-        public const string Field4 = "FIELD4";
-        public const string Field5 = "FIELD5";
-        public const string Field6 = "FIELD6";
-        public const string Shape = "SHAPE";
-
-        private PartInfoType() { } // prevent from being created
     }
 }
