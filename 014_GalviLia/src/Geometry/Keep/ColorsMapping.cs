@@ -5,7 +5,6 @@ using IxreZa;
 using ACADColorMgr;
 using log4net;
 using System.Windows.Media;
-using devDept.Eyeshot.Translators;
 
 namespace GalviLia.Geometry.Keep
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translators;
 
 namespace GalviLia.Geometry.Lettering
 {
