@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Collections.Generic;
 using Common.RegistryManager;
 using log4net;
-using System.Reflection;
 
 namespace IxreZa
 {

@@ -6,20 +6,21 @@ namespace Common.OpenSaveFile
 {
     /// <summary>
     /// Writes and reads an object as an XML file whose root element has a given name
-    /// (the .luf designs: RALNEFEN_UNFOLD_V100).
+    /// (the .luf designs: RALNEFEN_UNFOLD_V100). The callers name an interface as T (IList&lt;...&gt;),
+    /// so the object's own type is the one written and read.
     /// </summary>
     public static class SerializerXML
     {
         public static void SerializeToXMLFile<T>(T obj, string sRootName, string sFileName)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(sRootName));
+            XmlSerializer serializer = new XmlSerializer(obj == null ? typeof(T) : obj.GetType(), new XmlRootAttribute(sRootName));
             using (StreamWriter writer = new StreamWriter(sFileName, false, Encoding.UTF8))
                 serializer.Serialize(writer, obj);
         }
 
         /// <summary>
         /// Reads the file whose root element may have any name, and returns the object read.
-        /// current is returned untouched when the file holds nothing.
+        /// current gives the type read (its own type, else T); it is returned untouched when the file holds nothing.
         /// </summary>
         public static T DeserializeFromXMLFile<T>(T current, string sFileName)
         {
@@ -28,7 +29,7 @@ namespace Common.OpenSaveFile
             {
                 if (reader.MoveToContent() != System.Xml.XmlNodeType.Element)
                     return current;
-                XmlSerializer serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(reader.LocalName));
+                XmlSerializer serializer = new XmlSerializer(current == null ? typeof(T) : current.GetType(), new XmlRootAttribute(reader.LocalName));
                 return (T)serializer.Deserialize(reader);
             }
         }
