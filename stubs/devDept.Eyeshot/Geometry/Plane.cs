@@ -1,0 +1,151 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+
+namespace devDept.Geometry
+{
+    /// <summary>A plane with an orthonormal frame: Origin, AxisX, AxisY and the normal AxisZ.</summary>
+    [Serializable]
+    public class Plane : ICloneable
+    {
+        private Point3D _origin = new Point3D();
+        private Vector3D _axisX = Vector3D.AxisX;
+        private Vector3D _axisY = Vector3D.AxisY;
+        private Vector3D _axisZ = Vector3D.AxisZ;
+
+        public Plane() { }
+
+        public Plane(Point3D origin, Vector3D xAxis, Vector3D yAxis)
+        {
+            SetFrame(origin, xAxis, yAxis);
+        }
+
+        /// <summary>Plane through origin with the given normal; the X axis is chosen.</summary>
+        public Plane(Point3D origin, Vector3D normal)
+        {
+            Vector3D n = new Vector3D(normal.X, normal.Y, normal.Z);
+            n.Normalize();
+            Vector3D x = Math.Abs(n.Z) > 0.999999 ? Vector3D.AxisX : Vector3D.Cross(Vector3D.AxisZ, n);
+            SetFrame(origin, x, Vector3D.Cross(n, x));
+        }
+
+        public Plane(Vector3D normal) : this(Point3D.Origin, normal) { }
+
+        /// <summary>Plane through three points: X toward p1, Y in the plane of the three.</summary>
+        public Plane(Point3D origin, Point3D p1, Point3D p2)
+        {
+            Vector3D x = new Vector3D(origin, p1);
+            Vector3D v = new Vector3D(origin, p2);
+            Vector3D n = Vector3D.Cross(x, v);
+            SetFrame(origin, x, Vector3D.Cross(n, x));
+        }
+
+        /// <summary>Plane a*x + b*y + c*z + d = 0.</summary>
+        public Plane(double a, double b, double c, double d)
+            : this(new Point3D(-a * d / (a * a + b * b + c * c), -b * d / (a * a + b * b + c * c), -c * d / (a * a + b * b + c * c)), new Vector3D(a, b, c)) { }
+
+        public Plane(Plane another) : this(another.Origin, another.AxisX, another.AxisY) { }
+
+        private void SetFrame(Point3D origin, Vector3D xAxis, Vector3D yAxis)
+        {
+            _origin = new Point3D(origin.X, origin.Y, origin.Z);
+            Vector3D x = new Vector3D(xAxis.X, xAxis.Y, xAxis.Z);
+            x.Normalize();
+            Vector3D z = Vector3D.Cross(x, yAxis);
+            z.Normalize();
+            Vector3D y = Vector3D.Cross(z, x);
+            _axisX = x; _axisY = y; _axisZ = z;
+        }
+
+        public static Plane XY => new Plane(Point3D.Origin, Vector3D.AxisX, Vector3D.AxisY);
+        public static Plane YZ => new Plane(Point3D.Origin, Vector3D.AxisY, Vector3D.AxisZ);
+        public static Plane ZX => new Plane(Point3D.Origin, Vector3D.AxisZ, Vector3D.AxisX);
+        public static Plane XZ => new Plane(Point3D.Origin, Vector3D.AxisX, Vector3D.AxisZ);
+        public static Plane YX => new Plane(Point3D.Origin, Vector3D.AxisY, Vector3D.AxisX);
+
+        public Point3D Origin { get { return _origin; } set { _origin = value; } }
+        public Vector3D AxisX { get { return _axisX; } set { _axisX = value; } }
+        public Vector3D AxisY { get { return _axisY; } set { _axisY = value; } }
+        public Vector3D AxisZ { get { return _axisZ; } set { _axisZ = value; } }
+        public Vector3D Normal => _axisZ;
+
+        /// <summary>Coefficients a, b, c, d of a*x + b*y + c*z + d = 0 (a, b, c the unit normal).</summary>
+        public double[] Equation
+        {
+            get
+            {
+                return new[] { _axisZ.X, _axisZ.Y, _axisZ.Z,
+                    -(_axisZ.X * _origin.X + _axisZ.Y * _origin.Y + _axisZ.Z * _origin.Z) };
+            }
+        }
+
+        public double D => Equation[3];
+
+        public Point3D PointAt(double u, double v)
+        {
+            return new Point3D(_origin.X + u * _axisX.X + v * _axisY.X,
+                               _origin.Y + u * _axisX.Y + v * _axisY.Y,
+                               _origin.Z + u * _axisX.Z + v * _axisY.Z);
+        }
+
+        public Point3D PointAt(Point2D uv) { return PointAt(uv.X, uv.Y); }
+
+        /// <summary>Plane coordinates of the projection of p.</summary>
+        public Point2D Project(Point3D p)
+        {
+            Vector3D d = new Vector3D(_origin, p);
+            return new Point2D(Vector3D.Dot(d, _axisX), Vector3D.Dot(d, _axisY));
+        }
+
+        /// <summary>Orthogonal projection of p onto the plane, in space.</summary>
+        public Point3D PointProjection(Point3D p)
+        {
+            return PointAt(Project(p));
+        }
+
+        /// <summary>Signed distance of p from the plane, along the normal.</summary>
+        public double DistanceTo(Point3D p)
+        {
+            return Vector3D.Dot(new Vector3D(_origin, p), _axisZ);
+        }
+
+        public void Offset(double amount)
+        {
+            _origin = new Point3D(_origin.X + amount * _axisZ.X, _origin.Y + amount * _axisZ.Y, _origin.Z + amount * _axisZ.Z);
+        }
+
+        public void Flip()
+        {
+            _axisY = -_axisY;
+            _axisZ = -_axisZ;
+        }
+
+        public void Translate(double dx, double dy, double dz)
+        {
+            _origin = new Point3D(_origin.X + dx, _origin.Y + dy, _origin.Z + dz);
+        }
+
+        public void TransformBy(Transformation t)
+        {
+            Point3D o = t * _origin;
+            Vector3D x = t * _axisX;
+            Vector3D y = t * _axisY;
+            SetFrame(o, x, y);
+        }
+
+        /// <summary>Intersection with a line through p along dir; null when parallel.</summary>
+        public Point3D IntersectWith(Point3D p, Vector3D dir)
+        {
+            double den = Vector3D.Dot(dir, _axisZ);
+            if (Math.Abs(den) < 1e-12) return null;
+            double t = -DistanceTo(p) / den;
+            return new Point3D(p.X + t * dir.X, p.Y + t * dir.Y, p.Z + t * dir.Z);
+        }
+
+        public bool Contains(Point3D p, double tolerance = 1e-6) { return Math.Abs(DistanceTo(p)) <= tolerance; }
+
+        /// <summary>The transformation that maps plane coordinates (u, v, w) to world.</summary>
+        internal Transformation ToWorld() { return new Transformation(_origin, _axisX, _axisY, _axisZ); }
+
+        public virtual object Clone() { return new Plane(this); }
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+using System.Globalization;
+
+namespace devDept.Geometry
+{
+    /// <summary>A point in the plane; Vector2D derives from it.</summary>
+    [Serializable]
+    public class Point2D : IComparable<Point2D>, ICloneable
+    {
+        public double X;
+        public double Y;
+
+        public Point2D() { }
+        public Point2D(double x, double y) { X = x; Y = y; }
+        public Point2D(double[] coords)
+        {
+            if (coords.Length > 0) X = coords[0];
+            if (coords.Length > 1) Y = coords[1];
+        }
+        public Point2D(Point2D another) { X = another.X; Y = another.Y; }
+
+        public static Point2D Origin => new Point2D(0, 0);
+
+        public double this[int index]
+        {
+            get { return index == 0 ? X : Y; }
+            set { if (index == 0) X = value; else Y = value; }
+        }
+
+        public double DistanceTo(Point2D other) { return Distance(this, other); }
+
+        public static double Distance(Point2D a, Point2D b)
+        {
+            double dx = a.X - b.X, dy = a.Y - b.Y;
+            return Math.Sqrt(dx * dx + dy * dy);
+        }
+
+        public static bool AreEqual(Point2D a, Point2D b, double tolerance = 1e-9) { return Distance(a, b) <= tolerance; }
+
+        public static Point2D MidPoint(Point2D a, Point2D b) { return new Point2D((a.X + b.X) / 2, (a.Y + b.Y) / 2); }
+
+        public Point3D ToPoint3D() { return new Point3D(X, Y, 0); }
+
+        public virtual void TransformBy(Transformation transform)
+        {
+            Point3D p = transform.Apply(new Point3D(X, Y, 0));
+            X = p.X; Y = p.Y;
+        }
+
+        public virtual object Clone() { return new Point2D(X, Y); }
+
+        public int CompareTo(Point2D other)
+        {
+            int c = X.CompareTo(other.X);
+            return c != 0 ? c : Y.CompareTo(other.Y);
+        }
+
+        public override bool Equals(object obj)
+        {
+            Point2D p = obj as Point2D;
+            return p != null && p.X == X && p.Y == Y;
+        }
+
+        public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() * 397); }
+
+        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "{0}, {1}", X, Y); }
+
+        public static Point2D operator +(Point2D a, Point2D b) { return new Point2D(a.X + b.X, a.Y + b.Y); }
+        public static Vector2D operator -(Point2D a, Point2D b) { return new Vector2D(a.X - b.X, a.Y - b.Y); }
+        public static Point2D operator -(Point2D a) { return new Point2D(-a.X, -a.Y); }
+        public static Point2D operator *(Point2D a, double d) { return new Point2D(a.X * d, a.Y * d); }
+        public static Point2D operator *(double d, Point2D a) { return new Point2D(a.X * d, a.Y * d); }
+        public static Point2D operator /(Point2D a, double d) { return new Point2D(a.X / d, a.Y / d); }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+
+namespace devDept.Geometry
+{
+    /// <summary>Rotation by an angle in radians about an axis, through the origin or a given center.</summary>
+    [Serializable]
+    public class Rotation : Transformation
+    {
+        public Rotation(double angle, Vector3D axis) { Rotation(angle, axis, Point3D.Origin); }
+        public Rotation(double angle, Vector3D axis, Point3D center) { Rotation(angle, axis, center); }
+    }
+}

@@ -1,0 +1,84 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+
+namespace devDept.Geometry
+{
+    [Serializable]
+    public class Segment3D : ICloneable
+    {
+        public Point3D P0;
+        public Point3D P1;
+
+        public Segment3D() { P0 = new Point3D(); P1 = new Point3D(); }
+        public Segment3D(Point3D p0, Point3D p1) { P0 = p0; P1 = p1; }
+        public Segment3D(double x0, double y0, double z0, double x1, double y1, double z1)
+        {
+            P0 = new Point3D(x0, y0, z0); P1 = new Point3D(x1, y1, z1);
+        }
+
+        public double Length => P0.DistanceTo(P1);
+        public Point3D MidPoint => Point3D.MidPoint(P0, P1);
+        public Vector3D Direction { get { Vector3D v = new Vector3D(P0, P1); v.Normalize(); return v; } }
+
+        public Point3D PointAt(double t)
+        {
+            return new Point3D(P0.X + t * (P1.X - P0.X), P0.Y + t * (P1.Y - P0.Y), P0.Z + t * (P1.Z - P0.Z));
+        }
+
+        /// <summary>Parameter (0 at P0, 1 at P1) of the projection of p on the infinite line.</summary>
+        public double ParameterOf(Point3D p)
+        {
+            Vector3D d = new Vector3D(P0, P1);
+            double l2 = Vector3D.Dot(d, d);
+            return l2 == 0 ? 0 : Vector3D.Dot(new Vector3D(P0, p), d) / l2;
+        }
+
+        public Point3D ClosestPointTo(Point3D p) { return PointAt(Math.Max(0, Math.Min(1, ParameterOf(p)))); }
+
+        public Point3D ProjectOnLine(Point3D p) { return PointAt(ParameterOf(p)); }
+
+        public double DistanceTo(Point3D p) { return ClosestPointTo(p).DistanceTo(p); }
+
+        /// <summary>Intersection of the two segments (bounded, within tolerance), false when none.</summary>
+        public static bool Intersection(Segment3D a, Segment3D b, out Point3D intersection, double tolerance = 1e-6)
+        {
+            intersection = null;
+            if (!ClosestPoints(a, b, out double s, out double t)) return false;
+            if (s < -1e-10 || s > 1 + 1e-10 || t < -1e-10 || t > 1 + 1e-10) return false;
+            Point3D pa = a.PointAt(s), pb = b.PointAt(t);
+            if (pa.DistanceTo(pb) > tolerance) return false;
+            intersection = Point3D.MidPoint(pa, pb);
+            return true;
+        }
+
+        /// <summary>Intersection of the two infinite lines (within tolerance), false when parallel or skew.</summary>
+        public static bool IntersectionLine(Segment3D a, Segment3D b, out Point3D intersection, double tolerance = 1e-6)
+        {
+            intersection = null;
+            if (!ClosestPoints(a, b, out double s, out double t)) return false;
+            Point3D pa = a.PointAt(s), pb = b.PointAt(t);
+            if (pa.DistanceTo(pb) > tolerance) return false;
+            intersection = Point3D.MidPoint(pa, pb);
+            return true;
+        }
+
+        internal static bool ClosestPoints(Segment3D a, Segment3D b, out double s, out double t)
+        {
+            Vector3D d1 = new Vector3D(a.P0, a.P1), d2 = new Vector3D(b.P0, b.P1), r = new Vector3D(b.P0, a.P0);
+            double aa = Vector3D.Dot(d1, d1), bb = Vector3D.Dot(d1, d2), cc = Vector3D.Dot(d2, d2);
+            double dd = Vector3D.Dot(d1, r), ee = Vector3D.Dot(d2, r);
+            double den = aa * cc - bb * bb;
+            s = t = 0;
+            if (Math.Abs(den) < 1e-15 * Math.Max(1, aa * cc)) return false;
+            s = (bb * ee - cc * dd) / den;
+            t = (aa * ee - bb * dd) / den;
+            return true;
+        }
+
+        public void TransformBy(Transformation t) { P0 = t * P0; P1 = t * P1; }
+
+        public void Reverse() { Point3D t = P0; P0 = P1; P1 = t; }
+
+        public object Clone() { return new Segment3D((Point3D)P0.Clone(), (Point3D)P1.Clone()); }
+    }
+}

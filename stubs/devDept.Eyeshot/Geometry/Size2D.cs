@@ -1,0 +1,19 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+
+namespace devDept.Geometry
+{
+    /// <summary>A width (X) and height (Y).</summary>
+    [Serializable]
+    public class Size2D
+    {
+        public double X;
+        public double Y;
+
+        public Size2D() { }
+        public Size2D(double x, double y) { X = x; Y = y; }
+        public Size2D(Point2D min, Point2D max) { X = max.X - min.X; Y = max.Y - min.Y; }
+
+        public override string ToString() { return X + " x " + Y; }
+    }
+}

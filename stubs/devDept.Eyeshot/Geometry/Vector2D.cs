@@ -1,0 +1,58 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+
+namespace devDept.Geometry
+{
+    /// <summary>A direction in the plane; a Point2D, so it goes where a point is taken.</summary>
+    [Serializable]
+    public class Vector2D : Point2D
+    {
+        public Vector2D() { }
+        public Vector2D(double x, double y) : base(x, y) { }
+        public Vector2D(Vector2D another) : base(another) { }
+        public Vector2D(Point2D from, Point2D to) : base(to.X - from.X, to.Y - from.Y) { }
+
+        public static Vector2D AxisX => new Vector2D(1, 0);
+        public static Vector2D AxisY => new Vector2D(0, 1);
+
+        public double Length => Math.Sqrt(X * X + Y * Y);
+
+        /// <summary>Angle from the X axis, in radians (-pi..pi].</summary>
+        public double Angle => Math.Atan2(Y, X);
+
+        public bool Normalize()
+        {
+            double l = Length;
+            if (l == 0) return false;
+            X /= l; Y /= l;
+            return true;
+        }
+
+        public void Negate() { X = -X; Y = -Y; }
+
+        public static double Dot(Vector2D a, Vector2D b) { return a.X * b.X + a.Y * b.Y; }
+
+        /// <summary>Z component of the cross product.</summary>
+        public static double Cross(Vector2D a, Vector2D b) { return a.X * b.Y - a.Y * b.X; }
+
+        public static double AngleBetween(Vector2D a, Vector2D b)
+        {
+            return Math.Abs(Math.Atan2(Cross(a, b), Dot(a, b)));
+        }
+
+        public static bool AreParallel(Vector2D a, Vector2D b, double angularTolerance = 1e-6)
+        {
+            double ang = AngleBetween(a, b);
+            return ang <= angularTolerance || Math.PI - ang <= angularTolerance;
+        }
+
+        public override object Clone() { return new Vector2D(X, Y); }
+
+        public static Vector2D operator +(Vector2D a, Vector2D b) { return new Vector2D(a.X + b.X, a.Y + b.Y); }
+        public static Vector2D operator -(Vector2D a, Vector2D b) { return new Vector2D(a.X - b.X, a.Y - b.Y); }
+        public static Vector2D operator -(Vector2D a) { return new Vector2D(-a.X, -a.Y); }
+        public static Vector2D operator *(Vector2D a, double d) { return new Vector2D(a.X * d, a.Y * d); }
+        public static Vector2D operator *(double d, Vector2D a) { return new Vector2D(a.X * d, a.Y * d); }
+        public static Vector2D operator /(Vector2D a, double d) { return new Vector2D(a.X / d, a.Y / d); }
+    }
+}
