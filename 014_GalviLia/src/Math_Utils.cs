@@ -7,6 +7,7 @@ namespace GalviLia
     using System.Collections.Generic;
     using System.Linq;
     using GalviLia.Dimensions;
+    using UnfoldFileProcessing.Dimensions;
     using System.Timers;
 
     /// <summary>

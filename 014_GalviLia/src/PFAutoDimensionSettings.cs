@@ -2,6 +2,7 @@ namespace GalviLia
 {
     using GalviLia.Tools;
     using IxreZa;
+    using UnfoldFileProcessing.Tools;
 
     /// <summary>
     /// Propriétés régissant le comportement du module d'auto-dimensionnement.

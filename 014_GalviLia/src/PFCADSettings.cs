@@ -3,6 +3,7 @@ namespace GalviLia
     using System.Drawing;
     using System.Globalization;
     using IxreZa;
+    using UnfoldFileProcessing.CADSettings;
 
     /// <summary>
     /// Classe définissant les propriétés d'exécution de GALVALIA Axess.

@@ -2,6 +2,8 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using IxreZa;
+using UnfoldFileProcessing.CADSettings;
+using UnfoldFileProcessing.Dimensions;
 
 using System.Linq;
 using System.Runtime.Serialization;

@@ -5,6 +5,8 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using IxreZa;
+using UnfoldFileProcessing.CADSettings;
+using UnfoldFileProcessing.Dimensions;
 using Line = devDept.Eyeshot.Entities.Line;
 
 namespace GalviLia.Dimensions

@@ -1,6 +1,8 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using UnfoldFileProcessing.CADSettings;
+using UnfoldFileProcessing.Dimensions;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;

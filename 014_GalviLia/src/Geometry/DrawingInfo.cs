@@ -9,6 +9,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using UnfoldFileProcessing.Dimensions;
+using UnfoldFileProcessing.Tools;
 
 namespace GalviLia.Geometry
 {

@@ -7,6 +7,7 @@ using GalviLia.Dimensions;
 using GalviLia.Geometry;
 using GalviLia.Geometry.Helpers;
 using GalviLia.Tools;
+using UnfoldFileProcessing.Dimensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -6,7 +6,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using ACADColorMgr;
-using GalviLia.Texts.Informations;
+using UnfoldFileFormat.Texts.Informations;
 using devDept.Eyeshot;
 using System.Drawing;
 using System.ComponentModel;

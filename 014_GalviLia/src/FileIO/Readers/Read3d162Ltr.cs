@@ -10,8 +10,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using static GalviLia.Geometry.CustomLib3D;
-using static GalviLia.Geometry.CustomLib2D;
+using static UnfoldFileFormat.CustomLib3D;
+using static UnfoldFileFormat.CustomLib2D;
 
 using Point3D = devDept.Geometry.Point3D;
 using Point2D = devDept.Geometry.Point2D;

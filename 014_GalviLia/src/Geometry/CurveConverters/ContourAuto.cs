@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using Region = devDept.Eyeshot.Entities.Region;
 
 namespace GalviLia.Geometry.CurveConverters
 {

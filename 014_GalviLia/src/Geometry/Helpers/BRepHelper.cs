@@ -162,7 +162,7 @@ namespace GalviLia.Geometry.Helpers
         public static Line FindClosestSegment(BlockReference BRef, Point3D current, devDept.Eyeshot.Model Model)
         {
             // MivaNix references are excluded and give null.
-            if (Model != null && BRef != null && current != null && !(BRef is Dimensions.MivaNix))
+            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.MivaNix))
             {
                 List<Entity> exp = BRef.Explode(Model.Blocks).ToList();
                 List<Line> l2Search = new List<Line>();
@@ -214,7 +214,7 @@ namespace GalviLia.Geometry.Helpers
 
         public static Entity FindClosestEntity(BlockReference BRef, Point3D current, devDept.Eyeshot.Model Model)
         {
-            if (Model != null && BRef != null && current != null && !(BRef is Dimensions.MivaNix))
+            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.MivaNix))
             {
                 List<Entity> exp = BRef.Explode(Model.Blocks).ToList();
                 List<Entity> l2Search = new List<Entity>();

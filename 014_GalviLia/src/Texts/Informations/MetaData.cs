@@ -8,7 +8,7 @@ namespace GalviLia.Texts.Informations
     /// </summary>
     public class MetaData
     {
-        public PFCAMCore.PartMetaData.MDParameter MDParameter { get; set; }
+        public CAMData.Data.PartMetaData.MDParameter MDParameter { get; set; }
 
 
 
@@ -50,7 +50,7 @@ namespace GalviLia.Texts.Informations
         public MetaData( ) : this (null, null, false )
         {}
 
-        public MetaData(PFCAMCore.PartMetaData.MDParameter parameter, string InitialValue = null, bool InDrawing = false)
+        public MetaData(CAMData.Data.PartMetaData.MDParameter parameter, string InitialValue = null, bool InDrawing = false)
         {
             // With a null parameter nothing is set, so InitialValue and InDrawing are ignored.
             if ( parameter != null )

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using IxreZa;
-using PFCAMCore;
 using System.IO;
 using System.Xml.Serialization;
 using GalviLia.Tools.Serialization;
@@ -127,7 +126,7 @@ namespace GalviLia.Texts.Informations
             }
             else
             {
-                MetaData Md = new MetaData(new PFCAMCore.PartMetaData.MDParameter() { Code = KeyDico }, null, false);
+                MetaData Md = new MetaData(new CAMData.Data.PartMetaData.MDParameter() { Code = KeyDico }, null, false);
                 Md.MDParameter.Pattern = Libelle;
                 Md.Value = strValue;
                 PartMetaData.Add(KeyDico, Md);

@@ -3,6 +3,7 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.IO;
+using CAMData.Data.Serialization;
 
 namespace GalviLia.Tools.Serialization
 {
