@@ -5,47 +5,40 @@ using System.Linq;
 
 namespace devDept.Geometry
 {
-    /// <summary>A closed range of real numbers [Min, Max].</summary>
+    /// <summary>A range of real numbers from t0 to t1 (t1 may be below t0).</summary>
     [Serializable]
     public class Interval : ICloneable
     {
-        public double Min;
-        public double Max;
+        public double t0;
+        public double t1;
 
         public Interval() { }
-        public Interval(double t0, double t1) { Min = Math.Min(t0, t1); Max = Math.Max(t0, t1); }
-        public Interval(Interval another) { Min = another.Min; Max = another.Max; }
+        public Interval(double t0, double t1) { this.t0 = t0; this.t1 = t1; }
+        public Interval(Interval another) { t0 = another.t0; t1 = another.t1; }
 
-        public double Length => Max - Min;
-        public double Mid => (Min + Max) / 2;
+        public double Min => Math.Min(t0, t1);
+        public double Max => Math.Max(t0, t1);
+        public double Length => t1 - t0;
+        public double Mid => (t0 + t1) / 2;
+        public bool IsIncreasing => t1 > t0;
 
-        public double ParameterAt(double normalized) { return Min + normalized * (Max - Min); }
-        public double NormalizedParameterAt(double t) { return Length == 0 ? 0 : (t - Min) / Length; }
-
-        public bool Contains(double t, double tolerance = 0) { return t >= Min - tolerance && t <= Max + tolerance; }
-
-        public bool Overlaps(Interval other, double tolerance = 0)
+        /// <summary>Whether t lies in the range; with includeEnds false the two ends are left out.</summary>
+        public bool Includes(double t, bool includeEnds = true)
         {
-            return other.Min <= Max + tolerance && other.Max >= Min - tolerance;
+            return includeEnds ? t >= Min && t <= Max : t > Min && t < Max;
         }
 
-        public static Interval Intersection(Interval a, Interval b)
-        {
-            double lo = Math.Max(a.Min, b.Min), hi = Math.Min(a.Max, b.Max);
-            return lo <= hi ? new Interval(lo, hi) : null;
-        }
-
-        /// <summary>Joins the intervals that overlap (within tolerance); returns the disjoint result sorted by Min.</summary>
+        /// <summary>Joins the intervals that overlap (within tolerance); returns the disjoint increasing result sorted by start.</summary>
         public static Interval[] Merge(IList<Interval> intervals, double tolerance)
         {
             List<Interval> sorted = intervals.Where(i => i != null).OrderBy(i => i.Min).ToList();
             List<Interval> result = new List<Interval>();
             foreach (Interval i in sorted)
             {
-                if (result.Count > 0 && i.Min <= result[result.Count - 1].Max + tolerance)
+                if (result.Count > 0 && i.Min <= result[result.Count - 1].t1 + tolerance)
                 {
                     Interval last = result[result.Count - 1];
-                    last.Max = Math.Max(last.Max, i.Max);
+                    last.t1 = Math.Max(last.t1, i.Max);
                 }
                 else
                     result.Add(new Interval(i.Min, i.Max));
@@ -53,8 +46,8 @@ namespace devDept.Geometry
             return result.ToArray();
         }
 
-        public object Clone() { return new Interval(Min, Max); }
+        public object Clone() { return new Interval(t0, t1); }
 
-        public override string ToString() { return "[" + Min + ", " + Max + "]"; }
+        public override string ToString() { return "[" + t0 + ", " + t1 + "]"; }
     }
 }

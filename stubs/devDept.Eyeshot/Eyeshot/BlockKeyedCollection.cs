@@ -1,0 +1,20 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+using System.Collections.ObjectModel;
+
+namespace devDept.Eyeshot
+{
+    /// <summary>The blocks of a document, by name (case-insensitive).</summary>
+    public class BlockKeyedCollection : KeyedCollection<string, Block>
+    {
+        public BlockKeyedCollection() : base(StringComparer.OrdinalIgnoreCase) { }
+
+        protected override string GetKeyForItem(Block item) { return item.Name; }
+
+        public bool TryGetValue(string name, out Block block)
+        {
+            block = Contains(name) ? this[name] : null;
+            return block != null;
+        }
+    }
+}

@@ -1,0 +1,117 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+using System.ComponentModel;
+using devDept.Eyeshot.Entities;
+
+namespace devDept.Eyeshot.Control
+{
+    /// <summary>
+    /// The document behind a viewport: entities, layers, blocks, line types and text styles, and the
+    /// runner of WorkUnits. It draws nothing: Invalidate, Refresh and ZoomFit change no picture.
+    /// </summary>
+    public class Workspace : System.Windows.Forms.UserControl
+    {
+        private BackgroundWorker _worker;
+
+        public LayerKeyedCollection Layers { get; } = new LayerKeyedCollection();
+        public BlockKeyedCollection Blocks { get; } = new BlockKeyedCollection();
+        public LineTypeKeyedCollection LineTypes { get; } = new LineTypeKeyedCollection();
+        public TextStyleKeyedCollection TextStyles { get; } = new TextStyleKeyedCollection();
+
+        /// <summary>The block holding the document's own entities.</summary>
+        public Block RootBlock { get; private set; }
+
+        /// <summary>The block being edited (the root block).</summary>
+        public Block CurrentBlock { get; set; }
+
+        /// <summary>The entities of the root block.</summary>
+        public EntityList Entities => RootBlock.Entities;
+
+        public event EventHandler<WorkCompletedEventArgs> WorkCompleted;
+        public event EventHandler<WorkFailedEventArgs> WorkFailed;
+        public event EventHandler WorkCancelled;
+
+        public Workspace()
+        {
+            Layers.Add(new Layer("0"));
+            RootBlock = new Block("RootBlock");
+            RootBlock.Entities.Owner = this;
+            Blocks.Add(RootBlock);
+            CurrentBlock = RootBlock;
+        }
+
+        /// <summary>True while StartWork runs a unit.</summary>
+        public bool IsBusy => _worker != null;
+
+        /// <summary>Runs the unit now: DoWork, then WorkCompleted (or WorkFailed / WorkCancelled) on the unit and as an event.</summary>
+        public void StartWork(WorkUnit workUnit)
+        {
+            BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+            _worker = worker;
+            workUnit.Owner = this;
+            DoWorkEventArgs args = new DoWorkEventArgs(null);
+            Exception failure = null;
+            try
+            {
+                workUnit.Run(worker, args);
+            }
+            catch (Exception ex)
+            {
+                failure = ex;
+            }
+            finally
+            {
+                _worker = null;
+            }
+            Environment env = this as Environment;
+            if (failure != null)
+            {
+                workUnit.RaiseFailed(env);
+                WorkFailed?.Invoke(this, new WorkFailedEventArgs(workUnit, failure));
+            }
+            else if (args.Cancel || worker.CancellationPending)
+            {
+                workUnit.RaiseCancelled(env);
+                WorkCancelled?.Invoke(this, EventArgs.Empty);
+            }
+            else
+            {
+                workUnit.RaiseCompleted(env);
+                WorkCompleted?.Invoke(this, new WorkCompletedEventArgs(workUnit));
+            }
+        }
+
+        /// <summary>Asks the running unit to stop (it sees it through UpdateProgressAndCheckCancelled).</summary>
+        public void CancelWork()
+        {
+            _worker?.CancelAsync();
+        }
+
+        /// <summary>Recomputes the overall box of the entities.</summary>
+        public void UpdateBoundingBox()
+        {
+            Entities.UpdateBoundingBox();
+        }
+
+        /// <summary>Would fit the view to the entities: only the box is brought up to date.</summary>
+        public void ZoomFit()
+        {
+            Entities.UpdateBoundingBox();
+        }
+
+        public void ZoomFit(int marginPercent)
+        {
+            Entities.UpdateBoundingBox();
+        }
+
+        /// <summary>Empties the document: entities, blocks other than the root, layers other than "0".</summary>
+        public void Clear()
+        {
+            Entities.Clear();
+            for (int i = Blocks.Count - 1; i >= 0; i--)
+                if (Blocks[i] != RootBlock) Blocks.RemoveAt(i);
+            for (int i = Layers.Count - 1; i >= 0; i--)
+                if (Layers[i].Name != "0") Layers.RemoveAt(i);
+        }
+    }
+}

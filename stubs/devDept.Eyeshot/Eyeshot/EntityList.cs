@@ -1,0 +1,58 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+
+namespace devDept.Eyeshot
+{
+    /// <summary>The entities of a document or block, with their overall bounding box.</summary>
+    [Serializable]
+    public class EntityList : List<Entity>
+    {
+        /// <summary>The document that owns the list (its blocks serve Explode); null for a block's list.</summary>
+        [NonSerialized]
+        internal Control.Workspace Owner;
+
+        /// <summary>Chordal error used by Regen().</summary>
+        internal const double DefaultChordalErr = 0.01;
+
+        public Point3D BoxMin { get; private set; }
+        public Point3D BoxMax { get; private set; }
+
+        public Vector3D BoxSize => BoxMin == null ? new Vector3D() : new Vector3D(BoxMin, BoxMax);
+
+        /// <summary>Regenerates every entity that needs it, then the overall box.</summary>
+        public void Regen()
+        {
+            RegenParams data = new RegenParams(DefaultChordalErr, Owner);
+            foreach (Entity e in this)
+                if (e.RegenMode != regenType.None || e.BoxMin == null)
+                    e.Regen(data);
+            UpdateBoundingBox();
+        }
+
+        /// <summary>The box of all visible entities (the ones already regenerated).</summary>
+        public void UpdateBoundingBox()
+        {
+            List<Point3D> corners = new List<Point3D>();
+            foreach (Entity e in this)
+            {
+                if (!e.Visible) continue;
+                if (e.BoxMin == null) e.Regen(new RegenParams(DefaultChordalErr, Owner));
+                if (e.BoxMin != null) { corners.Add(e.BoxMin); corners.Add(e.BoxMax); }
+            }
+            if (corners.Count == 0) { BoxMin = BoxMax = null; return; }
+            Utility.ComputeBoundingBox(corners, out Point3D min, out Point3D max);
+            BoxMin = min; BoxMax = max;
+        }
+
+        /// <summary>The entities of the block the reference places, moved by its transformation (one level).</summary>
+        public Entity[] Explode(BlockReference reference)
+        {
+            if (Owner == null) return new Entity[0];
+            return reference.Explode(Owner.Blocks);
+        }
+    }
+}
