@@ -94,7 +94,11 @@ namespace devDept.Eyeshot.Entities
             _plane = new Plane(c, x, Vector3D.Cross(n, x));
         }
 
-        public virtual Interval Domain => new Interval(t0, t1);
+        public Interval Domain
+        {
+            get { return new Interval(t0, t1); }
+            set { t0 = value.t0; t1 = value.t1; RegenMode = regenType.RegenAndCompile; }
+        }
 
         public virtual bool IsClosed => true;
 
@@ -118,6 +122,14 @@ namespace devDept.Eyeshot.Entities
             double c = Math.Cos(t), s = Math.Sin(t);
             Vector3D x = _plane.AxisX, y = _plane.AxisY;
             return new Vector3D(-s * x.X + c * y.X, -s * x.Y + c * y.Y, -s * x.Z + c * y.Z);
+        }
+
+        /// <summary>Unit vector from the point at t toward the centre.</summary>
+        public Vector3D NormalAt(double t)
+        {
+            Vector3D v = new Vector3D(PointAt(t), _plane.Origin);
+            v.Normalize();
+            return v;
         }
 
         public double Length() { return Radius * (t1 - t0); }
@@ -214,14 +226,14 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Concentric copy: the radius grows by amount when the curve turns counter-clockwise about planeNormal.</summary>
-        public ICurve Offset(double amount, Vector3D planeNormal, double tolerance, bool extendEnds)
+        public ICurve[] Offset(double amount, Vector3D planeNormal, double tolerance, bool trim)
         {
             double sign = Vector3D.Dot(_plane.AxisZ, planeNormal) >= 0 ? 1 : -1;
             double r = Radius + sign * amount;
-            if (r <= 0) return null;
+            if (r <= 0) return new ICurve[0];
             Circle c = (Circle)Clone();
             c.Radius = r;
-            return c;
+            return new ICurve[] { c };
         }
 
         public Point3D[] IntersectWith(ICurve other) { return CurveTools.Intersect(this, other); }

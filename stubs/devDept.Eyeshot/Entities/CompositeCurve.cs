@@ -18,14 +18,19 @@ namespace devDept.Eyeshot.Entities
 
         public CompositeCurve() { }
 
-        /// <summary>With sort true the pieces are put end to end (reordered and reversed where needed).</summary>
-        public CompositeCurve(IEnumerable<ICurve> curves, bool sort)
-        {
-            CurveList = curves.ToList();
-            if (sort) SortCurves();
-        }
+        /// <summary>With sortAndOrient true the pieces are put end to end (reordered and reversed where needed).</summary>
+        public CompositeCurve(IEnumerable<ICurve> curves, bool sortAndOrient) : this(curves, CurveTools.PointTolerance, sortAndOrient) { }
 
         public CompositeCurve(IEnumerable<ICurve> curves) : this(curves, true) { }
+
+        /// <summary>closureTol: the gap under which two piece ends count as joined when the pieces are chained.</summary>
+        public CompositeCurve(IEnumerable<ICurve> curves, double closureTol) : this(curves, closureTol, true) { }
+
+        public CompositeCurve(IEnumerable<ICurve> curves, double closureTol, bool sortAndOrient)
+        {
+            CurveList = curves.ToList();
+            if (sortAndOrient) SortCurves(closureTol);
+        }
 
         public CompositeCurve(params ICurve[] curves) : this(curves, true) { }
 
@@ -46,12 +51,12 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Chains the pieces from the first one: each next piece is the one touching the chain end.</summary>
-        private void SortCurves()
+        private void SortCurves(double tolerance)
         {
             if (CurveList.Count < 2) return;
             bool chained = true;
             for (int i = 1; i < CurveList.Count && chained; i++)
-                chained = CurveTools.SamePoint(CurveList[i - 1].EndPoint, CurveList[i].StartPoint);
+                chained = CurveList[i - 1].EndPoint.DistanceTo(CurveList[i].StartPoint) <= tolerance;
             if (chained) return;
             List<ICurve> left = new List<ICurve>(CurveList);
             List<ICurve> chain = new List<ICurve> { left[0] };
@@ -118,6 +123,40 @@ namespace devDept.Eyeshot.Entities
         {
             int i = Locate(t, out double local);
             return CurveList[i].TangentAt(local);
+        }
+
+        public Vector3D NormalAt(double t)
+        {
+            int i = Locate(t, out double local);
+            return CurveList[i].NormalAt(local);
+        }
+
+        /// <summary>
+        /// The chain cut where the pieces do not meet, and, with tangency true, also where the
+        /// direction turns at a joint. Each result is a piece or a chain of pieces.
+        /// </summary>
+        public ICurve[] SplitAtDiscontinuities(bool tangency)
+        {
+            List<ICurve> result = new List<ICurve>();
+            List<ICurve> current = new List<ICurve>();
+            ICurve[] all = GetIndividualCurves();
+            for (int i = 0; i < all.Length; i++)
+            {
+                if (current.Count > 0)
+                {
+                    ICurve prev = current[current.Count - 1];
+                    bool broken = !CurveTools.SamePoint(prev.EndPoint, all[i].StartPoint)
+                        || (tangency && Vector3D.AngleBetween(prev.EndTangent, all[i].StartTangent) > 1e-6);
+                    if (broken)
+                    {
+                        result.Add(current.Count == 1 ? current[0] : new CompositeCurve(current, false));
+                        current = new List<ICurve>();
+                    }
+                }
+                current.Add((ICurve)((Entity)all[i]).Clone());
+            }
+            if (current.Count > 0) result.Add(current.Count == 1 ? current[0] : new CompositeCurve(current, false));
+            return result.ToArray();
         }
 
         public void Reverse()
@@ -238,15 +277,12 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Offsets each piece, then joins neighbours by cutting at their intersection or bridging the gap with a line.</summary>
-        public ICurve Offset(double amount, Vector3D planeNormal, double tolerance, bool extendEnds)
+        public ICurve[] Offset(double amount, Vector3D planeNormal, double tolerance, bool trim)
         {
             List<ICurve> pieces = new List<ICurve>();
             foreach (ICurve c in CurveList)
-            {
-                ICurve o = c.Offset(amount, planeNormal, tolerance, extendEnds);
-                if (o != null) pieces.Add(o);
-            }
-            if (pieces.Count == 0) return null;
+                pieces.AddRange(c.Offset(amount, planeNormal, tolerance, trim));
+            if (pieces.Count == 0) return new ICurve[0];
             List<ICurve> joined = new List<ICurve>();
             int n = pieces.Count;
             bool closed = IsClosed;
@@ -284,7 +320,7 @@ namespace devDept.Eyeshot.Entities
             }
             CompositeCurve cc = new CompositeCurve(result, false);
             cc.CopyAttributesFrom(this);
-            return cc;
+            return new ICurve[] { cc };
         }
 
         public Point3D[] IntersectWith(ICurve other)

@@ -133,6 +133,18 @@ namespace devDept.Eyeshot.Entities
             return v;
         }
 
+        /// <summary>Unit principal normal (toward the centre of curvature), by differences; zero where straight.</summary>
+        public Vector3D NormalAt(double t)
+        {
+            Interval d = Domain;
+            double e = (d.t1 - d.t0) * 1e-4;
+            double a = Math.Max(d.t0, t - e), b = Math.Min(d.t1, t + e);
+            Vector3D dt = TangentAt(b) - TangentAt(a);
+            if (dt.Length < 1e-9) return new Vector3D();
+            dt.Normalize();
+            return dt;
+        }
+
         public double Length() { return CurveTools.LengthBetween(this, Domain.t0, Domain.t1); }
 
         public void Reverse()
@@ -251,7 +263,7 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Offset approximated by a polyline curve (degree 1) through offset samples.</summary>
-        public ICurve Offset(double amount, Vector3D planeNormal, double tolerance, bool extendEnds)
+        public ICurve[] Offset(double amount, Vector3D planeNormal, double tolerance, bool trim)
         {
             Interval d = Domain;
             int n = 128;
@@ -265,7 +277,7 @@ namespace devDept.Eyeshot.Entities
             }
             Curve c = new Curve(1, pts);
             c.CopyAttributesFrom(this);
-            return c;
+            return new ICurve[] { c };
         }
 
         public Point3D[] IntersectWith(ICurve other) { return CurveTools.Intersect(this, other); }

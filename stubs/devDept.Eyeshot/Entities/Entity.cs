@@ -32,9 +32,9 @@ namespace devDept.Eyeshot.Entities
         public Point3D BoxMin { get; protected set; }
         public Point3D BoxMax { get; protected set; }
 
-        public Vector3D BoxSize
+        public Size3D BoxSize
         {
-            get { return BoxMin == null || BoxMax == null ? new Vector3D() : new Vector3D(BoxMin, BoxMax); }
+            get { return BoxMin == null || BoxMax == null ? new Size3D() : new Size3D(BoxMin, BoxMax); }
         }
 
         protected Entity() { }

@@ -17,6 +17,7 @@ namespace devDept.Eyeshot.Entities
         double Length();
         Point3D PointAt(double t);
         Vector3D TangentAt(double t);
+        Vector3D NormalAt(double t);
         void Reverse();
 
         bool Project(Point3D point, out double t);
@@ -30,7 +31,7 @@ namespace devDept.Eyeshot.Entities
         bool SplitBy(Point3D pt, out ICurve lower, out ICurve upper);
         bool SplitBy(IList<Point3D> points, out ICurve[] segments);
 
-        ICurve Offset(double amount, Vector3D planeNormal, double tolerance, bool extendEnds);
+        ICurve[] Offset(double amount, Vector3D planeNormal, double tolerance, bool trim);
         Point3D[] IntersectWith(ICurve other);
         ICurve[] GetIndividualCurves();
         Curve GetNurbsForm();

@@ -68,6 +68,12 @@ namespace devDept.Eyeshot.Entities
 
         public Vector3D TangentAt(double t) { return Direction; }
 
+        /// <summary>Same as Direction.</summary>
+        public Vector3D Tangent => Direction;
+
+        /// <summary>A straight line has no curvature: the zero vector.</summary>
+        public Vector3D NormalAt(double t) { return new Vector3D(); }
+
         public void Reverse()
         {
             Point3D s = StartPoint;
@@ -141,14 +147,14 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Parallel copy at amount to the right of the direction seen from planeNormal.</summary>
-        public ICurve Offset(double amount, Vector3D planeNormal, double tolerance, bool extendEnds)
+        public ICurve[] Offset(double amount, Vector3D planeNormal, double tolerance, bool trim)
         {
             Vector3D side = Vector3D.Cross(Direction, planeNormal);
             side.Normalize();
             Line l = (Line)Clone();
             l.StartPoint = StartPoint + side * amount;
             l.EndPoint = EndPoint + side * amount;
-            return l;
+            return new ICurve[] { l };
         }
 
         public Point3D[] IntersectWith(ICurve other)

@@ -82,6 +82,9 @@ namespace devDept.Eyeshot.Entities
             return v;
         }
 
+        /// <summary>Straight pieces have no curvature: the zero vector.</summary>
+        public Vector3D NormalAt(double t) { return new Vector3D(); }
+
         public void Reverse()
         {
             Vertices = Vertices.Reverse().ToArray();
@@ -154,10 +157,10 @@ namespace devDept.Eyeshot.Entities
             return CurveTools.SplitByPoints(this, points, out segments);
         }
 
-        public ICurve Offset(double amount, Vector3D planeNormal, double tolerance, bool extendEnds)
+        public ICurve[] Offset(double amount, Vector3D planeNormal, double tolerance, bool trim)
         {
             CompositeCurve cc = new CompositeCurve(GetIndividualCurves(), false);
-            return cc.Offset(amount, planeNormal, tolerance, extendEnds);
+            return cc.Offset(amount, planeNormal, tolerance, trim);
         }
 
         public Point3D[] IntersectWith(ICurve other)

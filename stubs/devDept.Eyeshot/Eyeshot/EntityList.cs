@@ -21,7 +21,7 @@ namespace devDept.Eyeshot
         public Point3D BoxMin { get; private set; }
         public Point3D BoxMax { get; private set; }
 
-        public Vector3D BoxSize => BoxMin == null ? new Vector3D() : new Vector3D(BoxMin, BoxMax);
+        public Size3D BoxSize => BoxMin == null ? new Size3D() : new Size3D(BoxMin, BoxMax);
 
         /// <summary>Regenerates every entity that needs it, then the overall box.</summary>
         public void Regen()

@@ -14,6 +14,8 @@ namespace devDept.Geometry
         public Size2D(double x, double y) { X = x; Y = y; }
         public Size2D(Point2D min, Point2D max) { X = max.X - min.X; Y = max.Y - min.Y; }
 
+        public double Diagonal => Math.Sqrt(X * X + Y * Y);
+
         public override string ToString() { return X + " x " + Y; }
     }
 }

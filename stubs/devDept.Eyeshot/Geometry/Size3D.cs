@@ -15,6 +15,8 @@ namespace devDept.Geometry
         public Size3D(double x, double y, double z) { X = x; Y = y; Z = z; }
         public Size3D(Point3D min, Point3D max) { X = max.X - min.X; Y = max.Y - min.Y; Z = max.Z - min.Z; }
 
+        public double Diagonal => Math.Sqrt(X * X + Y * Y + Z * Z);
+
         public override string ToString() { return X + " x " + Y + " x " + Z; }
     }
 }

@@ -48,6 +48,28 @@ namespace devDept.Geometry
             set { for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) m[r, c] = value[r, c]; }
         }
 
+        /// <summary>The 16 entries column after column (the first three are the image of the X axis).</summary>
+        public double[] MatrixAsVectorByColumn
+        {
+            get
+            {
+                double[] v = new double[16];
+                for (int c = 0; c < 4; c++)
+                    for (int r = 0; r < 4; r++)
+                        v[c * 4 + r] = m[r, c];
+                return v;
+            }
+        }
+
+        /// <summary>True when the linear part turns space over (negative determinant), as a mirror does.</summary>
+        public bool IsReversed()
+        {
+            double det = m[0, 0] * (m[1, 1] * m[2, 2] - m[1, 2] * m[2, 1])
+                       - m[0, 1] * (m[1, 0] * m[2, 2] - m[1, 2] * m[2, 0])
+                       + m[0, 2] * (m[1, 0] * m[2, 1] - m[1, 1] * m[2, 0]);
+            return det < 0;
+        }
+
         public bool IsIdentity()
         {
             for (int r = 0; r < 4; r++)

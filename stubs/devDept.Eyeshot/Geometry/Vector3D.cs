@@ -22,7 +22,17 @@ namespace devDept.Geometry
         public static Vector3D AxisMinusZ => new Vector3D(0, 0, -1);
         public static new Vector3D Origin => new Vector3D(0, 0, 0);
 
-        public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+        /// <summary>The norm; setting it scales the vector to that length (a zero vector stays zero).</summary>
+        public double Length
+        {
+            get { return Math.Sqrt(X * X + Y * Y + Z * Z); }
+            set
+            {
+                double l = Length;
+                if (l == 0) return;
+                X *= value / l; Y *= value / l; Z *= value / l;
+            }
+        }
 
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
 
