@@ -132,6 +132,8 @@ namespace devDept.Eyeshot.Entities
             return v;
         }
 
+        public bool IsPoint => Length() <= CurveTools.PointTolerance;
+
         public double Length() { return Radius * (t1 - t0); }
 
         /// <summary>Angle of point seen from the centre, brought into [t0, t0 + 2pi); true when it falls in Domain.</summary>

@@ -50,6 +50,34 @@ namespace devDept.Eyeshot.Entities
             info.AddValue("CurveList", CurveList.Cast<Entity>().ToArray());
         }
 
+        /// <summary>Puts the pieces end to end, reordering and reversing them where needed.</summary>
+        public void SortAndOrient()
+        {
+            SortCurves(CurveTools.PointTolerance);
+            RegenMode = regenType.RegenAndCompile;
+        }
+
+        /// <summary>
+        /// A closed rectangle on XY, counter-clockwise, from corner (x, y) (or centred on it with
+        /// centered true), its corners rounded by filletRadius when above 0.
+        /// </summary>
+        public static CompositeCurve CreateRectangle(double x, double y, double width, double height, double filletRadius, bool centered)
+        {
+            if (centered) { x -= width / 2; y -= height / 2; }
+            double r = Math.Max(0, Math.Min(filletRadius, Math.Min(width, height) / 2));
+            List<ICurve> c = new List<ICurve>();
+            Point3D P(double px, double py) => new Point3D(px, py, 0);
+            c.Add(new Line(P(x + r, y), P(x + width - r, y)));
+            if (r > 0) c.Add(new Arc(P(x + width - r, y + r), r, -Math.PI / 2, 0));
+            c.Add(new Line(P(x + width, y + r), P(x + width, y + height - r)));
+            if (r > 0) c.Add(new Arc(P(x + width - r, y + height - r), r, 0, Math.PI / 2));
+            c.Add(new Line(P(x + width - r, y + height), P(x + r, y + height)));
+            if (r > 0) c.Add(new Arc(P(x + r, y + height - r), r, Math.PI / 2, Math.PI));
+            c.Add(new Line(P(x, y + height - r), P(x, y + r)));
+            if (r > 0) c.Add(new Arc(P(x + r, y + r), r, Math.PI, 3 * Math.PI / 2));
+            return new CompositeCurve(c.Where(k => k.Length() > 0), false);
+        }
+
         /// <summary>Chains the pieces from the first one: each next piece is the one touching the chain end.</summary>
         private void SortCurves(double tolerance)
         {
@@ -110,6 +138,8 @@ namespace devDept.Eyeshot.Entities
         public Vector3D EndTangent => CurveList[CurveList.Count - 1].EndTangent;
 
         public bool IsClosed => CurveList.Count > 0 && CurveTools.SamePoint(StartPoint, EndPoint);
+
+        public bool IsPoint => Length() <= CurveTools.PointTolerance;
 
         public double Length() { return CurveList.Sum(c => c.Length()); }
 

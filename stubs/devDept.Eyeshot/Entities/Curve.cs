@@ -145,6 +145,8 @@ namespace devDept.Eyeshot.Entities
             return dt;
         }
 
+        public bool IsPoint => Length() <= CurveTools.PointTolerance;
+
         public double Length() { return CurveTools.LengthBetween(this, Domain.t0, Domain.t1); }
 
         public void Reverse()
@@ -281,6 +283,33 @@ namespace devDept.Eyeshot.Entities
         }
 
         public Point3D[] IntersectWith(ICurve other) { return CurveTools.Intersect(this, other); }
+
+        /// <summary>Points where the curve crosses the plane (sign changes of the distance, refined by bisection).</summary>
+        public Point3D[] IntersectWith(Plane plane, double tolerance)
+        {
+            Interval d = Domain;
+            int n = 512;
+            List<Point3D> result = new List<Point3D>();
+            double prevT = d.t0, prevD = plane.DistanceTo(PointAt(d.t0));
+            if (Math.Abs(prevD) <= tolerance) result.Add(PointAt(d.t0));
+            for (int i = 1; i <= n; i++)
+            {
+                double t = d.t0 + (d.t1 - d.t0) * i / n, dist = plane.DistanceTo(PointAt(t));
+                if (Math.Abs(dist) <= tolerance && Math.Abs(prevD) > tolerance) result.Add(PointAt(t));
+                else if (prevD * dist < 0 && Math.Abs(dist) > tolerance)
+                {
+                    double a = prevT, b = t, da = prevD;
+                    for (int k = 0; k < 60; k++)
+                    {
+                        double m = (a + b) / 2, dm = plane.DistanceTo(PointAt(m));
+                        if (da * dm <= 0) b = m; else { a = m; da = dm; }
+                    }
+                    result.Add(PointAt((a + b) / 2));
+                }
+                prevT = t; prevD = dist;
+            }
+            return result.ToArray();
+        }
 
         /// <summary>Intersection points of two curves.</summary>
         public static Point3D[] Intersection(ICurve first, ICurve second, double tolerance = 1e-6)

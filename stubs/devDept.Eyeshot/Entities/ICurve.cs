@@ -11,6 +11,8 @@ namespace devDept.Eyeshot.Entities
         Point3D EndPoint { get; }
         Interval Domain { get; }
         bool IsClosed { get; }
+        /// <summary>True when the curve has (almost) no length.</summary>
+        bool IsPoint { get; }
         Vector3D StartTangent { get; }
         Vector3D EndTangent { get; }
 

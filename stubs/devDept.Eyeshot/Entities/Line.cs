@@ -58,6 +58,8 @@ namespace devDept.Eyeshot.Entities
         public Vector3D StartTangent => Direction;
         public Vector3D EndTangent => Direction;
 
+        public bool IsPoint => Length() <= CurveTools.PointTolerance;
+
         public double Length() { return StartPoint.DistanceTo(EndPoint); }
 
         public Point3D PointAt(double t)

@@ -57,6 +57,8 @@ namespace devDept.Eyeshot.Entities
         public Vector3D StartTangent => TangentAt(0);
         public Vector3D EndTangent => TangentAt(Length());
 
+        public bool IsPoint => Length() <= CurveTools.PointTolerance;
+
         public double Length()
         {
             double l = 0;
@@ -183,6 +185,8 @@ namespace devDept.Eyeshot.Entities
         }
 
         public Curve GetNurbsForm() { return new Curve(1, Vertices); }
+
+        public Line[] ConvertToLines() { return GetIndividualCurves().Cast<Line>().ToArray(); }
 
         public bool TrimBy(Point3D point, bool startOrEnd)
         {

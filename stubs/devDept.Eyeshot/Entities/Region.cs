@@ -38,6 +38,8 @@ namespace devDept.Eyeshot.Entities
 
         public Region(ICurve contour, Plane plane, bool sort) : this(new[] { contour }, plane, sort) { }
 
+        public Region(ICurve contour, Plane plane) : this(new[] { contour }, plane, true) { }
+
         public Region(Region another) : base(another)
         {
             ContourList = another.ContourList.Select(c => (ICurve)((Entity)c).Clone()).ToList();

@@ -1,6 +1,11 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Linq;
 using System.Runtime.Serialization;
+using devDept.Eyeshot.Control;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -159,6 +164,106 @@ namespace devDept.Eyeshot.Entities
             double x0 = a.EndsWith("Left") ? 0 : a.EndsWith("Center") ? -w / 2 : -w;
             double y0 = a.StartsWith("Top") ? -h : a.StartsWith("Middle") ? -h / 2 : 0;
             return new[] { _plane.PointAt(x0, y0), _plane.PointAt(x0 + w, y0), _plane.PointAt(x0 + w, y0 + h), _plane.PointAt(x0, y0 + h) };
+        }
+
+        /// <summary>Cap height of a font relative to its em size, to turn Height into a font size.</summary>
+        private const double CapHeightRatio = 0.72;
+
+        /// <summary>
+        /// The glyph outlines as closed polylines in the text plane, drawn with the font of the
+        /// text style (System.Drawing), flattened to chordalErr and placed by the alignment.
+        /// </summary>
+        private List<Point3D[]> Outlines(double chordalErr, Workspace document)
+        {
+            string family = "Arial";
+            FontStyle style = FontStyle.Regular;
+            if (document != null && StyleName != null && document.TextStyles.Contains(StyleName))
+            {
+                TextStyle ts = document.TextStyles[StyleName];
+                if (!string.IsNullOrEmpty(ts.FontFamilyName)) family = ts.FontFamilyName;
+                style = ts.Style;
+            }
+            List<Point3D[]> result = new List<Point3D[]>();
+            if (string.IsNullOrEmpty(TextString)) return result;
+            FontFamily ff;
+            try { ff = new FontFamily(family); } catch (ArgumentException) { ff = FontFamily.GenericSansSerif; }
+            if (!ff.IsStyleAvailable(style)) style = FontStyle.Regular;
+            // Drawn large then scaled down, so GDI+ rounding does not show.
+            const float em = 1000f;
+            double scale = Height / (em * CapHeightRatio);
+            double baseline = em * ff.GetCellAscent(style) / ff.GetEmHeight(style);
+            List<PointF[]> subpaths = new List<PointF[]>();
+            using (GraphicsPath path = new GraphicsPath())
+            {
+                path.AddString(TextString, ff, (int)style, em, new PointF(0, 0), StringFormat.GenericTypographic);
+                path.Flatten(new Matrix(), (float)Math.Max(0.01, chordalErr / scale));
+                if (path.PointCount == 0) return result;
+                PointF[] pts = path.PathPoints;
+                byte[] types = path.PathTypes;
+                List<PointF> cur = new List<PointF>();
+                for (int i = 0; i < pts.Length; i++)
+                {
+                    if ((types[i] & 0x7) == 0 && cur.Count > 0) { subpaths.Add(cur.ToArray()); cur = new List<PointF>(); }
+                    cur.Add(pts[i]);
+                }
+                if (cur.Count > 0) subpaths.Add(cur.ToArray());
+            }
+            double minX = subpaths.SelectMany(s => s).Min(p => p.X), maxX = subpaths.SelectMany(s => s).Max(p => p.X);
+            double w = (maxX - minX) * scale * WidthFactor;
+            string a = Alignment.ToString();
+            double x0 = a.EndsWith("Left") ? 0 : a.EndsWith("Center") ? -w / 2 : -w;
+            double y0 = a.StartsWith("Top") ? -Height : a.StartsWith("Middle") ? -Height / 2 : 0;
+            foreach (PointF[] sp in subpaths)
+            {
+                List<Point3D> poly = sp.Select(p => _plane.PointAt(x0 + (p.X - minX) * scale * WidthFactor, y0 + (baseline - p.Y) * scale)).ToList();
+                if (poly.Count < 3) continue;
+                poly.Add((Point3D)poly[0].Clone());
+                result.Add(poly.ToArray());
+            }
+            return result;
+        }
+
+        /// <summary>The outlines as closed curves (LinearPath).</summary>
+        public ICurve[] ConvertToCurves(Workspace document)
+        {
+            return Outlines(0.01 * Height, document).Select(p => (ICurve)MakePath(p)).ToArray();
+        }
+
+        /// <summary>
+        /// The outlines split into outer boundaries and holes (a contour inside an odd number of
+        /// others is a hole).
+        /// </summary>
+        public void ConvertToLinearPaths(double chordalErr, Workspace document, out LinearPath[] outer, out LinearPath[] inner)
+        {
+            List<Point3D[]> all = Outlines(chordalErr, document);
+            List<Point2D[]> flat = all.Select(p => p.Select(q => _plane.Project(q)).ToArray()).ToList();
+            List<LinearPath> o = new List<LinearPath>(), h = new List<LinearPath>();
+            for (int i = 0; i < all.Count; i++)
+            {
+                int depth = 0;
+                for (int j = 0; j < all.Count; j++)
+                    if (j != i && Inside(flat[i][0], flat[j])) depth++;
+                (depth % 2 == 0 ? o : h).Add(MakePath(all[i]));
+            }
+            outer = o.ToArray();
+            inner = h.ToArray();
+        }
+
+        private LinearPath MakePath(Point3D[] points)
+        {
+            LinearPath lp = new LinearPath(points);
+            lp.CopyAttributesFrom(this);
+            return lp;
+        }
+
+        private static bool Inside(Point2D p, Point2D[] poly)
+        {
+            bool inside = false;
+            for (int i = 0, j = poly.Length - 1; i < poly.Length; j = i++)
+                if ((poly[i].Y > p.Y) != (poly[j].Y > p.Y) &&
+                    p.X < (poly[j].X - poly[i].X) * (p.Y - poly[i].Y) / (poly[j].Y - poly[i].Y) + poly[i].X)
+                    inside = !inside;
+            return inside;
         }
 
         public override void TransformBy(Transformation transform)

@@ -24,6 +24,14 @@ namespace devDept.Eyeshot
 
         public void Add(Entity entity) { Entities.Add(entity); }
 
+        /// <summary>A copy with copies of the entities.</summary>
+        public object Clone()
+        {
+            Block b = new Block(Name, (Point3D)BasePoint.Clone()) { Units = Units };
+            foreach (Entity e in Entities) b.Entities.Add((Entity)e.Clone());
+            return b;
+        }
+
         public override string ToString() { return Name; }
     }
 }

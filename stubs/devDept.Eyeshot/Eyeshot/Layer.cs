@@ -14,6 +14,8 @@ namespace devDept.Eyeshot
         public float LineWeight { get; set; }
         public bool Visible { get; set; } = true;
         public bool Locked { get; set; }
+        /// <summary>False keeps the layer out of written files.</summary>
+        public bool Exportable { get; set; } = true;
 
         public Layer(string name) { Name = name; }
 

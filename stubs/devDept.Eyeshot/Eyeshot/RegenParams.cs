@@ -9,6 +9,9 @@ namespace devDept.Eyeshot
         public double ChordalErr { get; set; }
         public Workspace Document { get; set; }
 
+        /// <summary>The document, when it is an Environment.</summary>
+        public Environment Environment => Document as Environment;
+
         public RegenParams(double chordalErr) { ChordalErr = chordalErr; }
 
         public RegenParams(double chordalErr, Workspace document)

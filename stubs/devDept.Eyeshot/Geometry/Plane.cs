@@ -108,9 +108,43 @@ namespace devDept.Geometry
             return Vector3D.Dot(new Vector3D(_origin, p), _axisZ);
         }
 
-        public void Offset(double amount)
+        /// <summary>A copy of this plane moved by amount along its normal.</summary>
+        public Plane Offset(double amount)
         {
-            _origin = new Point3D(_origin.X + amount * _axisZ.X, _origin.Y + amount * _axisZ.Y, _origin.Z + amount * _axisZ.Z);
+            Plane p = new Plane(this);
+            p._origin = new Point3D(_origin.X + amount * _axisZ.X, _origin.Y + amount * _axisZ.Y, _origin.Z + amount * _axisZ.Z);
+            return p;
+        }
+
+        /// <summary>False when the frame is degenerate (for example a plane through three aligned points).</summary>
+        public bool IsValid()
+        {
+            double l = _axisZ.Length;
+            return !double.IsNaN(l) && Math.Abs(l - 1) < 1e-6 && !double.IsNaN(_origin.X + _origin.Y + _origin.Z);
+        }
+
+        /// <summary>
+        /// The line where two planes cross, as a unit segment starting at the point of the line
+        /// nearest the origin of p1. Parallel or coincident planes give a null segment.
+        /// </summary>
+        public static planeIntersectionType Intersection(Plane p1, Plane p2, out Segment3D intersection)
+        {
+            intersection = null;
+            Vector3D dir = Vector3D.Cross(p1.AxisZ, p2.AxisZ);
+            double s = dir.Length;
+            if (s < 1e-10)
+                return Math.Abs(p1.DistanceTo(p2.Origin)) < 1e-10 ? planeIntersectionType.Coincident : planeIntersectionType.Parallel;
+            dir.Normalize();
+            // Point on both planes: p1.Origin moved inside p1 toward p2.
+            Vector3D inP1 = Vector3D.Cross(dir, p1.AxisZ);
+            double den = Vector3D.Dot(inP1, p2.AxisZ);
+            double t = -p2.DistanceTo(p1.Origin) / den;
+            Point3D q = p1.Origin + inP1 * t;
+            // Bring it to the point of the line nearest p1.Origin.
+            double u = Vector3D.Dot(new Vector3D(q, p1.Origin), dir);
+            q = q + dir * u;
+            intersection = new Segment3D(q, q + dir);
+            return planeIntersectionType.Intersection;
         }
 
         public void Flip()

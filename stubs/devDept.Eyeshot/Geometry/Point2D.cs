@@ -40,7 +40,8 @@ namespace devDept.Geometry
 
         public static Point2D MidPoint(Point2D a, Point2D b) { return new Point2D((a.X + b.X) / 2, (a.Y + b.Y) / 2); }
 
-        public Point3D ToPoint3D() { return new Point3D(X, Y, 0); }
+
+        public double[] ToArray() { return new[] { X, Y }; }
 
         public virtual void TransformBy(Transformation transform)
         {

@@ -4,28 +4,24 @@ using System.Globalization;
 
 namespace devDept.Geometry
 {
-    /// <summary>A point in space; Vector3D derives from it.</summary>
+    /// <summary>A point in space: a Point2D with a Z; Vector3D derives from it.</summary>
     [Serializable]
-    public class Point3D : IComparable<Point3D>, ICloneable
+    public class Point3D : Point2D, IComparable<Point3D>
     {
-        public double X;
-        public double Y;
         public double Z;
 
         public Point3D() { }
-        public Point3D(double x, double y) { X = x; Y = y; }
+        public Point3D(double x, double y) : base(x, y) { }
         public Point3D(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public Point3D(double[] coords)
+        public Point3D(double[] coords) : base(coords)
         {
-            if (coords.Length > 0) X = coords[0];
-            if (coords.Length > 1) Y = coords[1];
             if (coords.Length > 2) Z = coords[2];
         }
         public Point3D(Point3D another) { X = another.X; Y = another.Y; Z = another.Z; }
 
-        public static Point3D Origin => new Point3D(0, 0, 0);
+        public static new Point3D Origin => new Point3D(0, 0, 0);
 
-        public double this[int index]
+        public new double this[int index]
         {
             get { return index == 0 ? X : index == 1 ? Y : Z; }
             set { if (index == 0) X = value; else if (index == 1) Y = value; else Z = value; }
@@ -36,10 +32,21 @@ namespace devDept.Geometry
             return Distance(this, other);
         }
 
+        /// <summary>Distance to the nearest point of the segment.</summary>
+        public double DistanceTo(Segment3D segment)
+        {
+            return segment.DistanceTo(this);
+        }
+
         public static double Distance(Point3D a, Point3D b)
         {
+            return Math.Sqrt(DistanceSquared(a, b));
+        }
+
+        public static double DistanceSquared(Point3D a, Point3D b)
+        {
             double dx = a.X - b.X, dy = a.Y - b.Y, dz = a.Z - b.Z;
-            return Math.Sqrt(dx * dx + dy * dy + dz * dz);
+            return dx * dx + dy * dy + dz * dz;
         }
 
         public static bool AreEqual(Point3D a, Point3D b, double tolerance = 1e-9)
@@ -47,22 +54,28 @@ namespace devDept.Geometry
             return Distance(a, b) <= tolerance;
         }
 
-        public static Point3D MidPoint(Point3D a, Point3D b)
+        /// <summary>The orthogonal projection of this point on the infinite line of the segment.</summary>
+        public Point3D ProjectTo(Segment3D segment)
+        {
+            return segment.ProjectOnLine(this);
+        }
+
+        public static new Point3D MidPoint(Point3D a, Point3D b)
         {
             return new Point3D((a.X + b.X) / 2, (a.Y + b.Y) / 2, (a.Z + b.Z) / 2);
         }
 
         public Vector3D AsVector => new Vector3D(X, Y, Z);
 
-        public double[] ToArray() { return new[] { X, Y, Z }; }
+        public new double[] ToArray() { return new[] { X, Y, Z }; }
 
-        public virtual void TransformBy(Transformation transform)
+        public override void TransformBy(Transformation transform)
         {
             Point3D p = transform.Apply(this);
             X = p.X; Y = p.Y; Z = p.Z;
         }
 
-        public virtual object Clone() { return new Point3D(X, Y, Z); }
+        public override object Clone() { return new Point3D(X, Y, Z); }
 
         public int CompareTo(Point3D other)
         {

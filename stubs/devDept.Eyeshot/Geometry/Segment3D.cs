@@ -33,11 +33,21 @@ namespace devDept.Geometry
             return l2 == 0 ? 0 : Vector3D.Dot(new Vector3D(P0, p), d) / l2;
         }
 
-        public Point3D ClosestPointTo(Point3D p) { return PointAt(Math.Max(0, Math.Min(1, ParameterOf(p)))); }
+        /// <summary>Parameter (0 at P0, 1 at P1) of the point of the segment nearest p.</summary>
+        public double ClosestPointTo(Point3D p) { return Math.Max(0, Math.Min(1, ParameterOf(p))); }
+
+        /// <summary>Lengthens the segment along its line so that it reaches the projection of p (it never shortens).</summary>
+        public void ExtendTo(Point3D p)
+        {
+            double t = ParameterOf(p);
+            Point3D q = PointAt(t);
+            if (t < 0) P0 = q;
+            else if (t > 1) P1 = q;
+        }
 
         public Point3D ProjectOnLine(Point3D p) { return PointAt(ParameterOf(p)); }
 
-        public double DistanceTo(Point3D p) { return ClosestPointTo(p).DistanceTo(p); }
+        public double DistanceTo(Point3D p) { return PointAt(ClosestPointTo(p)).DistanceTo(p); }
 
         /// <summary>Intersection of the two segments (bounded, within tolerance), false when none.</summary>
         public static bool Intersection(Segment3D a, Segment3D b, out Point3D intersection, double tolerance = 1e-6)

@@ -12,24 +12,7 @@ namespace devDept.Geometry
         public static double RadToDeg(double radians) { return radians * 180.0 / Math.PI; }
 
         /// <summary>Twice the signed area of the polygon projected on XY (positive when counter-clockwise).</summary>
-        private static double SignedDoubleArea<T>(IList<T> points) where T : Point3D
-        {
-            double s = 0;
-            int n = points.Count;
-            for (int i = 0; i < n; i++)
-            {
-                Point3D a = points[i], b = points[(i + 1) % n];
-                s += a.X * b.Y - b.X * a.Y;
-            }
-            return s;
-        }
-
-        public static bool IsOrientedClockwise<T>(IList<T> points) where T : Point3D
-        {
-            return SignedDoubleArea(points) < 0;
-        }
-
-        public static bool IsOrientedClockwise(IList<Point2D> points)
+        private static double SignedDoubleArea<T>(IList<T> points) where T : Point2D
         {
             double s = 0;
             int n = points.Count;
@@ -38,11 +21,17 @@ namespace devDept.Geometry
                 Point2D a = points[i], b = points[(i + 1) % n];
                 s += a.X * b.Y - b.X * a.Y;
             }
-            return s < 0;
+            return s;
+        }
+
+        /// <summary>Whether the polygon runs clockwise seen from +Z (Z is left out).</summary>
+        public static bool IsOrientedClockwise<T>(IList<T> points) where T : Point2D
+        {
+            return SignedDoubleArea(points) < 0;
         }
 
         /// <summary>Area enclosed by the polygon, projected on XY (a repeated closing vertex changes nothing).</summary>
-        public static double PolygonArea<T>(IList<T> points) where T : Point3D
+        public static double PolygonArea<T>(IList<T> points) where T : Point2D
         {
             return Math.Abs(SignedDoubleArea(points)) / 2;
         }

@@ -98,12 +98,23 @@ namespace devDept.Geometry
             return new Vector3D(X - d * n.X, Y - d * n.Y, Z - d * n.Z);
         }
 
-        public Vector3D Perpendicular()
+        /// <summary>
+        /// Turns this vector perpendicular to u, keeping its length: the part along u is taken out,
+        /// or, when this lies along u, it becomes Z x u (turned a quarter in the XY plane for u in XY).
+        /// </summary>
+        public void PerpendicularTo(Vector3D u)
         {
-            Vector3D other = Math.Abs(X) < 0.9 ? AxisX : AxisY;
-            Vector3D p = Cross(this, other);
-            p.Normalize();
-            return p;
+            double len = Length;
+            Vector3D n = new Vector3D(u.X, u.Y, u.Z);
+            if (!n.Normalize()) return;
+            Vector3D r = this - n * Dot(this, n);
+            if (r.Length < 1e-12 * Math.Max(1, len))
+            {
+                r = Cross(AxisZ, n);
+                if (r.Length < 1e-12) r = Cross(AxisX, n);
+            }
+            r.Normalize();
+            X = r.X * len; Y = r.Y * len; Z = r.Z * len;
         }
 
         public override void TransformBy(Transformation transform)

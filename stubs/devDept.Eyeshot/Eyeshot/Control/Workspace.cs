@@ -24,6 +24,12 @@ namespace devDept.Eyeshot.Control
         /// <summary>The block being edited (the root block).</summary>
         public Block CurrentBlock { get; set; }
 
+        /// <summary>Entities shown for a moment (previews); nothing draws them here.</summary>
+        public EntityList TempEntities { get; } = new EntityList();
+
+        /// <summary>Size in pixels of the picking box.</summary>
+        public int PickBoxSize { get; set; } = 8;
+
         /// <summary>The entities of the root block.</summary>
         public EntityList Entities => RootBlock.Entities;
 
