@@ -39,6 +39,9 @@ namespace devDept.Eyeshot.Entities
 
         public Circle(Plane plane, double radius) : this(plane, plane.Origin, radius) { }
 
+        /// <summary>center given in the coordinates of plane.</summary>
+        public Circle(Plane plane, Point2D center, double radius) : this(plane, plane.PointAt(center), radius) { }
+
         public Circle(Point3D center, double radius) : this(Plane.XY, center, radius) { }
 
         public Circle(double x, double y, double z, double radius) : this(Plane.XY, new Point3D(x, y, z), radius) { }
@@ -131,6 +134,10 @@ namespace devDept.Eyeshot.Entities
             v.Normalize();
             return v;
         }
+
+        public bool IsLinear(double tolerance, out Segment3D segment) { return CurveTools.IsLinear(this, tolerance, out segment); }
+
+        public bool IsPlanar(double tolerance, out Plane plane) { return CurveTools.IsPlanar(this, tolerance, out plane); }
 
         public bool IsPoint => Length() <= CurveTools.PointTolerance;
 

@@ -51,6 +51,19 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Puts the pieces end to end, reordering and reversing them where needed.</summary>
+        /// <summary>Whether every point of the chain lies within tolerance of the plane.</summary>
+        public bool IsInPlane(Plane plane, double tolerance)
+        {
+            return Tessellate(tolerance / 10).All(p => Math.Abs(plane.DistanceTo(p)) <= tolerance);
+        }
+
+        /// <summary>The pieces as entities (nested chains flattened when flatten is true).</summary>
+        public Entity[] Explode(bool flatten)
+        {
+            IEnumerable<ICurve> pieces = flatten ? GetIndividualCurves() : CurveList;
+            return pieces.Select(c => { Entity e = (Entity)((Entity)c).Clone(); if (e.ColorMethod == colorMethodType.byParent) { e.Color = Color; e.ColorMethod = colorMethodType.byEntity; } return e; }).ToArray();
+        }
+
         public void SortAndOrient()
         {
             SortCurves(CurveTools.PointTolerance);
@@ -138,6 +151,10 @@ namespace devDept.Eyeshot.Entities
         public Vector3D EndTangent => CurveList[CurveList.Count - 1].EndTangent;
 
         public bool IsClosed => CurveList.Count > 0 && CurveTools.SamePoint(StartPoint, EndPoint);
+
+        public bool IsLinear(double tolerance, out Segment3D segment) { return CurveTools.IsLinear(this, tolerance, out segment); }
+
+        public bool IsPlanar(double tolerance, out Plane plane) { return CurveTools.IsPlanar(this, tolerance, out plane); }
 
         public bool IsPoint => Length() <= CurveTools.PointTolerance;
 

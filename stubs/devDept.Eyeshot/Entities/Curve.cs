@@ -145,6 +145,10 @@ namespace devDept.Eyeshot.Entities
             return dt;
         }
 
+        public bool IsLinear(double tolerance, out Segment3D segment) { return CurveTools.IsLinear(this, tolerance, out segment); }
+
+        public bool IsPlanar(double tolerance, out Plane plane) { return CurveTools.IsPlanar(this, tolerance, out plane); }
+
         public bool IsPoint => Length() <= CurveTools.PointTolerance;
 
         public double Length() { return CurveTools.LengthBetween(this, Domain.t0, Domain.t1); }
@@ -320,6 +324,40 @@ namespace devDept.Eyeshot.Entities
         public ICurve[] GetIndividualCurves() { return new ICurve[] { this }; }
 
         public Curve GetNurbsForm() { return this; }
+
+        /// <summary>True when the curve is straight (within 1e-6).</summary>
+        public bool IsLine => IsLinear(1e-6, out Segment3D s);
+
+        /// <summary>
+        /// The same geometry as a simpler entity when it is one (within 1e-6): a Line, a Circle or
+        /// an Arc; null otherwise.
+        /// </summary>
+        public ICurve Promote()
+        {
+            const double tol = 1e-6;
+            ICurve result = null;
+            if (IsLinear(tol, out Segment3D seg))
+                result = new Line(seg.P0, seg.P1);
+            else
+            {
+                Interval d = Domain;
+                Point3D a = StartPoint, m = PointAt(d.Mid), q = PointAt(d.t0 + d.Length / 4);
+                try
+                {
+                    Circle probe = IsClosed ? new Circle(a, q, m) : (Circle)new Arc(a, m, EndPoint);
+                    bool round = true;
+                    for (int i = 0; i <= 64 && round; i++)
+                    {
+                        Point3D p = PointAt(d.t0 + d.Length * i / 64);
+                        round = Math.Abs(p.DistanceTo(probe.Center) - probe.Radius) <= tol && Math.Abs(probe.Plane.DistanceTo(p)) <= tol;
+                    }
+                    if (round) result = probe;
+                }
+                catch (ArgumentException) { }
+            }
+            if (result != null) ((Entity)result).CopyAttributesFrom(this);
+            return result;
+        }
 
         public bool TrimBy(Point3D point, bool startOrEnd)
         {

@@ -143,6 +143,46 @@ namespace devDept.Eyeshot.Entities
             return result.ToArray();
         }
 
+        /// <summary>True when no point of the curve strays more than tolerance from its chord; segment is the chord.</summary>
+        internal static bool IsLinear(ICurve c, double tolerance, out Segment3D segment)
+        {
+            segment = null;
+            Point3D a = c.StartPoint, b = c.EndPoint;
+            if (a.DistanceTo(b) <= tolerance) return false;
+            Segment3D chord = new Segment3D(a, b);
+            Interval d = c.Domain;
+            for (int i = 1; i < 64; i++)
+                if (chord.ProjectOnLine(c.PointAt(d.t0 + (d.t1 - d.t0) * i / 64)).DistanceTo(c.PointAt(d.t0 + (d.t1 - d.t0) * i / 64)) > tolerance)
+                    return false;
+            segment = chord;
+            return true;
+        }
+
+        /// <summary>True when the curve lies in one plane within tolerance (a straight curve: a plane through it).</summary>
+        internal static bool IsPlanar(ICurve c, double tolerance, out Plane plane)
+        {
+            plane = null;
+            Interval d = c.Domain;
+            List<Point3D> pts = new List<Point3D>();
+            for (int i = 0; i <= 64; i++) pts.Add(c.PointAt(d.t0 + (d.t1 - d.t0) * i / 64));
+            Point3D o = pts[0];
+            Point3D far = pts.OrderByDescending(p => p.DistanceTo(o)).First();
+            Vector3D x = new Vector3D(o, far);
+            if (x.Length <= tolerance) return false;
+            Segment3D axis = new Segment3D(o, far);
+            Point3D off = pts.OrderByDescending(p => axis.ProjectOnLine(p).DistanceTo(p)).First();
+            if (axis.ProjectOnLine(off).DistanceTo(off) <= tolerance)
+            {
+                Vector3D n = Math.Abs(Vector3D.Dot(x, Vector3D.AxisZ)) < 0.9 * x.Length ? Vector3D.AxisZ : Vector3D.AxisX;
+                plane = new Plane(o, x, Vector3D.Cross(n, x));
+                return true;
+            }
+            Plane pl = new Plane(o, far, off);
+            if (pts.Any(p => Math.Abs(pl.DistanceTo(p)) > tolerance)) return false;
+            plane = pl;
+            return true;
+        }
+
         internal static bool SamePoint(Point3D a, Point3D b) { return a.DistanceTo(b) <= PointTolerance; }
     }
 }

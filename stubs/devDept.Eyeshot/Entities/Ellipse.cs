@@ -71,6 +71,10 @@ namespace devDept.Eyeshot.Entities
 
         public Interval Domain => new Interval(t0, t1);
         public virtual bool IsClosed => Math.Abs(t1 - t0 - 2 * Math.PI) < 1e-10;
+        public bool IsLinear(double tolerance, out Segment3D segment) { return CurveTools.IsLinear(this, tolerance, out segment); }
+
+        public bool IsPlanar(double tolerance, out Plane plane) { return CurveTools.IsPlanar(this, tolerance, out plane); }
+
         public bool IsPoint => Length() <= CurveTools.PointTolerance;
         public Point3D StartPoint => PointAt(t0);
         public Point3D EndPoint => PointAt(t1);

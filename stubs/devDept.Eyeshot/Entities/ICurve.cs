@@ -36,6 +36,8 @@ namespace devDept.Eyeshot.Entities
         ICurve[] Offset(double amount, Vector3D planeNormal, double tolerance, bool trim);
         Point3D[] IntersectWith(ICurve other);
         ICurve[] GetIndividualCurves();
+        bool IsLinear(double tolerance, out Segment3D segment);
+        bool IsPlanar(double tolerance, out Plane plane);
         Curve GetNurbsForm();
         bool TrimBy(Point3D point, bool startOrEnd);
     }

@@ -57,6 +57,10 @@ namespace devDept.Eyeshot.Entities
         public Vector3D StartTangent => TangentAt(0);
         public Vector3D EndTangent => TangentAt(Length());
 
+        public bool IsLinear(double tolerance, out Segment3D segment) { return CurveTools.IsLinear(this, tolerance, out segment); }
+
+        public bool IsPlanar(double tolerance, out Plane plane) { return CurveTools.IsPlanar(this, tolerance, out plane); }
+
         public bool IsPoint => Length() <= CurveTools.PointTolerance;
 
         public double Length()

@@ -230,23 +230,28 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>
-        /// The outlines split into outer boundaries and holes (a contour inside an odd number of
-        /// others is a hole).
+        /// The outlines as outer boundaries, in drawing order, and for each boundary the holes
+        /// directly inside it (a contour inside an odd number of others is a hole).
         /// </summary>
-        public void ConvertToLinearPaths(double chordalErr, Workspace document, out LinearPath[] outer, out LinearPath[] inner)
+        public void ConvertToLinearPaths(double chordalErr, Workspace document, out LinearPath[] outer, out LinearPath[][] inner)
         {
             List<Point3D[]> all = Outlines(chordalErr, document);
             List<Point2D[]> flat = all.Select(p => p.Select(q => _plane.Project(q)).ToArray()).ToList();
-            List<LinearPath> o = new List<LinearPath>(), h = new List<LinearPath>();
+            int[] depth = new int[all.Count];
+            for (int i = 0; i < all.Count; i++)
+                for (int j = 0; j < all.Count; j++)
+                    if (j != i && Inside(flat[i][0], flat[j])) depth[i]++;
+            List<int> outerIdx = Enumerable.Range(0, all.Count).Where(i => depth[i] % 2 == 0).ToList();
+            List<List<LinearPath>> holes = outerIdx.Select(i => new List<LinearPath>()).ToList();
             for (int i = 0; i < all.Count; i++)
             {
-                int depth = 0;
-                for (int j = 0; j < all.Count; j++)
-                    if (j != i && Inside(flat[i][0], flat[j])) depth++;
-                (depth % 2 == 0 ? o : h).Add(MakePath(all[i]));
+                if (depth[i] % 2 == 0) continue;
+                // The boundary holding the hole is the one one level up that contains it.
+                int k = outerIdx.FindIndex(o => depth[o] == depth[i] - 1 && Inside(flat[i][0], flat[o]));
+                if (k >= 0) holes[k].Add(MakePath(all[i]));
             }
-            outer = o.ToArray();
-            inner = h.ToArray();
+            outer = outerIdx.Select(i => MakePath(all[i])).ToArray();
+            inner = holes.Select(h => h.ToArray()).ToArray();
         }
 
         private LinearPath MakePath(Point3D[] points)

@@ -9,6 +9,16 @@ namespace devDept.Eyeshot
     {
         public BlockKeyedCollection() : base(StringComparer.OrdinalIgnoreCase) { }
 
+        public BlockKeyedCollection(System.Collections.Generic.IEnumerable<Block> blocks) : this()
+        {
+            foreach (Block b in blocks) Add(b);
+        }
+
+        /// <summary>The name of the block that holds the document's own entities.</summary>
+        public string RootBlockName { get; private set; }
+
+        public void SetRootBlock(string name) { RootBlockName = name; }
+
         protected override string GetKeyForItem(Block item) { return item.Name; }
 
         public bool TryGetValue(string name, out Block block)

@@ -23,6 +23,27 @@ namespace devDept.Eyeshot
 
         public Size3D BoxSize => BoxMin == null ? new Size3D() : new Size3D(BoxMin, BoxMax);
 
+        /// <summary>Adds the entity on the given layer.</summary>
+        public void Add(Entity entity, string layerName)
+        {
+            entity.LayerName = layerName;
+            Add(entity);
+        }
+
+        /// <summary>Adds the entity on the given layer with its own colour.</summary>
+        public void Add(Entity entity, string layerName, System.Drawing.Color color)
+        {
+            entity.LayerName = layerName;
+            entity.Color = color;
+            entity.ColorMethod = colorMethodType.byEntity;
+            Add(entity);
+        }
+
+        public void ClearSelection()
+        {
+            foreach (Entity e in this) e.Selected = false;
+        }
+
         /// <summary>Regenerates every entity that needs it, then the overall box.</summary>
         public void Regen()
         {

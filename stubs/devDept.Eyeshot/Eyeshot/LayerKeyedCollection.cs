@@ -11,6 +11,19 @@ namespace devDept.Eyeshot
 
         protected override string GetKeyForItem(Layer item) { return item.Name; }
 
+        /// <summary>Adds a layer of that name (and colour); returns its index.</summary>
+        public int Add(string name)
+        {
+            Add(new Layer(name));
+            return Count - 1;
+        }
+
+        public int Add(string name, System.Drawing.Color color)
+        {
+            Add(new Layer(name, color));
+            return Count - 1;
+        }
+
         public bool TryGetValue(string name, out Layer layer)
         {
             layer = Contains(name) ? this[name] : null;

@@ -96,6 +96,19 @@ namespace devDept.Geometry
             return new Point2D(Vector3D.Dot(d, _axisX), Vector3D.Dot(d, _axisY));
         }
 
+        public void Project(Point3D p, out double u, out double v)
+        {
+            Point2D uv = Project(p);
+            u = uv.X;
+            v = uv.Y;
+        }
+
+        /// <summary>Turns the plane by angle (radians) about axis through its origin.</summary>
+        public void Rotate(double angle, Vector3D axis)
+        {
+            TransformBy(new Rotation(angle, axis, _origin));
+        }
+
         /// <summary>Orthogonal projection of p onto the plane, in space.</summary>
         public Point3D PointProjection(Point3D p)
         {

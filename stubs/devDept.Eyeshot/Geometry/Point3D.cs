@@ -32,6 +32,12 @@ namespace devDept.Geometry
             return Distance(this, other);
         }
 
+        /// <summary>Distance to the plane (not signed).</summary>
+        public double DistanceTo(Plane plane)
+        {
+            return Math.Abs(plane.DistanceTo(this));
+        }
+
         /// <summary>Distance to the nearest point of the segment.</summary>
         public double DistanceTo(Segment3D segment)
         {
@@ -66,6 +72,15 @@ namespace devDept.Geometry
         }
 
         public Vector3D AsVector => new Vector3D(X, Y, Z);
+
+        /// <summary>False when a coordinate is not a number or infinite.</summary>
+        public bool IsValid()
+        {
+            return !(double.IsNaN(X) || double.IsNaN(Y) || double.IsNaN(Z) || double.IsInfinity(X) || double.IsInfinity(Y) || double.IsInfinity(Z));
+        }
+
+        /// <summary>A copy (the same as Clone, typed).</summary>
+        public Point3D Copy() { return (Point3D)Clone(); }
 
         public new double[] ToArray() { return new[] { X, Y, Z }; }
 
@@ -102,6 +117,8 @@ namespace devDept.Geometry
         }
 
         public static Point3D operator +(Point3D a, Point3D b) { return new Point3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
+        public static Point3D operator +(Point3D a, Vector3D b) { return new Point3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
+        public static Point3D operator -(Point3D a, Vector3D b) { return new Point3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static Vector3D operator -(Point3D a, Point3D b) { return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static Point3D operator -(Point3D a) { return new Point3D(-a.X, -a.Y, -a.Z); }
         public static Point3D operator *(Point3D a, double d) { return new Point3D(a.X * d, a.Y * d, a.Z * d); }

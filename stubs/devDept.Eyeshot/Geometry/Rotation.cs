@@ -9,5 +9,8 @@ namespace devDept.Geometry
     {
         public Rotation(double angle, Vector3D axis) { Rotation(angle, axis, Point3D.Origin); }
         public Rotation(double angle, Vector3D axis, Point3D center) { Rotation(angle, axis, center); }
+
+        /// <summary>Rotation about the axis from axisStart to axisEnd.</summary>
+        public Rotation(double angle, Point3D axisStart, Point3D axisEnd) { Rotation(angle, new Vector3D(axisStart, axisEnd), axisStart); }
     }
 }

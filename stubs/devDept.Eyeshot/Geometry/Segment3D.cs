@@ -47,6 +47,55 @@ namespace devDept.Geometry
 
         public Point3D ProjectOnLine(Point3D p) { return PointAt(ParameterOf(p)); }
 
+        /// <summary>Parameter (0 at P0, 1 at P1) of the projection of p on the infinite line.</summary>
+        public double Project(Point3D p) { return ParameterOf(p); }
+
+        /// <summary>Where the segment crosses the plane; false when parallel or when the crossing lies outside the segment.</summary>
+        public bool IntersectWith(Plane plane, out Point3D intersection)
+        {
+            intersection = null;
+            double d0 = plane.DistanceTo(P0), d1 = plane.DistanceTo(P1);
+            if (Math.Abs(d0 - d1) < 1e-15) return false;
+            double t = d0 / (d0 - d1);
+            if (t < -1e-10 || t > 1 + 1e-10) return false;
+            intersection = PointAt(t);
+            return true;
+        }
+
+        /// <summary>Whether the two segments lie on one line.</summary>
+        public static bool AreCollinear(Segment3D a, Segment3D b, double tolerance = 1e-6)
+        {
+            return a.ProjectOnLine(b.P0).DistanceTo(b.P0) <= tolerance && a.ProjectOnLine(b.P1).DistanceTo(b.P1) <= tolerance;
+        }
+
+        /// <summary>
+        /// Crossing of two segments (of their lines with infinite true). Collinear segments give the
+        /// two ends of their overlap; a single crossing gives the same point twice.
+        /// </summary>
+        public static bool Intersection(Segment3D a, Segment3D b, bool infinite, out Point3D first, out Point3D second)
+        {
+            first = second = null;
+            if (AreCollinear(a, b))
+            {
+                double t0 = a.ParameterOf(b.P0), t1 = a.ParameterOf(b.P1);
+                double lo = Math.Max(0, Math.Min(t0, t1)), hi = Math.Min(1, Math.Max(t0, t1));
+                if (infinite) { lo = Math.Min(t0, t1); hi = Math.Max(t0, t1); }
+                if (lo > hi + 1e-10) return false;
+                first = a.PointAt(lo);
+                second = a.PointAt(hi);
+                return true;
+            }
+            Point3D x;
+            bool ok = infinite ? IntersectionLine(a, b, out x) : Intersection(a, b, out x);
+            if (!ok) return false;
+            first = x;
+            second = (Point3D)x.Clone();
+            return true;
+        }
+
+        /// <summary>The vector from P0 to P1.</summary>
+        public static implicit operator Vector3D(Segment3D s) { return new Vector3D(s.P0, s.P1); }
+
         public double DistanceTo(Point3D p) { return PointAt(ClosestPointTo(p)).DistanceTo(p); }
 
         /// <summary>Intersection of the two segments (bounded, within tolerance), false when none.</summary>

@@ -5,17 +5,18 @@ namespace devDept.Geometry
 {
     /// <summary>The extents of a box along X, Y and Z.</summary>
     [Serializable]
-    public class Size3D
+    public class Size3D : Point3D
     {
-        public double X;
-        public double Y;
-        public double Z;
-
         public Size3D() { }
-        public Size3D(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public Size3D(Point3D min, Point3D max) { X = max.X - min.X; Y = max.Y - min.Y; Z = max.Z - min.Z; }
+        public Size3D(double x, double y, double z) : base(x, y, z) { }
+        public Size3D(Point3D min, Point3D max) : base(max.X - min.X, max.Y - min.Y, max.Z - min.Z) { }
 
         public double Diagonal => Math.Sqrt(X * X + Y * Y + Z * Z);
+
+        /// <summary>The largest of the three extents.</summary>
+        public double Max => Math.Max(X, Math.Max(Y, Z));
+
+        public override object Clone() { return new Size3D(X, Y, Z); }
 
         public override string ToString() { return X + " x " + Y + " x " + Z; }
     }

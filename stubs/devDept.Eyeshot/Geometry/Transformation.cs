@@ -197,11 +197,13 @@ namespace devDept.Geometry
                                 m[2, 0] * v.X + m[2, 1] * v.Y + m[2, 2] * v.Z);
         }
 
-        /// <summary>Uniform scale factor of the linear part (length of the transformed X unit vector).</summary>
-        internal double ScaleFactor
-        {
-            get { return ApplyToVector(Vector3D.AxisX).Length; }
-        }
+        /// <summary>Scale of the linear part along each axis (length of the image of the unit vector).</summary>
+        public double ScaleFactorX => new Vector3D(m[0, 0], m[1, 0], m[2, 0]).Length;
+        public double ScaleFactorY => new Vector3D(m[0, 1], m[1, 1], m[2, 1]).Length;
+        public double ScaleFactorZ => new Vector3D(m[0, 2], m[1, 2], m[2, 2]).Length;
+
+        /// <summary>True when a scale factor differs from 1.</summary>
+        public bool IsScaled => Math.Abs(ScaleFactorX - 1) > 1e-9 || Math.Abs(ScaleFactorY - 1) > 1e-9 || Math.Abs(ScaleFactorZ - 1) > 1e-9;
 
         public virtual object Clone() { return new Transformation(this); }
     }

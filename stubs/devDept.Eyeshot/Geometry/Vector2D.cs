@@ -3,7 +3,7 @@ using System;
 
 namespace devDept.Geometry
 {
-    /// <summary>A direction in the plane; a Point2D, so it goes where a point is taken.</summary>
+    /// <summary>A direction in the plane; Vector3D derives from it.</summary>
     [Serializable]
     public class Vector2D : Point2D
     {
@@ -11,9 +11,6 @@ namespace devDept.Geometry
         public Vector2D(double x, double y) : base(x, y) { }
         public Vector2D(Vector2D another) : base(another) { }
         public Vector2D(Point2D from, Point2D to) : base(to.X - from.X, to.Y - from.Y) { }
-
-        public static Vector2D AxisX => new Vector2D(1, 0);
-        public static Vector2D AxisY => new Vector2D(0, 1);
 
         public double Length => Math.Sqrt(X * X + Y * Y);
 
@@ -35,15 +32,11 @@ namespace devDept.Geometry
         /// <summary>Z component of the cross product.</summary>
         public static double Cross(Vector2D a, Vector2D b) { return a.X * b.Y - a.Y * b.X; }
 
-        public static double AngleBetween(Vector2D a, Vector2D b)
+        /// <summary>Turns the vector as a direction: translations do not move it.</summary>
+        public override void TransformBy(Transformation transform)
         {
-            return Math.Abs(Math.Atan2(Cross(a, b), Dot(a, b)));
-        }
-
-        public static bool AreParallel(Vector2D a, Vector2D b, double angularTolerance = 1e-6)
-        {
-            double ang = AngleBetween(a, b);
-            return ang <= angularTolerance || Math.PI - ang <= angularTolerance;
+            Vector3D v = transform.ApplyToVector(new Vector3D(X, Y, 0));
+            X = v.X; Y = v.Y;
         }
 
         public override object Clone() { return new Vector2D(X, Y); }

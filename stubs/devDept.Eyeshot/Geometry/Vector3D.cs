@@ -1,29 +1,39 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
+using System.Globalization;
 
 namespace devDept.Geometry
 {
-    /// <summary>A direction in space; a Point3D, so it goes where a point is taken.</summary>
+    /// <summary>A direction in space: a Vector2D with a Z (not a Point3D; AsPoint gives one).</summary>
     [Serializable]
-    public class Vector3D : Point3D
+    public class Vector3D : Vector2D
     {
+        public double Z;
+
         public Vector3D() { }
         public Vector3D(double x, double y) : base(x, y) { }
-        public Vector3D(double x, double y, double z) : base(x, y, z) { }
-        public Vector3D(double[] coords) : base(coords) { }
-        public Vector3D(Vector3D another) : base(another) { }
-        public Vector3D(Point3D from, Point3D to) : base(to.X - from.X, to.Y - from.Y, to.Z - from.Z) { }
+        public Vector3D(double x, double y, double z) : base(x, y) { Z = z; }
+        public Vector3D(double[] coords)
+        {
+            if (coords.Length > 0) X = coords[0];
+            if (coords.Length > 1) Y = coords[1];
+            if (coords.Length > 2) Z = coords[2];
+        }
+        public Vector3D(Vector3D another) : base(another) { Z = another.Z; }
+        public Vector3D(Point3D from, Point3D to) : base(to.X - from.X, to.Y - from.Y) { Z = to.Z - from.Z; }
 
         public static Vector3D AxisX => new Vector3D(1, 0, 0);
         public static Vector3D AxisY => new Vector3D(0, 1, 0);
         public static Vector3D AxisZ => new Vector3D(0, 0, 1);
-        public static Vector3D AxisMinusX => new Vector3D(-1, 0, 0);
-        public static Vector3D AxisMinusY => new Vector3D(0, -1, 0);
-        public static Vector3D AxisMinusZ => new Vector3D(0, 0, -1);
-        public static new Vector3D Origin => new Vector3D(0, 0, 0);
+
+        public new double this[int index]
+        {
+            get { return index == 0 ? X : index == 1 ? Y : Z; }
+            set { if (index == 0) X = value; else if (index == 1) Y = value; else Z = value; }
+        }
 
         /// <summary>The norm; setting it scales the vector to that length (a zero vector stays zero).</summary>
-        public double Length
+        public new double Length
         {
             get { return Math.Sqrt(X * X + Y * Y + Z * Z); }
             set
@@ -39,7 +49,10 @@ namespace devDept.Geometry
         /// <summary>Angle of the projection on the XY plane, from the X axis, in radians (-pi..pi].</summary>
         public double AngleInXY => Math.Atan2(Y, X);
 
-        public bool Normalize()
+        /// <summary>The point with the same coordinates.</summary>
+        public Point3D AsPoint => new Point3D(X, Y, Z);
+
+        public new bool Normalize()
         {
             double l = Length;
             if (l == 0) return false;
@@ -47,7 +60,7 @@ namespace devDept.Geometry
             return true;
         }
 
-        public void Negate() { X = -X; Y = -Y; Z = -Z; }
+        public new void Negate() { X = -X; Y = -Y; Z = -Z; }
 
         public static double Dot(Vector3D a, Vector3D b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
 
@@ -56,20 +69,13 @@ namespace devDept.Geometry
             return new Vector3D(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         }
 
+        public static Vector3D Subtract(Point3D a, Point3D b) { return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
+
         /// <summary>Unsigned angle between two vectors, in radians [0..pi].</summary>
         public static double AngleBetween(Vector3D a, Vector3D b)
         {
-            double la = a.Length, lb = b.Length;
-            if (la == 0 || lb == 0) return 0;
+            if (a.Length == 0 || b.Length == 0) return 0;
             return Math.Atan2(Cross(a, b).Length, Dot(a, b));
-        }
-
-        /// <summary>Signed angle from a to b around axis, in radians [0..2pi).</summary>
-        public static double AngleFromTo(Vector3D a, Vector3D b, Vector3D axis)
-        {
-            double ang = AngleBetween(a, b);
-            if (Dot(Cross(a, b), axis) < 0) ang = 2 * Math.PI - ang;
-            return ang;
         }
 
         public static bool AreParallel(Vector3D a, Vector3D b, double angularTolerance = 1e-6)
@@ -81,21 +87,6 @@ namespace devDept.Geometry
         public static bool AreOrthogonal(Vector3D a, Vector3D b, double angularTolerance = 1e-6)
         {
             return Math.Abs(AngleBetween(a, b) - Math.PI / 2) <= angularTolerance;
-        }
-
-        public static bool AreEqual(Vector3D a, Vector3D b, double tolerance = 1e-9)
-        {
-            return Distance(a, b) <= tolerance;
-        }
-
-        public static Vector3D Subtract(Point3D a, Point3D b) { return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
-
-        /// <summary>Projection of this vector on a plane (the normal component removed).</summary>
-        public Vector3D ProjectOnPlane(Plane plane)
-        {
-            Vector3D n = plane.AxisZ;
-            double d = Dot(this, n);
-            return new Vector3D(X - d * n.X, Y - d * n.Y, Z - d * n.Z);
         }
 
         /// <summary>
@@ -117,6 +108,8 @@ namespace devDept.Geometry
             X = r.X * len; Y = r.Y * len; Z = r.Z * len;
         }
 
+        public new double[] ToArray() { return new[] { X, Y, Z }; }
+
         public override void TransformBy(Transformation transform)
         {
             Vector3D v = transform.ApplyToVector(this);
@@ -125,7 +118,18 @@ namespace devDept.Geometry
 
         public override object Clone() { return new Vector3D(X, Y, Z); }
 
+        public override bool Equals(object obj)
+        {
+            Vector3D v = obj as Vector3D;
+            return v != null && v.X == X && v.Y == Y && v.Z == Z;
+        }
+
+        public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919); }
+
+        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", X, Y, Z); }
+
         public static Vector3D operator +(Vector3D a, Vector3D b) { return new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
+        public static Point3D operator +(Vector3D a, Point3D b) { return new Point3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
         public static Vector3D operator -(Vector3D a, Vector3D b) { return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static Vector3D operator -(Vector3D a) { return new Vector3D(-a.X, -a.Y, -a.Z); }
         public static Vector3D operator *(Vector3D a, double d) { return new Vector3D(a.X * d, a.Y * d, a.Z * d); }

@@ -14,7 +14,7 @@ namespace devDept.Eyeshot.Control
         private BackgroundWorker _worker;
 
         public LayerKeyedCollection Layers { get; } = new LayerKeyedCollection();
-        public BlockKeyedCollection Blocks { get; } = new BlockKeyedCollection();
+        public BlockKeyedCollection Blocks { get; set; } = new BlockKeyedCollection();
         public LineTypeKeyedCollection LineTypes { get; } = new LineTypeKeyedCollection();
         public TextStyleKeyedCollection TextStyles { get; } = new TextStyleKeyedCollection();
 
@@ -86,6 +86,9 @@ namespace devDept.Eyeshot.Control
                 WorkCompleted?.Invoke(this, new WorkCompletedEventArgs(workUnit));
             }
         }
+
+        /// <summary>Runs the unit here and now, like StartWork.</summary>
+        public void DoWork(WorkUnit workUnit) { StartWork(workUnit); }
 
         /// <summary>Asks the running unit to stop (it sees it through UpdateProgressAndCheckCancelled).</summary>
         public void CancelWork()
