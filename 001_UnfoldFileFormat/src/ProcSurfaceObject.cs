@@ -99,13 +99,13 @@ namespace UnfoldFileFormat
         {
             // Creation mode follows the comment on _iCreationMode: notch mode gives 1, a 3D import
             // gives 2 unless profile mode sets a non-negative trim creation mode, otherwise 0.
-            if (UnfoldSettings.UserMode.EDesignMode == ModeType.NOTCHMODE)
+            if (UnfoldSettings.UserMode.EDesignMode == ModeType.NotchMode)
             {
                 _iCreationMode = 1;
             }
             else if (UnfoldSettings.UserMode.Import3D_InProgress == true)
             {
-                _iCreationMode = UnfoldSettings.UserMode.EDesignMode == ModeType.PROFILMODE && UnfoldSettings.UserMode.TrimModeSet.CreationMode > -1 ? UnfoldSettings.UserMode.TrimModeSet.CreationMode : 2;
+                _iCreationMode = UnfoldSettings.UserMode.EDesignMode == ModeType.ProfilMode && UnfoldSettings.UserMode.TrimModeSet.CreationMode > -1 ? UnfoldSettings.UserMode.TrimModeSet.CreationMode : 2;
             }
             else
             {
@@ -179,7 +179,7 @@ namespace UnfoldFileFormat
             this.iMaterialType = sSettings.iMaterialType;
             this.sMaterialTone = sSettings.sMaterialTone;
 
-            if (UserMode.EDesignMode == ModeType.NOTCHMODE)
+            if (UserMode.EDesignMode == ModeType.NotchMode)
             {
                 this.iCota_startFace = UserMode.ProfilModeSet.CurrentCotaStartFace;
                 this.iCota_endFace0 = sSettings.iCota_endFace0;
@@ -210,7 +210,7 @@ namespace UnfoldFileFormat
         /// </summary>
         public ProcSurfaceObject()
         {
-            _iCreationMode = UserMode.EDesignMode == ModeType.NOTCHMODE ? 1 : (UserMode.Import3D_InProgress == true ? 2 : 0);
+            _iCreationMode = UserMode.EDesignMode == ModeType.NotchMode ? 1 : (UserMode.Import3D_InProgress == true ? 2 : 0);
             _parentEdgeSelectedP1 = new Point3D();
             _parentEdgeSelectedP2 = new Point3D();
             _origEdgeP1 = new Point3D();

@@ -155,7 +155,7 @@ namespace UnfoldFileFormat
                 // layers, then the rest.
                 if (UnfoldSettings.ApplicationContext.CallerApp == "PROFIRST")
                 {
-                    if (UnfoldSettings.SettingsManager._eLufMode == UnfoldSettings.LufMode.LUF_RAW && UnfoldSettings.SettingsManager._testFile != null && UnfoldSettings.SettingsManager._testFile._sComputeUnfold.StartsWith("raw"))
+                    if (UnfoldSettings.SettingsManager._eLufMode == UnfoldSettings.LufMode.TEST && UnfoldSettings.SettingsManager._testFile != null && UnfoldSettings.SettingsManager._testFile._sComputeUnfold.StartsWith("raw"))
                     {
                         for (int i = 0; i < layerTab.Count; i++)
                         {

@@ -1151,7 +1151,7 @@ namespace UnfoldFileProcessing
 		{
 			foreach (Entity item in model.Entities)
 			{
-				if (item is Line && item.Color == LineTypesManager.GetColor(eLineType.FoldingLine) && item.LineTypeName == null)
+				if (item is Line && item.Color == LineTypesManager.GetColor(eLineType.PLIAGE) && item.LineTypeName == null)
 				{
 					foldingLines.Add(item as Line);
 				}

@@ -1765,7 +1765,7 @@ namespace CysaDex
 			// and prevent mode to be null during long unfolds
 			if (_currentUC != null && e.visibility)
 			{
-				UserMode.EDesignMode = ModeType.ModeStart;
+				UserMode.EDesignMode = ModeType.StartMode;
 			}
 		}
 
@@ -2102,7 +2102,7 @@ namespace CysaDex
 			IsDesignModeVisible = true;
 			if (_currentUC != null)	// prevent double calls to initialize DesignMode
 			{
-				UserMode.EDesignMode = ModeType.ModeDesign;
+				UserMode.EDesignMode = ModeType.DesignMode;
 			}
 		}
 
@@ -2818,9 +2818,9 @@ namespace CysaDex
 			{
 				_currentUC.OnESCKey();
 			}
-			_currentUC.DisableCurrentMode(ModeType.ModeBend, false);
+			_currentUC.DisableCurrentMode(ModeType.EditMode, false);
 
-			UserMode.EDesignMode = ModeType.ModeNone;
+			UserMode.EDesignMode = ModeType.Nothing;
 			currentUF.Unfold();
 		}
 		#endregion

@@ -191,10 +191,12 @@ namespace UnfoldSettings
                     _lineTypes.Add(new LineType("taraudage", lsColors[13], _lPatterns[liIndexPattern[13]]));
                 }
             }
-            // These two entries are appended on every path. With all ten kinds present they land
-            // at positions 10 and 11.
+            // These four entries are appended on every path. With all ten kinds present they land
+            // at positions 10 to 13.
             _lineTypes.Add(new LineType("4Views", "18", _lPatterns[1]));
             _lineTypes.Add(new LineType("VE_CONTACT", "60", _lPatterns[1]));
+            _lineTypes.Add(new LineType("hachures", "1", _lPatterns[1]));
+            _lineTypes.Add(new LineType("surface", "7", _lPatterns[1]));
             return iReturn;
         }
         /// <summary>

@@ -39,6 +39,9 @@ namespace UnfoldSettings
         CHANFREINAGE,
         TARAUDAGE,
         QUATRE_VUES,
+        VE_CONTACT,
+        Hatching,
+        Surface,
     };
 
     public enum LufMode
@@ -49,7 +52,23 @@ namespace UnfoldSettings
         DEVIS_B,
         DEVIS_T,
         TEST,
-        MULTI_3D_FILES
+        MULTI_3D_FILES,
+        BatchMode,
+        ReadULF,
+        AutoprocessMode,
+        QuotationMode,
+        PrimaryAssembly,
+        KeepPartsTogether,
+        KeepOutlinePartsFlattened,
+        TPC,
+        Profirst,
+        Tube,
+        UCW,
+        FablayautMetallerie,
+        FablayautPlieuse,
+        EachPlaque,
+        M_4V,
+        THE_3D_AXON
     };
 
     public enum ViewType
@@ -63,6 +82,10 @@ namespace UnfoldSettings
         BOTTOM,
         FRONT,
         BACK,
+        European,
+        American,
+        EuropeanHidden,
+        AmericanHidden,
     };
 
     public enum HoleInFoldProcess
@@ -79,7 +102,9 @@ namespace UnfoldSettings
         None,
         Explode,
         Join,
-        AutoRepair
+        AutoRepair,
+        PREVIEW,
+        TRUE
     }
 
     public enum ModeType
@@ -108,6 +133,13 @@ namespace UnfoldSettings
         Preview,
         ProtectiveFilmMode,
         WeldingMode,
+        From_PDM,
+        PONT3P,
+        OptimMode,
+        OnlyInsideByGlobalToleranceGrip,
+        Ezero,
+        FOLDING,
+        BATCH,
     };
 
     public enum ObjectSelectionDisplayMode
@@ -125,7 +157,13 @@ namespace UnfoldSettings
         N1DEMO,
         N2DEMO,
         N3DEMO,
-        N7
+        N7,
+        Hollow,
+        Tube,
+        rocrr_ap_net,
+        rocrr_ap_net_demo,
+        SizingOutput,
+        ExactOutput
     }
     #endregion
 

@@ -364,7 +364,7 @@ namespace ValteRo
                 // Index mapping: 0 gives Leaf, 1 gives Grand, 2 gives Super, and any other index,
                 // including -1 for no selection, gives Unknown.
                 EntityLevelType enumType = SplitUpCombo.SelectedIndex < 2 ? (SplitUpCombo.SelectedIndex == 0 ? EntityLevelType.Leaf : EntityLevelType.Grand) : (SplitUpCombo.SelectedIndex == 2 ? EntityLevelType.Super : EntityLevelType.Unknown);
-                _viewport.EditSelectedObjects(EditingType.SplitTetra, enumType);
+                _viewport.EditSelectedObjects(EditingType.Explode, enumType);
             }
         }
 
@@ -375,7 +375,7 @@ namespace ValteRo
                 // Only index 0 maps to Leaf; every other index, including no selection, gives
                 // Unknown.
                 EntityLevelType enumType = JoinCombo.SelectedIndex == 0 ? EntityLevelType.Leaf : EntityLevelType.Unknown;
-                _viewport.EditSelectedObjects(EditingType.JoinTetra, enumType);
+                _viewport.EditSelectedObjects(EditingType.Join, enumType);
             }
         }
 
@@ -492,7 +492,7 @@ namespace ValteRo
 
 		public void ModifyGUIPartDetection()
 		{
-			if (SettingsManager.OSDisplayMode == ObjectSelectionDisplayMode.PartDetection)
+			if (SettingsManager.OSDisplayMode == ObjectSelectionDisplayMode.PARTS_DETECT_VIEW)
 			{
 				this.SPMain.Visibility = Visibility.Collapsed;
 				this.GPartDetection.Visibility = Visibility.Visible;
@@ -500,7 +500,7 @@ namespace ValteRo
 				this.CBBatchProcessAll.Visibility = Visibility.Collapsed;
 				// Entering part detection mode resets the import mode to Unknown, so the From_PDM
 				// check below then always shows the unfold and material panels.
-				App.UserMode.EImport3DMode = ModeType.Unknown;
+				App.UserMode.EImport3DMode = ModeType.Nothing;
 			}
 			else
 			{

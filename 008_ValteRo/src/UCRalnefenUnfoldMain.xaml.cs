@@ -244,7 +244,7 @@ namespace ValteRo
 
 				// In the automated modes (multi-file, batch, ULF reading), the menu, file name and
 				// bottom bar are hidden. Only the tabs and a fixed 177-unit progress bar remain.
-				if ((SettingsManager._eLufMode == LufMode.Multi3DFiles) ||
+				if ((SettingsManager._eLufMode == LufMode.MULTI_3D_FILES) ||
 					(SettingsManager._eLufMode == LufMode.BatchMode) ||
 					(SettingsManager._eLufMode == LufMode.ReadULF))
 				{
@@ -337,7 +337,7 @@ namespace ValteRo
 			// thread. Each change starts another thread and overwrites GridSlot.gridThread.
 			if (DesignViewport != null && e.NewValue != null)
 			{
-				if ((UserMode.EDesignMode == ModeType.TRIM_MODE) || (UserMode.EDesignMode == ModeType.FOLD_PROFIL_MODE))
+				if ((UserMode.EDesignMode == ModeType.TrimMode) || (UserMode.EDesignMode == ModeType.ProfilMode))
 				{
 					GridSlot.Init(DesignViewport, (int)e.NewValue);
 					GridSlot.gridThread = new System.Threading.Thread(new System.Threading.ThreadStart(GridSlot.Start));
@@ -533,7 +533,7 @@ namespace ValteRo
 					// The object-selection viewport is needed by BatchMode and QuotationMode, so
 					// it is loaded before either is initialised.
 					Load_UCOS();
-					if ((SettingsManager._eLufMode == LufMode.Multi3DFiles) || (SettingsManager._eLufMode == LufMode.BatchMode) || (SettingsManager._eLufMode == LufMode.ReadULF) || (SettingsManager._eLufMode == LufMode.AutoprocessMode))
+					if ((SettingsManager._eLufMode == LufMode.MULTI_3D_FILES) || (SettingsManager._eLufMode == LufMode.BatchMode) || (SettingsManager._eLufMode == LufMode.ReadULF) || (SettingsManager._eLufMode == LufMode.AutoprocessMode))
 					{
 						List<string> lFileNames = new List<string>();
 						lFileNames.Add(FilePath);
@@ -975,7 +975,7 @@ namespace ValteRo
 			// In the toolbar event, a visibility value of 1 enables every design tool. A value of
 			// 2 enables only unfold, delete and measure. Any other value greys out all of them. In
 			// modes other than StandAlone and QuotationMode the buttons are left unchanged.
-			if (SettingsManager._eLufMode == LufMode.StandAlone)
+			if (SettingsManager._eLufMode == LufMode.DEFAULT)
 			{
 				// Pull toolbar button
 				BtnPull.IsEnabled = (e.visibility == 1);
@@ -1357,7 +1357,7 @@ namespace ValteRo
 			UpdateMulti3DFilesVisibility(args);
 			// Leaving multi-file mode hides the navigation panel and switches the session to
 			// StandAlone. BTnMultiFilesExit itself is not hidden here.
-			SettingsManager._eLufMode = LufMode.StandAlone;
+			SettingsManager._eLufMode = LufMode.DEFAULT;
 		}
 
 		private void UpdateQuotationCounter(object sender, System.EventArgs e)
@@ -1520,7 +1520,7 @@ namespace ValteRo
 
 		private void MenuItemOjectListDisplay_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			MenuItemOjectListDisplay.Header = (SettingsManager.OSDisplayMode == ObjectSelectionDisplayMode.PartsDetection ? LocalizationResources.ToolTip_TreeView : LocalizationResources.ToolTip_PartsDetection);
+			MenuItemOjectListDisplay.Header = (SettingsManager.OSDisplayMode == ObjectSelectionDisplayMode.PARTS_DETECT_VIEW ? LocalizationResources.ToolTip_TreeView : LocalizationResources.ToolTip_PartsDetection);
 		}
 
 		private void MenuItemOjectListDisplay_Click(object sender, RoutedEventArgs e)

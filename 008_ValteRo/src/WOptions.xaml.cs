@@ -87,7 +87,7 @@ namespace ValteRo
                 _lViews = UnfoldSettings.SettingsManager.GetViewList();
 
                 View1.ItemsSource = _lViews;
-                View1.SelectedItem = UnfoldSettings.SettingsManager.GetViewEntry(_lViews, UnfoldSettings.ViewType.Detail);
+                View1.SelectedItem = UnfoldSettings.SettingsManager.GetViewEntry(_lViews, UnfoldSettings.ViewType.UNFOLD);
                 // The view combos are read-only. The projection radio buttons drive View2 and
                 // View3, and View1 and View4 are fixed.
                 View1.IsEnabled = false;
@@ -118,7 +118,7 @@ namespace ValteRo
                 View3.IsEnabled = false;
                 
                 View4.ItemsSource = _lViews;
-                View4.SelectedItem = UnfoldSettings.SettingsManager.GetViewEntry(_lViews, UnfoldSettings.ViewType.Axonometric);
+                View4.SelectedItem = UnfoldSettings.SettingsManager.GetViewEntry(_lViews, UnfoldSettings.ViewType.PERSPECTIVE);
                 View4.IsEnabled = false;
 
                 // Checking a radio button raises European_Checked or American_Checked, which sets

@@ -14,18 +14,18 @@ namespace UnfoldFileFormat.Threading
     /// </summary>
     static public class ThreadManager
     {
-        public static void GetProfirstDataBases()
+        public static void GetGalvaliaDataBases()
         {
             LogCustomManager.WriteLog("GetProfirstDataBases: start", true);
 
-            ThreadInitProfirstDataBase oInitProfirstDataBaseExtractor = new ThreadInitProfirstDataBase(InitProfirstDataBaseResult_Callback);
+            ThreadInitGalvaliaDataBase oInitProfirstDataBaseExtractor = new ThreadInitGalvaliaDataBase(InitProfirstDataBaseResult_Callback);
             // Runs in the background and returns at once; the callback fills the material settings
             // and GetInfos on that thread when it is done.
             System.Threading.Thread InitProfirstDataBaseExtractorThread = new System.Threading.Thread(oInitProfirstDataBaseExtractor.ThreadProc);
             InitProfirstDataBaseExtractorThread.Start();
         }
 
-        public static void InitProfirstDataBaseResult_Callback(List<MaterialEntry> lMaterialEntries, List<TMaterial> lMaterials, List<TProductTemplate> lProductTemplate, List<TProductProfile> lProductProfile, List<ProductTemplateEntry> lProductTemplateEntries, int IdRoundPipe, int IdRectangularPipe, int IdSquarePipe)
+        public static void InitProfirstDataBaseResult_Callback(List<MaterialEntry> lMaterialEntries, List<DraleRix.TMaterial> lMaterials, List<TProductTemplate> lProductTemplate, List<TProductProfile> lProductProfile, List<ProductTemplateEntry> lProductTemplateEntries, int IdRoundPipe, int IdRectangularPipe, int IdSquarePipe)
         {
             SettingsManager._lMaterialSettings = lMaterialEntries;
             GetInfos.Init(lProductTemplate, lProductProfile, lMaterials, lProductTemplateEntries, IdRoundPipe, IdRectangularPipe, IdSquarePipe);
