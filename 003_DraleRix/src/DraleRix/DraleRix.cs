@@ -174,9 +174,11 @@ namespace DraleRix
 					}
 				}
 			}
-			catch (OleDbException err)
+			// Any failure (no configuration, no driver, a server that does not answer) ends here, so
+			// the callback below still runs with the materials read above.
+			catch (Exception err)
 			{
-				if (connection != null)
+				if (connection != null && connection.State == ConnectionState.Open)
 				{
 					ls.Add("connection.ConnectionString: " + HidePassword(connection.ConnectionString));
 					ls.Add("connection.ServerVersion: " + connection.ServerVersion);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CAMData.Enums.SheetMetal;
 using CAMData.Data;
 using DraleRix;
 

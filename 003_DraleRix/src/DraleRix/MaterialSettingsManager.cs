@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnfoldSettings;
 using System.Globalization;
 using CAMData.Data;
-using CAMData.Enums.SheetMetal;
 using System.IO;
 using System;
 using System.Linq;
@@ -67,7 +66,9 @@ namespace DraleRix
                 // fallback it stays empty.
                 lMaterialEntries = ReadCAMDataMaterialSettings(out lMaterials);
             }
-            catch (TypeInitializationException)
+            // No configuration, or a database that cannot be read (an OleDb error is not caught
+            // below): the materials come from LTEXP.txt.
+            catch (Exception)
             {
                 lMaterialEntries = ReadLTEXPMaterialSettings();
             }
