@@ -122,11 +122,11 @@ namespace UnfoldSettings
         }
 
         /// <summary>
-        /// Folder of the program's dlls.
+        /// Folder of the program's dlls (where they were loaded from, even when shadow copied).
         /// </summary>
         public static string PathExe
         {
-            get { return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location); }
+            get { return Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath); }
         }
 
         /// <summary>
