@@ -1,4 +1,5 @@
 using devDept.Eyeshot.Entities;
+using devDept.Eyeshot;
 using devDept.Geometry;
 
 namespace GalviLia.Geometry.Helpers
