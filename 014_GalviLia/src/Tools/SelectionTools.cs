@@ -100,7 +100,7 @@ namespace GalviLia.Tools
                                         // Finds the closest parameter on the polyline, then
                                         // measures the real distance from the point to that
                                         // location.
-                                        double cti = 0; oCurve.ClosestPointTo(current, ref cti);
+                                        double cti = 0; oCurve.ClosestPointTo(current, out cti);
                                         cdista = oCurve.PointAt(cti).DistanceTo(current);
                                         // Both tests use strict less-than, so on a tie the earlier
                                         // entity in the collection keeps the win.
@@ -272,7 +272,7 @@ namespace GalviLia.Tools
                                             else
                                             {
                                                 double cdista = double.MaxValue;
-                                                double cti = 0; oCurve.ClosestPointTo(current, ref cti);
+                                                double cti = 0; oCurve.ClosestPointTo(current, out cti);
                                                 cdista = oCurve.PointAt(cti).DistanceTo(current);
                                                 if (cdista < fdist)
                                                 {
@@ -521,7 +521,7 @@ namespace GalviLia.Tools
                                         }
                                         if (!(e.BoxMax.X < minx || e.BoxMin.X > maxx || e.BoxMax.Y < miny || e.BoxMin.Y > maxy))
                                         {
-                                            double cti = 0; oCurve.ClosestPointTo(current, ref cti);
+                                            double cti = 0; oCurve.ClosestPointTo(current, out cti);
                                             if (oCurve.PointAt(cti).DistanceTo(current) < fdist)
                                             {
                                                 // IndexOf searches the collection for this entity to

@@ -512,10 +512,10 @@ namespace GalviLia.Geometry.CurveConverters
             double aParam = lstPtP[0].param;
             Point3D aPt = lstPtP[0].pt;
             List<InterPtParam> lstPtPbis = new List<InterPtParam>();
-            double minL;
-            CurrentCurv.GetParamFromLength(0, out minL);
-            double maxL;
-            CurrentCurv.GetParamFromLength(CurrentCurv.Length(), out maxL);
+            double minL = 0;
+            CurrentCurv.GetParamFromLength(0, ref minL);
+            double maxL = 0;
+            CurrentCurv.GetParamFromLength(CurrentCurv.Length(), ref maxL);
             if (aParam > (minL + 0.000001) && aParam < (maxL - 0.000001))
             {
                 ICurve c0;

@@ -390,7 +390,7 @@ namespace GalviLia.Geometry.Helpers
 
                         // ... pedirle la distancia al punto P0:
                         paramOut = 0;
-                        l.ClosestPointTo(P0, ref paramOut);
+                        l.ClosestPointTo(P0, out paramOut);
                         provisional = l.PointAt(paramOut).DistanceTo(P0);
 
                         // ... si la distancia es menor del márgen de error posible (parámetro de entrada)... guardarla:
@@ -467,7 +467,7 @@ namespace GalviLia.Geometry.Helpers
 
                         // ... pedirle la distancia al punto P0:
                         paramOut = 0;
-                        l.ClosestPointTo(P0, ref paramOut);
+                        l.ClosestPointTo(P0, out paramOut);
                         provisional = l.PointAt(paramOut).DistanceTo(P0);
 
                         // ... si la distancia es menor del márgen de error posible (parámetro de entrada)... guardarla:
