@@ -1,6 +1,8 @@
 using devDept.Eyeshot.Entities;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
+using devDept.Graphics;
 using log4net;
 using GalviLia.CADSettings;
 using GalviLia.Dimensions;
