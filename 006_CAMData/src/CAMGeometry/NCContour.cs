@@ -1,4 +1,3 @@
-using CAMData.CAMGeometry.Additional;
 using CAMData.Geometry.Classes;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;

@@ -1,5 +1,4 @@
 using Dapper.Contrib.Extensions;
-using CAMData.Data.BLL;
 using CAMData.Data.ChangeTracking;
 using System;
 

@@ -6,7 +6,6 @@ using CAMData.General;
 using System;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using CAMData.Data.BLL;
 using System.Linq;
 
 

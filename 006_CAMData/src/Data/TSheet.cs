@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using CAMData.Core;
-using CAMData.Data.Model.Sheet.Geometry2D;
 using System.IO;
 
 using System.Linq;
@@ -12,9 +10,7 @@ using System.Linq;
 
 using CAMData.Data.Model.Sheet;
 using Dapper.Contrib.Extensions;
-using CAMData.Data.Repositories;
 using CAMData.Data.Serialization;
-using CAMData.Data.ReferentialData;
 
 
 

@@ -3,10 +3,9 @@ using System;
 namespace CAMData.Data
 {
     /// <summary>
-    /// Mapped to the same table name as TSheetSpecificOffset, so both classes read and write
-    /// SHEET_SPECIFIC_OFFSETS.
+    /// A file associated with a sheet, one row of SHEET_FILES.
     /// </summary>
-    [Dapper.Contrib.Extensions.Table("SHEET_SPECIFIC_OFFSETS")]
+    [Dapper.Contrib.Extensions.Table("SHEET_FILES")]
     public class TSheetFile
     {
         /// <summary>

@@ -1,4 +1,3 @@
-using CAMData.Data.Model.Interfaces;
 using System;
 using System.ComponentModel;
 

@@ -1,4 +1,3 @@
-using CAMData.Data.Model.Interfaces;
 using System;
 
 namespace CAMData.Data.Model

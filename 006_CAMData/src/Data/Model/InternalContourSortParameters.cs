@@ -1,4 +1,3 @@
-using CAMData.Data.Model.Interfaces;
 
 namespace CAMData.Data.Model
 {

@@ -1,4 +1,3 @@
-using serl = IxreZa.LocalizedSerials;
 using IxreZa;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -69,11 +69,6 @@ namespace CAMData.Data.Model
         Type1,
         Type2,
     }
-    public enum LIOSize
-    {
-        MM = 0,
-        PCT = 1,
-    }
     public enum LeadInPositionSearchStrategy
     {
         VertexFirst, MidpointFirst, Nearest

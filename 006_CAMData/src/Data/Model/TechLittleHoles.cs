@@ -1,4 +1,3 @@
-using CAMData.CAMConfig;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations.Schema;
 

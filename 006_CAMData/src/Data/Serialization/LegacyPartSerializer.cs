@@ -5,7 +5,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using IxreZa;
-using IxreZa.SettingsObjects;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

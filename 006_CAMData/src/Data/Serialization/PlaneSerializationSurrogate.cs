@@ -1,5 +1,4 @@
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using ProtoBuf;
 

@@ -1,10 +1,8 @@
 using System;
 using CAMData.Geometry.Interfaces;
 using devDept.Eyeshot;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.DefaultMapping;
 using devDept.Graphics;
 using devDept.Serialization;
 

@@ -89,7 +89,7 @@ namespace CAMDBMgt.DataRepository
 
                 // The operator name comes from the user's settings, and "unknown" is used when the
                 // setting is absent. All unnamed users therefore share one Operator row.
-                string operatorName = IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "CpltVB_Ret3", "unknown");
+                string operatorName = IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "CpltVB_Ret3", "unknown");
 
                 String sSQL = "Select IDOperator from Operator where NAME = @NAME";
                 var o = new { NAME = operatorName };
@@ -125,7 +125,7 @@ namespace CAMDBMgt.DataRepository
                     cnx.CNX.Open();
                 }
 
-                string operatorName = IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "CpltVB_Ret3", "unknown");
+                string operatorName = IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "CpltVB_Ret3", "unknown");
 
                 String sSQL = "Select * from Operator where NAME = @NAME";
                 var o = new { NAME = operatorName };

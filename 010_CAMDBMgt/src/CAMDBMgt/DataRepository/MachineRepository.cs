@@ -429,7 +429,7 @@ namespace CAMDBMgt.DataRepository
                     // Values live in PARAMETER_MATERIAL_VALUE only when the parameter is
                     // material-linked with link type Material. Otherwise they live in
                     // PARAMETER_VALUE. The same test chooses the table on every path below.
-                    if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)Machine.LinkType.Material)
+                    if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)CAMData.LinkType.GenericRule)
                     {
                         Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_MATERIAL_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
                     }
@@ -475,7 +475,7 @@ namespace CAMDBMgt.DataRepository
                             }
                         }
                         // On fait un insert dans paramtervalue ou parametermaterialvalue
-                        if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)Machine.LinkType.Material)
+                        if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)CAMData.LinkType.GenericRule)
                         {
                             // Values already flagged Deleted are not inserted for a new parameter.
                             foreach (TParameterMaterialValue ValueItem in Parameter.ParameterMaterialValues.Values.Where(x => x.CurrentState != EntityState.Deleted))
@@ -515,7 +515,7 @@ namespace CAMDBMgt.DataRepository
                         if (Parameter.CurrentState != EntityState.Unchanged)
                         {
                             // Pour un changement du linktype
-                            if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)Machine.LinkType.Material)
+                            if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)CAMData.LinkType.GenericRule)
                             {
                                 // For an existing parameter, deletes run first, then inserts, then
                                 // updates. This lets a value removed and re-added under the same

@@ -849,7 +849,7 @@ namespace CAMDBMgt.DataRepository
                     // Defaults are applied before the computed properties are refreshed, so the
                     // computed values see the defaulted fields. InsertSheet and UpdateSheet keep
                     // the same order.
-                    Sheet.SetDefaultValues(allValues: false);
+                    Sheet.SetDefaultValues(Force: false);
                     Sheet.RefreshComputedProperties();
                 }
 
@@ -990,7 +990,7 @@ namespace CAMDBMgt.DataRepository
         {
             using (DBContext CONTEXT = DBContext.GetDBContext())
             {
-                Sheet.SetDefaultValues(allValues: false);
+                Sheet.SetDefaultValues(Force: false);
                 Sheet.RefreshComputedProperties();
 
                 // Dapper.Contrib returns the generated key. The child rows below must be stamped
@@ -1058,7 +1058,7 @@ namespace CAMDBMgt.DataRepository
 
                 try
                 {
-                    Sheet.SetDefaultValues(allValues: false);
+                    Sheet.SetDefaultValues(Force: false);
                     Sheet.RefreshComputedProperties();
 
                     updated = CONTEXT.CNX.Update(Sheet, GlobalTransaction);
