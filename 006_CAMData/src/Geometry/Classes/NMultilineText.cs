@@ -1,5 +1,4 @@
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Entities.Text;
 using devDept.Geometry;
 using ProtoBuf;
 using System.Runtime.Serialization;
