@@ -188,12 +188,12 @@ namespace Dapper.Contrib.Extensions
             try
             {
                 object id;
-                switch (connection.GetType().Name)
+                switch (connection.GetType().Name.ToUpperInvariant())
                 {
-                    case "SqlConnection":
+                    case "SQLCONNECTION":
                         id = connection.ExecuteScalar(sql + "; SELECT CAST(SCOPE_IDENTITY() AS bigint)", parameters, transaction, commandTimeout);
                         break;
-                    case "SQLiteConnection":
+                    case "SQLITECONNECTION":
                         connection.Execute(sql, parameters, transaction, commandTimeout);
                         id = connection.ExecuteScalar("SELECT last_insert_rowid()", null, transaction, commandTimeout);
                         break;
