@@ -128,7 +128,7 @@ namespace CAMData.CAMGeometry
         {
             ICurve lw = null, up = null;
             // If the base split fails, both out values are set to null and false is returned.
-            bool r = base.SplitAt(t, ref lw, ref up);
+            bool r = base.SplitAt(t, out lw, out up);
             if (r)
             {
                 lower = new NCArc(lw, this);
@@ -176,7 +176,7 @@ namespace CAMData.CAMGeometry
             {
                 throw new NotImplementedException("NCArc.SplitBy with bevel");
             }
-            r = base.SplitBy(points, ref segs);
+            r = base.SplitBy(points, out segs);
             if (r)
             {
                 nCArcs = new NCArc[segs.Count()];
@@ -217,7 +217,7 @@ namespace CAMData.CAMGeometry
             {
                 throw new NotImplementedException("NCArc.SplitBy with bevel");
             }
-            bool r = base.SplitBy(pt, ref lw, ref up);
+            bool r = base.SplitBy(pt, out lw, out up);
             if (r)
             {
                 lower = new NCArc(lw, this);
@@ -249,7 +249,7 @@ namespace CAMData.CAMGeometry
             {
                 throw new NotImplementedException("NCArc.SubCurve with bevel");
             }
-            bool r = base.SubCurve(startPt, endPt, ref internalSub);
+            bool r = base.SubCurve(startPt, endPt, out internalSub);
             if (r)
             {
                 nCArc = new NCArc(internalSub, this);
@@ -286,7 +286,7 @@ namespace CAMData.CAMGeometry
             {
                 throw new NotImplementedException("NCArc.SubCurve with bevel");
             }
-            r = base.SubCurve(startParam, endParam, ref internalSub);
+            r = base.SubCurve(startParam, endParam, out internalSub);
             if (r)
             {
                 nCArc = new NCArc(internalSub, this);

@@ -267,7 +267,7 @@ namespace CAMData.CAMGeometry
                         double t = 0.0;
                         double length = 0.0;
                         this.ClosestPointTo(fc.Position, out t);
-                        if (this.GetLengthFromParam(t, out length)) fc.LengthFromContourStart = length;
+                        if (this.GetLengthFromParam(t, ref length)) fc.LengthFromContourStart = length;
                     }
                     else if (fc.LengthFromContourStart == 0.0 && fc.Position == null)
                     {
@@ -276,7 +276,7 @@ namespace CAMData.CAMGeometry
                     else if (fc.Position == null)
                     {
                         double t = 0.0;
-                        if (this.GetParamFromLength(fc.LengthFromContourStart, out t)) fc.Position = this.PointAt(t);
+                        if (this.GetParamFromLength(fc.LengthFromContourStart, ref t)) fc.Position = this.PointAt(t);
                     }
                 }
             }
@@ -787,37 +787,37 @@ namespace CAMData.CAMGeometry
 
             for (int i = 0; i <= horzSamplesCount; i++)
             {
-                lineLeftBot.GetParamFromLength(i * horzSampleDistance, out lengthStart);
+                lineLeftBot.GetParamFromLength(i * horzSampleDistance, ref lengthStart);
                 pointsSampledInner.Add(lineLeftBot.PointAt(lengthStart));
 
-                LineLeftBotInner.GetParamFromLength(i * horzSampleDistanceInner, out lengthEnd);
+                LineLeftBotInner.GetParamFromLength(i * horzSampleDistanceInner, ref lengthEnd);
                 pointsSampledOuter.Add(LineLeftBotInner.PointAt(lengthEnd));
             }
 
             for (int i = 1; i <= horzSamplesCount; i++)
             {
-                lineRightBot.GetParamFromLength(i * vertSampleDistance, out lengthStart);
+                lineRightBot.GetParamFromLength(i * vertSampleDistance, ref lengthStart);
                 pointsSampledInner.Add(lineRightBot.PointAt(lengthStart));
 
-                LineRightBotInner.GetParamFromLength(i * vertSampleDistanceInner, out lengthEnd);
+                LineRightBotInner.GetParamFromLength(i * vertSampleDistanceInner, ref lengthEnd);
                 pointsSampledOuter.Add(LineRightBotInner.PointAt(lengthEnd));
             }
 
             for (int i = 1; i <= horzSamplesCount; i++)
             {
-                lineRightTop.GetParamFromLength(i * horzSampleDistance, out lengthStart);
+                lineRightTop.GetParamFromLength(i * horzSampleDistance, ref lengthStart);
                 pointsSampledInner.Add(lineRightTop.PointAt(lengthStart));
 
-                LineRightTopInner.GetParamFromLength(i * horzSampleDistanceInner, out lengthEnd);
+                LineRightTopInner.GetParamFromLength(i * horzSampleDistanceInner, ref lengthEnd);
                 pointsSampledOuter.Add(LineRightTopInner.PointAt(lengthEnd));
             }
 
             for (int i = 1; i <= horzSamplesCount; i++)
             {
-                LineLeftTop.GetParamFromLength(i * vertSampleDistance, out lengthStart);
+                LineLeftTop.GetParamFromLength(i * vertSampleDistance, ref lengthStart);
                 pointsSampledInner.Add(LineLeftTop.PointAt(lengthStart));
 
-                LineLeftTopInner.GetParamFromLength(i * vertSampleDistanceInner, out lengthEnd);
+                LineLeftTopInner.GetParamFromLength(i * vertSampleDistanceInner, ref lengthEnd);
                 pointsSampledOuter.Add(LineLeftTopInner.PointAt(lengthEnd));
             }
 

@@ -135,7 +135,7 @@ namespace CAMData.CAMGeometry
                     double lLength = 0;
                     // The angles are split by length ratio. For a length of 10 split at 4, the
                     // ratio is 0.4, so StartB 0 and EndB 10 give a lower EndB of 4.
-                    base.GetLengthFromParam(t, out lLength);
+                    base.GetLengthFromParam(t, ref lLength);
                     NCCHMFAngles b1, b2;
                     // If the split falls within 0.001 of either end, both pieces keep the parent's
                     // shared angle object unchanged.

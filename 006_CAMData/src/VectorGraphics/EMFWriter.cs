@@ -4,7 +4,6 @@ using devDept;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using devDept.Serialization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -60,7 +59,7 @@ namespace CAMData.VectorGraphics
         /// Entry point for the background job. The outcome of WriteEMF is published through
         /// doWorkEventArgs.Result, but only when event args were supplied.
         /// </summary>
-        public override void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
+        protected override void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
         {
             _Worker = worker;
 

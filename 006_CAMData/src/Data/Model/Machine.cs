@@ -46,7 +46,7 @@ namespace CAMData.Data.Model
         /// <summary>
         /// Creates a new instance of the Machine class and sets itself as the current machine.
         /// </summary>
-        private Machine()
+        internal Machine()
         {
             // Building any Machine replaces CurrentMachine. The last constructed instance becomes
             // the current one.

@@ -9,7 +9,7 @@ namespace CAMData.Data.Model
     /// </summary>
     public class MaterialParameters
     {
-        private MaterialParameters()
+        internal MaterialParameters()
         {
 
         }
@@ -52,9 +52,9 @@ namespace CAMData.Data.Model
             this.DefaultRule = rules.FirstOrDefault();
         }
 
-        public Machine CurrentMachine { get; private set; }
+        public Machine CurrentMachine { get; internal set; }
 
-        public TMaterial CurrentMaterial { get; private set; }
+        public TMaterial CurrentMaterial { get; internal set; }
 
         public IList<TThickness> Thicknesses { get; private set; }
 

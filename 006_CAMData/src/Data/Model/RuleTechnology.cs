@@ -9,7 +9,7 @@ namespace CAMData.Data.Model
     /// </summary>
     public class RuleTechnology
     {
-        private RuleTechnology()
+        internal RuleTechnology()
         {
 
         }
@@ -29,9 +29,9 @@ namespace CAMData.Data.Model
             }
         }
 
-        public MaterialParameters CurrentMaterialParameters { get; private set; }
+        public MaterialParameters CurrentMaterialParameters { get; internal set; }
 
-        public TCutRule Rule { get; private set; }
+        public TCutRule Rule { get; internal set; }
 
         [MachineParameter("MINMATTHICKNESS", MaterialLinked = true, RuleLinked = true)]
         public double MinThicknessFilter { get { return GetParameter("MINMATTHICKNESS"); }  set { SetParameter("MINMATTHICKNESS", value); } }

@@ -16,7 +16,7 @@ namespace CAMData.Data.Model
         /// <summary>
         /// Private, so every public instance goes through the constructor that fills the subsets.
         /// </summary>
-        private ThicknessTechnology()
+        internal ThicknessTechnology()
         { }
         public ThicknessTechnology(RuleTechnology ruleTechnology, TThickness thickness)
             :this()
@@ -33,11 +33,11 @@ namespace CAMData.Data.Model
         /// <summary>
         /// Ensemble de règle de découpe en cours
         /// </summary>
-        public RuleTechnology CurrentRuleTechnology { get; private set; }
+        public RuleTechnology CurrentRuleTechnology { get; internal set; }
         /// <summary>
         /// Epaisseur du matériau traité
         /// </summary>
-        public TThickness Thickness { get; private set; }
+        public TThickness Thickness { get; internal set; }
         #endregion
 
         #region Initialisation

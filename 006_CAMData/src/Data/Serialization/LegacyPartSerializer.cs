@@ -1082,7 +1082,7 @@ namespace CAMData.Data.Serialization
 					{
 						double tmax = 0, tfn = 0;
 						element.Item1.ClosestPointTo(fn.Position, out tmax);
-						if (element.Item1.PointAt(tmax).DistanceTo(fn.Position) < Precision && element.Item1.GetLengthFromParam(tmax, out tfn))
+						if (element.Item1.PointAt(tmax).DistanceTo(fn.Position) < Precision && element.Item1.GetLengthFromParam(tmax, ref tfn))
 							fn.LengthFromContourStart = tfn;
 					}
 

@@ -88,7 +88,7 @@ namespace CAMData.Geometry.Classes
             ICurve _lower = null, _upper = null;
             // The base API fills results through ref parameters, so the locals must be initialised
             // before the call.
-            bool ret = base.SplitAt(t ,ref _lower, ref _upper);
+            bool ret = base.SplitAt(t ,out _lower, out _upper);
             if (ret)
             {
                 low = new NCompositeCurve(_lower as CompositeCurve);
@@ -146,7 +146,7 @@ namespace CAMData.Geometry.Classes
         bool ICurve.SplitBy(Point3D pt, out ICurve _lower, out ICurve _upper)
         {
             ICurve low = null, up = null;
-            bool ret = base.SplitBy(pt, ref low, ref up);
+            bool ret = base.SplitBy(pt, out low, out up);
             if (ret)
             {
                 _lower = new NCompositeCurve(low as CompositeCurve);
@@ -170,7 +170,7 @@ namespace CAMData.Geometry.Classes
         {
             NCompositeCurve _sub = null;
             ICurve _subCurve = null;
-            bool ret = base.SubCurve(startPt, endPt, ref _subCurve);
+            bool ret = base.SubCurve(startPt, endPt, out _subCurve);
             if (ret)
             {
                 // The base may return one plain curve instead of a composite. It is put in a
@@ -204,7 +204,7 @@ namespace CAMData.Geometry.Classes
             bool res = false;
             NCompositeCurve _sub = null;
             ICurve _subCurve = null;
-            res = base.SubCurve(startParam, endParam, ref _subCurve);
+            res = base.SubCurve(startParam, endParam, out _subCurve);
             if (res)
             {
                 _sub = new NCompositeCurve(_subCurve as CompositeCurve);
@@ -453,7 +453,7 @@ namespace CAMData.Geometry.Classes
             double _param = 0;
             if (base.IsClosed)
             {
-                if (!base.Project(pt, ref _param))
+                if (!base.Project(pt, out _param))
                 {
                     return false;
                 }

@@ -5,8 +5,6 @@ using ProtoBuf;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using CAMData.Geometry.Interfaces;
-using devDept.Graphics;
-using devDept.Serialization;
 
 namespace CAMData.Geometry.Classes
 {
@@ -228,7 +226,7 @@ namespace CAMData.Geometry.Classes
         public Point3D PointAtLength(double length)
         {
             double t = 0;
-            if (GetParamFromLength(length, out t))
+            if (GetParamFromLength(length, ref t))
             {
                 return PointAt(t);
             }
@@ -243,7 +241,7 @@ namespace CAMData.Geometry.Classes
         public Vector3D TangentAtLength(double length)
         {
             double t = 0;
-            if (GetParamFromLength(length, out t))
+            if (GetParamFromLength(length, ref t))
             {
                 return Tangent;
             }
@@ -254,7 +252,7 @@ namespace CAMData.Geometry.Classes
         public Vector3D NormalAtLength(double length)
         {
             double t = 0;
-            if (GetParamFromLength(length, out t))
+            if (GetParamFromLength(length, ref t))
             {
                 return NormalAt(t);
             }
@@ -269,7 +267,7 @@ namespace CAMData.Geometry.Classes
         public bool GetTangentsAtLength(double length, out Vector3D InTangent, out Vector3D OutTangent)
         {
             double t = 0;
-            if (GetParamFromLength(length, out t))
+            if (GetParamFromLength(length, ref t))
             {
                 InTangent = this.Tangent.Clone() as Vector3D;
                 OutTangent = InTangent;
@@ -292,7 +290,7 @@ namespace CAMData.Geometry.Classes
             double t = 0;
             lower = null;
             upper = null;
-            return GetParamFromLength(length, out t) && SplitAt(t, out lower, out upper);
+            return GetParamFromLength(length, ref t) && SplitAt(t, out lower, out upper);
         }
 
         /// <summary>
@@ -304,9 +302,9 @@ namespace CAMData.Geometry.Classes
             double t1 = 0;
             double t2 = 0;
             sub = null;
-            if (!GetParamFromLength(startLength, out t1))
+            if (!GetParamFromLength(startLength, ref t1))
                 return false;
-            if (!GetParamFromLength(endLength, out t2))
+            if (!GetParamFromLength(endLength, ref t2))
                 return false;
             return SubCurve(t1, t2, out sub);
         }

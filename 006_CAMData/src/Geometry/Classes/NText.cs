@@ -1,9 +1,7 @@
 using System;
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 using System.Runtime.Serialization;
-using devDept.Serialization;
 using ProtoBuf;
 
 namespace CAMData.Geometry.Classes

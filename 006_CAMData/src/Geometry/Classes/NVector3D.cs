@@ -3,8 +3,6 @@ using CAMData.Geometry.Interfaces;
 using devDept.Eyeshot;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics;
-using devDept.Serialization;
 
 namespace CAMData.Geometry.Classes
 {
