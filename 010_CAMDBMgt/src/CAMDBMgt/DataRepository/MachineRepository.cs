@@ -450,7 +450,7 @@ namespace CAMDBMgt.DataRepository
                 {
                     // A new parameter is inserted first so that its generated id can be stamped
                     // onto its captions and values before they are inserted.
-                    if (Parameter.CurrentState == EntityState.New)
+                    if (Parameter.CurrentState == EntityState.Added)
                     {
                         // On insert la première ligne du parametre
                         long NewID = dbctx.CNX.Insert(Parameter, Transaction);
@@ -531,7 +531,7 @@ namespace CAMDBMgt.DataRepository
                                         Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_MATERIAL_VALUE WHERE IDPARAMETER = @IDPARAMETER AND IDMACHINE = @IDMACHINE AND IDMATERIAL = @IDMATERIAL AND QUALITY = @QUALITY", ValueItem, Transaction) != 0;
                                     }
                                 }
-                                foreach (TParameterMaterialValue ValueItem in Parameter.ParameterMaterialValues.Values.Where(x => x.CurrentState == EntityState.New))
+                                foreach (TParameterMaterialValue ValueItem in Parameter.ParameterMaterialValues.Values.Where(x => x.CurrentState == EntityState.Added))
                                 {
                                     if (Environment.Is64BitProcess && dbctx.CNX is System.Data.OleDb.OleDbConnection)
                                     {
@@ -564,7 +564,7 @@ namespace CAMDBMgt.DataRepository
                                     }
                                 }
 
-                                foreach (TParameterValue ValueItem in Parameter.Values.Values.Where(x => x.CurrentState == EntityState.New))
+                                foreach (TParameterValue ValueItem in Parameter.Values.Values.Where(x => x.CurrentState == EntityState.Added))
                                 {
                                     if (Environment.Is64BitProcess && dbctx.CNX is System.Data.OleDb.OleDbConnection)
                                     {

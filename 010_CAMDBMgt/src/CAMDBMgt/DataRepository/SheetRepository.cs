@@ -886,7 +886,7 @@ namespace CAMDBMgt.DataRepository
 
                 GeneralRepository GS = new GeneralRepository();
 
-                string ResultRepos = GS.LoadFromDBINFO("MaxSheetCode");
+                string ResultRepos = GS.LoadFromDBINFO("MaxSheetCode", "");
                 if (ResultRepos == "")
                 {
                     if (CONTEXT.CNX.GetType().Name == "SqlConnection")
