@@ -327,9 +327,10 @@ namespace CAMDBMgt.DataRepository
             bool Saved = false;
             using (CAMData.Data.DBManagement.DBContext dbctx = CAMData.Data.DBManagement.DBContext.GetDBContext())
             {
-                // Saved is true only if at least one row was deleted, so a machine with no
-                // POST_PROCESSOR rows in the database gets none of its files inserted.
-                Saved = dbctx.CNX.Execute("Delete from POST_PROCESSOR where IDMachine = @IDMachine", new { IDMachine = DBMachine.IDMACHINE }, Transaction) != 0;
+                // The machine's former POST_PROCESSOR rows are removed (there may be none), then
+                // its files are inserted.
+                dbctx.CNX.Execute("Delete from POST_PROCESSOR where IDMachine = @IDMachine", new { IDMachine = DBMachine.IDMACHINE }, Transaction);
+                Saved = true;
                 if (Saved)
                 {
                     foreach (TPostProcessor TPP in DBMachine.PostProcessorFiles)

@@ -32,6 +32,7 @@ namespace CAMDBMgt.DataRepository
                     (m, lc) =>
                     {
                         // if working without linked data, lc is null
+                        lc = lc ?? new TMaterialLocalCode();
                         if (lc.IDMATERIAL == null)
                         {
                             // With a left join and no matching translation row, lcID comes back
@@ -177,6 +178,7 @@ namespace CAMDBMgt.DataRepository
                     (m, lc) =>
                     {
                         // if working without linked data, lc is null
+                        lc = lc ?? new TMaterialLocalCode();
                         if (lc.IDMATERIAL == null)
                         {
                             lc.IDMATERIAL = m.IDMATERIAL;
@@ -589,7 +591,7 @@ namespace CAMDBMgt.DataRepository
         }
         
         /// <summary>
-        /// ScrapPrice is accepted but never copied into the new row.
+        /// Inserts a MATERIAL row with the given type, density, scrap date and scrap price.
         /// </summary>
         public TMaterial InsertTMaterial(string Type, double Density, DateTime ScrapDate, double ScrapPrice = 0)
         {
@@ -599,6 +601,7 @@ namespace CAMDBMgt.DataRepository
             newLine.TYPE = Type;
             newLine.DENSITY = Density;
             newLine.SCRAPDATE= ScrapDate;
+            newLine.SCRAPPRICE = ScrapPrice;
                 newLine.IDMATERIAL = (Int32)dbContext.CNX.Insert<TMaterial>(newLine);
                 return newLine;
         }
