@@ -234,9 +234,9 @@ namespace CAMDBMgt.DataRepository
                 TRule[] rules = new TRule[5];
                 rules[0] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "e", RULECODE = "DEFAULT" };
                 rules[1] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "f", RULECODE = "DEFAUT" };
-                rules[2] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "de", RULECODE = "STANDARD" };
-                rules[3] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "it", RULECODE = "PREDEFINITA" };
-                rules[4] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "nl", RULECODE = "STANDAARD" };
+                rules[2] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "d", RULECODE = "STANDARD" };
+                rules[3] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "i", RULECODE = "PREDEFINITA" };
+                rules[4] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "n", RULECODE = "STANDAARD" };
                 TCutRule rule = new TCutRule { RuleCaptions = rules };
                 tMch.Rules.Add(rule);
             }
