@@ -11,7 +11,7 @@ namespace devDept.Eyeshot.Entities
     {
         public double RectWidth { get; set; }
         public double LineSpaceDistance { get; set; }
-        public bool Wrap { get; set; } = true;
+        internal bool Wrap { get; set; } = true;
 
         private const alignmentType DefaultAlignment = alignmentType.TopLeft;
 

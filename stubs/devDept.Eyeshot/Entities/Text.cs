@@ -43,7 +43,7 @@ namespace devDept.Eyeshot.Entities
         public double Height { get; set; }
         public alignmentType Alignment { get; set; } = alignmentType.BaselineLeft;
         public string StyleName { get; set; } = "Default";
-        public double WidthFactor { get; set; } = 1;
+        internal double WidthFactor { get; set; } = 1;
 
         /// <summary>The text plane; its origin is the insertion point.</summary>
         public Plane Plane

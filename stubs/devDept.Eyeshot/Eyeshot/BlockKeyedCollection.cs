@@ -15,7 +15,7 @@ namespace devDept.Eyeshot
         }
 
         /// <summary>The name of the block that holds the document's own entities.</summary>
-        public string RootBlockName { get; private set; }
+        internal string RootBlockName { get; private set; }
 
         public void SetRootBlock(string name) { RootBlockName = name; }
 

@@ -13,7 +13,6 @@ namespace devDept.Eyeshot
         public string LineTypeName { get; set; } = "Continuous";
         public float LineWeight { get; set; }
         public bool Visible { get; set; } = true;
-        public bool Locked { get; set; }
         /// <summary>False keeps the layer out of written files.</summary>
         public bool Exportable { get; set; } = true;
 

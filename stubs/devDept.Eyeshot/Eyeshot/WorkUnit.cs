@@ -13,11 +13,6 @@ namespace devDept.Eyeshot
         /// <summary>The document running this unit (null when DoWork() is called directly).</summary>
         internal Control.Workspace Owner { get; set; }
 
-        /// <summary>Last progress reported: value out of max, with its text.</summary>
-        public int ProgressValue { get; private set; }
-        public int ProgressMax { get; private set; }
-        public string ProgressText { get; private set; }
-
         /// <summary>The work itself; worker and doWorkEventArgs carry progress and cancellation.</summary>
         protected virtual void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs) { }
 
@@ -40,12 +35,9 @@ namespace devDept.Eyeshot
         internal void RaiseFailed(Environment env) { WorkFailed(env); }
         internal void RaiseCancelled(Environment env) { WorkCancelled(env); }
 
-        /// <summary>Records the progress (value of max) and reports it through worker when given.</summary>
+        /// <summary>Reports the progress (value of max) through worker when given.</summary>
         public void UpdateProgress(int value, int max, string text, BackgroundWorker worker = null, bool forceUpdate = false)
         {
-            ProgressValue = value;
-            ProgressMax = max;
-            ProgressText = text;
             if (worker != null && worker.WorkerReportsProgress)
                 worker.ReportProgress(max > 0 ? Math.Max(0, Math.Min(100, (int)(100L * value / max))) : 0, text);
         }

@@ -57,28 +57,12 @@ namespace devDept.Geometry
         }
 
         public static Plane XY => new Plane(Point3D.Origin, Vector3D.AxisX, Vector3D.AxisY);
-        public static Plane YZ => new Plane(Point3D.Origin, Vector3D.AxisY, Vector3D.AxisZ);
-        public static Plane ZX => new Plane(Point3D.Origin, Vector3D.AxisZ, Vector3D.AxisX);
-        public static Plane XZ => new Plane(Point3D.Origin, Vector3D.AxisX, Vector3D.AxisZ);
-        public static Plane YX => new Plane(Point3D.Origin, Vector3D.AxisY, Vector3D.AxisX);
 
         public Point3D Origin { get { return _origin; } set { _origin = value; } }
         public Vector3D AxisX { get { return _axisX; } set { _axisX = value; } }
         public Vector3D AxisY { get { return _axisY; } set { _axisY = value; } }
         public Vector3D AxisZ { get { return _axisZ; } set { _axisZ = value; } }
         public Vector3D Normal => _axisZ;
-
-        /// <summary>Coefficients a, b, c, d of a*x + b*y + c*z + d = 0 (a, b, c the unit normal).</summary>
-        public double[] Equation
-        {
-            get
-            {
-                return new[] { _axisZ.X, _axisZ.Y, _axisZ.Z,
-                    -(_axisZ.X * _origin.X + _axisZ.Y * _origin.Y + _axisZ.Z * _origin.Z) };
-            }
-        }
-
-        public double D => Equation[3];
 
         public Point3D PointAt(double u, double v)
         {
@@ -107,12 +91,6 @@ namespace devDept.Geometry
         public void Rotate(double angle, Vector3D axis)
         {
             TransformBy(new Rotation(angle, axis, _origin));
-        }
-
-        /// <summary>Orthogonal projection of p onto the plane, in space.</summary>
-        public Point3D PointProjection(Point3D p)
-        {
-            return PointAt(Project(p));
         }
 
         /// <summary>Signed distance of p from the plane, along the normal.</summary>

@@ -28,17 +28,11 @@ namespace devDept.Geometry
             set { if (index == 0) X = value; else Y = value; }
         }
 
-        public double DistanceTo(Point2D other) { return Distance(this, other); }
-
-        public static double Distance(Point2D a, Point2D b)
+        public double DistanceTo(Point2D other)
         {
-            double dx = a.X - b.X, dy = a.Y - b.Y;
+            double dx = X - other.X, dy = Y - other.Y;
             return Math.Sqrt(dx * dx + dy * dy);
         }
-
-        public static bool AreEqual(Point2D a, Point2D b, double tolerance = 1e-9) { return Distance(a, b) <= tolerance; }
-
-        public static Point2D MidPoint(Point2D a, Point2D b) { return new Point2D((a.X + b.X) / 2, (a.Y + b.Y) / 2); }
 
 
         public double[] ToArray() { return new[] { X, Y }; }

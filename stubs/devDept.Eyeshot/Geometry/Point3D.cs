@@ -66,12 +66,10 @@ namespace devDept.Geometry
             return segment.ProjectOnLine(this);
         }
 
-        public static new Point3D MidPoint(Point3D a, Point3D b)
+        internal static Point3D MidPoint(Point3D a, Point3D b)
         {
             return new Point3D((a.X + b.X) / 2, (a.Y + b.Y) / 2, (a.Z + b.Z) / 2);
         }
-
-        public Vector3D AsVector => new Vector3D(X, Y, Z);
 
         /// <summary>False when a coordinate is not a number or infinite.</summary>
         public bool IsValid()

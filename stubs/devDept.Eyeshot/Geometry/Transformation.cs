@@ -11,6 +11,13 @@ namespace devDept.Geometry
 
         public Transformation() { Identity(); }
 
+        /// <summary>Uniform scaling by scale about the origin (1: the identity).</summary>
+        public Transformation(double scale)
+        {
+            Identity();
+            m[0, 0] = m[1, 1] = m[2, 2] = scale;
+        }
+
         public Transformation(double[,] matrix)
         {
             for (int r = 0; r < 4; r++)
@@ -129,7 +136,7 @@ namespace devDept.Geometry
         public void Scaling(double factor) { Scaling(Point3D.Origin, factor, factor, factor); }
 
         /// <summary>Product a*b: b is applied first.</summary>
-        public static Transformation Multiply(Transformation a, Transformation b)
+        internal static Transformation Multiply(Transformation a, Transformation b)
         {
             double[,] r = new double[4, 4];
             for (int i = 0; i < 4; i++)

@@ -14,9 +14,6 @@ namespace devDept.Geometry
 
         public double Length => Math.Sqrt(X * X + Y * Y);
 
-        /// <summary>Angle from the X axis, in radians (-pi..pi].</summary>
-        public double Angle => Math.Atan2(Y, X);
-
         public bool Normalize()
         {
             double l = Length;
@@ -26,11 +23,6 @@ namespace devDept.Geometry
         }
 
         public void Negate() { X = -X; Y = -Y; }
-
-        public static double Dot(Vector2D a, Vector2D b) { return a.X * b.X + a.Y * b.Y; }
-
-        /// <summary>Z component of the cross product.</summary>
-        public static double Cross(Vector2D a, Vector2D b) { return a.X * b.Y - a.Y * b.X; }
 
         /// <summary>Turns the vector as a direction: translations do not move it.</summary>
         public override void TransformBy(Transformation transform)

@@ -84,11 +84,6 @@ namespace devDept.Geometry
             return ang <= angularTolerance || Math.PI - ang <= angularTolerance;
         }
 
-        public static bool AreOrthogonal(Vector3D a, Vector3D b, double angularTolerance = 1e-6)
-        {
-            return Math.Abs(AngleBetween(a, b) - Math.PI / 2) <= angularTolerance;
-        }
-
         /// <summary>
         /// Turns this vector perpendicular to u, keeping its length: the part along u is taken out,
         /// or, when this lies along u, it becomes Z x u (turned a quarter in the XY plane for u in XY).
