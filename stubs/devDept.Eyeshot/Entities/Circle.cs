@@ -287,7 +287,7 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>The exact box: the tessellation box widened by the extreme points of the circle inside Domain.</summary>
-        internal override void UpdateBoundingBox()
+        internal override void UpdateBoundingBox(double chordalErr)
         {
             List<Point3D> pts = new List<Point3D>(Tessellate(Radius / 1000.0 + 1e-9));
             for (int axis = 0; axis < 3; axis++)

@@ -413,13 +413,13 @@ namespace devDept.Eyeshot.Entities
             return pts.ToArray();
         }
 
-        internal override void UpdateBoundingBox()
+        internal override void UpdateBoundingBox(double chordalErr)
         {
             List<Point3D> pts = new List<Point3D>();
             foreach (ICurve c in CurveList)
             {
                 Entity e = (Entity)c;
-                e.Regen(0.01);
+                e.Regen(chordalErr);
                 if (e.BoxMin != null) { pts.Add(e.BoxMin); pts.Add(e.BoxMax); }
             }
             if (pts.Count == 0) { BoxMin = BoxMax = null; return; }

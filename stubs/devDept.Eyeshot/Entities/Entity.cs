@@ -85,7 +85,7 @@ namespace devDept.Eyeshot.Entities
             Point3D[] v = Tessellate(chordalErr > 0 ? chordalErr : 0.01);
             if (v != null)
                 Vertices = v;
-            UpdateBoundingBox();
+            UpdateBoundingBox(chordalErr > 0 ? chordalErr : 0.01);
             RegenMode = regenType.None;
         }
 
@@ -95,7 +95,7 @@ namespace devDept.Eyeshot.Entities
             return Vertices;
         }
 
-        internal virtual void UpdateBoundingBox()
+        internal virtual void UpdateBoundingBox(double chordalErr)
         {
             if (Vertices == null || Vertices.Length == 0) { BoxMin = BoxMax = null; return; }
             Utility.ComputeBoundingBox(Vertices, out Point3D min, out Point3D max);
