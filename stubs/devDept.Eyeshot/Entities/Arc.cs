@@ -46,6 +46,9 @@ namespace devDept.Eyeshot.Entities
 
         public Arc(Arc another) : base(another) { }
 
+        /// <summary>For deserializers that build the object first (006 CAMSerializer).</summary>
+        private Arc() { }
+
         protected Arc(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         private void SetAngles(double startAngle, double endAngle)

@@ -13,6 +13,9 @@ namespace devDept.Eyeshot.Entities
         public Point3D StartPoint { get; set; }
         public Point3D EndPoint { get; set; }
 
+        /// <summary>For deserializers that build the object first (006 CAMSerializer).</summary>
+        private Line() { }
+
         public Line(Point3D start, Point3D end)
         {
             StartPoint = new Point3D(start.X, start.Y, start.Z);

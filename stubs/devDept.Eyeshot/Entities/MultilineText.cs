@@ -79,6 +79,9 @@ namespace devDept.Eyeshot.Entities
         protected MultilineText(Plane textPlane, Point3D insPoint, double width, double height, double lineSpaceDistance, alignmentType alignment)
             : this(textPlane, insPoint, "", width, height, lineSpaceDistance, alignment, null, false) { }
 
+        /// <summary>For deserializers that build the object first (006 CAMSerializer).</summary>
+        private MultilineText() : base(Plane.XY, Point3D.Origin, "", 0, DefaultAlignment, null, false) { }
+
         public MultilineText(MultilineText another) : base(another)
         {
             RectWidth = another.RectWidth;

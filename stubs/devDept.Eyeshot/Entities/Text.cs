@@ -113,6 +113,9 @@ namespace devDept.Eyeshot.Entities
         public Text(double x, double y, string textString, double height)
             : this(Plane.XY, new Point3D(x, y, 0), textString, height, alignmentType.BaselineLeft, null, false) { }
 
+        /// <summary>For deserializers that build the object first (006 CAMSerializer).</summary>
+        private Text() { }
+
         public Text(Text another) : base(another)
         {
             _plane = (Plane)another._plane.Clone();
