@@ -37,8 +37,6 @@ namespace devDept.Eyeshot.Entities
             Radius = radius;
         }
 
-        public Circle(Plane plane, double radius) : this(plane, plane.Origin, radius) { }
-
         /// <summary>center given in the coordinates of plane.</summary>
         public Circle(Plane plane, Point2D center, double radius) : this(plane, plane.PointAt(center), radius) { }
 

@@ -31,13 +31,6 @@ namespace devDept.Eyeshot.Entities
             ControlPoints = controlPoints.Select(p => new Point4D(p)).ToArray();
         }
 
-        public Curve(int degree, double[] knotVector, Point3D[] controlPoints)
-        {
-            Degree = degree;
-            KnotVector = (double[])knotVector.Clone();
-            ControlPoints = controlPoints.Select(p => new Point4D(p, 1)).ToArray();
-        }
-
         public Curve(Curve another) : base(another)
         {
             Degree = another.Degree;

@@ -16,8 +16,6 @@ namespace devDept.Eyeshot.Entities
             Vertices = vertices.Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();
         }
 
-        public LinearPath(params Point3D[] vertices) : this((IList<Point3D>)vertices) { }
-
         public LinearPath(LinearPath another) : base(another)
         {
             Vertices = another.Vertices.Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();

@@ -24,8 +24,6 @@ namespace devDept.Eyeshot
             Color = color;
         }
 
-        public Layer(string name, Color color, string lineTypeName) : this(name, color) { LineTypeName = lineTypeName; }
-
         public override string ToString() { return Name; }
     }
 }

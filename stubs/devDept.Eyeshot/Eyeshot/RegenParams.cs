@@ -12,7 +12,7 @@ namespace devDept.Eyeshot
         /// <summary>The document, when it is an Environment.</summary>
         public Environment Environment => Document as Environment;
 
-        public RegenParams(double chordalErr) { ChordalErr = chordalErr; }
+        internal RegenParams(double chordalErr) { ChordalErr = chordalErr; }
 
         public RegenParams(double chordalErr, Workspace document)
         {
