@@ -37,8 +37,6 @@ namespace devDept.Eyeshot.Entities
             Radius = radius;
         }
 
-        public Circle(Plane plane, double radius) : this(plane, plane.Origin, radius) { }
-
         /// <summary>center given in the coordinates of plane.</summary>
         public Circle(Plane plane, Point2D center, double radius) : this(plane, plane.PointAt(center), radius) { }
 
@@ -287,7 +285,7 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>The exact box: the tessellation box widened by the extreme points of the circle inside Domain.</summary>
-        internal override void UpdateBoundingBox()
+        internal override void UpdateBoundingBox(double chordalErr)
         {
             List<Point3D> pts = new List<Point3D>(Tessellate(Radius / 1000.0 + 1e-9));
             for (int axis = 0; axis < 3; axis++)

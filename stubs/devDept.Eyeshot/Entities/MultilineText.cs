@@ -11,7 +11,7 @@ namespace devDept.Eyeshot.Entities
     {
         public double RectWidth { get; set; }
         public double LineSpaceDistance { get; set; }
-        public bool Wrap { get; set; } = true;
+        internal bool Wrap { get; set; } = true;
 
         private const alignmentType DefaultAlignment = alignmentType.TopLeft;
 
@@ -78,6 +78,9 @@ namespace devDept.Eyeshot.Entities
         /// <summary>A text without a string yet.</summary>
         protected MultilineText(Plane textPlane, Point3D insPoint, double width, double height, double lineSpaceDistance, alignmentType alignment)
             : this(textPlane, insPoint, "", width, height, lineSpaceDistance, alignment, null, false) { }
+
+        /// <summary>For deserializers that build the object first (006 CAMSerializer).</summary>
+        private MultilineText() : base(Plane.XY, Point3D.Origin, "", 0, DefaultAlignment, null, false) { }
 
         public MultilineText(MultilineText another) : base(another)
         {
