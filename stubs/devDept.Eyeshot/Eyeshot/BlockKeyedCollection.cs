@@ -21,6 +21,12 @@ namespace devDept.Eyeshot
 
         protected override string GetKeyForItem(Block item) { return item.Name; }
 
+        /// <summary>Adds each item in turn.</summary>
+        public void AddRange(System.Collections.Generic.IEnumerable<Block> items)
+        {
+            foreach (Block item in items) Add(item);
+        }
+
         public bool TryGetValue(string name, out Block block)
         {
             block = Contains(name) ? this[name] : null;

@@ -11,6 +11,12 @@ namespace devDept.Eyeshot
 
         protected override string GetKeyForItem(Layer item) { return item.Name; }
 
+        /// <summary>Adds each item in turn.</summary>
+        public void AddRange(System.Collections.Generic.IEnumerable<Layer> items)
+        {
+            foreach (Layer item in items) Add(item);
+        }
+
         /// <summary>Adds a layer of that name (and colour); returns its index.</summary>
         public int Add(string name)
         {

@@ -10,5 +10,11 @@ namespace devDept.Eyeshot
         public LineTypeKeyedCollection() : base(StringComparer.OrdinalIgnoreCase) { }
 
         protected override string GetKeyForItem(LineType item) { return item.Name; }
+
+        /// <summary>Adds each item in turn.</summary>
+        public void AddRange(System.Collections.Generic.IEnumerable<LineType> items)
+        {
+            foreach (LineType item in items) Add(item);
+        }
     }
 }

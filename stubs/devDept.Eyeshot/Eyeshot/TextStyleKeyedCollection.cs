@@ -10,5 +10,11 @@ namespace devDept.Eyeshot
         public TextStyleKeyedCollection() : base(StringComparer.OrdinalIgnoreCase) { }
 
         protected override string GetKeyForItem(TextStyle item) { return item.Name; }
+
+        /// <summary>Adds each item in turn.</summary>
+        public void AddRange(System.Collections.Generic.IEnumerable<TextStyle> items)
+        {
+            foreach (TextStyle item in items) Add(item);
+        }
     }
 }

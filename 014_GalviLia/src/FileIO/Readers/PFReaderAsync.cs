@@ -16,6 +16,7 @@ using System.Diagnostics;
 using log4net.Config;
 using System.Reflection;
 using log4net;
+using Region = devDept.Eyeshot.Entities.Region;
 
 namespace GalviLia.FileIO.Readers
 {
@@ -295,7 +296,7 @@ namespace GalviLia.FileIO.Readers
         protected void ReadProgess(double Percent, string Text, bool Forceupdate = false)
         {
             if (CurrentWorker != null)
-                UpdateProgress(Percent, 100, Text, CurrentWorker, Forceupdate);
+                UpdateProgress((int)Percent, 100, Text, CurrentWorker, Forceupdate);
         }
 
         protected abstract void PFDoWork(System.ComponentModel.BackgroundWorker worker, System.ComponentModel.DoWorkEventArgs doWorkEventArgs);
