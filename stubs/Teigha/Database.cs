@@ -486,7 +486,7 @@ namespace Teigha.TD
                     }
                     else if (current != null)
                     {
-                        current.Entities.Add(OdDbEntity.Create(Database, item));
+                        Append(current.Entities, item);
                     }
                 }
             }
@@ -503,9 +503,21 @@ namespace Teigha.TD
             {
                 foreach (List<DxfPair> item in entities.Items)
                 {
-                    ModelSpace.Entities.Add(OdDbEntity.Create(Database, item));
+                    Append(ModelSpace.Entities, item);
                 }
             }
+        }
+
+        /// <summary>The VERTEX, ATTRIB and SEQEND records that follow a POLYLINE or INSERT stay part of it.</summary>
+        private void Append(List<OdDbEntity> entities, List<DxfPair> item)
+        {
+            string type = item[0].Value;
+            if ((type == "VERTEX" || type == "SEQEND" || type == "ATTRIB") && entities.Count > 0)
+            {
+                entities[entities.Count - 1].Pairs.AddRange(item);
+                return;
+            }
+            entities.Add(OdDbEntity.Create(Database, item));
         }
 
         public OdDbObject getAt(string name, OpenMode mode)
