@@ -6,22 +6,17 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using UnfoldFileProcessing.CADSettings;
 using UnfoldFileProcessing.Dimensions;
 using UnfoldFileProcessing.FileIO.Writers;
 using UnfoldFileProcessing.Tools;
-using UnfoldFileProcessing.Wireframe;
 using UnfoldSettings;
-using devDept;
 using IxreZa;
-using Debug = System.Diagnostics.Debug;
 using Environment = devDept.Eyeshot.Environment;
+using LineType = devDept.Eyeshot.LineType;
 using System.Globalization;
 using UnfoldFileProcessing.Texts.Informations;
-using UnfoldFileProcessing.FileIO;
-using UnfoldFileProcessing.Texts;
 
 
 #region Definitions
@@ -130,7 +125,7 @@ namespace UnfoldFileProcessing
 
 				// The layer flag only depends on one setting, yet it is read again for each style;
 				// with an empty style list MatchPFLayer stays false.
-				string laySave = PROFIRSTSettings.GetPROFIRSTSetting("Settings", "PF_LayerSave", "0").Trim();
+				string laySave = PROFIRSTSettings.GetGALVALIASetting("Settings", "PF_LayerSave", "0").Trim();
 				if (laySave == "0")
 				{
 					MatchPFLayer = false;
@@ -841,7 +836,7 @@ namespace UnfoldFileProcessing
 				// placed before it.
 				newModel = unfoldViewport;
 				foldingLines = new List<Line>();
-				nbDecimal = CustomConverters.StringToDouble(PROFIRSTSettings.GetPROFIRSTSetting("Settings", "NombreDecimalesCotation", "2"));
+				nbDecimal = CustomConverters.StringToDouble(PROFIRSTSettings.GetGALVALIASetting("Settings", "NombreDecimalesCotation", "2"));
 
 				if (newModel != null)
 				{
@@ -892,7 +887,7 @@ namespace UnfoldFileProcessing
 					{
 						// When there is a separate 4-view output, the plain unfold is first
 						// written to OutputFileName before the insert changes the model.
-						if (OutputFileName4V != null	&& OutputFileName4V != fileName)
+						if (OutputFileName4V != null	&& OutputFileName4V != OutputFileName)
 						{
 							newModel.ZoomFit(10);
 							newModel.Invalidate();
@@ -921,7 +916,7 @@ namespace UnfoldFileProcessing
 					newModel.Invalidate();
 
 					string ExportFile;
-					if (OutputFileName4V != null	&& OutputFileName4V != fileName)
+					if (OutputFileName4V != null	&& OutputFileName4V != OutputFileName)
 					{
 						ExportFile = OutputFileName4V;
 					}
@@ -1012,12 +1007,12 @@ namespace UnfoldFileProcessing
 				Environment.EvaluateBoundingBox(model.Entities, out origCartouche, out termCartouche);
 			}
 
-			//coordonnées des angles
-			Point3D down_left = new Point3D(min.X, max.Y);
-			Point3D up_right = new Point3D(max.X, min.Y);
-
 			if (max != null && min != null && max.DistanceTo(min) > tolerance)
 			{
+				//coordonnées des angles
+				Point3D down_left = new Point3D(min.X, max.Y);
+				Point3D up_right = new Point3D(max.X, min.Y);
+
 				Line rectUp = new Line(min, up_right);
 				Line rectLeft = new Line(up_right, max);
 				Line rectDown = new Line(max, down_left);
@@ -1151,7 +1146,7 @@ namespace UnfoldFileProcessing
 		{
 			foreach (Entity item in model.Entities)
 			{
-				if (item is Line && item.Color == LineTypesManager.GetColor(eLineType.FoldingLine) && item.LineTypeName == null)
+				if (item is Line && item.Color == LineTypesManager.GetColor(eLineType.PLIAGE) && item.LineTypeName == null)
 				{
 					foldingLines.Add(item as Line);
 				}
@@ -1167,19 +1162,19 @@ namespace UnfoldFileProcessing
 				TextStyle tx;
 				if (!model.TextStyles.Contains("COTATION"))
 				{
-					string fontPllorOutput = PROFIRSTSettings.GetPROFIRSTSetting("Settings", "DefautNom", "Arial");
+					string fontPllorOutput = PROFIRSTSettings.GetGALVALIASetting("Settings", "DefautNom", "Arial");
 					tx = new TextStyle("COTATION", fontPllorOutput, System.Drawing.FontStyle.Regular);
-					if (PROFIRSTSettings.GetPROFIRSTSetting("Settings", "DefautGras", "0") == "1")
+					if (PROFIRSTSettings.GetGALVALIASetting("Settings", "DefautGras", "0") == "1")
 					{
 						tx.Style |= System.Drawing.FontStyle.Bold;
 					}
 
-					if (PROFIRSTSettings.GetPROFIRSTSetting("Settings", "DefautItalique", "0") == "1")
+					if (PROFIRSTSettings.GetGALVALIASetting("Settings", "DefautItalique", "0") == "1")
 					{
 						tx.Style |= System.Drawing.FontStyle.Italic;
 					}
 
-					if (PROFIRSTSettings.GetPROFIRSTSetting("Settings", "DefautSouligne", "0") == "1")
+					if (PROFIRSTSettings.GetGALVALIASetting("Settings", "DefautSouligne", "0") == "1")
 					{
 						tx.Style |= System.Drawing.FontStyle.Underline;
 					}
@@ -1280,8 +1275,8 @@ namespace UnfoldFileProcessing
 			double CoefHP;
 			double CoefEP;
 
-			string tempSMar = PROFIRSTSettings.GetPROFIRSTSetting("Settings", "TPliMarquage", "5");
-			string tempSSym = PROFIRSTSettings.GetPROFIRSTSetting("Settings", "TPliSymbol", "2");
+			string tempSMar = PROFIRSTSettings.GetGALVALIASetting("Settings", "TPliMarquage", "5");
+			string tempSSym = PROFIRSTSettings.GetGALVALIASetting("Settings", "TPliSymbol", "2");
 
 			tempSMar = tempSMar.Replace(',', '.');
 			tempSSym = tempSSym.Replace(',', '.');
@@ -1559,9 +1554,9 @@ namespace UnfoldFileProcessing
 			dimStyle.DimensionTextColor = LineTypesManager._colorMgr.GetColorFromACI(7);
 			// When this setting is on, only radii above the RCotMin limit get dimensions; each
 			// distinct radius, within tolerance, is dimensioned once across circles and arcs.
-			bool ignRSup = IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "IndCotRSup", "1") == "1";
+			bool ignRSup = IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "IndCotRSup", "1") == "1";
 			double diLimRSup = 10;
-			diLimRSup = CustomConverters.StringToDouble(IxreZa.IxreZa.DefaultSettings.GetPROFIRSTSetting("Settings", "RCotMin", "10"));
+			diLimRSup = CustomConverters.StringToDouble(IxreZa.IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "RCotMin", "10"));
 
 
 			double ilimRsup = diLimRSup;

@@ -1,9 +1,5 @@
 using devDept.Eyeshot.Entities;
-using devDept.Geometry;
-using devDept.Eyeshot;
 using UnfoldFileProcessing.CADSettings;
-using IxreZa;
-using UnfoldSettings;
 
 namespace UnfoldFileProcessing.Dimensions
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
 using devDept.Eyeshot.Entities;
-using AcadMgd = ACADColorMgr;
+using devDept.Eyeshot;
 using Environment = devDept.Eyeshot.Environment;
 using Text = devDept.Eyeshot.Entities.Text;
 using Block = devDept.Eyeshot.Block;

@@ -321,8 +321,8 @@ namespace UnfoldFileProcessing.FileIO.Writers
 
           // The output format follows the file extension, and any extension other than ".dwg" is
           // written as DXF.
-          if (Path.GetExtension(this.FileName).ToLower() == ".dwg") odDb.writeFile(this.FileName, SaveType.kDwg, DwgVersion.AC1021);
-          else odDb.writeFile(this.FileName, SaveType.kDxf, DwgVersion.AC1021);
+          if (Path.GetExtension(this.FileName).ToLower() == ".dwg") odDb.writeFile(this.FileName, SaveType.kDwg, DwgVersion.vAC21);
+          else odDb.writeFile(this.FileName, SaveType.kDxf, DwgVersion.vAC21);
 
           odDb.Dispose();
           if (File.Exists(tmpFileName))
