@@ -472,9 +472,9 @@ namespace UnfoldFileProcessing
 
 			if (lstPts.Count == 2)
 			{
-				Entity tmpNewEnt = new Line(lstPts[0], lstPts[1]);
-				tmpNewEnt.Color = col;
-				lstApproCurve.Add(tmpNewEnt as ICurve);
+				Entity tmpNewLine = new Line(lstPts[0], lstPts[1]);
+				tmpNewLine.Color = col;
+				lstApproCurve.Add(tmpNewLine as ICurve);
 				return lstApproCurve;
 			}
 

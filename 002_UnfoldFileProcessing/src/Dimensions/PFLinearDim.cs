@@ -268,7 +268,7 @@ namespace UnfoldFileProcessing.Dimensions
             {
                 // In each case the text is regenerated before rotating so BoxSize gives its width
                 // along the unrotated X axis, which is then used for the leg length.
-                case DimensionTextPosition.Center: //Center text: return centered text
+                case DimensionTextPosition.Centered: //Center text: return centered text
                     {
                         txtInsPoint = new Point3D((proj1.X + proj2.X) / 2, (proj1.Y + proj2.Y) / 2, 0) +
                             (textside * (DimensionStyle.TextOffset * dim1a2a));

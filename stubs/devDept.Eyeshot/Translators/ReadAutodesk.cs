@@ -394,7 +394,9 @@ namespace devDept.Eyeshot.Translators
             int a = (int)e.GetDouble(71, 1);
             if (a < 1 || a > 9) a = 1;
             Point3D at = Pt(e, 10);
-            MultilineText text = new MultilineText(Point3D.Origin, s, e.GetDouble(40, 2.5), e.GetDouble(41), attach[a - 1], e.GetString(7) ?? "Standard");
+            double height = e.GetDouble(40, 2.5);
+            MultilineText text = new MultilineText(Plane.XY, Point3D.Origin, s, e.GetDouble(41), height, height * 5.0 / 3.0 * e.GetDouble(44, 1), attach[a - 1]);
+            text.StyleName = e.GetString(7) ?? "Standard";
             double rotation = e.GetString(11) != null ? Math.Atan2(e.GetDouble(21), e.GetDouble(11)) : e.GetDouble(50) * Math.PI / 180.0;
             if (rotation != 0) text.Rotate(rotation, Vector3D.AxisZ);
             text.Translate(at.X, at.Y, at.Z);

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using Region = devDept.Eyeshot.Entities.Region;
 
 namespace devDept.Eyeshot.Translators
 {
@@ -568,7 +569,7 @@ namespace devDept.Eyeshot.Translators
                     o.Pair(100, "AcDbMText");
                     o.Point(10, t.InsertionPoint);
                     o.Pair(40, t.Height);
-                    o.Pair(41, t.Width);
+                    o.Pair(41, t.RectWidth);
                     o.Pair(71, Attachment(t.Alignment));
                     o.Pair(72, 1);
                     string s = (t.TextString ?? "").Replace("\r\n", "\\P").Replace("\n", "\\P");

@@ -18,7 +18,7 @@ namespace devDept.Eyeshot.Translators
             Blocks = environment.Blocks;
             LineTypes = environment.LineTypes;
             TextStyles = environment.TextStyles;
-            Units = environment.Units;
+            Units = environment.CurrentBlock != null ? environment.CurrentBlock.Units : linearUnitsType.Millimeters;
         }
 
         protected WriteParams(IList<Entity> entities, LayerKeyedCollection layers, BlockKeyedCollection blocks,
