@@ -168,7 +168,9 @@ namespace Teigha.TD
 
             HashSet<string> erasedBlocks = new HashSet<string>(_blockTable.Records.Where(r => r.Erased).Select(r => r.getName()), StringComparer.OrdinalIgnoreCase);
 
-            using (StreamWriter w = new StreamWriter(fileName, false, Encoding.Default))
+            // The system code page, never with a byte order mark.
+            Encoding encoding = Encoding.Default.GetPreamble().Length > 0 ? new UTF8Encoding(false) : Encoding.Default;
+            using (StreamWriter w = new StreamWriter(fileName, false, encoding))
             {
                 foreach (DxfSection s in _sections)
                 {

@@ -45,6 +45,12 @@ namespace devDept.Eyeshot.Translators
             return entitiesToSave;
         }
 
+        /// <summary>The system code page, as drawings of this version are written; never with a byte order mark.</summary>
+        internal static Encoding DxfEncoding
+        {
+            get { return Encoding.Default.GetPreamble().Length > 0 ? new UTF8Encoding(false) : Encoding.Default; }
+        }
+
         protected override void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
         {
             if (FileName != null && string.Equals(Path.GetExtension(FileName), ".dwg", StringComparison.OrdinalIgnoreCase))
@@ -56,14 +62,14 @@ namespace devDept.Eyeshot.Translators
 
             if (FileName != null)
             {
-                using (StreamWriter w = new StreamWriter(FileName, false, Encoding.Default))
+                using (StreamWriter w = new StreamWriter(FileName, false, DxfEncoding))
                 {
                     new DxfDocumentWriter(this, toSave, w).Write();
                 }
             }
             else
             {
-                StreamWriter w = new StreamWriter(Stream, Encoding.Default);
+                StreamWriter w = new StreamWriter(Stream, DxfEncoding);
                 new DxfDocumentWriter(this, toSave, w).Write();
                 w.Flush();
             }
@@ -94,7 +100,8 @@ namespace devDept.Eyeshot.Translators
 
             public void Write()
             {
-                if (_owner.blocks != null) _blocks.AddRange(_owner.blocks);
+                // A document's root block holds the entities themselves: they are written once, as entities.
+                if (_owner.blocks != null) _blocks.AddRange(_owner.blocks.Where(b => b.Entities.Owner == null));
 
                 // The blocks that draw the dimensions are made first, so the tables list them.
                 foreach (Entity e in _entities) MakeDimensionBlocks(e);

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
+using devDept.Geometry;
+using UnfoldFileProcessing;
+using UnfoldSettings;
+using Xunit;
+
+namespace RalnefenUnfold.Tests
+{
+    public class UnfoldFileProcessingTests
+    {
+        [Fact]
+        public void UnfoldToPROfirstWritesDxfWithDimensionsBendLabelsAndTitleBlock()
+        {
+            // Without an install folder in the registry, IxreZa reads logicad3.dae and logicad.txe
+            // from the current folder, where the test project copies them.
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            SettingsManager.Init();
+            SettingsManager.UnfoldFileDrawBoundingRectangle = true;
+            SettingsManager.UnfoldFileDrawDimensions = true;
+            SettingsManager.UnfoldFileDrawCirclesAndArcsInfos = true;
+            SettingsManager.UnfoldFileDrawCartouche = true;
+
+            string dir = Path.Combine(Path.GetTempPath(), "UnfoldFileProcessingTests");
+            Directory.CreateDirectory(dir);
+            string pliFile = Path.Combine(dir, "part.PLI");
+            string outFile = Path.Combine(dir, "part_out.dxf");
+            File.WriteAllLines(pliFile, new[] { "90 R=2,5", "-45 R=1" });
+
+            // A 100 x 60 flat part with a hole of diameter 24 and two bend lines.
+            Model model = new Model();
+            model.Entities.Add(new Line(new Point3D(0, 0), new Point3D(100, 0)));
+            model.Entities.Add(new Line(new Point3D(100, 0), new Point3D(100, 60)));
+            model.Entities.Add(new Line(new Point3D(100, 60), new Point3D(0, 60)));
+            model.Entities.Add(new Line(new Point3D(0, 60), new Point3D(0, 0)));
+            model.Entities.Add(new Circle(new Point3D(30, 30), 12));
+            foreach (double x in new[] { 50.0, 75.0 })
+            {
+                Line bend = new Line(new Point3D(x, 0), new Point3D(x, 60));
+                bend.ColorMethod = colorMethodType.byEntity;
+                bend.Color = LineTypesManager.GetColor(eLineType.PLIAGE);
+                model.Entities.Add(bend);
+            }
+
+            Dictionary<string, string> infos = new Dictionary<string, string> { { "CUST", "ACME" }, { "QTY", "4" } };
+            UnfoldFileProcessingClass.UnfoldToPROfirst(Path.Combine(dir, "part.dxf"), pliFile, outFile, infos, null, null, null, model);
+
+            ReadAutodesk reader = new ReadAutodesk(outFile);
+            reader.DoWork();
+
+            List<double> lengths = reader.Entities.OfType<LinearDim>().Select(d => Math.Round(d.Distance, 3)).OrderBy(d => d).ToList();
+            Assert.Equal(new[] { 60.0, 100.0 }, lengths);
+            Assert.Equal(24.0, Math.Round(reader.Entities.OfType<DiametricDim>().Single().Distance, 3));
+
+            List<string> texts = reader.Entities.OfType<Text>().Select(t => t.TextString).ToList();
+            Assert.Contains("90° R2.5", texts);
+            Assert.Contains("-45° R1", texts);
+            Assert.Contains("Customer: ACME", texts);
+            Assert.Contains("Quantity: 4", texts);
+        }
+    }
+}
