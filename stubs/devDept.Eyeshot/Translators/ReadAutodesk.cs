@@ -8,6 +8,7 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Teigha.TD;
+using Point = devDept.Eyeshot.Entities.Point;
 
 namespace devDept.Eyeshot.Translators
 {
@@ -87,7 +88,9 @@ namespace devDept.Eyeshot.Translators
                 {
                     string name = record.getName();
                     if (record == table.ModelSpace || name == null) continue;
-                    if (SkipLayouts && name.StartsWith("*Paper_Space", StringComparison.OrdinalIgnoreCase)) continue;
+                    // Drawings of release 12 name the layout blocks $MODEL_SPACE and $PAPER_SPACE.
+                    if (name.StartsWith("$Model_Space", StringComparison.OrdinalIgnoreCase)) continue;
+                    if (SkipLayouts && (name.StartsWith("*Paper_Space", StringComparison.OrdinalIgnoreCase) || name.StartsWith("$Paper_Space", StringComparison.OrdinalIgnoreCase))) continue;
 
                     OdDbEntity begin = OdDbEntity.Create(db, record.Begin);
                     Block block = new Block(name, new Point3D(begin.GetDouble(10), begin.GetDouble(20), begin.GetDouble(30)));
@@ -198,6 +201,9 @@ namespace devDept.Eyeshot.Translators
             {
                 case "LINE":
                     result = new Line(Pt(acadEnt, 10), Pt(acadEnt, 11));
+                    break;
+                case "POINT":
+                    result = new Point(Pt(acadEnt, 10));
                     break;
                 case "CIRCLE":
                     result = new Circle(Ocs(acadEnt, Pt(acadEnt, 10)), acadEnt.GetDouble(40));

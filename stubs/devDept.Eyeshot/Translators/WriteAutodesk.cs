@@ -357,16 +357,25 @@ namespace devDept.Eyeshot.Translators
                 }
                 o.Pair(0, "ENDTAB");
 
+                // Dimension styles: "Standard" and every one a dimension names.
+                List<string> dimStyles = new List<string> { "Standard" };
+                foreach (Dimension d in all.OfType<Dimension>())
+                {
+                    if (!string.IsNullOrEmpty(d.DimStyle) && !dimStyles.Contains(d.DimStyle, StringComparer.OrdinalIgnoreCase)) dimStyles.Add(d.DimStyle);
+                }
                 string dimstyleTable = h.NewHandle();
-                TableHead(o, "DIMSTYLE", dimstyleTable, 1);
+                TableHead(o, "DIMSTYLE", dimstyleTable, dimStyles.Count);
                 o.Pair(100, "AcDbDimStyleTable");
-                o.Pair(0, "DIMSTYLE");
-                o.Pair(105, h.NewHandle());
-                o.Pair(330, dimstyleTable);
-                o.Pair(100, "AcDbSymbolTableRecord");
-                o.Pair(100, "AcDbDimStyleTableRecord");
-                o.Pair(2, "Standard");
-                o.Pair(70, 0);
+                foreach (string dimStyle in dimStyles)
+                {
+                    o.Pair(0, "DIMSTYLE");
+                    o.Pair(105, h.NewHandle());
+                    o.Pair(330, dimstyleTable);
+                    o.Pair(100, "AcDbSymbolTableRecord");
+                    o.Pair(100, "AcDbDimStyleTableRecord");
+                    o.Pair(2, dimStyle);
+                    o.Pair(70, 0);
+                }
                 o.Pair(0, "ENDTAB");
 
                 TableHead(o, "BLOCK_RECORD", blockRecordTable, _blockRecordHandles.Count);
@@ -670,6 +679,10 @@ namespace devDept.Eyeshot.Translators
                 if (d == null || _dimBlocks.ContainsKey(d)) return;
 
                 string name = "*D" + (++_anonymous).ToString(CultureInfo.InvariantCulture);
+                while (_blocks.Any(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase)))
+                {
+                    name = "*D" + (++_anonymous).ToString(CultureInfo.InvariantCulture);
+                }
                 Block b = new Block(name, Point3D.Origin);
                 foreach (Entity part in d.Explode()) b.Entities.Add(part);
                 _blocks.Add(b);
