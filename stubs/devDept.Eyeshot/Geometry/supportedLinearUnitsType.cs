@@ -3,10 +3,11 @@ using System;
 
 namespace devDept.Geometry
 {
-    /// <summary>The linear units a file reader accepts, one bit per unit.</summary>
+    /// <summary>Which units a reader can convert from (flags).</summary>
     [Flags]
     public enum supportedLinearUnitsType
     {
+        None = 0,
         All = 0x1FFFFF
     }
 }
