@@ -18,8 +18,8 @@ namespace RalnefenUnfold.Tests
         public void UnfoldToPROfirstWritesDxfWithDimensionsBendLabelsAndTitleBlock()
         {
             // Without an install folder in the registry, IxreZa reads logicad3.dae and logicad.txe
-            // from the current folder, where the test project copies them.
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            // from the current folder: the test host runs in the output folder, where the test
+            // project copies them.
             SettingsManager.Init();
             SettingsManager.UnfoldFileDrawBoundingRectangle = true;
             SettingsManager.UnfoldFileDrawDimensions = true;

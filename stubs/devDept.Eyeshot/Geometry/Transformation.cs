@@ -11,6 +11,13 @@ namespace devDept.Geometry
 
         public Transformation() { Identity(); }
 
+        /// <summary>The matrix with the given value on the first three diagonal entries: 1 gives the identity.</summary>
+        public Transformation(double diagonal)
+        {
+            Identity();
+            m[0, 0] = m[1, 1] = m[2, 2] = diagonal;
+        }
+
         public Transformation(double[,] matrix)
         {
             for (int r = 0; r < 4; r++)
