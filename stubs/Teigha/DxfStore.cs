@@ -45,7 +45,8 @@ namespace Teigha.TD
                 throw new OdError("eNotImplemented: only ASCII DXF drawings can be read");
             }
 
-            string[] lines = File.ReadAllLines(fileName, Encoding.Default);
+            // Drawings from release 2007 (AC1021) on are UTF-8; older ones use the system code page.
+            string[] lines = File.ReadAllLines(fileName, IsUtf8Version(fileName) ? Encoding.UTF8 : Encoding.Default);
             List<DxfPair> pairs = new List<DxfPair>(lines.Length / 2);
             for (int i = 0; i + 1 < lines.Length; i += 2)
             {
@@ -57,6 +58,28 @@ namespace Teigha.TD
                 pairs.Add(new DxfPair(code, lines[i + 1].TrimEnd('\r')));
             }
             return pairs;
+        }
+
+        internal static bool IsUtf8Version(string fileName)
+        {
+            string version = null;
+            using (StreamReader r = new StreamReader(fileName, Encoding.ASCII))
+            {
+                string previous = null;
+                for (int i = 0; i < 200; i++)
+                {
+                    string line = r.ReadLine();
+                    if (line == null) break;
+                    if (previous != null && previous.Trim() == "$ACADVER")
+                    {
+                        // This line is the group code; the value follows.
+                        version = (r.ReadLine() ?? "").Trim();
+                        break;
+                    }
+                    previous = line;
+                }
+            }
+            return version != null && version.StartsWith("AC") && string.CompareOrdinal(version, "AC1021") >= 0;
         }
 
         internal static List<DxfSection> Split(List<DxfPair> pairs)

@@ -45,10 +45,10 @@ namespace devDept.Eyeshot.Translators
             return entitiesToSave;
         }
 
-        /// <summary>The system code page, as drawings of this version are written; never with a byte order mark.</summary>
-        internal static Encoding DxfEncoding
+        /// <summary>UTF-8 for release 2010 drawings, else the system code page; never with a byte order mark.</summary>
+        private Encoding DxfEncoding
         {
-            get { return Encoding.Default.GetPreamble().Length > 0 ? new UTF8Encoding(false) : Encoding.Default; }
+            get { return _params.Version == versionType.DXF2010 || Encoding.Default.GetPreamble().Length > 0 ? new UTF8Encoding(false) : Encoding.Default; }
         }
 
         protected override void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
