@@ -169,16 +169,16 @@ namespace Teigha.TD
             HashSet<string> erasedBlocks = new HashSet<string>(_blockTable.Records.Where(r => r.Erased).Select(r => r.getName()), StringComparer.OrdinalIgnoreCase);
 
             // The system code page, never with a byte order mark.
-            string acadVer = null;
+            string acadVer = null, codePage = null;
             if (header != null)
             {
                 for (int i = 0; i + 1 < header.Head.Count; i++)
                 {
                     if (header.Head[i].Code == 9 && header.Head[i].Value == "$ACADVER") acadVer = header.Head[i + 1].Value.Trim();
+                    if (header.Head[i].Code == 9 && header.Head[i].Value == "$DWGCODEPAGE") codePage = header.Head[i + 1].Value.Trim();
                 }
             }
-            bool utf8 = acadVer != null && string.CompareOrdinal(acadVer, "AC1021") >= 0;
-            Encoding encoding = utf8 || Encoding.Default.GetPreamble().Length > 0 ? new UTF8Encoding(false) : Encoding.Default;
+            Encoding encoding = DxfText.EncodingOf(acadVer, codePage);
             using (StreamWriter w = new StreamWriter(fileName, false, encoding))
             {
                 foreach (DxfSection s in _sections)

@@ -45,8 +45,9 @@ namespace Teigha.TD
                 throw new OdError("eNotImplemented: only ASCII DXF drawings can be read");
             }
 
-            // Drawings from release 2007 (AC1021) on are UTF-8; older ones use the system code page.
-            string[] lines = File.ReadAllLines(fileName, IsUtf8Version(fileName) ? Encoding.UTF8 : Encoding.Default);
+            string acadVer, codePage;
+            SniffHeader(fileName, out acadVer, out codePage);
+            string[] lines = File.ReadAllLines(fileName, EncodingOf(acadVer, codePage));
             List<DxfPair> pairs = new List<DxfPair>(lines.Length / 2);
             for (int i = 0; i + 1 < lines.Length; i += 2)
             {
@@ -60,26 +61,48 @@ namespace Teigha.TD
             return pairs;
         }
 
-        internal static bool IsUtf8Version(string fileName)
+        /// <summary>The version and code page the header declares (null when it does not).</summary>
+        private static void SniffHeader(string fileName, out string acadVer, out string codePage)
         {
-            string version = null;
+            acadVer = null;
+            codePage = null;
             using (StreamReader r = new StreamReader(fileName, Encoding.ASCII))
             {
                 string previous = null;
-                for (int i = 0; i < 200; i++)
+                for (int i = 0; i < 2000; i++)
                 {
                     string line = r.ReadLine();
-                    if (line == null) break;
-                    if (previous != null && previous.Trim() == "$ACADVER")
+                    if (line == null || line.Trim() == "ENDSEC") break;
+                    if (previous != null && (previous.Trim() == "$ACADVER" || previous.Trim() == "$DWGCODEPAGE"))
                     {
                         // This line is the group code; the value follows.
-                        version = (r.ReadLine() ?? "").Trim();
-                        break;
+                        string value = (r.ReadLine() ?? "").Trim();
+                        if (previous.Trim() == "$ACADVER") acadVer = value;
+                        else codePage = value;
+                        line = null;
                     }
                     previous = line;
                 }
             }
-            return version != null && version.StartsWith("AC") && string.CompareOrdinal(version, "AC1021") >= 0;
+        }
+
+        /// <summary>
+        /// Drawings from release 2007 (AC1021) on are UTF-8; older ones use the Windows code page
+        /// their header names (ANSI_1252 when it names none). Never with a byte order mark.
+        /// </summary>
+        internal static Encoding EncodingOf(string acadVer, string codePage)
+        {
+            if (acadVer != null && string.CompareOrdinal(acadVer, "AC1021") >= 0) return new UTF8Encoding(false);
+            int number;
+            if (codePage == null || !codePage.StartsWith("ANSI_") || !int.TryParse(codePage.Substring(5), NumberStyles.Integer, Inv, out number)) number = 1252;
+            try
+            {
+                return Encoding.GetEncoding(number);
+            }
+            catch (Exception)
+            {
+                return Encoding.Default.GetPreamble().Length > 0 ? new UTF8Encoding(false) : Encoding.Default;
+            }
         }
 
         internal static List<DxfSection> Split(List<DxfPair> pairs)

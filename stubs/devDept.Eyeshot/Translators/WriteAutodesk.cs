@@ -45,10 +45,15 @@ namespace devDept.Eyeshot.Translators
             return entitiesToSave;
         }
 
-        /// <summary>UTF-8 for release 2010 drawings, else the system code page; never with a byte order mark.</summary>
+        /// <summary>The header's version: release 2010 drawings are UTF-8, release 2000 ones Windows-1252.</summary>
+        private string AcadVer
+        {
+            get { return _params.Version == versionType.DXF2010 ? "AC1024" : "AC1015"; }
+        }
+
         private Encoding DxfEncoding
         {
-            get { return _params.Version == versionType.DXF2010 || Encoding.Default.GetPreamble().Length > 0 ? new UTF8Encoding(false) : Encoding.Default; }
+            get { return Teigha.TD.DxfText.EncodingOf(AcadVer, "ANSI_1252"); }
         }
 
         protected override void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
@@ -131,7 +136,9 @@ namespace devDept.Eyeshot.Translators
                 o.Pair(0, "SECTION");
                 o.Pair(2, "HEADER");
                 o.Pair(9, "$ACADVER");
-                o.Pair(1, _owner._params.Version == versionType.DXF2010 ? "AC1024" : "AC1015");
+                o.Pair(1, _owner.AcadVer);
+                o.Pair(9, "$DWGCODEPAGE");
+                o.Pair(3, "ANSI_1252");
                 o.Pair(9, "$HANDSEED");
                 o.Pair(5, o.HandSeed.ToString("X", CultureInfo.InvariantCulture));
                 o.Pair(9, "$INSUNITS");
