@@ -83,7 +83,11 @@ namespace devDept.Eyeshot.Translators
                 ReadTables(db);
 
                 OdDbBlockTable table = (OdDbBlockTable)db.getBlockTableId().safeOpenObject(OpenMode.kForRead);
-                Blocks = new BlockKeyedCollection();
+
+                // Every block is imported first (anonymous ones without their leading '*'), so that
+                // ReadEntity finds any block an entity refers to; then their entities are read.
+                ReadEntityData data = new ReadEntityData(new BlockExKeyedCollection());
+                List<KeyValuePair<BlockEx, OdDbBlockTableRecord>> toRead = new List<KeyValuePair<BlockEx, OdDbBlockTableRecord>>();
                 foreach (OdDbBlockTableRecord record in table.Records)
                 {
                     string name = record.getName();
@@ -93,23 +97,30 @@ namespace devDept.Eyeshot.Translators
                     if (SkipLayouts && (name.StartsWith("*Paper_Space", StringComparison.OrdinalIgnoreCase) || name.StartsWith("$Paper_Space", StringComparison.OrdinalIgnoreCase))) continue;
 
                     OdDbEntity begin = OdDbEntity.Create(db, record.Begin);
-                    Block block = new Block(name, new Point3D(begin.GetDouble(10), begin.GetDouble(20), begin.GetDouble(30)));
+                    BlockEx block = new BlockEx(BlockName(name), new Point3D(begin.GetDouble(10), begin.GetDouble(20), begin.GetDouble(30)));
                     block.Units = Units;
-                    ReadEntityData data = new ReadEntityData(name);
-                    foreach (OdDbEntity ent in record.Entities)
+                    block.BlockSource = FileName;
+                    block.Description = begin.GetString(4);
+                    if (data.importedBlocks.Contains(block.Name)) continue;
+                    data.importedBlocks.Add(block);
+                    toRead.Add(new KeyValuePair<BlockEx, OdDbBlockTableRecord>(block, record));
+                }
+                foreach (KeyValuePair<BlockEx, OdDbBlockTableRecord> item in toRead)
+                {
+                    foreach (OdDbEntity ent in item.Value.Entities)
                     {
-                        foreach (Entity e in ReadEntity(ent, data)) block.Entities.Add(e);
+                        foreach (Entity e in ReadEntity(ent, data)) item.Key.Entities.Add(e);
                     }
-                    Blocks.Add(block);
+                    item.Key.IsResolved = true;
                 }
 
                 List<Entity> entities = new List<Entity>();
-                ReadEntityData msData = new ReadEntityData("*Model_Space");
                 foreach (OdDbEntity ent in table.ModelSpace.Entities)
                 {
-                    entities.AddRange(ReadEntity(ent, msData));
+                    entities.AddRange(ReadEntity(ent, data));
                 }
                 Entities = entities.ToArray();
+                Blocks = new BlockKeyedCollection(data.importedBlocks);
                 FailedToLoad = _failed.Distinct().ToArray();
                 if (doWorkEventArgs != null) doWorkEventArgs.Result = true;
             }
@@ -186,6 +197,12 @@ namespace devDept.Eyeshot.Translators
             }
         }
 
+        /// <summary>Block names are kept without the '*' of anonymous blocks.</summary>
+        private static string BlockName(string name)
+        {
+            return name == null ? null : name.TrimStart('*');
+        }
+
         internal static bool IsStandardLineType(string name)
         {
             return string.Equals(name, "Continuous", StringComparison.OrdinalIgnoreCase)
@@ -224,7 +241,7 @@ namespace devDept.Eyeshot.Translators
                     result = ReadMText(acadEnt);
                     break;
                 case "INSERT":
-                    result = new BlockReference(acadEnt.GetDouble(10), acadEnt.GetDouble(20), acadEnt.GetDouble(30), acadEnt.GetString(2),
+                    result = new BlockReference(acadEnt.GetDouble(10), acadEnt.GetDouble(20), acadEnt.GetDouble(30), BlockName(acadEnt.GetString(2)),
                         acadEnt.GetDouble(41, 1), acadEnt.GetDouble(42, 1), acadEnt.GetDouble(43, 1), acadEnt.GetDouble(50) * Math.PI / 180.0);
                     break;
                 case "DIMENSION":
@@ -411,7 +428,7 @@ namespace devDept.Eyeshot.Translators
 
         private Entity ReadDimension(OdDbEntity e)
         {
-            string blockName = e.GetString(2);
+            string blockName = BlockName(e.GetString(2));
             int kind = (int)e.GetDouble(70) & 7;
             if (ExplodeDimensions || kind == 2 || kind == 5 || kind == 6)
             {

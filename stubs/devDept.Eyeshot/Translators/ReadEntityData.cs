@@ -1,17 +1,14 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
-using System.Collections.Generic;
-
 namespace devDept.Eyeshot.Translators
 {
-    /// <summary>What ReadAutodesk hands to ReadEntity while it converts one owner's entities.</summary>
+    /// <summary>What ReadAutodesk hands to ReadEntity: the blocks imported so far (all of the drawing's, by name without a leading '*').</summary>
     public class ReadEntityData
     {
-        internal ReadEntityData(string ownerName)
+        internal ReadEntityData(BlockExKeyedCollection blocks)
         {
-            OwnerName = ownerName;
+            importedBlocks = blocks;
         }
 
-        /// <summary>The block the entities belong to ("*Model_Space" for the drawing itself).</summary>
-        internal string OwnerName { get; private set; }
+        public BlockExKeyedCollection importedBlocks;
     }
 }
