@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using Point = devDept.Eyeshot.Entities.Point;
 using Region = devDept.Eyeshot.Entities.Region;
 
 namespace devDept.Eyeshot.Translators
@@ -529,6 +530,12 @@ namespace devDept.Eyeshot.Translators
                     if (Math.Abs(sy - 1) > 1e-12) o.Pair(42, sy);
                     if (Math.Abs(sz - 1) > 1e-12) o.Pair(43, sz);
                     if (rotation != 0) o.Pair(50, rotation * 180 / Math.PI);
+                }
+                else if (e is Point)
+                {
+                    Head(o, handles, "POINT", e, owner, attributes);
+                    o.Pair(100, "AcDbPoint");
+                    o.Point(10, ((Point)e).Position);
                 }
                 else if (e is Line)
                 {
