@@ -576,6 +576,9 @@ namespace devDept.Eyeshot.Translators
                 {
                     WritePolyline(o, handles, e, ((LinearPath)e).Vertices, owner, attributes);
                 }
+                else if (e is CompositeCurve && WriteBulgePolyline(o, handles, (CompositeCurve)e, owner, attributes))
+                {
+                }
                 else if (e is CompositeCurve)
                 {
                     foreach (ICurve c in ((CompositeCurve)e).CurveList)
@@ -657,6 +660,69 @@ namespace devDept.Eyeshot.Translators
                     o.Pair(10, p.X);
                     o.Pair(20, p.Y);
                 }
+            }
+
+            /// <summary>
+            /// Writes a chain of lines and arcs in a plane parallel to XY as one LWPOLYLINE whose
+            /// arcs are bulges; false (nothing written) for any other composite curve.
+            /// </summary>
+            private bool WriteBulgePolyline(DxfOut o, DxfOut handles, CompositeCurve cc, string owner, Entity attributes)
+            {
+                const double tol = 1e-6;
+                List<ICurve> curves = cc.CurveList;
+                if (curves.Count == 0) return false;
+                List<Point3D> vertices = new List<Point3D>();
+                List<double> bulges = new List<double>();
+                Point3D current = null;
+                for (int i = 0; i < curves.Count; i++)
+                {
+                    ICurve c = curves[i];
+                    if (!(c is Line) && !(c is Arc)) return false;
+                    Point3D s = c.StartPoint, t = c.EndPoint;
+                    bool reversed;
+                    if (current == null)
+                    {
+                        // The first curve runs toward the next one.
+                        ICurve next = i + 1 < curves.Count ? curves[i + 1] : null;
+                        reversed = next != null && Math.Min(t.DistanceTo(next.StartPoint), t.DistanceTo(next.EndPoint)) > tol
+                            && Math.Min(s.DistanceTo(next.StartPoint), s.DistanceTo(next.EndPoint)) <= tol;
+                    }
+                    else if (current.DistanceTo(s) <= tol) reversed = false;
+                    else if (current.DistanceTo(t) <= tol) reversed = true;
+                    else return false;
+
+                    double bulge = 0;
+                    Arc a = c as Arc;
+                    if (a != null)
+                    {
+                        if (Math.Abs(Math.Abs(a.Plane.AxisZ.Z) - 1) > tol) return false;
+                        bulge = Math.Tan(a.AngleInRadians / 4) * (a.Plane.AxisZ.Z > 0 ? 1 : -1) * (reversed ? -1 : 1);
+                    }
+                    Point3D from = reversed ? t : s;
+                    if (vertices.Count > 0 && Math.Abs(from.Z - vertices[0].Z) > tol) return false;
+                    vertices.Add(from);
+                    bulges.Add(bulge);
+                    current = reversed ? s : t;
+                }
+                bool closed = current.DistanceTo(vertices[0]) <= tol;
+                if (!closed)
+                {
+                    vertices.Add(current);
+                    bulges.Add(0);
+                }
+
+                Head(o, handles, "LWPOLYLINE", cc, owner, attributes);
+                o.Pair(100, "AcDbPolyline");
+                o.Pair(90, vertices.Count);
+                o.Pair(70, closed ? 1 : 0);
+                if (vertices[0].Z != 0) o.Pair(38, vertices[0].Z);
+                for (int i = 0; i < vertices.Count; i++)
+                {
+                    o.Pair(10, vertices[i].X);
+                    o.Pair(20, vertices[i].Y);
+                    if (bulges[i] != 0) o.Pair(42, bulges[i]);
+                }
+                return true;
             }
 
             private static double Degrees(double radians)
