@@ -771,13 +771,23 @@ namespace devDept.Eyeshot.Translators
 
             private void WriteDimension(DxfOut o, DxfOut handles, Dimension d, string owner)
             {
+                LinearDim lin = d as LinearDim;
+                DiametricDim dia = d as DiametricDim;
+                RadialDim rad = d as RadialDim;
+                if (lin == null && dia == null && rad == null)
+                {
+                    // Other kinds of dimension go out as the block that draws them.
+                    Head(o, handles, "INSERT", d, owner);
+                    o.Pair(100, "AcDbBlockReference");
+                    o.Pair(2, _dimBlocks[d]);
+                    o.Point(10, Point3D.Origin);
+                    return;
+                }
+
                 Head(o, handles, "DIMENSION", d, owner);
                 o.Pair(100, "AcDbDimension");
                 o.Pair(2, _dimBlocks[d]);
 
-                LinearDim lin = d as LinearDim;
-                DiametricDim dia = d as DiametricDim;
-                RadialDim rad = d as RadialDim;
                 if (lin != null)
                 {
                     Point3D d1, d2;
