@@ -106,8 +106,7 @@ namespace devDept.Eyeshot.Translators
 
             public void Write()
             {
-                // A document's root block holds the entities themselves: they are written once, as entities.
-                if (_owner.blocks != null) _blocks.AddRange(_owner.blocks.Where(b => b.Entities.Owner == null));
+                if (_owner.blocks != null) _blocks.AddRange(_owner.blocks);
 
                 // The blocks that draw the dimensions are made first, so the tables list them.
                 foreach (Entity e in _entities) MakeDimensionBlocks(e);

@@ -1,6 +1,7 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using devDept.Eyeshot.Entities;
 
 namespace devDept.Eyeshot.Translators
@@ -28,9 +29,11 @@ namespace devDept.Eyeshot.Translators
 
         private void Init(WriteParams writeParams)
         {
+            // The writer works on its own lists: a document's root block (its entities) is left out of
+            // the blocks, so that a writer changing what it writes leaves the document as it was.
             entities = new List<Entity>(writeParams.Entities);
             layers = writeParams.Layers;
-            blocks = writeParams.Blocks;
+            blocks = writeParams.Blocks == null ? null : new BlockKeyedCollection(writeParams.Blocks.Where(b => b.Entities.Owner == null));
             lineTypes = writeParams.LineTypes;
             textStyles = writeParams.TextStyles;
         }
