@@ -9,6 +9,8 @@ namespace devDept.Eyeshot.Entities
         Auto,
         inside_if_fit,
         start,
+        End,
+        Default,
         inside = Inside,
         outside = Outside
     }

@@ -19,7 +19,7 @@ namespace devDept.Eyeshot.Translators
             Stream = stream;
         }
 
-        public string FileName { get; private set; }
+        public string FileName { get; protected set; }
 
         protected Stream Stream { get; set; }
 

@@ -18,6 +18,7 @@ namespace devDept.Eyeshot.Translators
         public BlockKeyedCollection Blocks { get; protected set; }
         public LineTypeKeyedCollection LineTypes { get; protected set; }
         public TextStyleKeyedCollection TextStyles { get; protected set; }
+        public MaterialKeyedCollection Materials { get; protected set; }
 
         /// <summary>Adds the layers read that the environment does not have yet.</summary>
         public void FillLayers(Environment environment)

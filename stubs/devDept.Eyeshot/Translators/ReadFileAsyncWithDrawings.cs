@@ -13,5 +13,11 @@ namespace devDept.Eyeshot.Translators
         protected ReadFileAsyncWithDrawings(Stream stream) : base(stream)
         {
         }
+
+        /// <summary>The blocks of the drawing sheets (layouts) read, apart from the model's blocks.</summary>
+        public BlockKeyedCollection DrawingsBlocks { get; protected set; }
+
+        /// <summary>The text styles of the drawing sheets read.</summary>
+        public TextStyleKeyedCollection DrawingsTextStyles { get; protected set; }
     }
 }
