@@ -4,7 +4,7 @@ using log4net;
 namespace CysaDex
 {
     using GalaSoft.MvvmLight.Ioc;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using UnfoldSettings;
 
 

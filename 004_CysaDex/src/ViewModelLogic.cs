@@ -11,8 +11,6 @@ using System.Text;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 
-using Microsoft.Practices.ServiceLocation;
-
 using UnfoldSettings;
 
 using UnfoldFileFormat;
@@ -435,7 +433,7 @@ namespace CysaDex
 		/// </summary>
 		public const string ObjectWidthTBPropertyName = "ObjectWidthTB";
 
-		private string _ObjectWidthTB = UserMode.ProfilModeSet.ToString();
+		private string _ObjectWidthTB = StringProcess.GetString(UserMode.ProfilModeSet.Width);
 		/// <summary>
 		/// Sets and gets the ObjectWidthTB property.
 		/// Changes to that property's value raise the PropertyChanged event.
@@ -2817,8 +2815,8 @@ namespace CysaDex
 			if (_currentUC != null)
 			{
 				_currentUC.OnESCKey();
+				_currentUC.DisableCurrentMode(ModeType.ModeBend, false);
 			}
-			_currentUC.DisableCurrentMode(ModeType.ModeBend, false);
 
 			UserMode.EDesignMode = ModeType.ModeNone;
 			currentUF.Unfold();

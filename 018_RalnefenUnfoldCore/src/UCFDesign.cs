@@ -1,0 +1,763 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+
+using UnfoldFileFormat;
+using UnfoldSettings;
+using ZalnoBex;
+
+namespace RalnefenUnfoldCore
+{
+    /// <summary>
+    /// Design viewport: the sheet metal design of 001's ProcSurfaceObjectList drawn in an Eyeshot
+    /// model. The mode buttons make a mode current and raise the visibility events the view model
+    /// listens to; file, undo/redo, radius and hole commands go through ProcSurfaceObjectList.
+    /// </summary>
+    public partial class UCFDesign : UserControl
+    {
+        private static readonly log4net.ILog log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>
+        /// The design the object selection converts into and the batch and quotation modes open.
+        /// </summary>
+        internal static UCFDesign Current;
+
+        internal Model _viewport;
+        private ModeType _eCurrentMode = ModeType.Nothing;
+
+        #region Events
+        public event ToolbarVisibilityEventHandler LTRToolbarIconsVisibilityChanged;
+        public event FoldProcessEventHandler FoldProcess;
+        public event ButtonEventHandler _ButtonChanged;
+        public event ResetEventHandler resetProcess;
+        public event ResetEventHandler LTRProfilModeESCClicked;
+        public event Import3DFileEventHandler Import3DFileChanged;
+        public event Import3DFileListEventHandler Import3DFileListChanged;
+        public event VoidEventHandler Import3DProfilesChanged;
+        public event VoidEventHandler ProcessUnfold;
+        public event SettingsModifiedEventHandler SettingsModified;
+        public event ExecuteComputeEditRadiusSuggestedEventHandler ComputeEditRadiusSuggestedChanged;
+        public event ParameterCompatibilityChangedEventHandler ParametersCompatibilityChanged;
+        public event VisibilityEventHandler LTRToolBarVisibilityChanged;
+        public event VisibilityEventHandler LTRStartModeVisibilityChanged;
+        public event VisibilityEventHandler LTRDesignModeVisibilityChanged;
+        public event VisibilityEventHandler LTRProfilModeVisibilityChanged;
+        public event VisibilityEventHandler LTREditModeVisibilityChanged;
+        public event VisibilityEventHandler LTRTrimModeVisibilityChanged;
+        public event EditRadiusEventHandler EditRadiusChanged;
+        public event EditRadiusItemChangedEventHandler EditRadiusItemChanged;
+        public event WarningBordMiniEventHandler WarningBordMiniChanged;
+        public event ObjectWidthEventHandler LTRObjectWidthChanged;
+        public event StatusBarEventHandler statusBar;
+        #endregion
+
+        public UCFDesign()
+        {
+            _viewport = new Model();
+            _viewport.Dock = DockStyle.Fill;
+            _viewport.CurrentBlock.Units = ViewportManager.Units;
+            Controls.Add(_viewport);
+            _viewport.Layers.Add("main_layer");
+            Display.Init(_viewport);
+            Current = this;
+        }
+
+        #region Properties
+        public bool HasFocus
+        {
+            get { return ContainsFocus; }
+        }
+
+        public string CoreComponentVersion
+        {
+            get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); }
+        }
+
+        public bool BCtrlKey { get; set; }
+
+        public Settings CurrentSettings
+        {
+            get { return SettingsManager._settings; }
+        }
+        #endregion
+
+        #region Modes
+        /// <summary>
+        /// Makes eMode current: the previous mode is left first, then the button of the new mode
+        /// lights up and the start panel gives way to the toolbar.
+        /// </summary>
+        private void SetMode(ModeType eMode, string sButtonName)
+        {
+            DisableCurrentMode(eMode, false);
+            _eCurrentMode = eMode;
+            UserMode.EDesignMode = eMode;
+            RaiseVisibility(LTRStartModeVisibilityChanged, false);
+            RaiseVisibility(LTRToolBarVisibilityChanged, true);
+            if (sButtonName != null)
+                _ButtonChanged?.Invoke(sButtonName, true);
+        }
+
+        private static void RaiseVisibility(VisibilityEventHandler handler, bool bVisible)
+        {
+            handler?.Invoke(new VisibilityEventArgs(bVisible));
+        }
+
+        private static string GetButtonName(ModeType eMode)
+        {
+            switch (eMode)
+            {
+                case ModeType.PullMode: return "Pull";
+                case ModeType.EditMode: return "Edit";
+                case ModeType.SmoothCornerMode:
+                case ModeType.ChamferMode:
+                case ModeType.GrugeageMode: return "CornersEditing";
+                case ModeType.NotchMode: return "Notch";
+                case ModeType.TRIM_MODE: return "Trim";
+                case ModeType.HoleFaceSelectionMode:
+                case ModeType.HoleCreateMode: return "Hole";
+                case ModeType.DeleteMode: return "Delete";
+                case ModeType.MeshMeasureMode: return "UCDMeshMeasure";
+                case ModeType.ProtectiveFilmMode: return "ProtectiveFilm_UCD";
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Leaves the current mode: its button goes off and its panel (profile, edit or trim) is
+        /// hidden unless bKeepPanel. eNextMode is the mode the caller is about to enter.
+        /// </summary>
+        public void DisableCurrentMode(ModeType eNextMode, bool bKeepPanel)
+        {
+            ModeType ePrevious = _eCurrentMode;
+            _eCurrentMode = ModeType.Nothing;
+            if (ePrevious == ModeType.Nothing)
+                return;
+
+            string sButtonName = GetButtonName(ePrevious);
+            if (sButtonName != null)
+                _ButtonChanged?.Invoke(sButtonName, false);
+
+            if (!bKeepPanel)
+            {
+                if (ePrevious == ModeType.FOLD_PROFIL_MODE)
+                    RaiseVisibility(LTRProfilModeVisibilityChanged, false);
+                else if (ePrevious == ModeType.EditMode)
+                    RaiseVisibility(LTREditModeVisibilityChanged, false);
+                else if (ePrevious == ModeType.TRIM_MODE)
+                {
+                    TrimMode.SetTrimMode(false);
+                    RaiseVisibility(LTRTrimModeVisibilityChanged, false);
+                }
+                else if (ePrevious == ModeType.HoleFaceSelectionMode || ePrevious == ModeType.HoleCreateMode)
+                {
+                    _sHoleObjectName = null;
+                    _holeObserver?.SendMessage("HOLE_CREATE_EXITED", null);
+                }
+            }
+        }
+
+        public void StartModeButton()
+        {
+            DisableCurrentMode(ModeType.StartMode, false);
+            ResetViewport();
+            _eCurrentMode = ModeType.StartMode;
+            RaiseVisibility(LTRDesignModeVisibilityChanged, false);
+            RaiseVisibility(LTRToolBarVisibilityChanged, false);
+            RaiseVisibility(LTRStartModeVisibilityChanged, true);
+        }
+
+        public void CreateModeButton()
+        {
+            SetMode(ModeType.CreateMode, null);
+            RaiseVisibility(LTRDesignModeVisibilityChanged, false);
+            LTRObjectWidthChanged?.Invoke(new ObjectWidthEventArgs() { width = StringProcess.GetString(UserMode.ProfilModeSet.Width) });
+        }
+
+        public void ProfilModeButton()
+        {
+            SetMode(ModeType.FOLD_PROFIL_MODE, null);
+            RaiseVisibility(LTRDesignModeVisibilityChanged, false);
+            RaiseVisibility(LTRProfilModeVisibilityChanged, true);
+            LTRObjectWidthChanged?.Invoke(new ObjectWidthEventArgs() { width = StringProcess.GetString(UserMode.ProfilModeSet.Width) });
+        }
+
+        public void ExitProfileModeButton()
+        {
+            DisableCurrentMode(ModeType.PullMode, false);
+            PullModeButton();
+        }
+
+        public void PullModeButton() { SetMode(ModeType.PullMode, "Pull"); }
+        public void SmoothCornerModeButton() { SetMode(ModeType.SmoothCornerMode, "CornersEditing"); }
+        public void ChamferModeButton() { SetMode(ModeType.ChamferMode, "CornersEditing"); }
+        public void GrugeageModeButton() { SetMode(ModeType.GrugeageMode, "CornersEditing"); }
+        public void NotchModeButton() { SetMode(ModeType.NotchMode, "Notch"); }
+        public void DeleteModeButton() { SetMode(ModeType.DeleteMode, "Delete"); }
+        public void MeasureModeButton() { SetMode(ModeType.MeshMeasureMode, "UCDMeshMeasure"); }
+        public void ProtectiveFilmButton() { SetMode(ModeType.ProtectiveFilmMode, "ProtectiveFilm_UCD"); }
+
+        public void TrimModeButton()
+        {
+            SetMode(ModeType.TRIM_MODE, "Trim");
+            TrimMode.SetTrimMode(true);
+            RaiseVisibility(LTRTrimModeVisibilityChanged, true);
+        }
+
+        public void EditModeButton(bool bKeepSelection)
+        {
+            SetMode(ModeType.EditMode, "Edit");
+            RaiseVisibility(LTREditModeVisibilityChanged, true);
+            InitEditRadiusWindow();
+            // Option 1 of the radius list: the suggested radii are applied at once.
+            if (UserMode.UseSuggestedRadius == 1)
+                ComputeEditRadiusSuggestedChanged?.Invoke();
+        }
+
+        public void HoleButton(IModeTaskObserver observer)
+        {
+            SetMode(ModeType.HoleFaceSelectionMode, "Hole");
+            _holeObserver = observer;
+        }
+
+        /// <summary>
+        /// Escape leaves the current mode; in profile mode the width text box gets its value back.
+        /// </summary>
+        public void OnESCKey()
+        {
+            if (_eCurrentMode == ModeType.FOLD_PROFIL_MODE)
+                LTRProfilModeESCClicked?.Invoke(new ResetEventArgs() { bReset = true });
+            DisableCurrentMode(ModeType.Nothing, false);
+        }
+
+        public bool EscapePressed()
+        {
+            bool bHandled = _eCurrentMode != ModeType.Nothing && _eCurrentMode != ModeType.StartMode;
+            OnESCKey();
+            return bHandled;
+        }
+
+        public bool TabPressed(bool bForward)
+        {
+            return false;
+        }
+
+        public bool ArrowKey(int iKeyValue)
+        {
+            return false;
+        }
+
+        public bool CommandKeyPressed(string sKey, string sModifier)
+        {
+            if (sModifier != "CTRL")
+                return false;
+            switch (sKey)
+            {
+                case "Z": UndoButton(); return true;
+                case "Y": RedoButton(); return true;
+                case "S": SaveButton(); return true;
+                case "N": StartModeButton(); return true;
+                case "O": OpenButton(-1, false); return true;
+                case "D": DisplayModeToolbarButtonClick(null, null); return true;
+            }
+            return false;
+        }
+
+        public void OnKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Escape)
+                e.Handled = EscapePressed();
+        }
+        #endregion
+
+        #region File
+        /// <summary>
+        /// Empties the design: model, surface objects, undo history and file name.
+        /// </summary>
+        public void ResetViewport()
+        {
+            _viewport.Clear();
+            _viewport.Layers.Add("main_layer");
+            ProcSurfaceObjectList.Reset(_viewport);
+            ViewportManager._viewportDesign_FileName.Reset();
+            ViewportManager.BSceneChanges = false;
+            ResetMeasures();
+            _viewport.Invalidate();
+            UpdateToolbarIcons();
+        }
+
+        /// <summary>
+        /// Keeps the current design in the autosave file before the viewports are erased.
+        /// </summary>
+        public void SaveViewport()
+        {
+            if (ProcSurfaceObjectList.ProcSurfObj != null && ProcSurfaceObjectList.ProcSurfObj.Count > 0)
+                AutoLUFSaveManager.AutoSave(false);
+        }
+
+        public void Reinit(bool initCreateMode)
+        {
+            if (initCreateMode)
+            {
+                ResetViewport();
+                CreateModeButton();
+            }
+            else
+                StartModeButton();
+        }
+
+        /// <summary>
+        /// iFileType -1: any file the program reads, 3: 3D files only. bPreview opens without
+        /// adding the file to the recent list.
+        /// </summary>
+        public void OpenButton(int iFileType, bool bPreview)
+        {
+            using (OpenFileDialog dlg = new OpenFileDialog())
+            {
+                dlg.Filter = iFileType == 3 ? "STEP/IGES|*.stp;*.step;*.igs;*.iges" : "Ralnefen Unfold|*.luf|STEP/IGES|*.stp;*.step;*.igs;*.iges|DXF|*.dxf|*.*|*.*";
+                dlg.Multiselect = iFileType == 3;
+                if (dlg.ShowDialog() == DialogResult.OK)
+                {
+                    if (!bPreview)
+                    {
+                        foreach (string sFile in dlg.FileNames)
+                            RecentFiles.AddToRecentFiles(sFile);
+                    }
+                    LauchImportFromFileType(dlg.FileNames.ToList(), false, bPreview, false, false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opens recent file iIndex (1 is the newest). In object selection, or for a file that is
+        /// not a design, it goes to the import.
+        /// </summary>
+        public void Open(int iIndex, bool bObjectSelection)
+        {
+            List<string> lRecent = RecentFiles.SRecentFiles;
+            string sFile = lRecent[lRecent.Count - iIndex];
+            RecentFiles.AddToRecentFiles(sFile);
+            if (bObjectSelection && !IsDesignFile(sFile))
+                Import3DFileChanged?.Invoke(new StringEventArgs(sFile));
+            else
+                LauchImportFromFileType(new List<string>() { sFile }, false, false, false, false);
+        }
+
+        private static bool IsDesignFile(string sFile)
+        {
+            return Path.GetExtension(sFile).Equals(".luf", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Routes files by type: a .luf is opened as the design, a .dxf becomes a flat sheet of
+        /// the design, anything else goes to the object selection import (one file or a list).
+        /// </summary>
+        public void LauchImportFromFileType(List<string> lFileNames, bool bInsert, bool bPreview, bool bBatch, bool bQuotation)
+        {
+            List<string> l3DFiles = new List<string>();
+            foreach (string sFile in lFileNames)
+            {
+                string sExt = Path.GetExtension(sFile).ToLowerInvariant();
+                if (sExt == ".luf")
+                    OpenDesign(sFile);
+                else if (sExt == ".dxf")
+                    ImportDXF(sFile);
+                else
+                    l3DFiles.Add(sFile);
+            }
+            if (l3DFiles.Count == 1)
+                Import3DFileChanged?.Invoke(new StringEventArgs(l3DFiles[0]));
+            else if (l3DFiles.Count > 1)
+                Import3DFileListChanged?.Invoke(new ListStringEventArgs(l3DFiles));
+        }
+
+        /// <summary>
+        /// Reads a .luf into the design. Returns the error code of DeSerializeFromXMLFile.
+        /// </summary>
+        internal int OpenDesign(string sFileName)
+        {
+            DisableCurrentMode(ModeType.Nothing, false);
+            ResetViewport();
+            int iError = ProcSurfaceObjectList.DeSerializeFromXMLFile(sFileName);
+            if (iError == 0)
+            {
+                ViewportManager._viewportDesign_FileName.SetViewportFileName(sFileName, true, true);
+                DesignLoaded();
+            }
+            else
+                log.Error("Cannot read " + sFileName);
+            return iError;
+        }
+
+        private void ImportDXF(string sFileName)
+        {
+            ICurve extContour;
+            List<ICurve> intContour;
+            ProcSurfaceObjectList.LoadDXF(sFileName, Vector3D.AxisZ, out extContour, out intContour);
+            if (extContour != null)
+            {
+                string sObjectName = ProcSurfaceObjectList.addProcSurfObj(extContour, intContour, Vector3D.AxisZ);
+                ProcSurfaceObjectList.AddObjectToActionsList(sObjectName, ActionType.Create);
+                ProcSurfaceObjectList.RefreshGeometry(false);
+                ViewportManager._viewportDesign_FileName.SetViewportFileName(Path.ChangeExtension(sFileName, ".luf"), false, true);
+                ViewportManager.BSceneChanges = true;
+                DesignLoaded();
+            }
+        }
+
+        private void DesignLoaded()
+        {
+            _viewport.ZoomFit();
+            _viewport.Invalidate();
+            PullModeButton();
+            UpdateToolbarIcons();
+            FoldProcess?.Invoke(new BoolEventArgs(true));
+        }
+
+        /// <summary>
+        /// 1: every design tool, 2: unfold, delete and measure only (imported geometry), 0: none.
+        /// </summary>
+        private void UpdateToolbarIcons()
+        {
+            int iVisibility = 0;
+            if (ProcSurfaceObjectList.ProcSurfObj != null && ProcSurfaceObjectList.ProcSurfObj.Count > 0)
+                iVisibility = ProcSurfaceObjectList.IsInImport3D_DEMO() ? 2 : 1;
+            LTRToolbarIconsVisibilityChanged?.Invoke(new ToolbarVisibilityEventArgs() { visibility = iVisibility });
+        }
+
+        public bool CanExecuteExport()
+        {
+            return ProcSurfaceObjectList.ProcSurfObj != null && ProcSurfaceObjectList.ProcSurfObj.Count > 0;
+        }
+
+        public void SaveButton()
+        {
+            string sFileName = ViewportManager._viewportDesign_FileName.FullFileName;
+            if (string.IsNullOrEmpty(sFileName) || !IsDesignFile(sFileName))
+                SaveAs();
+            else
+                SaveDesign(sFileName);
+        }
+
+        public void SaveAs()
+        {
+            using (SaveFileDialog dlg = new SaveFileDialog())
+            {
+                dlg.Filter = "Ralnefen Unfold|*.luf";
+                dlg.FileName = ViewportManager._viewportDesign_FileName.ShortFileName;
+                if (dlg.ShowDialog() == DialogResult.OK)
+                    SaveDesign(dlg.FileName);
+            }
+        }
+
+        private void SaveDesign(string sFileName)
+        {
+            ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
+            ViewportManager._viewportDesign_FileName.SetViewportFileName(sFileName, true, true);
+            ViewportManager.BSceneChanges = false;
+            RecentFiles.AddToRecentFiles(sFileName);
+        }
+
+        public void UndoButton()
+        {
+            if (Actions.Undo() == 0)
+                DesignChanged();
+        }
+
+        public void RedoButton()
+        {
+            if (Actions.Redo() == 0)
+                DesignChanged();
+        }
+
+        /// <summary>
+        /// Redraws the design after its object list was replaced or edited.
+        /// </summary>
+        private void DesignChanged()
+        {
+            ProcSurfaceObjectList.RefreshGeometry(true);
+            ViewportManager.BSceneChanges = true;
+            _viewport.Invalidate();
+            UpdateToolbarIcons();
+            if (_eCurrentMode == ModeType.EditMode)
+                InitEditRadiusWindow();
+        }
+
+        /// <summary>
+        /// Offers the autosave file of the previous session when there is one.
+        /// </summary>
+        public void CheckAutosave()
+        {
+            if (AutoLUFSaveManager.IsAutoSaveAvailable)
+                CustomMessageBox.Show(LocalizationResources.QuestionAutosave, MessageBoxType.eYesNoCancel);
+        }
+
+        /// <summary>
+        /// Yes restores the autosave file, No discards it, Cancel keeps it for later.
+        /// </summary>
+        public void AutoSaveAnswer(DialogResult answer)
+        {
+            CustomMessageBox.Close(answer);
+            if (answer == DialogResult.Yes)
+            {
+                if (OpenDesign(AutoLUFSaveManager.FilePath) == 0)
+                    ViewportManager._viewportDesign_FileName.SetViewportFileName(LocalizationResources.NoName + ".luf", false, true);
+            }
+            else if (answer == DialogResult.No)
+                FileManagement.Delete(AutoLUFSaveManager.FilePath);
+        }
+
+        /// <summary>
+        /// Returns -1 when the user cancels the exit, 0 otherwise.
+        /// </summary>
+        public int ExitButton(UCFDesign design, UCFObjectSelection objectSelection, UCFUnfold unfold)
+        {
+            if (ViewportManager.BSceneChanges && CanExecuteExport())
+            {
+                DialogResult answer = MessageBox.Show(LocalizationResources.QuestionSave, LocalizationResources.AppTitle, MessageBoxButtons.YesNoCancel);
+                if (answer == DialogResult.Cancel)
+                    return -1;
+                if (answer == DialogResult.Yes)
+                    SaveButton();
+            }
+            if (AutoLUFSaveManager.IsAutoSaveAvailable)
+                FileManagement.Delete(AutoLUFSaveManager.FilePath);
+            return 0;
+        }
+
+        public void AboutButton()
+        {
+            MessageBox.Show(LocalizationResources.AppTitle + " " + CoreComponentVersion, LocalizationResources.About);
+        }
+        #endregion
+
+        #region Settings
+        /// <summary>
+        /// Reads the parameters again (iPage is the page of the parameter set: 8 design, 9 quick
+        /// measure) and tells the listeners.
+        /// </summary>
+        public void SettingsButton(int iPage)
+        {
+            SettingsManager.ReadSettings(false);
+            OnSettingsModified();
+        }
+
+        private void OnSettingsModified()
+        {
+            SettingsModified?.Invoke();
+            ParametersCompatibilityChanged?.Invoke(new ParameterCompatibilityChangedEventArgs() { bAreParametersCompatible = true });
+        }
+
+        public void ResetParameters()
+        {
+            SettingsManager._settings = new Settings();
+            SettingsManager.ReadSettings(true);
+            OnSettingsModified();
+        }
+
+        /// <summary>
+        /// Back to the stored defaults of the user options (UseSuggestedRadius 1, UseAutoRepair,
+        /// grid step 10).
+        /// </summary>
+        public void ResetUserSettings()
+        {
+            UserMode.UseSuggestedRadius = 1;
+            UserMode.UseAutoRepair = true;
+            OnGridStepChange(10);
+            OnSettingsModified();
+        }
+
+        /// <summary>
+        /// Quick measure presets: the iCota_endFace values the view model reads back.
+        /// </summary>
+        public void SetCotation(QuickMeasureType eType)
+        {
+            Settings settings = SettingsManager._settings;
+            switch (eType)
+            {
+                case QuickMeasureType.AB: settings.iCota_endFace0 = 1; settings.iCota_endFace1 = 8; break;
+                case QuickMeasureType.AV: settings.iCota_endFace0 = 1; settings.iCota_endFace1 = 11; break;
+                case QuickMeasureType.AR: settings.iCota_endFace0 = 1; settings.iCota_endFace1 = 10; break;
+                case QuickMeasureType.CD: settings.iCota_endFace0 = 0; settings.iCota_endFace1 = 14; settings.iCota_endFace2 = 19; break;
+                case QuickMeasureType.GD: settings.iCota_endFace0 = 0; settings.iCota_endFace1 = 15; settings.iCota_endFace2 = 16; break;
+            }
+            OnSettingsModified();
+        }
+
+        public void SetObjectWidth(string sWidth, bool bUpdateTextBox)
+        {
+            double dWidth = StringProcess.GetDouble(sWidth);
+            if (dWidth > 0)
+                UserMode.ProfilModeSet.Width = dWidth;
+            if (bUpdateTextBox)
+                LTRObjectWidthChanged?.Invoke(new ObjectWidthEventArgs() { width = StringProcess.GetString(UserMode.ProfilModeSet.Width) });
+        }
+
+        public void SetProfilRectangleLength(string sLength)
+        {
+            double dLength = StringProcess.GetDouble(sLength);
+            if (dLength > 0)
+                UserMode.ProfilModeSet.RectangleLength = dLength;
+        }
+
+        public void SetProfilBasePattern(int iPattern)
+        {
+            UserMode.ProfilModeSet.ProfilBasePattern = iPattern;
+        }
+
+        public void MagneticModeChecked(bool bChecked) { _bMagneticMode = bChecked; }
+        private bool _bMagneticMode;
+
+        public void AdaptationModeChecked(bool bChecked) { UserMode.AdaptationModeEnable = bChecked; }
+
+        public void OnGridStepChange(int iStep)
+        {
+            UserMode.SetGridStep(iStep);
+            _viewport.ActiveViewport.Grid.Step = iStep;
+            _viewport.Invalidate();
+        }
+
+        public void ToggleGridVisibility()
+        {
+            _viewport.ActiveViewport.Grid.Visible = !_viewport.ActiveViewport.Grid.Visible;
+            _viewport.Invalidate();
+        }
+
+        public void DisplayModeToolbarButtonClick(object sender, EventArgs e)
+        {
+            _viewport.ActiveViewport.DisplayMode = _viewport.ActiveViewport.DisplayMode == displayType.Shaded ? displayType.Wireframe : displayType.Shaded;
+            _viewport.Invalidate();
+        }
+
+        public void ShowBoundingBox(bool bShow)
+        {
+            _viewport.BoundingBox.Visible = bShow;
+            _viewport.Invalidate();
+        }
+
+        public void SetZoomMouseWheel(bool bRevert) { _bZoomMouseWheelReverted = bRevert; }
+        private bool _bZoomMouseWheelReverted;
+
+        public void EditGeometry(bool bEnable) { _bEditGeometry = bEnable; }
+        private bool _bEditGeometry;
+
+        public void ChangeMeshMeasureMode(int iMode) { _iMeshMeasureMode = iMode; }
+        private int _iMeshMeasureMode;
+
+        /// <summary>
+        /// Removes the measures drawn on the design.
+        /// </summary>
+        public void ResetMeasures()
+        {
+            foreach (Entity measure in _lMeasures)
+                _viewport.Entities.Remove(measure);
+            _lMeasures.Clear();
+            _viewport.Invalidate();
+        }
+        private readonly List<Entity> _lMeasures = new List<Entity>();
+
+        public void SetTrimTextboxesUnvisible()
+        {
+            TrimMode.SetTrimSceneMode(false);
+        }
+
+        /// <summary>
+        /// Profile pattern text boxes changed: the profile mode takes the new pattern values.
+        /// </summary>
+        public void DrawProfilPattern()
+        {
+            LTRObjectWidthChanged?.Invoke(new ObjectWidthEventArgs() { width = StringProcess.GetString(UserMode.ProfilModeSet.Width) });
+            _viewport.Invalidate();
+        }
+
+        public void UpdateStatusBar()
+        {
+            statusBar?.Invoke(new StatusBarEventArgs() { position = "", iComputing = 0 });
+        }
+
+        public void InitPrint(bool bVectorized, string sTitle, bool bDisplayBorder, bool bFileExport, Size size)
+        {
+            PrintLayout.Print(this, sTitle, bDisplayBorder, bFileExport, size);
+        }
+        #endregion
+
+        #region Bend radius
+        /// <summary>
+        /// Fills the radius grid with one row per folding object: its radius and the radii the VE
+        /// settings suggest for its sheet thickness.
+        /// </summary>
+        public void InitEditRadiusWindow()
+        {
+            List<EditRadius> lEditRadius = new List<EditRadius>();
+            foreach (ProcSurfaceObject obj in ProcSurfaceObjectList.ProcSurfObj.Where(o => o.FoldingObject))
+            {
+                double dRadius = obj.ModifiedRadius > 0 ? obj.ModifiedRadius : ProcSurfaceObjectList.getProcSurfObjInteriorRadius(obj.ObjectName);
+                EditRadius row = new EditRadius(obj.ObjectName, StringProcess.GetString(dRadius));
+                foreach (VELineSettings ve in SettingsManager.GetVESettings(false, obj.SheetThickness, true))
+                    row.LSuggestedRadius.Add(new SuggestedRadius(StringProcess.GetString(ve._dIR), StringProcess.GetString(ve._dVE)));
+                row.SelectedSuggestedRadius = row.LSuggestedRadius.FirstOrDefault(s => s.SSuggestedRadius == row.SRadiusValue)
+                    ?? row.LSuggestedRadius.FirstOrDefault() ?? row.SelectedSuggestedRadius;
+                lEditRadius.Add(row);
+            }
+            EditRadiusChanged?.Invoke(new EditRadiusEventArgs(lEditRadius));
+            WarningBordMiniChanged?.Invoke(new StringEventArgs(StringProcess.GetString(ProcSurfaceObjectList.GetMaxBordMini())));
+        }
+
+        /// <summary>
+        /// Gives each folding object of the list its radius and rebuilds the design once.
+        /// </summary>
+        public void ComputeEditRadiusButton(List<EditRadius> lEditRadius)
+        {
+            string sLastChanged = null;
+            foreach (EditRadius row in lEditRadius)
+            {
+                ProcSurfaceObject obj = ProcSurfaceObjectList.getProcSurObjByName(row.SRadiusName);
+                double dRadius = StringProcess.GetDouble(row.SRadiusValue.Replace(",", "."));
+                if (obj != null && obj.FoldingObject && dRadius >= UserMode._dMinFoldRadius && dRadius != obj.ModifiedRadius)
+                {
+                    obj.ModifiedRadius = dRadius;
+                    sLastChanged = obj.ObjectName;
+                }
+            }
+            if (sLastChanged != null)
+            {
+                ProcSurfaceObjectList.RefreshGeometry(false);
+                ProcSurfaceObjectList.AddObjectToActionsList(sLastChanged, ActionType.Edit);
+                ViewportManager.BSceneChanges = true;
+                _viewport.Invalidate();
+                InitEditRadiusWindow();
+            }
+        }
+
+        public void EditRadiusObjectSelected(string sObjectName)
+        {
+            Display.SetColor(sObjectName, Color.Orange, true);
+            _viewport.Invalidate();
+            EditRadiusItemChanged?.Invoke(new StringEventArgs(sObjectName));
+        }
+
+        /// <summary>
+        /// Splitting a fold in iNbParts is kept with the fold; ProcSurfaceObjectList has no split
+        /// of its own, so only the radius is applied to the design.
+        /// </summary>
+        public void ComputeSplitRadius(string sObjectName, double dRadius, int iNbParts, UCFObjectSelection objectSelection)
+        {
+            _dSplitParts[sObjectName] = iNbParts;
+            ComputeEditRadiusButton(new List<EditRadius>() { new EditRadius(sObjectName, StringProcess.GetString(dRadius)) });
+        }
+        private readonly Dictionary<string, int> _dSplitParts = new Dictionary<string, int>();
+
+        internal void OnProcessUnfold()
+        {
+            ProcessUnfold?.Invoke();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,551 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
+using devDept.Geometry;
+
+using UnfoldFileFormat;
+using UnfoldSettings;
+
+namespace RalnefenUnfoldCore
+{
+    /// <summary>
+    /// Object selection viewport: the imported 3D file, its tree (001's ObjectSelection), part
+    /// detection, and the conversion of the selected object into the design through
+    /// GeometryUtils.
+    /// </summary>
+    public class UCFObjectSelection : UserControl
+    {
+        private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>
+        /// A conversion is followed by the unfold of the design.
+        /// </summary>
+        public static bool FullCycle { get; set; }
+
+        /// <summary>
+        /// The full cycle goes over every object of the tree, not only the selected ones.
+        /// </summary>
+        public static bool ProcessAllObjects { get; set; }
+
+        internal Model _viewport;
+        private bool _bEditGeometryMode;
+        private string _sCurrentButton;
+
+        public CustomObjectManipulatorWithSurfaces _ObjectManipulator;
+        public OneSideMode _OneSideMode;
+        public ProtectiveFilmMode _protectiveFilmMode;
+        public WeldingMode _weldingMode;
+
+        #region Events
+        public event FoldProcessEventHandler FoldProcess;
+        public event TabOSEventHandler TabEnable;
+        public event ButtonEventHandler _ButtonChanged;
+        public event EventHandler _QuotationCounterChanged;
+        public event EventHandler PartDetectionNextItemAfterDeleteChanged;
+        public event VisibilityEventHandler _Multi3DFilesVisibilityChanged;
+        public event VisibilityEventHandler _BatchModeVisibilityChanged;
+        public event VisibilityEventHandler LTRObjectSelectionVisibilityChanged;
+        public event VisibilityEventHandler SetTreeViewAndTitleVisibility;
+        public event ObjectSelectionTreeEventHandler ObjectSelectionTreeChanged;
+        public event StatusBarEventHandler statusBar;
+        public event ViewportSelectionEventHandler ViewportSelectionChanged;
+        public event BoolEventHandler DisplaySelectedEntityOnlyChanged;
+        #endregion
+
+        public UCFObjectSelection()
+        {
+            _viewport = new Model();
+            _viewport.Dock = DockStyle.Fill;
+            _viewport.CurrentBlock.Units = ViewportManager.Units;
+            Controls.Add(_viewport);
+            _viewport.Layers.Add("main_layer");
+        }
+
+        #region Import
+        /// <summary>
+        /// Reads a STEP or IGES file into the viewport and builds its tree. bReset empties the
+        /// viewport first; otherwise the file is inserted beside what is there.
+        /// </summary>
+        public void Import3DFile(string sFileName, bool bReset)
+        {
+            if (bReset)
+                ResetViewport();
+
+            string sExt = Path.GetExtension(sFileName).ToLowerInvariant();
+            ReadFileAsyncWithBlocksAndLayers reader;
+            if (sExt == ".igs" || sExt == ".iges")
+                reader = new ReadIGES(sFileName, false);
+            else
+                reader = new ReadSTEP(sFileName);
+
+            statusBar?.Invoke(new StatusBarEventArgs() { MessageName = "Loading", iComputing = 1 });
+            reader.DoWork();
+            reader.AddToScene(_viewport);
+            statusBar?.Invoke(new StatusBarEventArgs() { iComputing = 0 });
+
+            if (bReset)
+                ViewportManager._viewportImport3D_FileName.SetViewportFileName(sFileName, true, true);
+            InitTree();
+            _viewport.ZoomFit();
+            _viewport.Invalidate();
+
+            LTRObjectSelectionVisibilityChanged?.Invoke(new VisibilityEventArgs(true));
+            SetTreeViewAndTitleVisibility?.Invoke(new VisibilityEventArgs(true));
+            TabEnable?.Invoke(new BoolEventArgs(true));
+        }
+
+        /// <summary>
+        /// Adds a file of the same kind to the current import.
+        /// </summary>
+        public void InsertFile()
+        {
+            using (OpenFileDialog dlg = new OpenFileDialog())
+            {
+                dlg.Filter = "STEP/IGES|*.stp;*.step;*.igs;*.iges";
+                if (dlg.ShowDialog() == DialogResult.OK)
+                    Import3DFile(dlg.FileName, false);
+            }
+        }
+
+        /// <summary>
+        /// Imports the profiles of a 3D file (beams, tubes): the file is read, then part detection
+        /// sorts its objects.
+        /// </summary>
+        public void Import3DProfiles()
+        {
+            using (OpenFileDialog dlg = new OpenFileDialog())
+            {
+                dlg.Filter = "STEP/IGES|*.stp;*.step;*.igs;*.iges";
+                if (dlg.ShowDialog() == DialogResult.OK)
+                {
+                    Import3DFile(dlg.FileName, true);
+                    OSDisplayModeButton(0);
+                }
+            }
+        }
+
+        private void InitTree()
+        {
+            ObjectSelection.Init(_viewport);
+            ObjectSelectionTreeChanged?.Invoke(ObjectSelection.Root);
+            if (ObjectSelection._PartDetection != null && ObjectSelection._PartDetection._bEnable)
+            {
+                ObjectSelection._PartDetection = new PartDetection(_viewport.Blocks);
+                ObjectSelection.OnPartDetectionChanged();
+            }
+        }
+
+        public void Reinit()
+        {
+            ResetViewport();
+        }
+
+        public void ResetViewport()
+        {
+            _viewport.Clear();
+            _viewport.Layers.Add("main_layer");
+            _ObjectManipulator = null;
+            ObjectSelection.Root = null;
+            ViewportManager._viewportImport3D_FileName.Reset();
+            _viewport.Invalidate();
+            ObjectSelectionTreeChanged?.Invoke(null);
+        }
+        #endregion
+
+        #region Conversion
+        /// <summary>
+        /// Converts the selected object into the design (GeometryUtils detection); with
+        /// FullCycle the design is then unfolded.
+        /// </summary>
+        public void ConvertButton()
+        {
+            string sBlockName = ObjectSelection.CurrentBlockName;
+            List<Entity> lEntities = sBlockName != null ? ObjectSelection.GetEntities(sBlockName) : _viewport.Entities.ToList();
+            ConvertEntities(lEntities, sBlockName);
+        }
+
+        private void ConvertEntities(List<Entity> lEntities, string sName)
+        {
+            statusBar?.Invoke(new StatusBarEventArgs() { MessageName = "Converting", iComputing = 1 });
+            UserMode.OnComputingChanges(true);
+            UserMode.Import3D_InProgress = true;
+            try
+            {
+                ProcSurfaceObjectList.Load(null);
+                Actions.Reset();
+
+                GeometryUtils gu = new GeometryUtils(lEntities, UserMode._dDisplayTolerance, ProcessType.LUF_FORMAT);
+                if (UserMode.UseAutoRepair)
+                    gu.AutoRepair();
+                gu.DetectObject(gu.GetFirstSurface(), null);
+                ProcSurfaceObjectList.RefreshGeometry(true);
+
+                string sImportName = ViewportManager._viewportImport3D_FileName.FullFileName;
+                string sDesignName = Path.Combine(Path.GetDirectoryName(sImportName) ?? "", (sName ?? Path.GetFileNameWithoutExtension(sImportName)) + ".luf");
+                ViewportManager._viewportDesign_FileName.SetViewportFileName(sDesignName, false, true);
+                ViewportManager.BSceneChanges = true;
+                ObjectSelection.SetConvertState(1);
+            }
+            catch (Exception ex)
+            {
+                log.Error("Conversion failed", ex);
+            }
+            finally
+            {
+                UserMode.Import3D_InProgress = false;
+                UserMode.OnComputingChanges(false);
+                statusBar?.Invoke(new StatusBarEventArgs() { iComputing = 0 });
+            }
+
+            FoldProcess?.Invoke(new BoolEventArgs(true));
+            if (FullCycle && UCFDesign.Current != null)
+                UCFDesign.Current.OnProcessUnfold();
+        }
+
+        /// <summary>
+        /// Splits, joins or repairs the surfaces of the selected objects (GeometryUtils).
+        /// </summary>
+        public void EditSelectedObjects(EditingType eEditingType, EntityLevelType eLevel)
+        {
+            string sBlockName = ObjectSelection.CurrentBlockName;
+            if (sBlockName == null)
+                return;
+            GeometryUtils gu = new GeometryUtils(ObjectSelection.GetEntities(sBlockName), UserMode._dDisplayTolerance, ProcessType.EXPLODE_GEOMETRY);
+            gu.UpdateMainBlock();
+            if (eEditingType == EditingType.SplitTetra)
+            {
+                bool bProcessEnd;
+                List<int> lRemainingSurfaces = new List<int>();
+                gu.ExplodeSelectionInObjects(eLevel, out bProcessEnd, ref lRemainingSurfaces);
+            }
+            else if (eEditingType == EditingType.JoinTetra)
+                gu.JoinSurfaces();
+            else if (eEditingType == EditingType.AutoRepair)
+                gu.AutoRepair();
+            InitTree();
+            _viewport.Invalidate();
+        }
+
+        /// <summary>
+        /// Deletes the selected blocks; part detection moves on to the next item.
+        /// </summary>
+        public bool DeleteSelectedBlocks()
+        {
+            string sBlockName = ObjectSelection.CurrentBlockName;
+            if (sBlockName == null || !_viewport.Blocks.Contains(sBlockName))
+                return false;
+            ObjectSelection.DeleteBlock(sBlockName, _viewport.Blocks, _viewport.Entities);
+            ObjectSelection.CurrentBlockName = null;
+            InitTree();
+            _viewport.Invalidate();
+            PartDetectionNextItemAfterDeleteChanged?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
+
+        /// <summary>
+        /// 0: part detection on or off; any other value goes back to the tree view.
+        /// </summary>
+        public void OSDisplayModeButton(int iMode)
+        {
+            bool bEnable = iMode == 0 && (ObjectSelection._PartDetection == null || !ObjectSelection._PartDetection._bEnable);
+            if (bEnable)
+            {
+                ObjectSelection._PartDetection = new PartDetection(_viewport.Blocks);
+                ObjectSelection.OnPartDetectionChanged();
+            }
+            else if (ObjectSelection._PartDetection != null)
+                ObjectSelection._PartDetection._bEnable = false;
+            _ButtonChanged?.Invoke("PartDetection", bEnable);
+            SetTreeViewAndTitleVisibility?.Invoke(new VisibilityEventArgs(!bEnable));
+        }
+        #endregion
+
+        #region Export
+        /// <summary>
+        /// Writes the imported objects as STEP.
+        /// </summary>
+        public void Export()
+        {
+            using (SaveFileDialog dlg = new SaveFileDialog())
+            {
+                dlg.Filter = "STEP|*.stp";
+                dlg.FileName = ViewportManager._viewportImport3D_FileName.GetFilenameWithoutDirectoryAndExtension();
+                if (dlg.ShowDialog() == DialogResult.OK)
+                    new WriteSTEP(new WriteParamsWithUnits(_viewport.Entities, _viewport.Layers, _viewport.Blocks, ViewportManager.Units, false), dlg.FileName).DoWork();
+            }
+        }
+
+        /// <summary>
+        /// One STEP file per block, beside the imported file.
+        /// </summary>
+        public void ExportPartsToStepFiles()
+        {
+            string sDirectory = Path.GetDirectoryName(ViewportManager._viewportImport3D_FileName.FullFileName);
+            foreach (Block block in _viewport.Blocks)
+            {
+                List<Entity> lEntities = new List<Entity>() { new BlockReference(block.Name) };
+                new WriteSTEP(new WriteParamsWithUnits(lEntities, _viewport.Layers, _viewport.Blocks, ViewportManager.Units, false), Path.Combine(sDirectory, StringProcess.CleanFileName(block.Name) + ".stp")).DoWork();
+            }
+        }
+
+        /// <summary>
+        /// The list of parts as CSV, XML and QLU (for the quotation) in sDirectory.
+        /// </summary>
+        public void ExportListOfParts(List<List<PartDetectionTreeItem>> llpdti, string sDirectory, string sFileName)
+        {
+            string sBase = Path.Combine(sDirectory, sFileName);
+            ExportManager.ExportToCSV(sBase + ".csv", llpdti);
+            ExportManager.ExportToXML(sBase + ".xml", llpdti);
+            ExportManager.ExportToQLU(sBase + ".qlu", llpdti);
+        }
+        #endregion
+
+        #region Modes
+        /// <summary>
+        /// Turns the mode button sButtonName on (leaving the current one) or off.
+        /// </summary>
+        private bool ToggleButton(string sButtonName)
+        {
+            bool bEnable = _sCurrentButton != sButtonName;
+            if (_sCurrentButton != null)
+                _ButtonChanged?.Invoke(_sCurrentButton, false);
+            _sCurrentButton = bEnable ? sButtonName : null;
+            if (bEnable)
+                _ButtonChanged?.Invoke(sButtonName, true);
+            return bEnable;
+        }
+
+        public void MeasureModeButton()
+        {
+            ToggleButton("UCOSMeshMeasure");
+        }
+
+        public void ProtectiveFilmButton()
+        {
+            _protectiveFilmMode = ToggleButton("ProtectiveFilm_UCOS") ? new ProtectiveFilmMode(_viewport) : null;
+            if (_protectiveFilmMode != null && ObjectSelection.CurrentBlockName != null)
+                _protectiveFilmMode.Add(ObjectSelection.CurrentBlockName);
+        }
+
+        public void WeldingModeButton()
+        {
+            _weldingMode = ToggleButton("WeldingMode") ? new WeldingMode(_viewport) : null;
+        }
+
+        public void OneSideModeButton()
+        {
+            _OneSideMode = ToggleButton("OneSide") ? new OneSideMode(_viewport) : null;
+        }
+
+        public bool EscapePressed()
+        {
+            if (_sCurrentButton == null)
+                return false;
+            ToggleButton(_sCurrentButton);
+            _OneSideMode = null;
+            _weldingMode = null;
+            _protectiveFilmMode = null;
+            return true;
+        }
+
+        public void OnKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Delete)
+                e.Handled = DeleteSelectedBlocks();
+            else if (e.KeyCode == Keys.Escape)
+                e.Handled = EscapePressed();
+        }
+
+        public bool EditGeometryMode
+        {
+            get { return _bEditGeometryMode; }
+            set
+            {
+                _bEditGeometryMode = value;
+                _ObjectManipulator = null;
+                ObjectTransformationMode.Enable(null);
+                if (value && ObjectSelection.CurrentBlockName != null)
+                {
+                    _ObjectManipulator = new CustomObjectManipulatorWithSurfaces(_viewport,
+                        _viewport.Entities.OfType<BlockReference>().Where(br => br.BlockName == ObjectSelection.CurrentBlockName));
+                    ObjectTransformationMode.Enable(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The typed transformation is kept; the text boxes start again from zero.
+        /// </summary>
+        public void SaveTransformation()
+        {
+            if (_ObjectManipulator != null)
+            {
+                _ObjectManipulator.Apply();
+                ViewportManager.BSceneChanges = true;
+            }
+        }
+        #endregion
+
+        #region One side
+        public int OneSideModeValidateSelection(out double dSheetThickness)
+        {
+            dSheetThickness = SettingsManager._settings.Ep;
+            if (_OneSideMode == null || ObjectSelection.CurrentBlockName == null)
+                return -1;
+            return _OneSideMode.ValidateSelection(ObjectSelection.GetEntities(ObjectSelection.CurrentBlockName), dSheetThickness);
+        }
+
+        public void SetSheetThickness(double dSheetThickness)
+        {
+            if (_OneSideMode != null)
+                _OneSideMode.SheetThickness = dSheetThickness;
+        }
+
+        public void UpdateObject()
+        {
+            _viewport.Invalidate();
+        }
+
+        /// <summary>
+        /// The selected surfaces and their offset by the sheet thickness become a sheet, then go
+        /// through the conversion.
+        /// </summary>
+        public void OneSideModeConvert()
+        {
+            if (_OneSideMode != null)
+                ConvertEntities(_OneSideMode.GetSheetEntities(), ObjectSelection.CurrentBlockName);
+        }
+
+        public void InvertNormalsOnSelection()
+        {
+            if (_OneSideMode != null)
+                _OneSideMode.InvertNormalsOnSelection();
+        }
+
+        public bool NormalsAreShowed()
+        {
+            return _viewport.ShowNormals;
+        }
+
+        public bool DisplayNormals(bool bShow)
+        {
+            _viewport.ShowNormals = bShow;
+            _viewport.Invalidate();
+            return true;
+        }
+
+        public void ButtonOneSideEditFoldLocation(bool bEnable)
+        {
+            if (_OneSideMode != null)
+                _OneSideMode.SetEditFoldLocation(bEnable);
+        }
+
+        public void OneSideEditFold(bool bCreate)
+        {
+            if (_OneSideMode != null)
+                _OneSideMode.EditFold(bCreate);
+        }
+        #endregion
+
+        #region Display
+        public void InitObjectSelectionWindow(bool bResetSelection)
+        {
+            if (bResetSelection)
+                ObjectSelection.ResetSelectState();
+            InitTree();
+        }
+
+        public void DisplayBlocks()
+        {
+            _viewport.Entities.Regen();
+            _viewport.Invalidate();
+        }
+
+        public void SetDisplaySelectedEntityOnly(bool bEnable)
+        {
+            ViewportManager.DisplaySelectedEntityOnly = bEnable;
+            DisplaySelectedEntityOnlyChanged?.Invoke(new BoolEventArgs(bEnable));
+            DisplayBlocks();
+        }
+
+        public void SetDisplaySelectedProductOnly(bool bEnable)
+        {
+            ViewportManager.DisplaySelectedProductOnly = bEnable;
+            DisplayBlocks();
+        }
+
+        public void LaunchColorization(bool bEnable)
+        {
+            GeometryUtils.SetBlockColorization(_viewport, bEnable);
+            _viewport.Invalidate();
+        }
+
+        public void ClipPlaneButton(bool bEnable)
+        {
+            _viewport.ClippingPlane1.Active = bEnable;
+            _ButtonChanged?.Invoke("ClipPlane", bEnable);
+            _viewport.Invalidate();
+        }
+
+        public void ShowBoundingBox(bool bShow)
+        {
+            _viewport.BoundingBox.Visible = bShow;
+            _viewport.Invalidate();
+        }
+
+        public void SetZoomMouseWheel(bool bRevert) { _bZoomMouseWheelReverted = bRevert; }
+        private bool _bZoomMouseWheelReverted;
+
+        public void MagneticModeChecked(bool bChecked) { _bMagneticMode = bChecked; }
+        private bool _bMagneticMode;
+
+        public void ChangeMeshMeasureMode(int iMode) { _iMeshMeasureMode = iMode; }
+        private int _iMeshMeasureMode;
+
+        public void ResetMeasures()
+        {
+            _viewport.Invalidate();
+        }
+
+        public void ToggleGridVisibility()
+        {
+            _viewport.ActiveViewport.Grid.Visible = !_viewport.ActiveViewport.Grid.Visible;
+            _viewport.Invalidate();
+        }
+
+        public void DisplayModeToolbarButtonClick(object sender, EventArgs e)
+        {
+            _viewport.ActiveViewport.DisplayMode = _viewport.ActiveViewport.DisplayMode == displayType.Shaded ? displayType.Wireframe : displayType.Shaded;
+            _viewport.Invalidate();
+        }
+
+        public void UpdateStatusBar()
+        {
+            statusBar?.Invoke(new StatusBarEventArgs() { position = "", iComputing = 0 });
+        }
+
+        public void InitPrint(bool bVectorized, string sTitle, bool bDisplayBorder, bool bFileExport, Size size)
+        {
+            PrintLayout.Print(this, sTitle, bDisplayBorder, bFileExport, size);
+        }
+
+        internal void OnBatchModeVisibilityChanged(bool bVisible)
+        {
+            _BatchModeVisibilityChanged?.Invoke(new VisibilityEventArgs(bVisible));
+            _Multi3DFilesVisibilityChanged?.Invoke(new VisibilityEventArgs(bVisible));
+        }
+
+        internal void OnQuotationCounterChanged()
+        {
+            _QuotationCounterChanged?.Invoke(this, EventArgs.Empty);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
+
+using UnfoldFileFormat;
+using UnfoldFileProcessing;
+using UnfoldSettings;
+
+namespace RalnefenUnfoldCore
+{
+    /// <summary>
+    /// Unfold viewport: the flat pattern file of the current design, written through 001's export
+    /// and, when the options ask for it, drawn by 002's UnfoldFileProcessingClass.
+    /// </summary>
+    public class UCFUnfold : UserControl
+    {
+        internal Model _viewport;
+
+        public event StatusBarEventHandler statusBar;
+        public event UnfoldProcessEventHandler UnfoldProcess;
+        public event UnfoldEndEventHandler UnfoldEnd;
+
+        public UCFUnfold()
+        {
+            _viewport = new Model();
+            _viewport.Dock = DockStyle.Fill;
+            _viewport.CurrentBlock.Units = ViewportManager.Units;
+            Controls.Add(_viewport);
+        }
+
+        /// <summary>
+        /// The file goes to ApplicationContext.UnfoldDestFolder/UnfoldDestFileName, or beside the
+        /// design under its name with the .dxf extension.
+        /// </summary>
+        private static string GetUnfoldFileName()
+        {
+            string sDesignFileName = ViewportManager._viewportDesign_FileName.FullFileName;
+            string sFolder = string.IsNullOrEmpty(ApplicationContext.UnfoldDestFolder) ? Path.GetDirectoryName(sDesignFileName) : ApplicationContext.UnfoldDestFolder;
+            string sName = string.IsNullOrEmpty(ApplicationContext.UnfoldDestFileName) ? Path.GetFileNameWithoutExtension(sDesignFileName) + ".dxf" : ApplicationContext.UnfoldDestFileName;
+            return Path.Combine(sFolder, sName);
+        }
+
+        public void Unfold()
+        {
+            statusBar?.Invoke(new StatusBarEventArgs() { MessageName = "Unfold", iComputing = 1 });
+            string sFileName = GetUnfoldFileName();
+
+            IList<Entity> entList;
+            LayerKeyedCollection layerList;
+            BlockKeyedCollection blockDict;
+            ProcSurfaceObjectList.PrepareExport(sFileName, out entList, out layerList, out blockDict);
+            FileManagement.Delete(sFileName);
+            new WriteAutodesk(new WriteAutodeskParams(entList, layerList, blockDict), sFileName).DoWork();
+
+            ResetViewport();
+            foreach (Block block in blockDict)
+                _viewport.Blocks.Add(block);
+            foreach (Entity ent in entList)
+                _viewport.Entities.Add(ent);
+            ViewportManager._viewportUnfold_FileName.SetViewportFileName(sFileName, true, true);
+
+            if (SettingsManager.UnfoldFileDrawBoundingRectangle || SettingsManager.UnfoldFileDrawDimensions || SettingsManager.UnfoldFileDrawCirclesAndArcsInfos
+                || SettingsManager.UnfoldFileDrawCartouche || SettingsManager.UnfoldFileDrawFoldingLines || SettingsManager.UnfoldFileDrawVeContactLines
+                || SettingsManager.UnfoldFileDrawBuildingLines)
+            {
+                Dictionary<string, string> drawingInfos = new Dictionary<string, string>() { { "DESC", ViewportManager._viewportDesign_FileName.GetFilenameWithoutDirectoryAndExtension() } };
+                UnfoldFileProcessingClass.UnfoldToPROfirst(sFileName, null, sFileName, drawingInfos, null, null, null, _viewport);
+            }
+            _viewport.ZoomFit();
+            _viewport.Invalidate();
+            statusBar?.Invoke(new StatusBarEventArgs() { iComputing = 0 });
+
+            int iExternalContourEntities = ProcSurfaceObjectList.ProcSurfObj.Where(o => o.ExtContourAdapt != null).Sum(o => o.ExtContourAdapt.Edges.Count());
+            UnfoldEnd?.Invoke(new UnfoldEndEventArgs() { FilePath = sFileName, ExternalContourEntitiesCount = iExternalContourEntities });
+            UnfoldProcess?.Invoke(new BoolEventArgs(true));
+        }
+
+        public void Reinit()
+        {
+            ResetViewport();
+        }
+
+        public void ResetViewport()
+        {
+            _viewport.Clear();
+            ViewportManager._viewportUnfold_FileName.Reset();
+            _viewport.Invalidate();
+        }
+
+        public void OnApplicationExit()
+        {
+            UnfoldFileProcessingClass.ReleaseResources();
+        }
+
+        public void UpdateStatusBar()
+        {
+            statusBar?.Invoke(new StatusBarEventArgs() { position = "", iComputing = 0 });
+        }
+
+        public void SetZoomMouseWheel(bool bRevert) { _bZoomMouseWheelReverted = bRevert; }
+        private bool _bZoomMouseWheelReverted;
+    }
+}
