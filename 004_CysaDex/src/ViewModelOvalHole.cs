@@ -18,7 +18,7 @@ namespace CysaDex
         /// One shared instance per process; each call rebinds it to the given holes view model, so
         /// the last caller's control receives every later change.
         /// </summary>
-        public static GalaSoft.MvvmLight.ViewModelBase GetInstance(ViewModelHoles vm)
+        public static ViewModelBase GetInstance(ViewModelHoles vm)
         {
             if (_SingleInstance == null)
             {

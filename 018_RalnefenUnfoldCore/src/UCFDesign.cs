@@ -65,7 +65,7 @@ namespace RalnefenUnfoldCore
             _viewport.Dock = DockStyle.Fill;
             _viewport.CurrentBlock.Units = ViewportManager.Units;
             Controls.Add(_viewport);
-            _viewport.Layers.Add("main_layer");
+            _viewport.Layers.Add(new Layer("main_layer"));
             Display.Init(_viewport);
             Current = this;
         }
@@ -120,7 +120,7 @@ namespace RalnefenUnfoldCore
                 case ModeType.ChamferMode:
                 case ModeType.GrugeageMode: return "CornersEditing";
                 case ModeType.NotchMode: return "Notch";
-                case ModeType.TRIM_MODE: return "Trim";
+                case ModeType.TrimMode: return "Trim";
                 case ModeType.HoleFaceSelectionMode:
                 case ModeType.HoleCreateMode: return "Hole";
                 case ModeType.DeleteMode: return "Delete";
@@ -147,11 +147,11 @@ namespace RalnefenUnfoldCore
 
             if (!bKeepPanel)
             {
-                if (ePrevious == ModeType.FOLD_PROFIL_MODE)
+                if (ePrevious == ModeType.ProfilMode)
                     RaiseVisibility(LTRProfilModeVisibilityChanged, false);
                 else if (ePrevious == ModeType.EditMode)
                     RaiseVisibility(LTREditModeVisibilityChanged, false);
-                else if (ePrevious == ModeType.TRIM_MODE)
+                else if (ePrevious == ModeType.TrimMode)
                 {
                     TrimMode.SetTrimMode(false);
                     RaiseVisibility(LTRTrimModeVisibilityChanged, false);
@@ -183,7 +183,7 @@ namespace RalnefenUnfoldCore
 
         public void ProfilModeButton()
         {
-            SetMode(ModeType.FOLD_PROFIL_MODE, null);
+            SetMode(ModeType.ProfilMode, null);
             RaiseVisibility(LTRDesignModeVisibilityChanged, false);
             RaiseVisibility(LTRProfilModeVisibilityChanged, true);
             LTRObjectWidthChanged?.Invoke(new ObjectWidthEventArgs() { width = StringProcess.GetString(UserMode.ProfilModeSet.Width) });
@@ -206,7 +206,7 @@ namespace RalnefenUnfoldCore
 
         public void TrimModeButton()
         {
-            SetMode(ModeType.TRIM_MODE, "Trim");
+            SetMode(ModeType.TrimMode, "Trim");
             TrimMode.SetTrimMode(true);
             RaiseVisibility(LTRTrimModeVisibilityChanged, true);
         }
@@ -232,7 +232,7 @@ namespace RalnefenUnfoldCore
         /// </summary>
         public void OnESCKey()
         {
-            if (_eCurrentMode == ModeType.FOLD_PROFIL_MODE)
+            if (_eCurrentMode == ModeType.ProfilMode)
                 LTRProfilModeESCClicked?.Invoke(new ResetEventArgs() { bReset = true });
             DisableCurrentMode(ModeType.Nothing, false);
         }
@@ -284,7 +284,7 @@ namespace RalnefenUnfoldCore
         public void ResetViewport()
         {
             _viewport.Clear();
-            _viewport.Layers.Add("main_layer");
+            _viewport.Layers.Add(new Layer("main_layer"));
             ProcSurfaceObjectList.Reset(_viewport);
             ViewportManager._viewportDesign_FileName.Reset();
             ViewportManager.BSceneChanges = false;
@@ -620,27 +620,32 @@ namespace RalnefenUnfoldCore
         public void OnGridStepChange(int iStep)
         {
             UserMode.SetGridStep(iStep);
-            _viewport.ActiveViewport.Grid.Step = iStep;
             _viewport.Invalidate();
         }
 
+        /// <summary>
+        /// Display toggles (grid, shaded or wireframe, bounding box): kept here for the rendering.
+        /// </summary>
         public void ToggleGridVisibility()
         {
-            _viewport.ActiveViewport.Grid.Visible = !_viewport.ActiveViewport.Grid.Visible;
+            _bGridVisible = !_bGridVisible;
             _viewport.Invalidate();
         }
+        private bool _bGridVisible = true;
 
         public void DisplayModeToolbarButtonClick(object sender, EventArgs e)
         {
-            _viewport.ActiveViewport.DisplayMode = _viewport.ActiveViewport.DisplayMode == displayType.Shaded ? displayType.Wireframe : displayType.Shaded;
+            _bWireframe = !_bWireframe;
             _viewport.Invalidate();
         }
+        private bool _bWireframe;
 
         public void ShowBoundingBox(bool bShow)
         {
-            _viewport.BoundingBox.Visible = bShow;
+            _bBoundingBoxVisible = bShow;
             _viewport.Invalidate();
         }
+        private bool _bBoundingBoxVisible;
 
         public void SetZoomMouseWheel(bool bRevert) { _bZoomMouseWheelReverted = bRevert; }
         private bool _bZoomMouseWheelReverted;

@@ -65,7 +65,7 @@ namespace RalnefenUnfoldCore
             _viewport.Dock = DockStyle.Fill;
             _viewport.CurrentBlock.Units = ViewportManager.Units;
             Controls.Add(_viewport);
-            _viewport.Layers.Add("main_layer");
+            _viewport.Layers.Add(new Layer("main_layer"));
         }
 
         #region Import
@@ -150,7 +150,7 @@ namespace RalnefenUnfoldCore
         public void ResetViewport()
         {
             _viewport.Clear();
-            _viewport.Layers.Add("main_layer");
+            _viewport.Layers.Add(new Layer("main_layer"));
             _ObjectManipulator = null;
             ObjectSelection.Root = null;
             ViewportManager._viewportImport3D_FileName.Reset();
@@ -219,13 +219,13 @@ namespace RalnefenUnfoldCore
                 return;
             GeometryUtils gu = new GeometryUtils(ObjectSelection.GetEntities(sBlockName), UserMode._dDisplayTolerance, ProcessType.EXPLODE_GEOMETRY);
             gu.UpdateMainBlock();
-            if (eEditingType == EditingType.SplitTetra)
+            if (eEditingType == EditingType.Explode)
             {
                 bool bProcessEnd;
                 List<int> lRemainingSurfaces = new List<int>();
                 gu.ExplodeSelectionInObjects(eLevel, out bProcessEnd, ref lRemainingSurfaces);
             }
-            else if (eEditingType == EditingType.JoinTetra)
+            else if (eEditingType == EditingType.Join)
                 gu.JoinSurfaces();
             else if (eEditingType == EditingType.AutoRepair)
                 gu.AutoRepair();
@@ -487,18 +487,24 @@ namespace RalnefenUnfoldCore
             _viewport.Invalidate();
         }
 
+        /// <summary>
+        /// Display toggles (clipping plane, bounding box, grid, shaded or wireframe): kept here for
+        /// the rendering.
+        /// </summary>
         public void ClipPlaneButton(bool bEnable)
         {
-            _viewport.ClippingPlane1.Active = bEnable;
+            _bClipPlane = bEnable;
             _ButtonChanged?.Invoke("ClipPlane", bEnable);
             _viewport.Invalidate();
         }
+        private bool _bClipPlane;
 
         public void ShowBoundingBox(bool bShow)
         {
-            _viewport.BoundingBox.Visible = bShow;
+            _bBoundingBoxVisible = bShow;
             _viewport.Invalidate();
         }
+        private bool _bBoundingBoxVisible;
 
         public void SetZoomMouseWheel(bool bRevert) { _bZoomMouseWheelReverted = bRevert; }
         private bool _bZoomMouseWheelReverted;
@@ -516,15 +522,17 @@ namespace RalnefenUnfoldCore
 
         public void ToggleGridVisibility()
         {
-            _viewport.ActiveViewport.Grid.Visible = !_viewport.ActiveViewport.Grid.Visible;
+            _bGridVisible = !_bGridVisible;
             _viewport.Invalidate();
         }
+        private bool _bGridVisible = true;
 
         public void DisplayModeToolbarButtonClick(object sender, EventArgs e)
         {
-            _viewport.ActiveViewport.DisplayMode = _viewport.ActiveViewport.DisplayMode == displayType.Shaded ? displayType.Wireframe : displayType.Shaded;
+            _bWireframe = !_bWireframe;
             _viewport.Invalidate();
         }
+        private bool _bWireframe;
 
         public void UpdateStatusBar()
         {

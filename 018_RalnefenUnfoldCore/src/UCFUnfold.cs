@@ -34,14 +34,14 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// The file goes to ApplicationContext.UnfoldDestFolder/UnfoldDestFileName, or beside the
+        /// The file goes to UnfoldSettings.ApplicationContext.UnfoldDestFolder/UnfoldDestFileName, or beside the
         /// design under its name with the .dxf extension.
         /// </summary>
         private static string GetUnfoldFileName()
         {
             string sDesignFileName = ViewportManager._viewportDesign_FileName.FullFileName;
-            string sFolder = string.IsNullOrEmpty(ApplicationContext.UnfoldDestFolder) ? Path.GetDirectoryName(sDesignFileName) : ApplicationContext.UnfoldDestFolder;
-            string sName = string.IsNullOrEmpty(ApplicationContext.UnfoldDestFileName) ? Path.GetFileNameWithoutExtension(sDesignFileName) + ".dxf" : ApplicationContext.UnfoldDestFileName;
+            string sFolder = string.IsNullOrEmpty(UnfoldSettings.ApplicationContext.UnfoldDestFolder) ? Path.GetDirectoryName(sDesignFileName) : UnfoldSettings.ApplicationContext.UnfoldDestFolder;
+            string sName = string.IsNullOrEmpty(UnfoldSettings.ApplicationContext.UnfoldDestFileName) ? Path.GetFileNameWithoutExtension(sDesignFileName) + ".dxf" : UnfoldSettings.ApplicationContext.UnfoldDestFileName;
             return Path.Combine(sFolder, sName);
         }
 
