@@ -74,17 +74,14 @@ namespace RalnefenUnfoldCore
         {
             if (ObjectSelection.Root == null || ObjectSelection.Root.Items == null)
                 return;
-            bool bAll = _bImport || UCFObjectSelection.ProcessAllObjects;
-            List<string> lBlockNames = ObjectSelection.Root.Items
-                .Where(item => bAll || item.IsSelected)
-                .Select(item => item.Entity as BlockReference)
-                .Where(br => br != null)
-                .Select(br => br.BlockName).ToList();
+            IEnumerable<BlockReference> lItems = _bImport || UCFObjectSelection.ProcessAllObjects
+                ? ObjectSelection.Root.Items.Select(item => item.Entity as BlockReference)
+                : ObjectSelection.GetLastSelectedItems().Select(item => item.Item as BlockReference);
+            List<string> lBlockNames = lItems.Where(br => br != null).Select(br => br.BlockName).Distinct().ToList();
             for (int i = 0; i < lBlockNames.Count && !_bAbort; i++)
             {
                 OnProgress(i, lBlockNames.Count);
-                ObjectSelection.CurrentBlockName = lBlockNames[i];
-                _viewport.ConvertButton();
+                _viewport.ConvertBlock(lBlockNames[i]);
             }
         }
 

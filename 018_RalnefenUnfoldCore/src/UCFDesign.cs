@@ -412,6 +412,16 @@ namespace RalnefenUnfoldCore
             }
         }
 
+        /// <summary>
+        /// The object selection converted an object into the design, named after it.
+        /// </summary>
+        internal void DesignConverted(string sFileName)
+        {
+            ViewportManager._viewportDesign_FileName.SetViewportFileName(sFileName, false, true);
+            ViewportManager.BSceneChanges = true;
+            DesignLoaded();
+        }
+
         private void DesignLoaded()
         {
             _viewport.ZoomFit();

@@ -166,7 +166,31 @@ namespace RalnefenUnfoldCore
         /// </summary>
         public void ConvertButton()
         {
-            string sBlockName = ObjectSelection.CurrentBlockName;
+            ConvertBlock(GetSelectedBlockName());
+        }
+
+        /// <summary>
+        /// The block of the last item selected in the tree or the viewport; it becomes
+        /// ObjectSelection's current block.
+        /// </summary>
+        private static string GetSelectedBlockName()
+        {
+            List<SelectedItem> lSelected = ObjectSelection.GetLastSelectedItems();
+            if (lSelected != null && lSelected.Count > 0)
+            {
+                SelectedItem item = lSelected[lSelected.Count - 1];
+                BlockReference br = item.Item as BlockReference;
+                ObjectSelection.CurrentBlockName = br != null ? br.BlockName : (item.Parents.Count > 0 ? item.Parents.First().BlockName : null);
+            }
+            return ObjectSelection.CurrentBlockName;
+        }
+
+        /// <summary>
+        /// Converts one block, or the whole scene when sBlockName is null.
+        /// </summary>
+        internal void ConvertBlock(string sBlockName)
+        {
+            ObjectSelection.CurrentBlockName = sBlockName;
             List<Entity> lEntities = sBlockName != null ? ObjectSelection.GetEntities(sBlockName) : _viewport.Entities.ToList();
             ConvertEntities(lEntities, sBlockName);
         }
@@ -178,8 +202,7 @@ namespace RalnefenUnfoldCore
             UserMode.Import3D_InProgress = true;
             try
             {
-                ProcSurfaceObjectList.Load(null);
-                Actions.Reset();
+                UCFDesign.Current.ResetViewport();
 
                 GeometryUtils gu = new GeometryUtils(lEntities, UserMode._dDisplayTolerance, ProcessType.LUF_FORMAT);
                 if (UserMode.UseAutoRepair)
@@ -188,9 +211,7 @@ namespace RalnefenUnfoldCore
                 ProcSurfaceObjectList.RefreshGeometry(true);
 
                 string sImportName = ViewportManager._viewportImport3D_FileName.FullFileName;
-                string sDesignName = Path.Combine(Path.GetDirectoryName(sImportName) ?? "", (sName ?? Path.GetFileNameWithoutExtension(sImportName)) + ".luf");
-                ViewportManager._viewportDesign_FileName.SetViewportFileName(sDesignName, false, true);
-                ViewportManager.BSceneChanges = true;
+                UCFDesign.Current.DesignConverted(Path.Combine(Path.GetDirectoryName(sImportName) ?? "", (sName ?? Path.GetFileNameWithoutExtension(sImportName)) + ".luf"));
                 ObjectSelection.SetConvertState(1);
             }
             catch (Exception ex)
@@ -214,7 +235,7 @@ namespace RalnefenUnfoldCore
         /// </summary>
         public void EditSelectedObjects(EditingType eEditingType, EntityLevelType eLevel)
         {
-            string sBlockName = ObjectSelection.CurrentBlockName;
+            string sBlockName = GetSelectedBlockName();
             if (sBlockName == null)
                 return;
             GeometryUtils gu = new GeometryUtils(ObjectSelection.GetEntities(sBlockName), UserMode._dDisplayTolerance, ProcessType.EXPLODE_GEOMETRY);
@@ -238,11 +259,12 @@ namespace RalnefenUnfoldCore
         /// </summary>
         public bool DeleteSelectedBlocks()
         {
-            string sBlockName = ObjectSelection.CurrentBlockName;
+            string sBlockName = GetSelectedBlockName();
             if (sBlockName == null || !_viewport.Blocks.Contains(sBlockName))
                 return false;
             ObjectSelection.DeleteBlock(sBlockName, _viewport.Blocks, _viewport.Entities);
             ObjectSelection.CurrentBlockName = null;
+            ObjectSelection.SetLastSelectedItems(new List<SelectedItem>());
             InitTree();
             _viewport.Invalidate();
             PartDetectionNextItemAfterDeleteChanged?.Invoke(this, EventArgs.Empty);
@@ -330,7 +352,7 @@ namespace RalnefenUnfoldCore
         public void ProtectiveFilmButton()
         {
             _protectiveFilmMode = ToggleButton("ProtectiveFilm_UCOS") ? new ProtectiveFilmMode(_viewport) : null;
-            if (_protectiveFilmMode != null && ObjectSelection.CurrentBlockName != null)
+            if (_protectiveFilmMode != null && GetSelectedBlockName() != null)
                 _protectiveFilmMode.Add(ObjectSelection.CurrentBlockName);
         }
 
@@ -371,7 +393,7 @@ namespace RalnefenUnfoldCore
                 _bEditGeometryMode = value;
                 _ObjectManipulator = null;
                 ObjectTransformationMode.Enable(null);
-                if (value && ObjectSelection.CurrentBlockName != null)
+                if (value && GetSelectedBlockName() != null)
                 {
                     _ObjectManipulator = new CustomObjectManipulatorWithSurfaces(_viewport,
                         _viewport.Entities.OfType<BlockReference>().Where(br => br.BlockName == ObjectSelection.CurrentBlockName));
@@ -397,7 +419,7 @@ namespace RalnefenUnfoldCore
         public int OneSideModeValidateSelection(out double dSheetThickness)
         {
             dSheetThickness = SettingsManager._settings.Ep;
-            if (_OneSideMode == null || ObjectSelection.CurrentBlockName == null)
+            if (_OneSideMode == null || GetSelectedBlockName() == null)
                 return -1;
             return _OneSideMode.ValidateSelection(ObjectSelection.GetEntities(ObjectSelection.CurrentBlockName), dSheetThickness);
         }
