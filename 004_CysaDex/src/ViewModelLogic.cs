@@ -1763,7 +1763,7 @@ namespace CysaDex
 			// and prevent mode to be null during long unfolds
 			if (_currentUC != null && e.visibility)
 			{
-				UserMode.EDesignMode = ModeType.ModeStart;
+				UserMode.EDesignMode = ModeType.StartMode;
 			}
 		}
 
@@ -2100,7 +2100,7 @@ namespace CysaDex
 			IsDesignModeVisible = true;
 			if (_currentUC != null)	// prevent double calls to initialize DesignMode
 			{
-				UserMode.EDesignMode = ModeType.ModeDesign;
+				UserMode.EDesignMode = ModeType.DesignMode;
 			}
 		}
 
@@ -2815,10 +2815,10 @@ namespace CysaDex
 			if (_currentUC != null)
 			{
 				_currentUC.OnESCKey();
-				_currentUC.DisableCurrentMode(ModeType.ModeBend, false);
+				_currentUC.DisableCurrentMode(ModeType.EditMode, false);
 			}
 
-			UserMode.EDesignMode = ModeType.ModeNone;
+			UserMode.EDesignMode = ModeType.Nothing;
 			currentUF.Unfold();
 		}
 		#endregion
