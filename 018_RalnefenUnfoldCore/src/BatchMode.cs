@@ -93,12 +93,14 @@ namespace RalnefenUnfoldCore
         private static void Start()
         {
             UserMode.BatchModeIsRunning = true;
+            UserMode.EImport3DMode = ModeType.BATCH;
             _viewport.OnBatchModeVisibilityChanged(true);
         }
 
         private static void Stop()
         {
             UserMode.BatchModeIsRunning = false;
+            UserMode.EImport3DMode = ModeType.Nothing;
             _viewport.OnBatchModeVisibilityChanged(false);
             _MainStatusBarEH?.Invoke(new StatusBarEventArgs() { iComputing = 0 });
         }
