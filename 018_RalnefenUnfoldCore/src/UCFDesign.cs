@@ -550,8 +550,8 @@ namespace RalnefenUnfoldCore
 
         #region Settings
         /// <summary>
-        /// Reads the parameters again (iPage is the page of the parameter set: 8 design, 9 quick
-        /// measure) and tells the listeners.
+        /// The current parameters (iPage: 8 design, 9 quick measure) become effective: the
+        /// listeners read them again.
         /// </summary>
         public void SettingsButton(int iPage)
         {
@@ -565,9 +565,11 @@ namespace RalnefenUnfoldCore
             ParametersCompatibilityChanged?.Invoke(new ParameterCompatibilityChangedEventArgs() { bAreParametersCompatible = true });
         }
 
+        /// <summary>
+        /// Back to the stored parameters.
+        /// </summary>
         public void ResetParameters()
         {
-            SettingsManager._settings = new Settings();
             SettingsManager.ReadSettings(true);
             OnSettingsModified();
         }
