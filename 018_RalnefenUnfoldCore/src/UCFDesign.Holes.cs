@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -101,7 +102,8 @@ namespace RalnefenUnfoldCore
             if (_sHoleObjectName == null)
                 return;
 
-            Plane plane = ProcSurfaceObjectList.GetPlane(ProcSurfaceObjectList.GetVerticesFromGeometry(_sHoleObjectName));
+            // The face plane: origin at the first corner of the outline, X along its first edge.
+            Plane plane = ProcSurfaceObjectList.GetPlane(ProcSurfaceObjectList.getProcSurObjByName(_sHoleObjectName).ExtContourAdapt.Edges.Select(e => e.P0).ToList());
             List<CompositeCurve> lHoles = new List<CompositeCurve>();
             foreach (double[] position in GetHolePositions())
                 lHoles.Add(GetHoleContour(plane, position[0], position[1], position[2]));

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using CysaDex;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using RalnefenUnfoldCore;
+using UnfoldFileFormat;
+using UnfoldSettings;
+using Xunit;
+
+namespace RalnefenUnfold.Tests
+{
+    /// <summary>
+    /// 018_RalnefenUnfoldCore driven through 004's ViewModelLogic, as the main window joins them
+    /// (the WinForms viewports run under Xvfb; no WPF control is created). The core's state is
+    /// static, so these run with the other settings tests, one after the other.
+    /// </summary>
+    [Collection("UnfoldSettings")]
+    public class RalnefenUnfoldCoreTests
+    {
+        private static readonly string _sFolder = Path.Combine(Path.GetTempPath(), "RalnefenUnfoldCoreTests");
+
+        private static ViewModelLogic NewViewModel()
+        {
+            SettingsManager.Init();
+            UnfoldSettings.ApplicationContext.UnfoldDestFolder = null;
+            UnfoldSettings.ApplicationContext.UnfoldDestFileName = null;
+            Directory.CreateDirectory(_sFolder);
+            ViewModelLogic vm = new ViewModelLogic();
+            vm.Init_UCFDesign();
+            vm.Init_UCUnfold();
+            return vm;
+        }
+
+        /// <summary>
+        /// Writes a design through 001: a 100 x 50 plate and, with bFold, a 90 degree fold on its
+        /// right edge and a flange; the design is emptied again.
+        /// </summary>
+        private static string SaveBentPart(ViewModelLogic vm, string sName, bool bFold = true)
+        {
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0) };
+            CompositeCurve outline = new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) });
+            string sPlate = ProcSurfaceObjectList.addProcSurfObj(outline, new List<ICurve>(), Vector3D.AxisZ);
+            Point3D p1 = new Point3D(100, 0, 0), p2 = new Point3D(100, 50, 0);
+            if (bFold)
+            {
+                string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
+                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
+            }
+
+            string sFileName = Path.Combine(_sFolder, sName);
+            ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
+            vm.currentUC.ResetViewport();
+            return sFileName;
+        }
+
+        private static void OpenRecent(ViewModelLogic vm, string sFileName)
+        {
+            RecentFiles.AddToRecentFiles(sFileName);
+            vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "1"));
+        }
+
+        [Fact]
+        public void DesignOpenedChangedUndoneRedoneSavedAndReadBack()
+        {
+            ViewModelLogic vm = NewViewModel();
+            string sFileName = SaveBentPart(vm, "design.luf");
+            OpenRecent(vm, sFileName);
+            Assert.Equal(3, ProcSurfaceObjectList.ProcSurfObj.Count);
+
+            vm.EditRadiusOption = 0;
+            vm.CMDEditMode.Execute(null);
+            string sFold = vm.EditRadius[0].SRadiusName;
+            vm.EditRadiusOldValue = vm.EditRadius[0].SRadiusValue;
+            vm.EditRadiusNewValue = "5";
+            vm.EditRadiusReplace.Execute(null);
+            vm.ComputeEditRadius.Execute(null);
+            Assert.Equal(5, ProcSurfaceObjectList.getProcSurObjByName(sFold).ModifiedRadius);
+
+            vm.CMDUndo.Execute(null);
+            Assert.Equal(-1, ProcSurfaceObjectList.getProcSurObjByName(sFold).ModifiedRadius);
+            vm.CMDRedo.Execute(null);
+            Assert.Equal(5, ProcSurfaceObjectList.getProcSurObjByName(sFold).ModifiedRadius);
+
+            vm.currentUC.SaveButton();
+            vm.currentUC.ResetViewport();
+            OpenRecent(vm, sFileName);
+            Assert.Equal(5, ProcSurfaceObjectList.getProcSurObjByName(sFold).ModifiedRadius);
+        }
+
+        [Fact]
+        public void UnfoldWritesTheFlatPatternAndRaisesUnfoldEnd()
+        {
+            ViewModelLogic vm = NewViewModel();
+            OpenRecent(vm, SaveBentPart(vm, "unfold.luf"));
+            UnfoldSettings.ApplicationContext.UnfoldDestFolder = _sFolder;
+            UnfoldSettings.ApplicationContext.UnfoldDestFileName = "flat.dxf";
+            UnfoldEndEventArgs end = null;
+            vm.currentUF.UnfoldEnd += args => end = args;
+
+            vm.CMDUnfold.Execute(null);
+
+            Assert.Equal(Path.Combine(_sFolder, "flat.dxf"), end.FilePath);
+            Assert.True(end.ExternalContourEntitiesCount > 0);
+            Assert.Contains("ENTITIES", File.ReadAllText(end.FilePath));
+        }
+
+        [Fact]
+        public void ModeButtonShowsItsPanelAndLeavesThePreviousMode()
+        {
+            ViewModelLogic vm = NewViewModel();
+            OpenRecent(vm, SaveBentPart(vm, "modes.luf"));
+
+            vm.CMDTrimMode.Execute(null);
+            Assert.True(vm.IsTrimModeVisible);
+            Assert.True(TrimMode.IsEnable);
+
+            vm.CMDEditMode.Execute(null);
+            Assert.False(vm.IsTrimModeVisible);
+            Assert.False(TrimMode.IsEnable);
+            Assert.True(vm.IsEditModeVisible);
+            Assert.Equal(ModeType.EditMode, UserMode.EDesignMode);
+        }
+
+        [Fact]
+        public void HolesAndALinearCopyAreCutThroughSetHoleParameter()
+        {
+            ViewModelLogic vm = NewViewModel();
+            OpenRecent(vm, SaveBentPart(vm, "holes.luf", false));
+            string sPlate = ProcSurfaceObjectList.ProcSurfObj[0].ObjectName;
+            int iHoles = ProcSurfaceObjectList.ProcSurfObj[0].IntContour.Count;
+
+            vm.CMDHole.Execute(null);
+            vm.Init_UCHoleDesign();
+            vm.SendMessage("HOLE_FACE_SELECTED", new object[] { sPlate });
+            ((ViewModelCircularHole)vm.VMHoleCreate.HoleSettings.ShapeSettings).Diameter = 8;
+            vm.VMHoleCreate.Xpos = 20;
+            vm.VMHoleCreate.Ypos = 25;
+            vm.VMHoleCreate.HoleCopySettings.Copies = 3;
+            ((ViewModelHoleLinearCopy)vm.VMHoleCreate.HoleCopySettings.CopySettings).Distance = 25;
+            vm.VMHoleCreate.CMDCreateHoles.Execute(null);
+
+            Assert.Equal(iHoles + 3, ProcSurfaceObjectList.getProcSurObjByName(sPlate).IntContour.Count);
+        }
+
+        [Fact]
+        public void BatchModeUnfoldsEachDesignOfTheList()
+        {
+            ViewModelLogic vm = NewViewModel();
+            List<string> lFiles = new List<string>() { SaveBentPart(vm, "batch1.luf"), SaveBentPart(vm, "batch2.luf") };
+            vm.Init_UCOS();
+
+            BatchMode.Init(vm.currentUC_OS, true);
+            BatchMode.ImportMultiFiles(lFiles, vm.currentUC);
+
+            Assert.True(File.Exists(Path.Combine(_sFolder, "batch1.dxf")));
+            Assert.True(File.Exists(Path.Combine(_sFolder, "batch2.dxf")));
+        }
+
+        [Fact]
+        public void QuotationModeWalksTheFilesOfItsList()
+        {
+            ViewModelLogic vm = NewViewModel();
+            List<List<string>> lFiles = new List<List<string>>() { new List<string>() { SaveBentPart(vm, "quote1.luf") }, new List<string>() { SaveBentPart(vm, "quote2.luf") } };
+            string sQuotation = Path.Combine(_sFolder, "quote.qlu");
+            ExportManager.WriteQLU(sQuotation, lFiles);
+            vm.Init_UCOS();
+
+            QuotationMode.Init(sQuotation, vm.currentUC, vm.currentUC_OS);
+            QuotationMode.Load(QuotationMode.NextFile());
+            Assert.EndsWith("quote1.luf", vm.FileName);
+            QuotationMode.LoadNextFile();
+            Assert.EndsWith("quote2.luf", vm.FileName);
+            QuotationMode.LoadPreviousFile();
+            Assert.Equal(0, QuotationMode._iCurrentFileIndex);
+        }
+    }
+}
