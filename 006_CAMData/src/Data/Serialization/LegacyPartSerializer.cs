@@ -5,7 +5,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using IxreZa;
-using IxreZa.SettingsObjects;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -1083,7 +1082,7 @@ namespace CAMData.Data.Serialization
 					{
 						double tmax = 0, tfn = 0;
 						element.Item1.ClosestPointTo(fn.Position, out tmax);
-						if (element.Item1.PointAt(tmax).DistanceTo(fn.Position) < Precision && element.Item1.GetLengthFromParam(tmax, out tfn))
+						if (element.Item1.PointAt(tmax).DistanceTo(fn.Position) < Precision && element.Item1.GetLengthFromParam(tmax, ref tfn))
 							fn.LengthFromContourStart = tfn;
 					}
 
