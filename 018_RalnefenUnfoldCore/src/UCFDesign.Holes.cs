@@ -113,6 +113,8 @@ namespace RalnefenUnfoldCore
                 ProcSurfaceObjectList.AddObjectToActionsList(_sHoleObjectName, ActionType.Edit);
                 ViewportManager.BSceneChanges = true;
             }
+            else
+                _holeObserver?.NotifyError(new InvalidOperationException("No hole fits in " + _sHoleObjectName));
         }
 
         /// <summary>
