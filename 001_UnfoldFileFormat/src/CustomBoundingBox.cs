@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using TraceLoggers;
 
 namespace UnfoldFileFormat
 {

@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using System.Collections.Generic;
-using RalnefenInterface;
 using Geometry = devDept.Geometry;
 
 namespace UnfoldFileFormat

@@ -631,7 +631,7 @@ namespace UnfoldFileFormat
                             bRemove = true;
                             break;
                         }
-                        else if (cEdChamfered.IEdgeType == IEdgeType.Line && cEdOther.IEdgeType == IEdgeType.Line)
+                        else if (cEdChamfered.IEdgeType == EdgeType.Line && cEdOther.IEdgeType == EdgeType.Line)
                         {
                             //2 segments 'inside' another segment
                             segPipoOther = new Segment3D(cEdOther.P0, cEdOther.P1);

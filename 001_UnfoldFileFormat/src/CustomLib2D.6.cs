@@ -1,4 +1,3 @@
-using UF_Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,8 +6,6 @@ using devDept.Graphics;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using System.Drawing.Imaging;
-using UnfoldFileFormat.Unfolding3D;
-using UnfoldFileFormat.Unfolding2D;
 namespace UnfoldFileFormat
 {
     public static partial class CustomLib2D

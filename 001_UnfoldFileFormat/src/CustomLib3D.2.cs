@@ -1,4 +1,3 @@
-using AngleCustomCSharp;
 using UnfoldFileFormat;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -7,9 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Point = devDept.Geometry.Point;
-using Perpendicularity;
-using Profirst.Managers.DataBase;
 
 namespace UnfoldFileFormat
 {

@@ -12,9 +12,8 @@ using Vector3D = devDept.Geometry.Vector3D;
 
 namespace UnfoldFileFormat
 {
-	public static class CustomLib3D
+	public static partial class CustomLib3D
 	{
-		public static double _dTolerance;
 
 		private static bool DetectIntersectionSub1(int i, int j, List<CustomEntity> lCustomEntities, double dSuggestedInteriorRadius, double dSheetThickness, bool bAdaptRadius, ref List<int> lLinked, ref List<IntersectionOneSide> lResult)
 		{

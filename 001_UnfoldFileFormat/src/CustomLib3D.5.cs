@@ -14,7 +14,6 @@ using System.Windows.Forms;
 using log4net.Appender;
 using System.Data.Common;
 using ACADColorMgr;
-using UnfoldFileFormat.Properties;
 
 /*********************************************************
  * 

@@ -8,7 +8,7 @@ using UnfoldSettings;
 
 namespace UnfoldFileFormat
 {
-    public static class CustomLib3D
+    public static partial class CustomLib3D
     {
         #region Public Members
 

@@ -68,7 +68,9 @@ namespace UnfoldFileFormat
         Extend2 = 12,
         ExtendDT2 = 13,
         ParentChildrenFoldingAdaptation = 14,
-		CornerAdjustment = 15
+		CornerAdjustment = 15,
+		ManualOverlap = 16,
+		ManualOverlap_Up = 17
 	};
 
 

@@ -459,7 +459,7 @@ namespace UnfoldFileFormat
 
                 if (iNumberOfInteriorEdgesPerpendicularExtrusionAxis > 1)
                 {
-                    proceObj.ObjectType = ObjectType.WithoutRadius;
+                    proceObj.ObjectType = (int)ENUM_OBJECT_TYPE.WITHOUT_RADIUS;
                 }
             }
         }

@@ -5,17 +5,12 @@ using System.Drawing;
 using devDept.Eyeshot.Entities;
 using System.Linq;
 using devDept.Geometry;
-using AC;
 using UnfoldFileFormat;
 using UnfoldFileFormat.AI;
 using UnfoldSettings;
-using PFFileFormat;
-using SceneNode = devDept.Eyeshot.Translators.SceneNode;
-using RalnefenInterface;
 using System.Linq.Expressions;
 using System.Windows.Forms;
 using Line = devDept.Eyeshot.Entities.Line;
-using lib3dv2xx.Entities;
 using devDept.Eyeshot.Translators;
 
 

@@ -2,7 +2,6 @@ using UnfoldFileFormat.AI;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Environment;
-using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using log4net;
 using IxreZa;

@@ -80,7 +80,7 @@ namespace UnfoldFileFormat
 
                     foreach (CustomContour contour in candidateESO.IntContour)
                     {
-                        if (contour.ContourType == icContourType.Internal)
+                        if (contour.ContourType == ContourType.Default)
                             candidateEdges.AddRange(contour.CompositeCurve.CurveList);
 
                     }
@@ -127,7 +127,7 @@ namespace UnfoldFileFormat
                         candidateEdges.Clear();
                         foreach (CustomContour contour in candidateESO.IntContour)
                         {
-                            if (contour.ContourType == icContourType.Internal)
+                            if (contour.ContourType == ContourType.Default)
                             {
                                 foreach (ICurve icurveSub in contour.CompositeCurve.CurveList)
                                 {

@@ -357,7 +357,7 @@ namespace UnfoldFileFormat
                     // the first that matches.
                     foreach (ProcSurfaceObject planarObj in ProcSurfaceObjectList.ProcSurfObj)
                     {
-                        if (!planarObj.FoldingObject && planarObj.ObjectType != ObjectType.Conical)
+                        if (!planarObj.FoldingObject && planarObj.ObjectType != (int)ENUM_OBJECT_TYPE.CONIC_WITHOUT_EXTRUDED_PART)
                         {
                             DetectMarkingSub(planarObj, l2DEntities, ref lSkipEntities);
                         }

@@ -1,8 +1,5 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using ZalnoBex.Methods;
-using ZalnoBex.Properties;
-using Galvalia.Lib.cs.Log;
 using DraleRix;
 using System;
 using System.Collections.Generic;

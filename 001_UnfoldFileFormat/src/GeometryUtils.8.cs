@@ -1,4 +1,3 @@
-using devDept.Eyeshot.Fonts;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
@@ -8,7 +7,6 @@ using System.Drawing;
 using System.Linq;
 using System.IO;
 using System.Drawing.Imaging;
-using devDept.Serialization;
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Control;
 using System.Windows.Forms;

@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Graph;
 using devDept.Eyeshot.Translators;
-using devDept.Eyeshot.Trim;
 using devDept.Geometry;
-using Galvalia.Manager;
 using UnfoldSettings;
-using ZalnoBex.Properties;
-using UnfoldLib;
 
 namespace UnfoldFileFormat
 {

@@ -1,5 +1,4 @@
 using log4net;
-using GalvaLia.VeStarter.Module;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -169,4 +169,34 @@ namespace UnfoldFileFormat
 		SEMIAUTO = 1,
 	};
 
+	// Object type codes kept in ProcSurfaceObject.ObjectType
+	public enum ENUM_OBJECT_TYPE : int
+	{
+		NONE = 0,
+		WITHOUT_RADIUS = 2,
+		CONIC_WITHOUT_EXTRUDED_PART = 3,
+		CYLINDRICAL_OUTER = 4,
+		FROM_HOLE = 5,
+		CYLINDRICAL_INNER = 6
+	};
+
+	// Indexes of the PF texts (IxreZa GetText) read by the readers
+	public enum TextPFIndex : int
+	{
+		TEXT_INDEX_PREPARE = 854,
+		TEXT_INDEX_APPLYTOVIEW = 4553,
+		TEXT_INDEX_PARSING = 4554,
+		TEXT_INDEX_LOAD = 4555
+	};
+
+	// Indexes of the PF drawing styles (IxreZa DrawingStyles)
+	public enum UnfoldingStylesIndexes : int
+	{
+		Default = 0,
+		Marking = 3,
+		Tapping = 13,
+		Milling = 15,
+		Bending = 16
+	};
+
 }

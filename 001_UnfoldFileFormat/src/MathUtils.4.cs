@@ -14,7 +14,7 @@ using UnfoldSettings;
 
 namespace UnfoldFileFormat
 {
-  public static class MathUtils
+  public static partial class MathUtils
   {
     /// <summary>
     /// Snaps the part's Y and Z to world ±Y and ±Z from the current bend edge and a neighbouring

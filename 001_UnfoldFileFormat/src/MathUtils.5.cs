@@ -5,14 +5,10 @@ namespace UnfoldFileFormat
     using System.Linq;
     using UnfoldSettings;
     using devDept.Eyeshot.Entities;
-    using GalvaliaLogTrace;
-    using GalvaliaLogTrace.Properties;
     using devDept.Geometry;
     using System.Windows.Forms;
-    using GalvaliaIntegrityCheck;
-    using GalvaliaDataLayer;
 
-    public static class MathUtils
+    public static partial class MathUtils
     {
         // Questa funzione elimina le entità duplicate e crea CompositeCurve con le rimanenti.
         // Se bRemoveAll == true vuol dire che la lista originale doveva avere taglio e riga continua uuntili.

@@ -4,7 +4,6 @@ using System.Linq;
 
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using GalvaLia.UNFOLD;
 
 namespace UnfoldFileFormat
 {

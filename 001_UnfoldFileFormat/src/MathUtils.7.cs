@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnfoldSettings;
 using devDept.Eyeshot.Entities;
-using CustomContourData;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;
 using devDept.Graphics;
@@ -516,7 +515,7 @@ namespace UnfoldFileFormat
                 Segment3D seg = new Segment3D(pP1, pP2);
                 foreach (CustomEdge c in refContour.Edges)
                 {
-                    if (c.IEdgeType == EdgeType.Segment3D)
+                    if (c.IEdgeType == EdgeType.Line)
                     {
                         Point3D proj1 = c.P0.ProjectTo(seg);
                         Point3D proj2 = c.P1.ProjectTo(seg);
@@ -555,7 +554,7 @@ namespace UnfoldFileFormat
                 Segment3D seg = new Segment3D(pP1, pP2);
                 foreach (CustomEdge c in refContour.Edges)
                 {
-                    if (c.IEdgeType == EdgeType.Segment3D)
+                    if (c.IEdgeType == EdgeType.Line)
                     {
                         Point3D proj1 = c.P0.ProjectTo(seg);
                         Point3D proj2 = c.P1.ProjectTo(seg);

@@ -403,7 +403,7 @@ namespace UnfoldFileFormat
             for (int i = 0; i < extrudedParentObject.ExtContourAdapt.Edges.Count(); i++)
             {
                 // Only fold-type edges of the parent contour are measured.
-                if (extrudedParentObject.ExtContourAdapt.Edges[i].IEdgeType != (int)ProcEdgeType.Fold)
+                if (extrudedParentObject.ExtContourAdapt.Edges[i].IEdgeType != (int)EdgeType.Line)
                 {
                     continue;
                 }

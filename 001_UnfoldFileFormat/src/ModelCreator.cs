@@ -343,7 +343,7 @@ namespace UnfoldFileFormat
                 sw.WriteLine("#Neuronal network");
                 // The file format is one tag per line, and the loader parses it line by line, so
                 // each tag must stay on its own line.
-                sw.WriteLine("<NAME>" + _sOutputDirectory.GetFilenameWithoutDirectoryAndExtension() + "</NAME>");
+                sw.WriteLine("<NAME>" + StringProcess.GetFilenameWithoutDirectoryAndExtension(_sOutputDirectory) + "</NAME>");
                 foreach (InputNeuron inst in lInputs)
                 {
                     sw.WriteLine("<INPUT_NEURON>");
@@ -409,7 +409,7 @@ namespace UnfoldFileFormat
             layerList = new LayerKeyedCollection();
             blockDict = new BlockKeyedCollection();
 
-            BlockReference blockOut = new BlockReference(sFileName.GetFilenameWithoutDirectoryAndExtension());
+            BlockReference blockOut = new BlockReference(StringProcess.GetFilenameWithoutDirectoryAndExtension(sFileName));
             BlockReference blockOutMain = new BlockReference(blockOut.BlockName + "_main");
             Block blockModel = new Block(blockOut.BlockName) {
                 Units = _units

@@ -1,7 +1,6 @@
 using log4net;
 using ZalnoBex;
 using DraleRix;
-using Unfold.Utils.Log;
 using UnfoldFileFormat.AI;
 using UnfoldSettings;
 using devDept.Eyeshot;

@@ -26,6 +26,15 @@ namespace UnfoldFileFormat
 
         public static List<BeamProfile> _lHEAProfiles = null, _lHEBProfiles = null;
 
+        // Lower-case keywords (comma separated) that name each kind of standard part in a part name.
+        public const string Screw = "screw,vis,schraube,vite";
+        public const string Nut = "nut,ecrou,écrou,mutter,dado";
+        public const string Washer = "washer,rondelle,scheibe,unterlegscheibe,rondella";
+        public const string Beam = "beam,poutre,poutrelle,träger,trave";
+        public const string Weld = "weld,soudure,schweissnaht,schweißnaht,saldatura";
+        public const string Bolt = "bolt,boulon,bolzen,bullone";
+        public const string Spring = "spring,ressort,feder,molla";
+
         public PartDetection(BlockKeyedCollection viewportBlocks, bool bUpdateMainComboboxes = true)
         {
             // The beam tables are static and shared by every instance, so they are built only by
@@ -821,9 +830,9 @@ namespace UnfoldFileFormat
                             {
                                 // The fillet variant is chosen when the inner lines are more than
                                 // half the web. For example, a web of 100 with inner lines of 60
-                                // gives Channel_symm_fillet, and inner lines of 40 give
-                                // Channel_symm.
-                                eProfileDetected = lLInnerLines[0] > dLongestLine * 0.5 ? SECTION_ANALYSIS_RESULT.Channel_symm_fillet : SECTION_ANALYSIS_RESULT.Channel_symm;
+                                // gives UPN, and inner lines of 40 give
+                                // UAP.
+                                eProfileDetected = lLInnerLines[0] > dLongestLine * 0.5 ? SECTION_ANALYSIS_RESULT.UPN : SECTION_ANALYSIS_RESULT.UAP;
                             }
                         }
                     }

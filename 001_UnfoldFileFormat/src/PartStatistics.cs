@@ -417,7 +417,7 @@ namespace UnfoldFileFormat
         {
             if (_lEntities.Count > 0 && iMainEntity> -1 && _lEntities != null)
             {
-                GeometryUtils geometryUtils = new GeometryUtils(_lEntities, 0.1, IxreZa.ProcessType.LUF_FORMAT);
+                GeometryUtils geometryUtils = new GeometryUtils(_lEntities, 0.1, ProcessType.LUF_FORMAT);
                 if (geometryUtils != null)
                 {
                     int iOppFace;

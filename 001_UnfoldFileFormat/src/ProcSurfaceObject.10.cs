@@ -41,12 +41,12 @@ namespace UnfoldFileFormat
                     // An arc, line, curve run, or its mirror curve, line, arc, is merged into one
                     // composite curve. That way the run is sampled as a single path instead of as
                     // three separate short pieces.
-                    bool isN1A1N2 = contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeArc
-                        && contour.Edges[i + 1].IEdgeType == (int)ECustomEdgeType.typeLine
-                        && contour.Edges[i + 2].IEdgeType == (int)ECustomEdgeType.typeCurve;
-                    bool isN1C1L2 = contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeCurve
-                        && contour.Edges[i + 1].IEdgeType == (int)ECustomEdgeType.typeLine
-                        && contour.Edges[i + 2].IEdgeType == (int)ECustomEdgeType.typeArc;
+                    bool isN1A1N2 = contour.Edges[i].IEdgeType == (int)EdgeType.Arc
+                        && contour.Edges[i + 1].IEdgeType == (int)EdgeType.Line
+                        && contour.Edges[i + 2].IEdgeType == (int)EdgeType.Curve;
+                    bool isN1C1L2 = contour.Edges[i].IEdgeType == (int)EdgeType.Curve
+                        && contour.Edges[i + 1].IEdgeType == (int)EdgeType.Line
+                        && contour.Edges[i + 2].IEdgeType == (int)EdgeType.Arc;
                     if (isN1A1N2 || isN1C1L2)
                     {
                         Arc arc = null;
@@ -57,15 +57,15 @@ namespace UnfoldFileFormat
                         // below is filled exactly once.
                         for (int j = i; j < i + 3; j++)
                         {
-                            if (contour.Edges[j].IEdgeType == (int)ECustomEdgeType.typeLine)
+                            if (contour.Edges[j].IEdgeType == (int)EdgeType.Line)
                             {
                                 line = new devDept.Eyeshot.Entities.Line(contour.Edges[j].P0, contour.Edges[j].P1);
                             }
-                            else if (contour.Edges[j].IEdgeType == (int)ECustomEdgeType.typeArc)
+                            else if (contour.Edges[j].IEdgeType == (int)EdgeType.Arc)
                             {
                                 arc = new Arc(contour.Edges[j].P0, contour.Edges[j].PM, contour.Edges[j].P1);
                             }
-                            else if (contour.Edges[j].IEdgeType == (int)ECustomEdgeType.typeCurve)
+                            else if (contour.Edges[j].IEdgeType == (int)EdgeType.Curve)
                             {
                                 curve = new Curve(2, contour.Edges[j].Points);
                             }
@@ -80,15 +80,15 @@ namespace UnfoldFileFormat
                     }
                     else
                     {
-                        if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeLine)
+                        if (contour.Edges[i].IEdgeType == (int)EdgeType.Line)
                         {
                             lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new devDept.Eyeshot.Entities.Line(contour.Edges[i].P0, contour.Edges[i].P1)));
                         }
-                        else if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeArc)
+                        else if (contour.Edges[i].IEdgeType == (int)EdgeType.Arc)
                         {
                             lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new Arc(contour.Edges[i].P0, contour.Edges[i].PM, contour.Edges[i].P1)));
                         }
-                        else if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeCurve)
+                        else if (contour.Edges[i].IEdgeType == (int)EdgeType.Curve)
                         {
                             lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new Curve(2, contour.Edges[i].Points)));
                         }
@@ -96,15 +96,15 @@ namespace UnfoldFileFormat
                 }
                 else
                 {
-                    if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeLine)
+                    if (contour.Edges[i].IEdgeType == (int)EdgeType.Line)
                     {
                         lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new devDept.Eyeshot.Entities.Line(contour.Edges[i].P0, contour.Edges[i].P1)));
                     }
-                    else if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeArc)
+                    else if (contour.Edges[i].IEdgeType == (int)EdgeType.Arc)
                     {
                         lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new Arc(contour.Edges[i].P0, contour.Edges[i].PM, contour.Edges[i].P1)));
                     }
-                    else if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeCurve)
+                    else if (contour.Edges[i].IEdgeType == (int)EdgeType.Curve)
                     {
                         lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new Curve(2, contour.Edges[i].Points)));
                     }
@@ -239,13 +239,13 @@ namespace UnfoldFileFormat
                         pTemp1
                     };
                     bool bSampled = false;
-                    if (edge.IEdgeType == (int)ECustomEdgeType.typeLine || edge.IEdgeType == (int)ECustomEdgeType.typeArc)
+                    if (edge.IEdgeType == (int)EdgeType.Line || edge.IEdgeType == (int)EdgeType.Arc)
                     {
                         // make unfold line with casual segments (x0 --> x1) on surface
                         // make unfold line with n segments if casual segment is lot longer than segment'0 projection on axis
                         if (edge.P0.DistanceTo(edge.P1) > dTol)
                         {
-                            CompositeCurve tempListCC = edge.IEdgeType == (int)ECustomEdgeType.typeLine ?
+                            CompositeCurve tempListCC = edge.IEdgeType == (int)EdgeType.Line ?
                                 CustomLib2D.CreateCompositeCurve(new devDept.Eyeshot.Entities.Line(edge.P0, edge.P1)) :
                                 CustomLib2D.CreateCompositeCurve(new Arc(edge.P0, edge.PM, edge.P1));
 
@@ -263,7 +263,7 @@ namespace UnfoldFileFormat
                             {
                                 // Arcs get at least 9 samples so their bend survives the unfold.
                                 // Lines need only their two ends.
-                                int iMin = edge.IEdgeType == (int)ECustomEdgeType.typeLine ? 2 : 9;
+                                int iMin = edge.IEdgeType == (int)EdgeType.Line ? 2 : 9;
                                 // For example, a length of 7 with a step of 2 gives 7 / 2 + 1 = 4
                                 // points.
                                 iPointNbProj = (int)(tempListCC.Length() / dLengthToParam) + 1;
@@ -404,12 +404,12 @@ namespace UnfoldFileFormat
                 // stands alone.
                 if (i + 2 < contour.Edges.Count())
                 {
-                    bool isN1A1N2 = contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeArc
-                        && contour.Edges[i + 1].IEdgeType == (int)ECustomEdgeType.typeLine
-                        && contour.Edges[i + 2].IEdgeType == (int)ECustomEdgeType.typeCurve;
-                    bool isN1C1L2 = contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeCurve
-                        && contour.Edges[i + 1].IEdgeType == (int)ECustomEdgeType.typeLine
-                        && contour.Edges[i + 2].IEdgeType == (int)ECustomEdgeType.typeArc;
+                    bool isN1A1N2 = contour.Edges[i].IEdgeType == (int)EdgeType.Arc
+                        && contour.Edges[i + 1].IEdgeType == (int)EdgeType.Line
+                        && contour.Edges[i + 2].IEdgeType == (int)EdgeType.Curve;
+                    bool isN1C1L2 = contour.Edges[i].IEdgeType == (int)EdgeType.Curve
+                        && contour.Edges[i + 1].IEdgeType == (int)EdgeType.Line
+                        && contour.Edges[i + 2].IEdgeType == (int)EdgeType.Arc;
                     if (isN1A1N2 || isN1C1L2)
                     {
                         Arc arc = null;
@@ -418,15 +418,15 @@ namespace UnfoldFileFormat
                         CompositeCurve compoCurve = null;
                         for (int j = i; j < i + 3; j++)
                         {
-                            if (contour.Edges[j].IEdgeType == (int)ECustomEdgeType.typeLine)
+                            if (contour.Edges[j].IEdgeType == (int)EdgeType.Line)
                             {
                                 line = new devDept.Eyeshot.Entities.Line(contour.Edges[j].P0, contour.Edges[j].P1);
                             }
-                            else if (contour.Edges[j].IEdgeType == (int)ECustomEdgeType.typeArc)
+                            else if (contour.Edges[j].IEdgeType == (int)EdgeType.Arc)
                             {
                                 arc = new Arc(contour.Edges[j].P0, contour.Edges[j].PM, contour.Edges[j].P1);
                             }
-                            else if (contour.Edges[j].IEdgeType == (int)ECustomEdgeType.typeCurve)
+                            else if (contour.Edges[j].IEdgeType == (int)EdgeType.Curve)
                             {
                                 curve = new Curve(2, contour.Edges[j].Points);
                             }
@@ -440,15 +440,15 @@ namespace UnfoldFileFormat
                     }
                     else
                     {
-                        if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeLine)
+                        if (contour.Edges[i].IEdgeType == (int)EdgeType.Line)
                         {
                             lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new devDept.Eyeshot.Entities.Line(contour.Edges[i].P0, contour.Edges[i].P1)));
                         }
-                        else if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeArc)
+                        else if (contour.Edges[i].IEdgeType == (int)EdgeType.Arc)
                         {
                             lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new Arc(contour.Edges[i].P0, contour.Edges[i].PM, contour.Edges[i].P1)));
                         }
-                        else if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeCurve)
+                        else if (contour.Edges[i].IEdgeType == (int)EdgeType.Curve)
                         {
                             lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new Curve(2, contour.Edges[i].Points)));
                         }
@@ -456,15 +456,15 @@ namespace UnfoldFileFormat
                 }
                 else
                 {
-                    if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeLine)
+                    if (contour.Edges[i].IEdgeType == (int)EdgeType.Line)
                     {
                         lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new devDept.Eyeshot.Entities.Line(contour.Edges[i].P0, contour.Edges[i].P1)));
                     }
-                    else if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeArc)
+                    else if (contour.Edges[i].IEdgeType == (int)EdgeType.Arc)
                     {
                         lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new Arc(contour.Edges[i].P0, contour.Edges[i].PM, contour.Edges[i].P1)));
                     }
-                    else if (contour.Edges[i].IEdgeType == (int)ECustomEdgeType.typeCurve)
+                    else if (contour.Edges[i].IEdgeType == (int)EdgeType.Curve)
                     {
                         lCCStructure.Add(CustomLib2D.CreateCompositeCurve(new Curve(2, contour.Edges[i].Points)));
                     }

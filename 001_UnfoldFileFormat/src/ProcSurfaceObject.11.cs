@@ -366,7 +366,7 @@ namespace UnfoldFileFormat
                 intCCurve = new List<CompositeCurve>();
                 foreach (CustomContour c in intContour)
                 {
-                    if (c.ContourType == ContourType.Interior && c.CompositeCurve != null && c.CompositeCurve.CurveList.Count > 0)
+                    if (c.ContourType == ContourType.Default && c.CompositeCurve != null && c.CompositeCurve.CurveList.Count > 0)
                     {
                         intCCurve.Add(c.CompositeCurve);
                     }
@@ -421,7 +421,7 @@ namespace UnfoldFileFormat
                         if (intContour[_i].Edges != null && intContour[_i].Edges.Count > 0)
                         {
                             cc = intContour[_i];
-                            if (cc.ContourType == ContourType.Interior)
+                            if (cc.ContourType == ContourType.Default)
                             {
                                 #region Composite du bas
                                 _cBottom = cc.CompositeCurve.Clone() as CompositeCurve;
@@ -453,7 +453,7 @@ namespace UnfoldFileFormat
                     if (intContour[_i].Edges != null && intContour[_i].Edges.Count > 0)
                     {
                         cc = intContour[_i];
-                        if (cc.ContourType == ContourType.Interior)
+                        if (cc.ContourType == ContourType.Default)
                         {
                             List<int> lIndexOpposite = new List<int>();
                             #region Recherche existence d'une couche opposée

@@ -1,10 +1,8 @@
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using Galvalia.Settings;
 using System;
 using System.Linq;
 using UnfoldSettings;
-using UnfoldSettings.CalcUtils;
 
 namespace UnfoldFileFormat
 {

@@ -4,7 +4,6 @@ using devDept.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static ExtensionMethods;
 
 namespace UnfoldFileFormat
 {

@@ -664,7 +664,7 @@ namespace UnfoldFileFormat
                 // supplies again.
                 foreach (CustomContour contour in intContour)
                 {
-                    if (contour.ContourType != ContourTypeEnum.FoldingContour)
+                    if (contour.ContourType != ContourType.Default)
                         newIntContours.Add(contour);
                 }
                 IntContour.Clear();

@@ -174,7 +174,7 @@ namespace UnfoldFileFormat
                 // Interior contours of a known type from before the trim are kept next to the new
                 // holes. Contours of Unknown type are dropped because the trim has rebuilt them.
                 foreach (CustomContour cstmContour in intContour)
-                    if (cstmContour.ContourType != ContourType.Unknown)
+                    if (cstmContour.ContourType != ContourType.Default)
                         newIntContours.Add(cstmContour);
 
                 IntContour.Clear();

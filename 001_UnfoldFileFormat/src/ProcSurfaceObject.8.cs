@@ -135,7 +135,7 @@ namespace UnfoldFileFormat
                 {
                     // Only plain Contour types become holes; stamped, chamfer and other marking
                     // contours are left out of the face.
-                    if (contour.ContourType == ContourType.Contour)
+                    if (contour.ContourType == ContourType.Default)
                     {
                         CompositeCurve intContour = contour.CompositeCurve.Clone() as CompositeCurve;
                         intContour.Translate(dir);
@@ -151,7 +151,7 @@ namespace UnfoldFileFormat
                 extContour = this.extContourAdapt.CompositeCurve;
                 foreach (CustomContour contour in this.intContour)
                 {
-                    if (contour.ContourType == ContourType.Contour)
+                    if (contour.ContourType == ContourType.Default)
                     {
                         intContours.Add(contour.CompositeCurve);
                     }

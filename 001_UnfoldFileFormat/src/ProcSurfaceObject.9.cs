@@ -113,7 +113,7 @@ namespace UnfoldFileFormat
                 foreach (CustomEdge edge in extContourAdapt.Edges)
                 {
                     planarSurface = null;
-                    if (edge.IEdgeType == EDGE_TYPE.LINE)
+                    if (edge.IEdgeType == EdgeType.Line)
                     {
                         Point3D pEdge0P0 = edge.P0.Clone() as Point3D;
                         Point3D pEdge0P1 = edge.P0 + depthDirection;
@@ -126,7 +126,7 @@ namespace UnfoldFileFormat
                         Plane plane = CustomLib3D.GetOrientedPlaneSub(cc);
                         planarSurface = CustomLib3D.CreatePlanarSurface(new List<ICurve>() { cc }, plane);
                     }
-                    else if (edge.IEdgeType == EDGE_TYPE.ARC)
+                    else if (edge.IEdgeType == EdgeType.Arc)
                     {
                         List<ICurve> curveList = new List<ICurve>();
 

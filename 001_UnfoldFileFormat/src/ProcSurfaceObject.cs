@@ -357,7 +357,7 @@ namespace UnfoldFileFormat
         /// </summary>
         public bool IsUnVisible()
         {
-            return (iObjectType == (int)ProfileType.CYLINDRICAL_OUTER || iObjectType == (int)ProfileType.CYLINDRICAL_INNER);
+            return (iObjectType == (int)ENUM_OBJECT_TYPE.CYLINDRICAL_OUTER || iObjectType == (int)ENUM_OBJECT_TYPE.CYLINDRICAL_INNER);
         }
 
         public bool EnableNeighbourAdaptation
@@ -480,7 +480,7 @@ namespace UnfoldFileFormat
                 for (int i = 0; i < ProcSurfaceObjectList.ProcSurfObj.Count; i++)
                 {
                     var so = ProcSurfaceObjectList.ProcSurfObj[i];
-                    if (so.ObjectName != sObjectName && so.sParentBlockName == sParentBlockName && so.FoldingObject == true && so.ObjectType == (int)ProfileType.WALL)
+                    if (so.ObjectName != sObjectName && so.sParentBlockName == sParentBlockName && so.FoldingObject == true && so.ObjectType == (int)ENUM_OBJECT_TYPE.NONE)
                     {
                         // ProjectTo on a Segment3D may project onto the infinite line, so an end
                         // point only has to lie on that line, not between the edge ends.

@@ -345,9 +345,9 @@ namespace UnfoldFileFormat
                                                 if (intersectP != null)
                                                 {
                                                     CustomContour cont = new CustomContour();
-                                                    cont.AddEdge(new CustomEdge(CustomEdge.EdgeTypes.LINE, obj1.OrigEdgeP1, intersectP));
-                                                    cont.AddEdge(new CustomEdge(CustomEdge.EdgeTypes.LINE, intersectP, obj1.OrigEdgeP2));
-                                                    cont.AddEdge(new CustomEdge(CustomEdge.EdgeTypes.LINE, obj1.OrigEdgeP2, obj1.OrigEdgeP1));
+                                                    cont.AddEdge(new CustomEdge(EdgeType.Line, obj1.OrigEdgeP1, intersectP));
+                                                    cont.AddEdge(new CustomEdge(EdgeType.Line, intersectP, obj1.OrigEdgeP2));
+                                                    cont.AddEdge(new CustomEdge(EdgeType.Line, obj1.OrigEdgeP2, obj1.OrigEdgeP1));
 
                                                     obj1.ExtContourOrig = cont;
                                                     obj1.ExtContourAdapt = new CustomContour(cont);
@@ -418,9 +418,9 @@ namespace UnfoldFileFormat
                                             if (intersectP != null)
                                             {
                                                 CustomContour cont = new CustomContour();
-                                                cont.AddEdge(new CustomEdge(CustomEdge.EdgeTypes.LINE, obj1.OrigEdgeP1, intersectP));
-                                                cont.AddEdge(new CustomEdge(CustomEdge.EdgeTypes.LINE, intersectP, obj1.OrigEdgeP2));
-                                                cont.AddEdge(new CustomEdge(CustomEdge.EdgeTypes.LINE, obj1.OrigEdgeP2, obj1.OrigEdgeP1));
+                                                cont.AddEdge(new CustomEdge(EdgeType.Line, obj1.OrigEdgeP1, intersectP));
+                                                cont.AddEdge(new CustomEdge(EdgeType.Line, intersectP, obj1.OrigEdgeP2));
+                                                cont.AddEdge(new CustomEdge(EdgeType.Line, obj1.OrigEdgeP2, obj1.OrigEdgeP1));
 
                                                 obj1.ExtContourOrig = cont;
                                                 obj1.ExtContourAdapt = new CustomContour(cont);

@@ -6,15 +6,8 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using UnfoldSettings;
 using log4net;
-using RalnefenUnfold.Resources;
-using DraleRix.Customer;
-using PFlang;
-using concurrencysolid;
 using IxreZa;
-using UnfoldingHelpers;
-using static UnfoldingHelpers.PerfDetectors;
 using System.Collections;
-using ACADColorMngr.Manager.CUST;
 
 namespace UnfoldFileFormat
 {

@@ -129,22 +129,22 @@ namespace UnfoldFileFormat.Texts.Informations
                 case "FIELD1":
                     // A user label from the settings is used when present, otherwise the default
                     // label text.
-                    Prefix = Settings.GetPROFIRSTSetting("Settings", "PartUserLabel1", Settings.GetText(1647)) + Value;
+                    Prefix = Settings.GetGALVALIASetting("Settings", "PartUserLabel1", Settings.GetText(1647)) + Value;
                     break;
                 case "FIELD2":
-                    Prefix = Settings.GetPROFIRSTSetting("Settings", "PartUserLabel2", Settings.GetText(1648)) + Value;
+                    Prefix = Settings.GetGALVALIASetting("Settings", "PartUserLabel2", Settings.GetText(1648)) + Value;
                     break;
                 case "FIELD3":
-                    Prefix = Settings.GetPROFIRSTSetting("Settings", "PartUserLabel3", Settings.GetText(1649)) + Value;
+                    Prefix = Settings.GetGALVALIASetting("Settings", "PartUserLabel3", Settings.GetText(1649)) + Value;
                     break;
                 case "FIELD4":
-                    Prefix = Settings.GetPROFIRSTSetting("Settings", "PartUserLabel4", Settings.GetText(1650)) + Value;
+                    Prefix = Settings.GetGALVALIASetting("Settings", "PartUserLabel4", Settings.GetText(1650)) + Value;
                     break;
                 case "FIELD5":
-                    Prefix = Settings.GetPROFIRSTSetting("Settings", "PartUserLabel5", Settings.GetText(1651)) + Value;
+                    Prefix = Settings.GetGALVALIASetting("Settings", "PartUserLabel5", Settings.GetText(1651)) + Value;
                     break;
                 case "FIELD6":
-                    Prefix = Settings.GetPROFIRSTSetting("Settings", "PartUserLabel6", Settings.GetText(1652)) + Value;
+                    Prefix = Settings.GetGALVALIASetting("Settings", "PartUserLabel6", Settings.GetText(1652)) + Value;
                     break;
                 case "DESC":
                     Prefix = Settings.GetText(1030) + Value;
