@@ -149,6 +149,25 @@ namespace UnfoldFileFormat
 
         #region Méthodes publiques
 
+        /// <summary> Moves the edge by the vector.</summary>
+        /// <param name="vector">Translation vector.</param>
+        public void Translate(Vector3D vector)
+        {
+            Transform(new Translation(vector));
+        }
+
+        /// <summary> Transforms the points of the edge.</summary>
+        /// <param name="trans">Transformation.</param>
+        public void Transform(Transformation trans)
+        {
+            foreach (Point3D p in new Point3D[] { _p0, _p1, _pm })
+                if (p != null)
+                    p.TransformBy(trans);
+            if (_points != null)
+                foreach (Point3D p in _points)
+                    p.TransformBy(trans);
+        }
+
         /// <summary> Curve of the edge: a Line, an Arc through P0, PM, P1 or a degree 2 Curve through Points.</summary>
         public ICurve GetCurve()
         {

@@ -1,7 +1,6 @@
 using UnfoldFileFormat.AI;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Environment;
 using devDept.Geometry;
 using log4net;
 using IxreZa;

@@ -201,7 +201,7 @@ namespace UnfoldFileFormat
             foreach (PartExpStatistics partStats in lStats)
             {
                 NeuronBBMin.SetValue(partStats.MainBB._dBoxMin);
-                NeuronBBMoy.SetValue(partStats.MainBB.GetBBMoy());
+                NeuronBBMoy.SetValue(PartExpStatistics.GetBBMoy(partStats.MainBB));
                 NeuronBBMax.SetValue(partStats.MainBB._dBoxMax);
                 NeuronNBPlanarSurface.SetValue(partStats._iNbPlanarSurfaces);
                 NeuronNBPlanarSurfaceWithHoles.SetValue(partStats._iNbPlanarSurfacesWithHoles);

@@ -187,7 +187,7 @@ namespace UnfoldFileFormat
                 Neuron neuron = new Neuron(this._lNeurons[0]);
 
                 neuron.SetValue("NeuronBBMin", stats.MainBB._dBoxMin);
-                neuron.SetValue("NeuronBBMoy", stats.MainBB.GetBBMoy());
+                neuron.SetValue("NeuronBBMoy", PartExpStatistics.GetBBMoy(stats.MainBB));
                 neuron.SetValue("NeuronBBMax", stats.MainBB._dBoxMax);
                 neuron.SetValue("NeuronNBPlanarSurface", stats._iNbPlanarSurfaces);
                 neuron.SetValue("NeuronNBPlanarSurfaceWithHoles", stats._iNbPlanarSurfacesWithHoles);

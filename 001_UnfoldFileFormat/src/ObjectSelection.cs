@@ -5,7 +5,6 @@ using UnfoldFileFormat.AI;
 using UnfoldSettings;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Environment;
 using devDept.Graphics;
 using devDept.Geometry;
 using Common;

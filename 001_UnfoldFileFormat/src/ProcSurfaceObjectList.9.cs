@@ -856,7 +856,7 @@ namespace UnfoldFileFormat
             {
                 // This clears both the drawing queue and the refresh queue. Anything queued and
                 // not yet drawn is dropped.
-                Display._drawingObjectNamesList.Clear();
+                UnfoldFileFormat.Display._drawingObjectNamesList.Clear();
                 refreshObjectNamesList.Clear();
             }
 
@@ -864,17 +864,17 @@ namespace UnfoldFileFormat
             public static void RefreshAndDrawObjects(bool bPreviewMode)
             {
                 RefreshObjects();
-                Display.DrawObjects(bPreviewMode);
+                UnfoldFileFormat.Display.DrawObjects(bPreviewMode);
             }
 
             public static void AddToDrawingList(string sObjectName)
             {
-                Display._drawingObjectNamesList.Add(sObjectName);
+                UnfoldFileFormat.Display._drawingObjectNamesList.Add(sObjectName);
             }
 
             private static void RemoveFromDrawingList(string sObjectName)
             {
-                Display._drawingObjectNamesList.Remove(sObjectName);
+                UnfoldFileFormat.Display._drawingObjectNamesList.Remove(sObjectName);
             }
 
             public static int PrepareExport( string sFileName, out IList<Entities.Entity> entList, out LayerKeyedCollection layerList, out BlockKeyedCollection blockDict)
@@ -885,7 +885,7 @@ namespace UnfoldFileFormat
 
                 // All objects are redrawn in STEP mode first, so the viewport entities hold the
                 // geometry that is turned into one Brep.
-                Display.RedrawAllObjects(EXPORT_TYPE.STEP, false);
+                UnfoldFileFormat.Display.RedrawAllObjects(EXPORT_TYPE.STEP, false);
                 CustomSolid3D cs3 = new CustomSolid3D(singleViewportLayout.Entities.ToList(), singleViewportLayout);
                 devDept.Eyeshot.Entities.Brep brep = cs3.CreateBrep();
             

@@ -336,7 +336,7 @@ namespace UnfoldFileFormat
                 }
             }
 
-            Display.DrawObjects(false);
+            UnfoldFileFormat.Display.DrawObjects(false);
         }
 
         /// <summary>

@@ -15,6 +15,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using UnfoldSettings;
+using LineType = devDept.Eyeshot.LineType;
 
 namespace UnfoldFileFormat.Readers
 {
@@ -915,7 +916,7 @@ namespace UnfoldFileFormat.Readers
                 // added as its own Text entity below.
                 if (txt != "")
                 {
-                    txt = txt + Environment.NewLine;
+                    txt = txt + System.Environment.NewLine;
                 }
                 txt = txt + s;
             }

@@ -1,0 +1,13 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using devDept.Geometry;
+
+namespace devDept.Eyeshot.Entities
+{
+    /// <summary>A trimmed surface of revolution: plain data holder (see Surface).</summary>
+    public class RevolvedSurface : Surface
+    {
+        public Vector3D Axis { get; set; } = Vector3D.AxisZ;
+        public Point3D Center { get; set; } = Point3D.Origin;
+        public ICurve Generatrix { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using devDept.Geometry;
+
+namespace devDept.Eyeshot.Entities
+{
+    /// <summary>A trimmed sphere: plain data holder (see Surface).</summary>
+    public class SphericalSurface : Surface
+    {
+        public Vector3D Axis { get; set; } = Vector3D.AxisZ;
+        public double Radius { get; set; }
+    }
+}

@@ -1,0 +1,219 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Geometry;
+
+namespace devDept.Eyeshot.Entities
+{
+    /// <summary>
+    /// A trimmed surface. Plain data holder: it keeps its frame (Plane), its NURBS data when given and
+    /// its boundary curves. Evaluation is that of its plane; the kernel work (trimming, intersection,
+    /// offsetting other than planar, tessellation) does nothing and reports so.
+    /// </summary>
+    public class Surface : Entity
+    {
+        private List<ICurve> _edges = new List<ICurve>();
+
+        public Surface() { }
+
+        public Surface(int degreeU, double[] knotVectorU, int degreeV, double[] knotVectorV, Point4D[,] controlPoints)
+        {
+            DegreeU = degreeU;
+            KnotVectorU = knotVectorU;
+            DegreeV = degreeV;
+            KnotVectorV = knotVectorV;
+            ControlPoints = controlPoints;
+        }
+
+        /// <summary>Frame of the surface; its AxisZ is the normal.</summary>
+        public Plane Plane { get; set; } = Plane.XY;
+
+        public int DegreeU { get; set; }
+        public int DegreeV { get; set; }
+        public double[] KnotVectorU { get; set; }
+        public double[] KnotVectorV { get; set; }
+        public Point4D[,] ControlPoints { get; set; }
+
+        /// <summary>Tessellation triangles: none are made.</summary>
+        public IndexTriangle[] Triangles { get; set; } = new IndexTriangle[0];
+
+        public bool IsTrimmed => _edges.Count > 0;
+
+        /// <summary>Boundary curves kept with the surface (first loop first).</summary>
+        internal List<ICurve> Edges
+        {
+            get { return _edges; }
+            set { _edges = value ?? new List<ICurve>(); }
+        }
+
+        public Vector3D Normal(double u, double v)
+        {
+            return new Vector3D(Plane.AxisZ.X, Plane.AxisZ.Y, Plane.AxisZ.Z);
+        }
+
+        public Vector3D Normal(Point2D uv)
+        {
+            return Normal(uv.X, uv.Y);
+        }
+
+        public bool Project(Point3D point, out Point2D uv)
+        {
+            uv = Plane.Project(point);
+            return true;
+        }
+
+        public Point3D PointAt(Point2D uv)
+        {
+            return Plane.PointAt(uv);
+        }
+
+        public bool ClosestPointTo(Point3D point, out Point3D closest)
+        {
+            closest = Plane.PointProjection(point);
+            return true;
+        }
+
+        public virtual bool IsPlanar(double tolerance, out Plane plane)
+        {
+            plane = null;
+            return false;
+        }
+
+        public ICurve[] ExtractEdges()
+        {
+            return _edges.Select(c => (ICurve)((Entity)c).Clone()).ToArray();
+        }
+
+        /// <summary>Boundary curve <paramref name="index"/> (loops are not told apart here), or null.</summary>
+        public ICurve ExtractEdge(int loop, int index)
+        {
+            return index >= 0 && index < _edges.Count ? (ICurve)((Entity)_edges[index]).Clone() : null;
+        }
+
+        public void RebuildEdges(double tolerance) { }
+
+        /// <summary>Reverses the U direction, which turns the normal over.</summary>
+        public void ReverseU()
+        {
+            Plane = new Plane(Plane.Origin, Plane.AxisX, -1 * Plane.AxisY);
+        }
+
+        public void ReverseV()
+        {
+            Plane = new Plane(Plane.Origin, -1 * Plane.AxisX, Plane.AxisY);
+        }
+
+        /// <summary>The surface as its most particular kind: it already is.</summary>
+        public Surface Promote()
+        {
+            return this;
+        }
+
+        public bool TryGetPlanar(out PlanarSurface planar)
+        {
+            planar = this as PlanarSurface;
+            return planar != null;
+        }
+
+        public bool TryGetRevolved(out RevolvedSurface revolved)
+        {
+            revolved = this as RevolvedSurface;
+            return revolved != null;
+        }
+
+        public bool TryGetTabulated(out TabulatedSurface tabulated)
+        {
+            tabulated = this as TabulatedSurface;
+            return tabulated != null;
+        }
+
+        /// <summary>Trimming needs the kernel: the surface is left as it is.</summary>
+        public ssiFailureType TrimBy(Plane plane, double tolerance, bool keepOtherSide)
+        {
+            return ssiFailureType.Failed;
+        }
+
+        public ssiFailureType TrimBy(Plane plane, double tolerance, out Surface[] pieces)
+        {
+            pieces = new Surface[0];
+            return ssiFailureType.Failed;
+        }
+
+        public ssiFailureType TrimBy(ICurve curve, bool keepOtherSide)
+        {
+            return ssiFailureType.Failed;
+        }
+
+        /// <summary>Surface/curve intersection needs the kernel: none is found.</summary>
+        public ssiFailureType IntersectWith(ICurve curve, double tolerance, out ICurve[] intersections)
+        {
+            intersections = new ICurve[0];
+            return ssiFailureType.NoIntersection;
+        }
+
+        public ssiFailureType IntersectWith(Surface other, double tolerance, out ICurve[] intersections)
+        {
+            intersections = new ICurve[0];
+            return ssiFailureType.NoIntersection;
+        }
+
+        /// <summary>Copy moved along the normal by amount (exact for a planar surface).</summary>
+        public bool Offset(double amount, double tolerance, ref Surface offset)
+        {
+            offset = (Surface)Clone();
+            offset.Translate(Normal(0, 0) * amount);
+            return true;
+        }
+
+        /// <summary>Ruled surface between two curves: kept as a plain holder bounded by them.</summary>
+        public static Surface Ruled(ICurve first, ICurve second)
+        {
+            if (first == null || second == null)
+                return null;
+            Surface s = new Surface();
+            s.Edges = new List<ICurve> { first, new Line(first.EndPoint, second.EndPoint), second, new Line(second.StartPoint, first.StartPoint) };
+            Vector3D u = new Vector3D(first.StartPoint, first.EndPoint);
+            Vector3D v = new Vector3D(first.StartPoint, second.StartPoint);
+            if (!Vector3D.Cross(u, v).IsZero)
+                s.Plane = new Plane(first.StartPoint, u, v);
+            return s;
+        }
+
+        /// <summary>Trimming needs the kernel: nothing is trimmed.</summary>
+        public static ssiFailureType Trim(Surface surface, Plane plane, double tolerance)
+        {
+            return ssiFailureType.NoIntersection;
+        }
+
+        internal override Point3D[] Tessellate(double chordalErr)
+        {
+            List<Point3D> points = new List<Point3D>();
+            foreach (ICurve c in _edges)
+            {
+                points.Add(c.StartPoint);
+                points.Add(c.PointAt(c.Domain.Mid));
+                points.Add(c.EndPoint);
+            }
+            return points.Count > 0 ? points.ToArray() : Vertices;
+        }
+
+        public override void TransformBy(Transformation transform)
+        {
+            Plane p = (Plane)Plane.Clone();
+            p.TransformBy(transform);
+            Plane = p;
+            foreach (ICurve c in _edges)
+                ((Entity)c).TransformBy(transform);
+            base.TransformBy(transform);
+        }
+
+        public override object Clone()
+        {
+            Surface s = (Surface)MemberwiseClone();
+            s.Plane = (Plane)Plane.Clone();
+            s._edges = ExtractEdges().ToList();
+            return s;
+        }
+    }
+}
