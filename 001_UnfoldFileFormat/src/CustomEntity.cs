@@ -2205,7 +2205,7 @@ namespace UnfoldFileFormat
                     }
                     for (int j = 0; j < lpt3D.Count(); j++)
                     {
-                        double dAngle2DRes = CustomLib2D.GetAngle(lpt3D[j], line, axis, dRadAngle,bClosedCurve, out dAngle, out vRef, ref dir);
+                        CustomLib2D.GetAngle(lpt3D[j], line, axis, dRadAngle,bClosedCurve, out dAngle, out vRef, ref dir);
                         dRadAngle = dAngle;
                     }
                 }

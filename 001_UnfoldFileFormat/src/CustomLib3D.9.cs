@@ -44,7 +44,7 @@ namespace UnfoldFileFormat
         /// Collects sample points from each curve for later fitting. Null curves give an empty
         /// list. Interior composite edges are added only for fully cylindrical parts.
         /// </summary>
-        public static List<Point3D> GetVertices(List<ICurve> lCurves, double dTolerance, bool bIsFullCylindrical, List<CompositeCurve> lIntLCCEdges = null)
+        public static List<Point3D> GetVertices(List<ICurve> lCurves, double dTolerance, bool bIsFullCylindrical = false, List<CompositeCurve> lIntLCCEdges = null)
         {
             List<Point3D> lVertices = new List<Point3D>();
             if (lCurves != null)

@@ -478,7 +478,7 @@ namespace UnfoldFileFormat
                             CustomEntity topFoldingSurface,
                             ProcSurfaceObject candidateObj,
                             out bool bParentInteriorSurface,
-                            out bool bFoldWithHole, int iZeroRadiusFoldingSurface)
+                            out bool bFoldWithHole, int iZeroRadiusFoldingSurface = 0)
         {
             double dTolerance = _dDisplayTolerance;
             bFoldWithHole = false;

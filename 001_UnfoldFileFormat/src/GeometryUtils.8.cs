@@ -291,7 +291,7 @@ namespace UnfoldFileFormat
             Point3D ptEnd1 = null;
             Point3D ptEnd2 = null;
             CompositeCurve covers = _entities[objectIndexFoldingPartList.First()].ExtEdges;
-            CompositeCurve innerCovers = _entities[objectIndexFoldingPartList.First()].IntLCCEdges;
+            List<CompositeCurve> innerCovers = _entities[objectIndexFoldingPartList.First()].IntLCCEdges;
             List<Arc> lArcList = new List<Arc>();
             List<Line> lLineList = new List<Line>();
             if (covers != null && covers.CurveList != null)

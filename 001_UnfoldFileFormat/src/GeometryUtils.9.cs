@@ -702,7 +702,7 @@ namespace UnfoldFileFormat
         else
         {
           sParentObjectName = CreatePlanarParts(new List<int>() { -1, iNextFoldIndex }, p0, p1, vDepthDirection, vDirection,
-                                                ciParent, false, iZeroRadiusFoldingSurface);
+                                                ciParent, false, iZeroRadiusFoldingSurface, false, null, _dTolerance);
         }
       }
 

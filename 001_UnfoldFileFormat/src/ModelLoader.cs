@@ -74,7 +74,7 @@ namespace UnfoldFileFormat
                     }
                     else if (!sLine.StartsWith("#"))
                     {
-                        StringProcess.ParseXML(sLine, ref sKey, ref sValue);
+                        StringProcess.ParseXML(sLine, out sKey, out sValue);
 
                         if (sKey == "ID")
                         {

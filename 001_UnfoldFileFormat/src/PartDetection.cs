@@ -273,18 +273,18 @@ namespace UnfoldFileFormat
             foreach (PartDetectionTreeItem pdti in lSavedData)
             {
                 if (pdti.ComputeUnfold == bComputeUnfold 
-                    && (pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.PIPE)
-                        || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.CORNER)
-                        || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.RECTANGULARTUBE)))
+                    && (pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_ROND)
+                        || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_CARRE)
+                        || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_RECTANGULAIRE)))
                 {
                     return;
                 }
             }
             foreach (PartDetectionTreeItem pdti in lSavedData)
             {
-                if (pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.PIPE)
-                    || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.CORNER)
-                    || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.RECTANGULARTUBE))
+                if (pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_ROND)
+                    || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_CARRE)
+                    || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_RECTANGULAIRE))
                 {
                     pdti.ComputeUnfold = bComputeUnfold;
                 }
@@ -576,9 +576,9 @@ namespace UnfoldFileFormat
                         // products enabled. The T/L/I, channel, C, Z and U profiles always
                         // qualify.
                         if ((SettingsManager.CanQuotationUnfoldTube()
-                                && (pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.PIPE)
-                                    || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.CORNER)
-                                    || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.RECTANGULARTUBE)))
+                                && (pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_ROND)
+                                    || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_CARRE)
+                                    || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_RECTANGULAIRE)))
                             || (SettingsManager.CanQuotationUnfoldOthersProducts()
                                 && (pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.RECTCORNER)
                                     || pdti.SelectedModel.IdProductTemplate == DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.FOLDINGCORNER)

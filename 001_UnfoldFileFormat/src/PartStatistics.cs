@@ -1755,7 +1755,7 @@ namespace UnfoldFileFormat
                     dLength = _dSection2;
                     _dSection1 = 2 * dRadius;
                 }
-                _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.ROUNDTUBE);
+                _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_ROND);
             }
             else
             {
@@ -1810,7 +1810,7 @@ namespace UnfoldFileFormat
                     // must fall within the area bounds.
                     if (iSurfaceNumber == 8)
                     {
-                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.SQUARETUBE);
+                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_CARRE);
                     }
                 }
                 else  // rect. tube
@@ -1873,7 +1873,7 @@ namespace UnfoldFileFormat
                     // faces.
                     if (iBigSurfaceNumber == 4 && iSmallSurfaceNumber == 4)
                     {
-                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.RECTTUBE);
+                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_RECTANGULAIRE);
                     }
                 }
             }
@@ -2097,7 +2097,7 @@ namespace UnfoldFileFormat
                         _dSection2 = _dSection1;
                         _dSheetThickness = lRadiusDiff.Last();
                         _dOrigSheetThickness = _dSheetThickness;
-                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.ROUNDTUBE);
+                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_ROND);
                         result = SECTION_ANALYSIS_RESULT.TUBE_CIRCULAR;
                     }
                 }
@@ -2133,12 +2133,12 @@ namespace UnfoldFileFormat
                     {
                         if (Math.Abs(_dSection1 - _dSection2) < dMillToleranceSmallSize)
                         {
-                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.SQUARETUBE);
+                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_CARRE);
                             result = SECTION_ANALYSIS_RESULT.TUBE_SQUARE;
                         }
                         else
                         {
-                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.RECTTUBE);
+                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_RECTANGULAIRE);
                             result = SECTION_ANALYSIS_RESULT.TUBE_RECT;
                         }
                     }
@@ -2159,7 +2159,7 @@ namespace UnfoldFileFormat
                     {
                         _dSection1 = lRadiuss.Last();
                         _dSection2 = _dSection1;
-                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.ROUND);
+                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.ROND);
                         result = SECTION_ANALYSIS_RESULT.ROUND;
                     }
                 }
@@ -2209,27 +2209,27 @@ namespace UnfoldFileFormat
                         // Only the shape type of the first section chooses the template.
                         if (lGlobalGeometryTypes[0] == SECTION_ANALYSIS_RESULT.UAP)
                         {
-                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.UAP);
+                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.FER_UAP);
                             result = SECTION_ANALYSIS_RESULT.UAP;
                         }
                         else if (lGlobalGeometryTypes[0] == SECTION_ANALYSIS_RESULT.UPN)
                         {
-                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.UPN);
+                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.FER_UPN);
                             result = SECTION_ANALYSIS_RESULT.UPN;
                         }
                         else if (lGlobalGeometryTypes[0] == SECTION_ANALYSIS_RESULT.IPE)
                         {
-                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.IPEA);
+                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.IPE);
                             result = SECTION_ANALYSIS_RESULT.IPE;
                         }
                         else if (lGlobalGeometryTypes[0] == SECTION_ANALYSIS_RESULT.IPN)
                         {
-                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.IPNA);
+                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.IPN);
                             result = SECTION_ANALYSIS_RESULT.IPN;
                         }
                         else if (lGlobalGeometryTypes[0] == SECTION_ANALYSIS_RESULT.TEE_EQUAL_WINGS)
                         {
-                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.PROFILET);
+                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.FER_TE_AILES_EGALES);
                             result = SECTION_ANALYSIS_RESULT.TEE_EQUAL_WINGS;
                         }
                         else if (lGlobalGeometryTypes[0] == SECTION_ANALYSIS_RESULT.HEA)
@@ -2274,12 +2274,12 @@ namespace UnfoldFileFormat
 
                         if (Math.Abs(_dSection1 - _dSection2) < dMillToleranceSmallSize)
                         {
-                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.CORNERA);
+                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.CORNIERE_AILES_EGALES);
                             result = SECTION_ANALYSIS_RESULT.CORNER_EQUAL_WINGS;
                         }
                         else
                         {
-                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.CORNERB);
+                            _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.CORNIERE_AILES_INEGALES);
                             result = SECTION_ANALYSIS_RESULT.CORNER_UNEQUAL_WINGS;
                         }
                     }

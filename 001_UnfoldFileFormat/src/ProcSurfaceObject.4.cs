@@ -448,7 +448,7 @@ namespace UnfoldFileFormat
         /// folds. It may also move the fold to follow a changed parent measure. It only acts for
         /// fold objects and always returns 0.
         /// </summary>
-        public int AdaptParentObject(bool bDisableVectorFolding, bool bVerifyParentChange, bool bZeroVectorFolding = false)
+        public int AdaptParentObject(bool bDisableVectorFolding, bool bVerifyParentChange = false, bool bZeroVectorFolding = false)
         {
             if (bFoldingObject)
             {

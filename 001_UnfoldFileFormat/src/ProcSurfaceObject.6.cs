@@ -417,19 +417,19 @@ namespace UnfoldFileFormat
                                 bIsOrigEdgeP2 = bTemp;
                             }
 
-                            Point3D p1Alter = p1 + vAlter;
-                            Point3D p2Alter = p2 + vAlter;
+                            Point3D p1AlterEnds = p1 + vAlter;
+                            Point3D p2AlterEnds = p2 + vAlter;
                             if (i == 0)
-                                extContour.Edges.Last().P1 = p1Alter;
+                                extContour.Edges.Last().P1 = p1AlterEnds;
                             else
-                                newContour.Edges.Last().P1 = p1Alter;
+                                newContour.Edges.Last().P1 = p1AlterEnds;
 
-                            CustomEdge newEdge1 = new CustomEdge(0, p1Alter, p2Alter);
+                            CustomEdge newEdge1 = new CustomEdge(0, p1AlterEnds, p2AlterEnds);
                             newContour.AddEdge(newEdge1);
                             if (i == extContour.Edges.Count() - 1)
-                                newContour.Edges.First().P0 = p2Alter;
+                                newContour.Edges.First().P0 = p2AlterEnds;
                             else
-                                pEnd = p2Alter;
+                                pEnd = p2AlterEnds;
                             bFound = true;
                             continue;
                         }

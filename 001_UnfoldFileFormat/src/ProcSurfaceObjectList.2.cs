@@ -68,7 +68,7 @@ namespace UnfoldFileFormat
             {
                 // The search outcome is discarded, and 0 is returned whenever the object exists. A
                 // caller must check HoleContour for null to know whether a hole was found.
-                iExportResult = procSurfObj[iObjectIndex].GetNearestHole(currentPosition, SearchTolerance, out HoleContour);
+                procSurfObj[iObjectIndex].GetNearestHole(currentPosition, SearchTolerance, out HoleContour);
                 return 0;
             }
             return -1;

@@ -457,7 +457,7 @@ namespace UnfoldFileFormat
         /// uninitialised neighbour list, and 0 otherwise, including when adaptation is disabled or
         /// in OptimMode.
         /// </summary>
-        public static int ComputeAdaptation(ProcSurfaceObject obj1, bool bFullProcess,  bool bOnlyCornerAdjust = false)
+        public static int ComputeAdaptation(ProcSurfaceObject obj1, bool bFullProcess = true,  bool bOnlyCornerAdjust = false)
         {
             if(obj1 == null)
             {

@@ -693,7 +693,7 @@ namespace UnfoldFileFormat
                 singleViewportLayout.Invalidate();
                 return;
             }
-            public static int DeleteProcSurfaceObject(ProcSurfaceObject obj, string sObjectName, bool bDeleteFamilyTree)
+            public static int DeleteProcSurfaceObject(ProcSurfaceObject obj, string sObjectName, bool bDeleteFamilyTree = false)
             {
                 int iReturn = -1;
                 if (obj != null)
@@ -861,7 +861,7 @@ namespace UnfoldFileFormat
             }
 
 
-            public static void RefreshAndDrawObjects(bool bPreviewMode)
+            public static void RefreshAndDrawObjects(bool bPreviewMode = false)
             {
                 RefreshObjects();
                 UnfoldFileFormat.Display.DrawObjects(bPreviewMode);

@@ -115,7 +115,7 @@ namespace UnfoldFileFormat
                 // the list by name.
                 procSurfObj.Add(procSurfaceObj);
 
-                procSurfaceObj.AdaptParentObject(bAdaptingFunc: false, bDoNotAdaptParent: false);
+                procSurfaceObj.AdaptParentObject(bDisableVectorFolding: false, bVerifyParentChange: false);
 
                 procSurfaceObj.CreateContours();
 
@@ -153,7 +153,7 @@ namespace UnfoldFileFormat
 
                 procSurfObj.Add(procSurfaceObj);
 
-                procSurfaceObj.AdaptParentObject(bAdaptingFunc: false, bDoNotAdaptParent: false);
+                procSurfaceObj.AdaptParentObject(bDisableVectorFolding: false, bVerifyParentChange: false);
 
                 procSurfaceObj.CreateContours();
 
@@ -382,7 +382,7 @@ namespace UnfoldFileFormat
                 // Order matters: the parent is adapted before contours are built, neighbours are
                 // found from the new contours, and adaptation runs last because it uses those
                 // neighbours.
-                procSurfaceObj.AdaptParentObject(bAdaptingFunc: false, bDoNotAdaptParent: bDoNotAdaptParent);
+                procSurfaceObj.AdaptParentObject(bDisableVectorFolding: bDoNotAdaptParent, bVerifyParentChange: false);
 
                 procSurfaceObj.CreateContours();
 
@@ -418,7 +418,7 @@ namespace UnfoldFileFormat
                 }
 
                 procSurfaceObj.ObjectType = 1;
-                procSurfaceObj.AdaptParentObject(bAdaptingFunc: false, bDoNotAdaptParent: false);
+                procSurfaceObj.AdaptParentObject(bDisableVectorFolding: false, bVerifyParentChange: false);
                 procSurfaceObj.CreateContoursAndUpdateHoles(pOrigEdgeP1Token, pOrigEdgeP2Token);
                 ComputeAdaptation(procSurfaceObj);
                 // A flat face ends one Direction away from its start edge; that edge becomes the
@@ -583,7 +583,7 @@ namespace UnfoldFileFormat
 
                     ProcSurfaceObjectList.procSurfObj.Add(procSurfaceObj);
 
-                    procSurfaceObj.AdaptParentObject(bAdaptingFunc: false, bDoNotAdaptParent: false);
+                    procSurfaceObj.AdaptParentObject(bDisableVectorFolding: false, bVerifyParentChange: false);
 
                     // Contours are set directly instead of built with CreateContours, and the
                     // adapted outline starts as a copy of the imported one.
@@ -709,7 +709,7 @@ namespace UnfoldFileFormat
         /// Re-fits every child of the parent except the named one, and redraws only the children
         /// that report a change. The parent must exist, otherwise indexing with -1 throws.
         /// </summary>
-        public static void AdaptObjectsFromParent(String sParentName, String sExceptedObjectName)
+        public static void AdaptObjectsFromParent(String sParentName, String sExceptedObjectName = null)
         {
             int iParentIndex = getProcSurfObjIndex(sParentName);
 

@@ -134,7 +134,7 @@ namespace UnfoldFileFormat
                         }
                         else
                         {
-                            StringProcess.ParseXML(sLine, ref sTag, ref sValue);
+                            StringProcess.ParseXML(sLine, out sTag, out sValue);
 
                             if (sTag == "F3DFilename")
                             {
@@ -338,7 +338,7 @@ namespace UnfoldFileFormat
                 }
                 else
                 {
-                    StringProcess.ParseXML(sLine, ref sTag, ref sValue);
+                    StringProcess.ParseXML(sLine, out sTag, out sValue);
 
                     if (sTag == "BlockName1")
                     {
@@ -406,7 +406,7 @@ namespace UnfoldFileFormat
                     break;
                 }
 
-                StringProcess.ParseXML(sLine, ref sTag, ref sValue);
+                StringProcess.ParseXML(sLine, out sTag, out sValue);
 
                 if (sTag == "StartPoint.X")
                 {

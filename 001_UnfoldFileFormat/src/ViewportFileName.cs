@@ -278,7 +278,7 @@ namespace UnfoldFileFormat
             if (sOutputDirectory != null && sShortFileNameNoExtension != null)
             {
                 string sInputFileName = sOutputDirectory + sShortFileNameNoExtension + ".dxf";
-                bUnfoldFilenameIsFree = FileManagement.ValidFullFileName(sInputFileName, ref sOutputUnfoldFileName, 4);
+                bUnfoldFilenameIsFree = FileManagement.ValidFullFileName(sInputFileName, out sOutputUnfoldFileName, 4);
 
                 if (bUnfoldFilenameIsFree)
                 {

@@ -285,7 +285,7 @@ namespace UnfoldFileFormat
                                 // Characters that are not allowed are replaced with '_' in
                                 // finalString. The user is warned, but the cleaned name is still
                                 // added.
-                                bool bBadCharacter = UnfoldSettings.StringProcess.ContainsUnAuthorizedCharacters(sUnfoldLayerName, authorizedCharacters, '_', ref finalString);
+                                bool bBadCharacter = UnfoldSettings.StringProcess.ContainsUnAuthorizedCharacters(sUnfoldLayerName, authorizedCharacters, '_', out finalString);
                                 if (bBadCharacter)
                                 {
                                     System.Windows.Forms.MessageBox.Show(ZalnoBex.LocalizationResources.UserInfoLayerBadCharacter + tabsubstr[0], ZalnoBex.LocalizationResources.Warning, System.Windows.Forms.MessageBoxButtons.OK);

@@ -470,7 +470,7 @@ namespace UnfoldFileFormat.AI
                 {
                     // The root block is never renamed here, because SetRootBlock at the end looks
                     // it up by name.
-                    if (block != rootBlock && StringProcess.IsSillyEyeshotName(block.Name, ref sSillyName))
+                    if (block != rootBlock && StringProcess.IsSillyEyeshotName(block.Name, out sSillyName))
                     {
                         bContinue = GeometryUtils.ChangeBlockName(block.Name, sSillyName, ref lCheckedBlocks) > -1;
                         break;

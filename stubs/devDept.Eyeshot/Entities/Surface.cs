@@ -68,9 +68,22 @@ namespace devDept.Eyeshot.Entities
             return Plane.PointAt(uv);
         }
 
+        public Point3D PointAt(double u, double v)
+        {
+            return Plane.PointAt(u, v);
+        }
+
         public bool ClosestPointTo(Point3D point, out Point3D closest)
         {
             closest = Plane.PointProjection(point);
+            return true;
+        }
+
+        public bool ClosestPointTo(Point3D point, out double u, out double v)
+        {
+            Point2D uv = Plane.Project(point);
+            u = uv.X;
+            v = uv.Y;
             return true;
         }
 
@@ -152,10 +165,15 @@ namespace devDept.Eyeshot.Entities
             return ssiFailureType.NoIntersection;
         }
 
-        public ssiFailureType IntersectWith(Surface other, double tolerance, out ICurve[] intersections)
+        public ssiFailureType IntersectWith(Surface other, double tolerance, ref ICurve[] intersections)
         {
             intersections = new ICurve[0];
             return ssiFailureType.NoIntersection;
+        }
+
+        public ICurve[] IntersectWith(Plane plane, double tolerance)
+        {
+            return new ICurve[0];
         }
 
         /// <summary>Copy moved along the normal by amount (exact for a planar surface).</summary>
@@ -181,7 +199,7 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Trimming needs the kernel: nothing is trimmed.</summary>
-        public static ssiFailureType Trim(Surface surface, Plane plane, double tolerance)
+        public static ssiFailureType Trim(IList<Surface> surfaces, Plane plane, double tolerance)
         {
             return ssiFailureType.NoIntersection;
         }
