@@ -248,7 +248,7 @@ namespace UnfoldFileFormat
                             if (ccurve != null) { ccurve.Regen(_dTolerance); returnedCurve = ccurve.GetNurbsForm(); }
                         }
                     }
-                    else cCurr.SubCurve(pStratP, pEndP, ref returnedCurve);
+                    else cCurr.SubCurve(pStratP, pEndP, out returnedCurve);
                 }
 
             }

@@ -466,7 +466,7 @@ namespace UnfoldFileFormat
 				else if (edgeRef.GetType().Name == "Curve")
 				{
 					var tempCurve = edgeRef as Curve;
-					bContinue = tempCurve.IsLinear(_dTolerance, ref segProcessRef);
+					bContinue = tempCurve.IsLinear(_dTolerance, out segProcessRef);
 				}
 
 
@@ -484,7 +484,7 @@ namespace UnfoldFileFormat
 						else if (edgeCandidate.GetType().Name == "Curve")
 						{
 							var tempCurve2 = edgeCandidate as Curve;
-							bSecond = tempCurve2.IsLinear(_dTolerance, ref segProcessCandidate);
+							bSecond = tempCurve2.IsLinear(_dTolerance, out segProcessCandidate);
 						}
 						if (bSecond)
 						{

@@ -759,7 +759,7 @@ namespace UnfoldFileFormat
                 }
 
                 Entity cEntity = cListCurve[i] as Entity;
-                Point3D p;
+                Vector3D p;
 
                 if (cEntity.GetType().Name == "Line")
                 {

@@ -44,7 +44,7 @@ namespace UnfoldFileFormat
             }
             else
             {
-                vDepth = planarBottomEntity.Normal();
+                vDepth = planarBottomEntity.Normal(0, 0);
             }
             
 

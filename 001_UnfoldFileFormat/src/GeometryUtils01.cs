@@ -917,7 +917,7 @@ namespace UnfoldFileFormat
                 else if (i.GetType().Name == "Curve")
                 {
                     Curve currentCurve = i as Curve;
-                    checkerCurveIsLinear = currentCurve.IsLinear(_dTolerance, ref segmentCandidate);
+                    checkerCurveIsLinear = currentCurve.IsLinear(_dTolerance, out segmentCandidate);
                 }
 
                 if (checkerCurveIsLinear)

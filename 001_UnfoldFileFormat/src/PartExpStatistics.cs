@@ -169,7 +169,7 @@ namespace UnfoldFileFormat
                     // Regen without InitMain adds them again and inflates the counts.
                     foreach (Surface s in lSurfaces) //Step 2: convert all Surface entity into CustomEntity object that brings better functions
                     {
-                        CustomEntity ce = new CustomEntity(s, addMissingEdgeOnVerticalPlanes: false, keepSurfaceForConics: false, useInternalLoops: true);
+                        CustomEntity ce = new CustomEntity(s);
                         // Surfaces that yield no exterior edges are dropped, so _lEntities can
                         // hold fewer items than lSurfaces.
                         if (ce != null && ce.ExtEdges != null)

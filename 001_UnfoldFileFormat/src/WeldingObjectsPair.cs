@@ -411,7 +411,7 @@ namespace UnfoldFileFormat
 			double sectionSize = dWeldingThickness / Math.Cos( Math.PI / 4 );
 
 			var vShift = (plane.AxisZ.Clone() as Vector3D );
-			var curve = curveInter.Offset( sectionSize, vShift, UserMode._dTolerance, false );
+			var curve = curveInter.Offset( sectionSize, vShift, UserMode._dTolerance, false ).FirstOrDefault();
 
 			var curveOut = (curveInter as Entity).Clone() as Entity;
 			var vTranslate = (vShift.Clone() as Vector3D );
@@ -601,7 +601,7 @@ namespace UnfoldFileFormat
 
 					double sectionSize = dWeldingThickness / Math.Cos( Math.PI / 4.0 );
 					// The arc is offset in its own plane, which sets the radial side of the bead.
-					curveUp = curveInter.Offset( sectionSize, arcAxisZ, UserMode._dTolerance, true );
+					curveUp = curveInter.Offset( sectionSize, arcAxisZ, UserMode._dTolerance, true ).FirstOrDefault();
 
 					// Down curve
 					var curveDownOUT0 = (curveInter as Entity).Clone() as Entity;

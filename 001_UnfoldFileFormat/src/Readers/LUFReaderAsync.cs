@@ -197,7 +197,7 @@ namespace UnfoldFileFormat.Readers
         {
             if (CurrentWorker != null)
             {
-                UpdateProgress(Percent, 100, Text, CurrentWorker, Forceupdate);
+                UpdateProgress((int)Percent, 100, Text, CurrentWorker, Forceupdate);
             }
         }
         #endregion

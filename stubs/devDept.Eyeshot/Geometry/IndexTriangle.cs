@@ -1,5 +1,5 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
-namespace devDept.Eyeshot
+namespace devDept.Geometry
 {
     /// <summary>A triangle given by three vertex indices.</summary>
     public class IndexTriangle
