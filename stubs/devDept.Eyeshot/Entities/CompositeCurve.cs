@@ -434,5 +434,15 @@ namespace devDept.Eyeshot.Entities
         }
 
         public override object Clone() { return new CompositeCurve(this); }
-    }
+    
+        /// <summary>Surface swept by the curve along the vector: a plain holder bounded by the curve and its moved copy (see Surface).</summary>
+        public Surface[] ExtrudeAsSurface(Vector3D amount)
+        {
+            CompositeCurve moved = (CompositeCurve)Clone();
+            moved.Translate(amount);
+            TabulatedSurface s = new TabulatedSurface { Directrix = (ICurve)Clone(), Generatrix = amount };
+            s.Edges = new List<ICurve> { (ICurve)Clone(), moved };
+            return new Surface[] { s };
+        }
+}
 }

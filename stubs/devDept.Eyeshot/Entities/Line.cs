@@ -210,5 +210,12 @@ namespace devDept.Eyeshot.Entities
         }
 
         public override object Clone() { return new Line(this); }
-    }
+    
+        /// <summary>Surface swept by the line turning about the axis: a plain holder (see Surface).</summary>
+        public Surface[] RevolveAsSurface(double startAngle, double angle, Point3D axisStart, Point3D axisEnd)
+        {
+            Vector3D axis = new Vector3D(axisStart, axisEnd);
+            return new Surface[] { new RevolvedSurface { Plane = new Plane(axisStart, axis), Axis = axis, Center = axisStart, Generatrix = (ICurve)Clone() } };
+        }
+}
 }

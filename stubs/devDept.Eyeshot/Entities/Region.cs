@@ -120,5 +120,11 @@ namespace devDept.Eyeshot.Entities
         }
 
         public override object Clone() { return new Region(this); }
-    }
+    
+        /// <summary>The planar surface bounded by the contours (kept as a plain holder, see Surface).</summary>
+        public Surface ConvertToSurface()
+        {
+            return new PlanarSurface { Plane = (Plane)Plane.Clone(), Edges = ContourList.Select(c => (ICurve)((Entity)c).Clone()).ToList() };
+        }
+}
 }

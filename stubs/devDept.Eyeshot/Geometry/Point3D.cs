@@ -124,5 +124,11 @@ namespace devDept.Geometry
         public static Point3D operator *(Point3D a, double d) { return new Point3D(a.X * d, a.Y * d, a.Z * d); }
         public static Point3D operator *(double d, Point3D a) { return new Point3D(a.X * d, a.Y * d, a.Z * d); }
         public static Point3D operator /(Point3D a, double d) { return new Point3D(a.X / d, a.Y / d, a.Z / d); }
-    }
+    
+        /// <summary>True when the point lies on the segment (between its ends) within the tolerance.</summary>
+        public bool IsInsideSeg(Segment3D segment, double tolerance)
+        {
+            return DistanceTo(segment.P0) + DistanceTo(segment.P1) <= segment.P0.DistanceTo(segment.P1) + tolerance;
+        }
+}
 }

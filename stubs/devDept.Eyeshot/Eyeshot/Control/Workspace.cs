@@ -122,5 +122,22 @@ namespace devDept.Eyeshot.Control
             for (int i = Layers.Count - 1; i >= 0; i--)
                 if (Layers[i].Name != "0") Layers.RemoveAt(i);
         }
-    }
+    
+        /// <summary>Box the view is fitted to.</summary>
+        public BoundingBox BoundingBox { get; } = new BoundingBox();
+
+        /// <summary>Would draw the surface normals; nothing is drawn.</summary>
+        public bool ShowNormals { get; set; }
+
+        /// <summary>Nothing is drawn, so no item is ever under the mouse.</summary>
+        public SelectedItem GetItemUnderMouseCursor(System.Drawing.Point mousePosition, bool selectableOnly = true)
+        {
+            return null;
+        }
+
+        public SelectedItem[] GetAllItemsUnderMouseCursor(System.Drawing.Point mousePosition, bool selectableOnly = true)
+        {
+            return new SelectedItem[0];
+        }
+}
 }
