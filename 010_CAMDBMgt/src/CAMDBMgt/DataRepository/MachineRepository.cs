@@ -234,9 +234,9 @@ namespace CAMDBMgt.DataRepository
                 TRule[] rules = new TRule[5];
                 rules[0] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "e", RULECODE = "DEFAULT" };
                 rules[1] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "f", RULECODE = "DEFAUT" };
-                rules[2] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "de", RULECODE = "STANDARD" };
-                rules[3] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "it", RULECODE = "PREDEFINITA" };
-                rules[4] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "nl", RULECODE = "STANDAARD" };
+                rules[2] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "d", RULECODE = "STANDARD" };
+                rules[3] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "i", RULECODE = "PREDEFINITA" };
+                rules[4] = new TRule { IDMACHINE = tMch.IDMACHINE, IDMATERIAL = material.IDMATERIAL, IDRULE = 0, LANGUAGECODE = "n", RULECODE = "STANDAARD" };
                 TCutRule rule = new TCutRule { RuleCaptions = rules };
                 tMch.Rules.Add(rule);
             }
@@ -327,9 +327,10 @@ namespace CAMDBMgt.DataRepository
             bool Saved = false;
             using (CAMData.Data.DBManagement.DBContext dbctx = CAMData.Data.DBManagement.DBContext.GetDBContext())
             {
-                // Saved is true only if at least one row was deleted, so a machine with no
-                // POST_PROCESSOR rows in the database gets none of its files inserted.
-                Saved = dbctx.CNX.Execute("Delete from POST_PROCESSOR where IDMachine = @IDMachine", new { IDMachine = DBMachine.IDMACHINE }, Transaction) != 0;
+                // The machine's former POST_PROCESSOR rows are removed (there may be none), then
+                // its files are inserted.
+                dbctx.CNX.Execute("Delete from POST_PROCESSOR where IDMachine = @IDMachine", new { IDMachine = DBMachine.IDMACHINE }, Transaction);
+                Saved = true;
                 if (Saved)
                 {
                     foreach (TPostProcessor TPP in DBMachine.PostProcessorFiles)
@@ -429,7 +430,7 @@ namespace CAMDBMgt.DataRepository
                     // Values live in PARAMETER_MATERIAL_VALUE only when the parameter is
                     // material-linked with link type Material. Otherwise they live in
                     // PARAMETER_VALUE. The same test chooses the table on every path below.
-                    if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)Machine.LinkType.Material)
+                    if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)CAMData.LinkType.GenericRule)
                     {
                         Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_MATERIAL_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
                     }
@@ -450,7 +451,7 @@ namespace CAMDBMgt.DataRepository
                 {
                     // A new parameter is inserted first so that its generated id can be stamped
                     // onto its captions and values before they are inserted.
-                    if (Parameter.CurrentState == EntityState.New)
+                    if (Parameter.CurrentState == EntityState.Added)
                     {
                         // On insert la première ligne du parametre
                         long NewID = dbctx.CNX.Insert(Parameter, Transaction);
@@ -475,7 +476,7 @@ namespace CAMDBMgt.DataRepository
                             }
                         }
                         // On fait un insert dans paramtervalue ou parametermaterialvalue
-                        if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)Machine.LinkType.Material)
+                        if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)CAMData.LinkType.GenericRule)
                         {
                             // Values already flagged Deleted are not inserted for a new parameter.
                             foreach (TParameterMaterialValue ValueItem in Parameter.ParameterMaterialValues.Values.Where(x => x.CurrentState != EntityState.Deleted))
@@ -515,7 +516,7 @@ namespace CAMDBMgt.DataRepository
                         if (Parameter.CurrentState != EntityState.Unchanged)
                         {
                             // Pour un changement du linktype
-                            if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)Machine.LinkType.Material)
+                            if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)CAMData.LinkType.GenericRule)
                             {
                                 // For an existing parameter, deletes run first, then inserts, then
                                 // updates. This lets a value removed and re-added under the same
@@ -531,7 +532,7 @@ namespace CAMDBMgt.DataRepository
                                         Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_MATERIAL_VALUE WHERE IDPARAMETER = @IDPARAMETER AND IDMACHINE = @IDMACHINE AND IDMATERIAL = @IDMATERIAL AND QUALITY = @QUALITY", ValueItem, Transaction) != 0;
                                     }
                                 }
-                                foreach (TParameterMaterialValue ValueItem in Parameter.ParameterMaterialValues.Values.Where(x => x.CurrentState == EntityState.New))
+                                foreach (TParameterMaterialValue ValueItem in Parameter.ParameterMaterialValues.Values.Where(x => x.CurrentState == EntityState.Added))
                                 {
                                     if (Environment.Is64BitProcess && dbctx.CNX is System.Data.OleDb.OleDbConnection)
                                     {
@@ -564,7 +565,7 @@ namespace CAMDBMgt.DataRepository
                                     }
                                 }
 
-                                foreach (TParameterValue ValueItem in Parameter.Values.Values.Where(x => x.CurrentState == EntityState.New))
+                                foreach (TParameterValue ValueItem in Parameter.Values.Values.Where(x => x.CurrentState == EntityState.Added))
                                 {
                                     if (Environment.Is64BitProcess && dbctx.CNX is System.Data.OleDb.OleDbConnection)
                                     {
