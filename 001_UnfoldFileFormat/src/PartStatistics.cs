@@ -2179,7 +2179,7 @@ namespace UnfoldFileFormat
                     {
                         _dSection1 = lHorizontalWidths.Last();
                         _dSection2 = _dSection1;
-                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.PLATENP);
+                        _iIDProductTemplate = DraleRix.GetInfos.GetIDProductTemplate(PRODUCT_NAME.CARRE);
                         result = SECTION_ANALYSIS_RESULT.SQUARE_BAR;
                     }
                 }

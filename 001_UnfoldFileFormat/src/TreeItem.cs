@@ -871,7 +871,7 @@ namespace UnfoldFileFormat
                                 }
                                 return 0;
                             }
-                            else if(ps._iIDProductTemplate == GetInfos.GetIDProductTemplate(PRODUCT_NAME.Folded) || ps._iIDProductTemplate == GetInfos.GetIDProductTemplate(PRODUCT_NAME.Angle) || ps._iIDProductTemplate == GetInfos.GetIDProductTemplate(PRODUCT_NAME.AngleWithLegs))
+                            else if(ps._iIDProductTemplate == GetInfos.GetIDProductTemplate(PRODUCT_NAME.Folded) || ps._iIDProductTemplate == GetInfos.GetIDProductTemplate(PRODUCT_NAME.CORNIERE_AILES_EGALES) || ps._iIDProductTemplate == GetInfos.GetIDProductTemplate(PRODUCT_NAME.CORNIERE_AILES_INEGALES))
                             {
                                 double dRoundThickness;
                                 string sRT;
@@ -882,7 +882,7 @@ namespace UnfoldFileFormat
                                 }
                                 return 0;
                             }
-                            else if (ps._iIDProductTemplate == GetInfos.GetIDProductTemplate(PRODUCT_NAME.TSection))
+                            else if (ps._iIDProductTemplate == GetInfos.GetIDProductTemplate(PRODUCT_NAME.FER_TE_AILES_EGALES))
                             {
                                 _sTypeInformations = StringProcess.GetString(Math.Round(ps._dSection1, 2));
                                 return 0;

@@ -224,6 +224,22 @@ namespace DraleRix
 		IPN,
 		IPE,
 		CARRE,
-		FER_TE_AILES_EGALES
+		FER_TE_AILES_EGALES,
+		// Folded and other products the part detection names; no template id is kept for them.
+		RECTCORNER,
+		FOLDINGCORNER,
+		GUTTER,
+		GUTTERCURVED,
+		FLATBAR,
+		GRID,
+		TLIPROFILE,
+		CHANNELTUBE,
+		CEEPROFILE,
+		ZPROFILE,
+		UPROFILE,
+		Channel,
+		YShape,
+		Folded,
+		ZShape
 	};
 }
