@@ -2,7 +2,6 @@ using System;
 
 using devDept.Eyeshot;
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 using Entities = devDept.Eyeshot.Entities;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using devDept.Eyeshot.Control;
 using System.Windows.Forms;
 using devDept.Geometry;
 using System.Security.Cryptography;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.XPath;
-using devDept.Graphics;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using System.Drawing.Imaging;

@@ -1,6 +1,5 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics;
 using devDept.Geometry;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using devDept;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;

@@ -7,14 +7,12 @@ using System.Collections;
 
 using devDept.Eyeshot;
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 using Entities = devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;
 using Vector2D = devDept.Geometry.Vector2D;
-using devDept.Eyeshot.Control;
 using Line = devDept.Eyeshot.Entities.Line;
 
 namespace UnfoldFileFormat

@@ -5,8 +5,6 @@ using log4net;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Eyeshot;
-using devDept.Eyeshot.Control;
-using devDept.Graphics;
 using System.Drawing;
 
 using UnfoldSettings;

@@ -1,6 +1,5 @@
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -8,7 +7,6 @@ using System.Linq;
 using System.IO;
 using System.Drawing.Imaging;
 using devDept.Eyeshot.Translators;
-using devDept.Eyeshot.Control;
 using System.Windows.Forms;
 using log4net;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using devDept.Graphics;
 using System.Collections.Concurrent;
 
 namespace UnfoldFileFormat

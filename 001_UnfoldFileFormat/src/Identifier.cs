@@ -9,7 +9,6 @@ using devDept.Geometry;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;
 using devDept.Eyeshot;
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Entities;
 using Line = devDept.Eyeshot.Entities.Line;

@@ -5,9 +5,7 @@ using UnfoldSettings;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;
-using devDept.Graphics;
 using devDept.Geometry;
-using Common;
 using System.Linq.Expressions;
 
 namespace UnfoldFileFormat

@@ -6,7 +6,6 @@ using System.Text;
 using UnfoldSettings;
 using ACADColorMgr;
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;

@@ -10,7 +10,6 @@ using System.Drawing.Imaging;
 using System.Xml.XPath;
 
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 
 using UnfoldSettings;

@@ -2,7 +2,6 @@ using ACADColorMgr;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
-using devDept.Graphics;
 using devDept.Geometry;
 using log4net;
 using System;

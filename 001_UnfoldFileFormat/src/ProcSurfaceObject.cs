@@ -1,5 +1,4 @@
 using devDept.Eyeshot;
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using UnfoldSettings;

@@ -8,7 +8,6 @@ namespace UnfoldFileFormat
     using devDept.Eyeshot;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
-    using devDept.Graphics;
     using ZalnoBex;
 
     /// <summary>

@@ -11,7 +11,6 @@ using System.Drawing;
 using UnfoldSettings;
 using IxreZa;
 using UnfoldFileFormat;
-using UnfoldFileFormat.Texts;
 using UnfoldFileFormat.Texts.Informations;
 using System.Linq.Expressions;
 namespace UnfoldFileFormat.Readers

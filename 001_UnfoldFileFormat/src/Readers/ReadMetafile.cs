@@ -16,7 +16,6 @@ using UnfoldSettings;
 using devDept.Geometry;
 
 using UnfoldFileFormat;
-using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using System.Linq;
