@@ -75,7 +75,7 @@ namespace devDept.Eyeshot.Entities
 
         public bool ClosestPointTo(Point3D point, out Point3D closest)
         {
-            closest = Plane.PointProjection(point);
+            closest = Plane.PointAt(Plane.Project(point));
             return true;
         }
 

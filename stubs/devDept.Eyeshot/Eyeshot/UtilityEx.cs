@@ -14,7 +14,7 @@ namespace devDept.Eyeshot
         /// Joins the curves into chains whose pieces meet end to start within gap (reversed
         /// copies where needed). A chain of one piece is that curve; a longer one a CompositeCurve.
         /// </summary>
-        public static ICurve[] GetConnectedCurves(IList<ICurve> curves, double gap)
+        public static ICurve[] GetConnectedCurves(this IList<ICurve> curves, double gap)
         {
             List<ICurve> left = curves.Where(c => c != null).ToList();
             List<ICurve> result = new List<ICurve>();
@@ -90,5 +90,26 @@ namespace devDept.Eyeshot
                     inside = !inside;
             return inside;
         }
-    }
+    
+        /// <summary>Index of the curve that encloses the others (the one of widest extent), or -1 when there is none.</summary>
+        public static int GetOuterIndex(this IList<ICurve> curves, double tolerance)
+        {
+            int best = -1;
+            double bestSize = -1;
+            for (int i = 0; i < curves.Count; i++)
+            {
+                Entity e = curves[i] as Entity;
+                Point3D[] pts = e == null ? null : e.Tessellate(tolerance > 0 ? tolerance : 0.01);
+                if (pts == null || pts.Length == 0) continue;
+                Utility.ComputeBoundingBox(pts, out Point3D min, out Point3D max);
+                double size = min.DistanceTo(max);
+                if (size > bestSize)
+                {
+                    bestSize = size;
+                    best = i;
+                }
+            }
+            return best;
+        }
+}
 }
