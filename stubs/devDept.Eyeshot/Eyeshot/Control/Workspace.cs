@@ -123,6 +123,9 @@ namespace devDept.Eyeshot.Control
                 if (Layers[i].Name != "0") Layers.RemoveAt(i);
         }
     
+        /// <summary>The view shown (a single one).</summary>
+        public Viewport ActiveViewport { get; } = new Viewport();
+
         /// <summary>Box the view is fitted to.</summary>
         public BoundingBox BoundingBox { get; } = new BoundingBox();
 
