@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using DraleRix;
+using UnfoldFileFormat;
+using UnfoldSettings;
+using Xunit;
+
+namespace RalnefenUnfold.Tests
+{
+    /// <summary>
+    /// 001_UnfoldFileFormat: the part detection exports and the material file. They share the
+    /// static settings with the UnfoldSettings tests, so they run in the same collection.
+    /// </summary>
+    [Collection("UnfoldSettings")]
+    public class UnfoldFileFormatTests
+    {
+        private static PartDetectionTreeItem DetectedPart()
+        {
+            PartDetectionTreeItem item = new PartDetectionTreeItem("BLOCK_1");
+            item.AliasName = "Bracket";
+            item.Quantity = 4;
+            item.SelectedMaterialType = new MaterialEntry("Steel", 3, new List<MaterialToneEntry> { new MaterialToneEntry("S235", 7) }, new List<MaterialThicknessEntry>());
+            item.SelectedModel = new ProductTemplateEntry("Flat bar", "40x5");
+            return item;
+        }
+
+        [Fact]
+        public void DetectedPartsAreExportedToCsvXmlAndQlu()
+        {
+            List<List<PartDetectionTreeItem>> parts = new List<List<PartDetectionTreeItem>> { new List<PartDetectionTreeItem> { DetectedPart() } };
+            string sFolder = Path.Combine(Path.GetTempPath(), "UnfoldFileFormatTests");
+            Directory.CreateDirectory(sFolder);
+            string sCsv = Path.Combine(sFolder, "parts.csv"), sXml = Path.Combine(sFolder, "parts.xml"), sQlu = Path.Combine(sFolder, "parts.qlu");
+
+            ExportManager.ExportToCSV(sCsv, parts);
+            ExportManager.ExportToXML(sXml, parts);
+            ObjectSelection._PartDetection = new PartDetection(new devDept.Eyeshot.BlockKeyedCollection(), false);
+            ExportManager.ExportToQLU(sQlu, parts);
+
+            char cSeparator = SettingsManager.CSVSeparator == 0 ? ';' : '\t';
+            string[] csv = File.ReadAllLines(sCsv, Encoding.Default);
+            Assert.Equal(2, csv.Length);
+            Assert.Equal(new[] { "Bracket", "False", "Flat bar", "40x5", "4", "0", "Steel", "S235", "" }, csv[1].Split(cSeparator));
+
+            string xml = File.ReadAllText(sXml, Encoding.Default);
+            Assert.Contains("<PartName>Bracket</PartName>", xml);
+            Assert.Contains("<Quantity>4</Quantity>", xml);
+            Assert.Contains("<MaterialTone>S235</MaterialTone>", xml);
+
+            ExportManager.ReadQLU(sQlu, out List<string> lFiles, out List<List<PartDetectionTreeItem>> read);
+            PartDetectionTreeItem readPart = read.Single().Single();
+            Assert.Equal("BLOCK_1", readPart.PartName);
+            Assert.Equal("Bracket", readPart.AliasName);
+            Assert.Equal(4, readPart.Quantity);
+        }
+
+        [Fact]
+        public void UpdateMaterialSettingsWritesTheChosenMaterialToParamMat()
+        {
+            SettingsManager._lMaterialSettings = new List<MaterialEntry>
+            {
+                new MaterialEntry("Steel", 3, new List<MaterialToneEntry> { new MaterialToneEntry("S235", 7), new MaterialToneEntry("S355", 8) }, new List<MaterialThicknessEntry>())
+            };
+            string sParamMat = Path.Combine(SettingsManager.GetPathUser(), "param_mat.txt");
+            Directory.CreateDirectory(SettingsManager.GetPathUser());
+            File.WriteAllText(sParamMat, "Steel;3;S235;0;quantity=1" + Environment.NewLine, Encoding.Default);
+
+            MaterialUtilities.UpdateMaterialSettings(3, "S355");
+
+            Assert.Equal("Steel;3;S355;8;quantity=1", File.ReadAllLines(sParamMat, Encoding.Default).Single());
+            Assert.Equal("S355", SettingsManager._settings.sMaterialTone);
+        }
+    }
+}
