@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System;
-using UnfoldSettings;
 
 namespace UnfoldFileFormat
 {
