@@ -176,8 +176,8 @@ namespace UnfoldFileFormat
 		WITHOUT_RADIUS = 2,
 		CONIC_WITHOUT_EXTRUDED_PART = 3,
 		CYLINDRICAL_OUTER = 4,
-		FROM_HOLE = 5,
-		CYLINDRICAL_INNER = 6
+		CYLINDRICAL_INNER = 6,
+		FROM_HOLE = 6
 	};
 
 	// Indexes of the PF texts (IxreZa GetText) read by the readers

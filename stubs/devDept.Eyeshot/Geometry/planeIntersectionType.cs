@@ -7,13 +7,14 @@ namespace devDept.Geometry
     /// </summary>
     public enum planeIntersectionType
     {
-        None,
         /// <summary>The planes cross along a line.</summary>
         Intersection,
         Default = Intersection,
         /// <summary>Parallel and apart.</summary>
         Parallel,
         AreParallel = Parallel,
+        /// <summary>No line in common (parallel).</summary>
+        None = Parallel,
         /// <summary>The same plane.</summary>
         Coincident,
         Coplanar = Coincident,
