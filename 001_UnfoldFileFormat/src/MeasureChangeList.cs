@@ -29,7 +29,7 @@ namespace UnfoldFileFormat
             mc._sExtrudeObjName = obj.ObjectName;
             mc._iMeasureType = bUseMeasureType ? iMeasureType : obj.Cota_endFace1;
             mc._pFoldingStartP2 = obj.OrigEdgeP2.Clone() as Point3D;
-            mc._pExtrudedEndEpure = obj.OrigEdgeP1 + obj.Direction;
+            mc._pExtrudedEndEpure = obj.Direction == null ? obj.OrigEdgeP1.Clone() as Point3D : obj.OrigEdgeP1 + obj.Direction;
 
             int iFold = obj.ParentBlockName == null ? -1 : ProcSurfaceObjectList.getProcSurfObjIndex(obj.ParentBlockName);
             if (iFold > -1 && ProcSurfaceObjectList.ProcSurfObj[iFold].FoldingObject)
@@ -39,7 +39,9 @@ namespace UnfoldFileFormat
                 bool bExteriorMeasure = mc._iMeasureType == 8 || mc._iMeasureType == 9 || mc._iMeasureType == 14
                     || mc._iMeasureType == 17 || mc._iMeasureType == 19;
                 Segment3D sFolding = new Segment3D(fold.OrigEdgeP1, fold.OrigEdgeP2);
-                Vector3D vParentDepth = fold.ParentBlockName == null ? fold.DepthDirection : ProcSurfaceObjectList.getProcSurfObjDepthDirection(fold.ParentBlockName);
+                Vector3D vParentDepth = fold.ParentBlockName == null ? null : ProcSurfaceObjectList.getProcSurfObjDepthDirection(fold.ParentBlockName);
+                if (vParentDepth == null)
+                    vParentDepth = fold.DepthDirection;
                 Point3D pOut;
                 Vector3D vOut;
                 mc._pFoldingStartEpure = bExteriorMeasure

@@ -93,15 +93,19 @@ namespace devDept.Eyeshot.Entities
             return false;
         }
 
+        /// <summary>The pieces of all the boundary loops (copies).</summary>
         public ICurve[] ExtractEdges()
         {
-            return _edges.Select(c => (ICurve)((Entity)c).Clone()).ToArray();
+            return _edges.SelectMany(c => c.GetIndividualCurves()).Select(c => (ICurve)((Entity)c).Clone()).ToArray();
         }
 
-        /// <summary>Boundary curve <paramref name="index"/> (loops are not told apart here), or null.</summary>
+        /// <summary>Piece <paramref name="index"/> of boundary loop <paramref name="loop"/> (a copy), or null.</summary>
         public ICurve ExtractEdge(int loop, int index)
         {
-            return index >= 0 && index < _edges.Count ? (ICurve)((Entity)_edges[index]).Clone() : null;
+            if (loop < 0 || loop >= _edges.Count)
+                return null;
+            ICurve[] pieces = _edges[loop].GetIndividualCurves();
+            return index >= 0 && index < pieces.Length ? (ICurve)((Entity)pieces[index]).Clone() : null;
         }
 
         public void RebuildEdges(double tolerance) { }
@@ -190,7 +194,9 @@ namespace devDept.Eyeshot.Entities
             if (first == null || second == null)
                 return null;
             Surface s = new Surface();
-            s.Edges = new List<ICurve> { first, new Line(first.EndPoint, second.EndPoint), second, new Line(second.StartPoint, first.StartPoint) };
+            ICurve back = (ICurve)((Entity)second).Clone();
+            back.Reverse();
+            s.Edges = new List<ICurve> { new CompositeCurve(new List<ICurve> { first, new Line(first.EndPoint, second.EndPoint), back, new Line(second.StartPoint, first.StartPoint) }, false) };
             Vector3D u = new Vector3D(first.StartPoint, first.EndPoint);
             Vector3D v = new Vector3D(first.StartPoint, second.StartPoint);
             if (!Vector3D.Cross(u, v).IsZero)
@@ -230,7 +236,7 @@ namespace devDept.Eyeshot.Entities
         {
             Surface s = (Surface)MemberwiseClone();
             s.Plane = (Plane)Plane.Clone();
-            s._edges = ExtractEdges().ToList();
+            s._edges = _edges.Select(c => (ICurve)((Entity)c).Clone()).ToList();
             return s;
         }
     }
