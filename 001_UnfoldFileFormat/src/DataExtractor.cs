@@ -14,6 +14,7 @@ using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;
 using Vector2D = devDept.Geometry.Vector2D;
 using Line = devDept.Eyeshot.Entities.Line;
+using ProgressBar = System.Windows.Forms.ProgressBar;
 
 namespace UnfoldFileFormat
 {

@@ -12,6 +12,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Entities;
 using Line = devDept.Eyeshot.Entities.Line;
+using ProgressBar = System.Windows.Forms.ProgressBar;
 
 using UnfoldSettings;
 
