@@ -6,7 +6,6 @@ using System.Text;
 using UnfoldSettings;
 using ACADColorMgr;
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
@@ -201,7 +200,7 @@ namespace UnfoldFileFormat
             foreach (PartExpStatistics partStats in lStats)
             {
                 NeuronBBMin.SetValue(partStats.MainBB._dBoxMin);
-                NeuronBBMoy.SetValue(partStats.MainBB.GetBBMoy());
+                NeuronBBMoy.SetValue(PartExpStatistics.GetBBMoy(partStats.MainBB));
                 NeuronBBMax.SetValue(partStats.MainBB._dBoxMax);
                 NeuronNBPlanarSurface.SetValue(partStats._iNbPlanarSurfaces);
                 NeuronNBPlanarSurfaceWithHoles.SetValue(partStats._iNbPlanarSurfacesWithHoles);
@@ -343,7 +342,7 @@ namespace UnfoldFileFormat
                 sw.WriteLine("#Neuronal network");
                 // The file format is one tag per line, and the loader parses it line by line, so
                 // each tag must stay on its own line.
-                sw.WriteLine("<NAME>" + _sOutputDirectory.GetFilenameWithoutDirectoryAndExtension() + "</NAME>");
+                sw.WriteLine("<NAME>" + StringProcess.GetFilenameWithoutDirectoryAndExtension(_sOutputDirectory) + "</NAME>");
                 foreach (InputNeuron inst in lInputs)
                 {
                     sw.WriteLine("<INPUT_NEURON>");
@@ -409,7 +408,7 @@ namespace UnfoldFileFormat
             layerList = new LayerKeyedCollection();
             blockDict = new BlockKeyedCollection();
 
-            BlockReference blockOut = new BlockReference(sFileName.GetFilenameWithoutDirectoryAndExtension());
+            BlockReference blockOut = new BlockReference(StringProcess.GetFilenameWithoutDirectoryAndExtension(sFileName));
             BlockReference blockOutMain = new BlockReference(blockOut.BlockName + "_main");
             Block blockModel = new Block(blockOut.BlockName) {
                 Units = _units

@@ -1,20 +1,15 @@
 using log4net;
 using ZalnoBex;
 using DraleRix;
-using Unfold.Utils.Log;
 using UnfoldFileFormat.AI;
 using UnfoldSettings;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Environment;
-using devDept.Graphics;
 using devDept.Geometry;
-using Common;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System;
-using UnfoldSettings;
 
 namespace UnfoldFileFormat
 {
