@@ -26,7 +26,7 @@ namespace RalnefenUnfoldCore
             {
                 string sFileName = ViewportManager._viewportDesign_FileName.FullFileName;
                 string sDirectory = string.IsNullOrEmpty(sFileName) ? Path.GetTempPath() : Path.GetDirectoryName(sFileName);
-                picture.Save(Path.Combine(sDirectory, StringProcessTitle(sTitle) + ".png"), ImageFormat.Png);
+                picture.Save(Path.Combine(sDirectory, (string.IsNullOrEmpty(sTitle) ? "print" : UnfoldSettings.StringProcess.CleanFileName(sTitle)) + ".png"), ImageFormat.Png);
                 return;
             }
 
@@ -43,11 +43,6 @@ namespace RalnefenUnfoldCore
             _printDocument.PrintPage += handler;
             _printDocument.Print();
             _printDocument.PrintPage -= handler;
-        }
-
-        private static string StringProcessTitle(string sTitle)
-        {
-            return string.IsNullOrEmpty(sTitle) ? "print" : UnfoldSettings.StringProcess.CleanFileName(sTitle);
         }
     }
 }
