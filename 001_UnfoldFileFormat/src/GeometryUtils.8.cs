@@ -1,16 +1,12 @@
-using devDept.Eyeshot.Fonts;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.IO;
 using System.Drawing.Imaging;
-using devDept.Serialization;
 using devDept.Eyeshot.Translators;
-using devDept.Eyeshot.Control;
 using System.Windows.Forms;
 using log4net;
 
@@ -46,7 +42,7 @@ namespace UnfoldFileFormat
             }
             else
             {
-                vDepth = planarBottomEntity.Normal();
+                vDepth = planarBottomEntity.Normal(0, 0);
             }
             
 
@@ -220,12 +216,29 @@ namespace UnfoldFileFormat
 
         public string ErrorDetected(List<int> objectIndexList, System.Drawing.Color color)
         {
+            MarkEntities(objectIndexList, color);
             return null;
         }
 
         private string WarningDetected(List<int> objectIndexList, System.Drawing.Color color)
         {
+            MarkEntities(objectIndexList, color);
             return null;
+        }
+
+        /// <summary> Shows the faces of the listed entities in the given colour.</summary>
+        private void MarkEntities(List<int> objectIndexList, System.Drawing.Color color)
+        {
+            if (objectIndexList == null || _entities == null)
+                return;
+            foreach (int i in objectIndexList)
+            {
+                if (i >= 0 && i < _entities.Count)
+                {
+                    _entities[i].ColorMethod = colorMethodType.byEntity;
+                    _entities[i].Color = color;
+                }
+            }
         }
 
         #endregion
@@ -293,7 +306,7 @@ namespace UnfoldFileFormat
             Point3D ptEnd1 = null;
             Point3D ptEnd2 = null;
             CompositeCurve covers = _entities[objectIndexFoldingPartList.First()].ExtEdges;
-            CompositeCurve innerCovers = _entities[objectIndexFoldingPartList.First()].IntLCCEdges;
+            List<CompositeCurve> innerCovers = _entities[objectIndexFoldingPartList.First()].IntLCCEdges;
             List<Arc> lArcList = new List<Arc>();
             List<Line> lLineList = new List<Line>();
             if (covers != null && covers.CurveList != null)

@@ -2,7 +2,6 @@ using ACADColorMgr;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
-using devDept.Graphics;
 using devDept.Geometry;
 using log4net;
 using System;
@@ -135,7 +134,7 @@ namespace UnfoldFileFormat
                 {
                     // Only plain Contour types become holes; stamped, chamfer and other marking
                     // contours are left out of the face.
-                    if (contour.ContourType == ContourType.Contour)
+                    if (contour.ContourType == ContourType.Default)
                     {
                         CompositeCurve intContour = contour.CompositeCurve.Clone() as CompositeCurve;
                         intContour.Translate(dir);
@@ -151,7 +150,7 @@ namespace UnfoldFileFormat
                 extContour = this.extContourAdapt.CompositeCurve;
                 foreach (CustomContour contour in this.intContour)
                 {
-                    if (contour.ContourType == ContourType.Contour)
+                    if (contour.ContourType == ContourType.Default)
                     {
                         intContours.Add(contour.CompositeCurve);
                     }

@@ -693,7 +693,7 @@ namespace UnfoldFileFormat
                 singleViewportLayout.Invalidate();
                 return;
             }
-            public static int DeleteProcSurfaceObject(ProcSurfaceObject obj, string sObjectName, bool bDeleteFamilyTree)
+            public static int DeleteProcSurfaceObject(ProcSurfaceObject obj, string sObjectName, bool bDeleteFamilyTree = false)
             {
                 int iReturn = -1;
                 if (obj != null)
@@ -856,25 +856,25 @@ namespace UnfoldFileFormat
             {
                 // This clears both the drawing queue and the refresh queue. Anything queued and
                 // not yet drawn is dropped.
-                Display._drawingObjectNamesList.Clear();
+                UnfoldFileFormat.Display._drawingObjectNamesList.Clear();
                 refreshObjectNamesList.Clear();
             }
 
 
-            public static void RefreshAndDrawObjects(bool bPreviewMode)
+            public static void RefreshAndDrawObjects(bool bPreviewMode = false)
             {
                 RefreshObjects();
-                Display.DrawObjects(bPreviewMode);
+                UnfoldFileFormat.Display.DrawObjects(bPreviewMode);
             }
 
             public static void AddToDrawingList(string sObjectName)
             {
-                Display._drawingObjectNamesList.Add(sObjectName);
+                UnfoldFileFormat.Display._drawingObjectNamesList.Add(sObjectName);
             }
 
             private static void RemoveFromDrawingList(string sObjectName)
             {
-                Display._drawingObjectNamesList.Remove(sObjectName);
+                UnfoldFileFormat.Display._drawingObjectNamesList.Remove(sObjectName);
             }
 
             public static int PrepareExport( string sFileName, out IList<Entities.Entity> entList, out LayerKeyedCollection layerList, out BlockKeyedCollection blockDict)
@@ -885,7 +885,7 @@ namespace UnfoldFileFormat
 
                 // All objects are redrawn in STEP mode first, so the viewport entities hold the
                 // geometry that is turned into one Brep.
-                Display.RedrawAllObjects(EXPORT_TYPE.STEP, false);
+                UnfoldFileFormat.Display.RedrawAllObjects(EXPORT_TYPE.STEP, false);
                 CustomSolid3D cs3 = new CustomSolid3D(singleViewportLayout.Entities.ToList(), singleViewportLayout);
                 devDept.Eyeshot.Entities.Brep brep = cs3.CreateBrep();
             

@@ -4,5 +4,6 @@ namespace devDept.Eyeshot
     /// <summary>One view of a workspace (camera, background, toolbars); nothing is drawn in the stand-in.</summary>
     public class Viewport
     {
+        public Camera Camera { get; } = new Camera();
     }
 }
