@@ -23,6 +23,30 @@ namespace devDept.Eyeshot.Entities
 
         public natureType Nature { get; set; } = natureType.Plain;
 
+        /// <summary>Merges vertices at the same place (within 1e-9) into one and points the triangles at it.</summary>
+        public void Weld()
+        {
+            List<Point3D> kept = new List<Point3D>();
+            int[] map = new int[Vertices.Length];
+            for (int i = 0; i < Vertices.Length; i++)
+            {
+                int found = kept.FindIndex(p => p.DistanceTo(Vertices[i]) <= 1e-9);
+                if (found < 0)
+                {
+                    kept.Add(Vertices[i]);
+                    found = kept.Count - 1;
+                }
+                map[i] = found;
+            }
+            foreach (IndexTriangle t in Triangles)
+            {
+                t.V1 = map[t.V1];
+                t.V2 = map[t.V2];
+                t.V3 = map[t.V3];
+            }
+            Vertices = kept.ToArray();
+        }
+
         /// <summary>Box from the origin to (width, depth, height).</summary>
         public static Mesh CreateBox(double width, double depth, double height)
         {

@@ -121,6 +121,12 @@ namespace devDept.Eyeshot.Entities
             Plane = new Plane(Plane.Origin, -1 * Plane.AxisX, Plane.AxisY);
         }
 
+        /// <summary>Turns the normal over (the U direction is reversed).</summary>
+        public void FlipNormal()
+        {
+            ReverseU();
+        }
+
         /// <summary>The surface as its most particular kind: it already is.</summary>
         public Surface Promote()
         {
