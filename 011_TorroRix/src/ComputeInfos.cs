@@ -3,7 +3,6 @@ using devDept.Geometry;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using ZalnoBex;
 using devDept.Eyeshot.Entities;
 
 namespace TorroRix

@@ -1,11 +1,9 @@
 using devDept.Eyeshot;
-using devDept.Eyeshot.Triangulation;
 using devDept.Eyeshot.Entities;
 using System.Drawing;
 using System.Collections.Generic;
 using log4net;
 using devDept.Graphics;
-using System.Linq;
 using System;
 using System.Diagnostics;
 
@@ -54,19 +52,6 @@ namespace TorroRix
 
             log.Info("TorroRix - CustomModel");
 
-            log.Info("SettingsManager Initialization...");
-            // On a negative result the rest of setup is skipped. The licence, backgrounds, display
-            // settings and toolbar handlers then stay unset.
-            if (UnfoldSettings.SettingsManager.Init() < 0)
-            {
-                log.Error("Application error during SettingsManager Initialization");
-                return;
-            }
-            log.Info("SettingsManager Initialization: done");
-
-            // The licence key comes from the settings loaded just above, so this must follow Init.
-            Unlock(UnfoldSettings.SettingsManager.EyeShotLic);
-
             // Gradient background used for every 3D style.
             _backgroundSettings_blue = new BackgroundSettings(backgroundStyleType.LinearGradient, Color.FromArgb(245, 245, 245), Color.White, Color.FromArgb(102, 163, 210), .75);
 
@@ -78,6 +63,22 @@ namespace TorroRix
             _l2DBackgroundSettings = new List<BackgroundSettings>
             { _backgroundSettings_gray, _backgroundSettings_black, _backgroundSettings_white };
 
+            _lDisplayTypes = new displayType[]
+            { displayType.Shaded, displayType.Rendered, displayType.Wireframe, displayType.Flat, displayType.HiddenLines};
+
+            log.Info("SettingsManager Initialization...");
+            // On a negative result the rest of setup is skipped. The licence, display settings and
+            // toolbar handlers then stay unset.
+            if (UnfoldSettings.SettingsManager.Init() < 0)
+            {
+                log.Error("Application error during SettingsManager Initialization");
+                return;
+            }
+            log.Info("SettingsManager Initialization: done");
+
+            // The licence key comes from the settings loaded just above, so this must follow Init.
+            Unlock(UnfoldSettings.SettingsManager.EyeShotLic);
+
 
             ConfigureDisplay();
 
@@ -86,9 +87,6 @@ namespace TorroRix
             // Each CustomModel instance adds its own handlers to the same static buttons.
             CustomToolbar._Display3DModeButton.Click += Display3DModeToolbarButtonClick;
             CustomToolbar._Display2DModeButton.Click += Display2DModeToolbarButtonClick;
-
-            _lDisplayTypes = new displayType[]
-            { displayType.Shaded, displayType.Rendered, displayType.Wireframe, displayType.Flat, displayType.HiddenLines};
 
             log.Info("TorroRix - CustomModel: done");
         }
@@ -225,6 +223,12 @@ namespace TorroRix
             // Only stored here. It appears on the next repaint through DrawOverlay, and null hides
             // it.
             _sText = sText;
+        }
+
+        // The status text last given to DisplayText, the one the overlay shows.
+        public string DisplayedText
+        {
+            get { return _sText; }
         }
 
         public void SetDisplayFileType(bool bIs2D = false)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -143,8 +142,8 @@ namespace TorroRix
 			{
 
 				// IGES
-				if (_sImportedFileName.ToLower().Contains(".igs")
-						|| _sImportedFileName.ToLower().Contains(".iges"))
+				if (_sImportedFileName.ToLower().EndsWith(".igs")
+						|| _sImportedFileName.ToLower().EndsWith(".iges"))
 				{
 					WriteLog("Read IGES file: ");
 					_vObjectSelectionViewport.SetDisplayFileType(false);
@@ -169,8 +168,8 @@ namespace TorroRix
 					}
 				}
 				// STEP
-				else if (_sImportedFileName.ToLower().Contains(".stp")
-				|| _sImportedFileName.ToLower().Contains(".step"))
+				else if (_sImportedFileName.ToLower().EndsWith(".stp")
+				|| _sImportedFileName.ToLower().EndsWith(".step"))
 				{
 					WriteLog("Read STEP file: ");
 					_vObjectSelectionViewport.SetDisplayFileType(false);
@@ -196,7 +195,7 @@ namespace TorroRix
 					}
 				}
 				// STL
-				else if (_sImportedFileName.ToLower().Contains(".stl"))
+				else if (_sImportedFileName.ToLower().EndsWith(".stl"))
 				{
 					WriteLog("Read STL file: ");
 					_vObjectSelectionViewport.SetDisplayFileType(false);
@@ -207,9 +206,9 @@ namespace TorroRix
 					_vObjectSelectionViewport.StartWork(stl);
 				}
 				// DXF
-				else if (_sImportedFileName.ToLower().Contains(".dxf")
-					|| _sImportedFileName.ToLower().Contains(".dwg")
-					|| _sImportedFileName.ToLower().Contains(".bak"))
+				else if (_sImportedFileName.ToLower().EndsWith(".dxf")
+					|| _sImportedFileName.ToLower().EndsWith(".dwg")
+					|| _sImportedFileName.ToLower().EndsWith(".bak"))
 				{
 					WriteLog("Read DXF file: ");
 					_vObjectSelectionViewport.SetDisplayFileType(true);
@@ -219,7 +218,7 @@ namespace TorroRix
 						// A .bak file is read as a drawing only if it is under 50,000,000 bytes
 						// and its first lines pass IsValidDXFFile. Otherwise only a message is
 						// shown and no work unit is started.
-						if (_sImportedFileName.ToLower().Contains(".bak")
+						if (_sImportedFileName.ToLower().EndsWith(".bak")
 							&& (fi.Length >= 50000000 || !IsValidDXFFile(_sImportedFileName)))
 						{
 							_vObjectSelectionViewport.DisplayText("Invalid DXF file");
@@ -250,7 +249,7 @@ namespace TorroRix
 				}
 
 				// GEO
-				else if (_sImportedFileName.ToLower().Contains(".geo"))
+				else if (_sImportedFileName.ToLower().EndsWith(".geo"))
 				{
 					_vObjectSelectionViewport.SetDisplayFileType(true);
 
@@ -258,8 +257,8 @@ namespace TorroRix
 					_vObjectSelectionViewport.StartWork(wu);
 				}
 				// DSTV, NC, NC1
-				else if (_sImportedFileName.ToLower().Contains(".nc")
-						|| _sImportedFileName.ToLower().Contains(".nc1"))
+				else if (_sImportedFileName.ToLower().EndsWith(".nc")
+						|| _sImportedFileName.ToLower().EndsWith(".nc1"))
 				{
 					_vObjectSelectionViewport.SetDisplayFileType(true);
 
@@ -267,7 +266,7 @@ namespace TorroRix
 					_vObjectSelectionViewport.StartWork(wu);
 				}
 				// Windows Metafile Formats
-				else if (_sImportedFileName.ToLower().Contains(".emf") || _sImportedFileName.ToLower().Contains(".wmf"))
+				else if (_sImportedFileName.ToLower().EndsWith(".emf") || _sImportedFileName.ToLower().EndsWith(".wmf"))
 				{
 					_vObjectSelectionViewport.SetDisplayFileType(true);
 
@@ -276,16 +275,17 @@ namespace TorroRix
 				}
 
 				// Proc
-				else if (_sImportedFileName.ToLower().Contains(".luf"))
+				else if (_sImportedFileName.ToLower().EndsWith(".luf"))
 				{
 					_vObjectSelectionViewport.SetDisplayFileType(false);
 
-					// No work unit is started here, so the completion handler is never reached for
-					// .luf files and no size text or zoom fit follows.
+					// The objects read are drawn into the viewport; the size work unit then brings the
+					// completion handler (size text, zoom fit).
 					UnfoldFileFormat.ProcSurfaceObjectList.DeSerializeFromXMLFile(_sImportedFileName);
+					_vObjectSelectionViewport.StartWork(new ComputeInfos(_vObjectSelectionViewport.Entities, _vObjectSelectionViewport.CurrentBlock.Units));
 				}
 
-				else if (_sImportedFileName.ToLower().Contains(".3d162"))
+				else if (_sImportedFileName.ToLower().EndsWith(".3d162"))
 				{
 					_vObjectSelectionViewport.SetDisplayFileType(false);
 
@@ -597,7 +597,7 @@ namespace TorroRix
 											// compute a customBoundingBOX with no arcs
 											devDept.Geometry.Point3D dP1 = new devDept.Geometry.Point3D();
 											devDept.Geometry.Point3D dP2 = new devDept.Geometry.Point3D();
-											devDept.Eyeshot.Environment.EvaluateBoundingBox(_vObjectSelectionViewport.Entities, ref dP1, ref dP2);
+											devDept.Eyeshot.Environment.EvaluateBoundingBox(_vObjectSelectionViewport.Entities, out dP1, out dP2);
 											UnfoldFileFormat.CustomBoundingBox cBox = new UnfoldFileFormat.CustomBoundingBox(dP1, dP2);
 											sOutInfos = Math.Round(cBox._dBoxSizeX, 0).ToString().Replace(",", ".");
 											sOutInfos = sOutInfos + " x " + Math.Round(cBox._dBoxSizeY, 0).ToString().Replace(",", ".");

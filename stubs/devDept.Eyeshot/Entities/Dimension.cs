@@ -72,6 +72,8 @@ namespace devDept.Eyeshot.Entities
         public string TextSuffix { get; set; }
         public string TextOverride { get; set; }
         public string DimStyle { get; set; }
+        /// <summary>Colour of the measure text.</summary>
+        public System.Drawing.Color TextColor { get; set; } = System.Drawing.Color.Black;
         public AutodeskMiscProperties AutodeskProperties { get; set; }
 
         /// <summary>The measured value: a length, a radius or a diameter.</summary>

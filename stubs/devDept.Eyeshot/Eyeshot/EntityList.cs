@@ -30,6 +30,12 @@ namespace devDept.Eyeshot
             Add(entity);
         }
 
+        /// <summary>Adds the entities on the given layer.</summary>
+        public void AddRange(IEnumerable<Entity> entities, string layerName)
+        {
+            foreach (Entity entity in entities) Add(entity, layerName);
+        }
+
         /// <summary>Adds the entity on the given layer with its own colour.</summary>
         public void Add(Entity entity, string layerName, System.Drawing.Color color)
         {

@@ -49,5 +49,11 @@ namespace devDept.Eyeshot.Translators
             if (Entities == null) return;
             environment.Entities.AddRange(Entities.ToList());
         }
+
+        /// <summary>Adds the entities read; the stand-in regenerates at once, whatever the options ask.</summary>
+        public void AddToScene(Environment environment, RegenOptions regenOptions)
+        {
+            AddToScene(environment);
+        }
     }
 }

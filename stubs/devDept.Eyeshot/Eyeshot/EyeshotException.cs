@@ -1,0 +1,12 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+
+namespace devDept.Eyeshot
+{
+    /// <summary>Error raised by the library.</summary>
+    public class EyeshotException : Exception
+    {
+        public EyeshotException() { }
+        public EyeshotException(string message) : base(message) { }
+    }
+}
