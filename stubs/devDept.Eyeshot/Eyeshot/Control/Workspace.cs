@@ -46,11 +46,33 @@ namespace devDept.Eyeshot.Control
             CurrentBlock = RootBlock;
         }
 
-        /// <summary>True while StartWork runs a unit.</summary>
-        public bool IsBusy => _worker != null;
+        /// <summary>Units started on a shown control, waiting for the message loop.</summary>
+        private int _pending;
 
-        /// <summary>Runs the unit now: DoWork, then WorkCompleted (or WorkFailed / WorkCancelled) on the unit and as an event.</summary>
+        /// <summary>True while StartWork runs a unit or one waits to run.</summary>
+        public bool IsBusy => _worker != null || _pending > 0;
+
+        /// <summary>
+        /// Runs the unit: DoWork, then WorkCompleted (or WorkFailed / WorkCancelled) on the unit and as an event.
+        /// On a control that has its window, the unit runs from the message loop once the caller has returned,
+        /// as after the real asynchronous start; otherwise it runs at once.
+        /// </summary>
         public void StartWork(WorkUnit workUnit)
+        {
+            if (IsHandleCreated)
+            {
+                _pending++;
+                BeginInvoke(new Action(() =>
+                {
+                    _pending--;
+                    RunWork(workUnit);
+                }));
+                return;
+            }
+            RunWork(workUnit);
+        }
+
+        private void RunWork(WorkUnit workUnit)
         {
             BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             _worker = worker;
