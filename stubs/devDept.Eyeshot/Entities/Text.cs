@@ -43,7 +43,7 @@ namespace devDept.Eyeshot.Entities
         public double Height { get; set; }
         public alignmentType Alignment { get; set; } = alignmentType.BaselineLeft;
         public string StyleName { get; set; } = "Default";
-        public double WidthFactor { get; set; } = 1;
+        internal double WidthFactor { get; set; } = 1;
 
         /// <summary>The text plane; its origin is the insertion point.</summary>
         public Plane Plane
@@ -112,6 +112,9 @@ namespace devDept.Eyeshot.Entities
             : this(Plane.XY, new Point3D(x, y, z), textString, height, alignmentType.BaselineLeft, null, false) { }
         public Text(double x, double y, string textString, double height)
             : this(Plane.XY, new Point3D(x, y, 0), textString, height, alignmentType.BaselineLeft, null, false) { }
+
+        /// <summary>For deserializers that build the object first (006 CAMSerializer).</summary>
+        private Text() { }
 
         public Text(Text another) : base(another)
         {

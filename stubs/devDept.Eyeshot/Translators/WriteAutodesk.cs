@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using Point = devDept.Eyeshot.Entities.Point;
 using Region = devDept.Eyeshot.Entities.Region;
 
 namespace devDept.Eyeshot.Translators
@@ -45,10 +46,15 @@ namespace devDept.Eyeshot.Translators
             return entitiesToSave;
         }
 
-        /// <summary>UTF-8 for release 2010 drawings, else the system code page; never with a byte order mark.</summary>
+        /// <summary>The header's version: release 2010 drawings are UTF-8, release 2000 ones Windows-1252.</summary>
+        private string AcadVer
+        {
+            get { return _params.Version == versionType.DXF2010 ? "AC1024" : "AC1015"; }
+        }
+
         private Encoding DxfEncoding
         {
-            get { return _params.Version == versionType.DXF2010 || Encoding.Default.GetPreamble().Length > 0 ? new UTF8Encoding(false) : Encoding.Default; }
+            get { return Teigha.TD.DxfText.EncodingOf(AcadVer, "ANSI_1252"); }
         }
 
         protected override void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
@@ -100,8 +106,7 @@ namespace devDept.Eyeshot.Translators
 
             public void Write()
             {
-                // A document's root block holds the entities themselves: they are written once, as entities.
-                if (_owner.blocks != null) _blocks.AddRange(_owner.blocks.Where(b => b.Entities.Owner == null));
+                if (_owner.blocks != null) _blocks.AddRange(_owner.blocks);
 
                 // The blocks that draw the dimensions are made first, so the tables list them.
                 foreach (Entity e in _entities) MakeDimensionBlocks(e);
@@ -131,7 +136,9 @@ namespace devDept.Eyeshot.Translators
                 o.Pair(0, "SECTION");
                 o.Pair(2, "HEADER");
                 o.Pair(9, "$ACADVER");
-                o.Pair(1, _owner._params.Version == versionType.DXF2010 ? "AC1024" : "AC1015");
+                o.Pair(1, _owner.AcadVer);
+                o.Pair(9, "$DWGCODEPAGE");
+                o.Pair(3, "ANSI_1252");
                 o.Pair(9, "$HANDSEED");
                 o.Pair(5, o.HandSeed.ToString("X", CultureInfo.InvariantCulture));
                 o.Pair(9, "$INSUNITS");
@@ -523,6 +530,12 @@ namespace devDept.Eyeshot.Translators
                     if (Math.Abs(sz - 1) > 1e-12) o.Pair(43, sz);
                     if (rotation != 0) o.Pair(50, rotation * 180 / Math.PI);
                 }
+                else if (e is Point)
+                {
+                    Head(o, handles, "POINT", e, owner, attributes);
+                    o.Pair(100, "AcDbPoint");
+                    o.Point(10, ((Point)e).Position);
+                }
                 else if (e is Line)
                 {
                     Line l = (Line)e;
@@ -561,6 +574,9 @@ namespace devDept.Eyeshot.Translators
                 else if (e is LinearPath)
                 {
                     WritePolyline(o, handles, e, ((LinearPath)e).Vertices, owner, attributes);
+                }
+                else if (e is CompositeCurve && WriteBulgePolyline(o, handles, (CompositeCurve)e, owner, attributes))
+                {
                 }
                 else if (e is CompositeCurve)
                 {
@@ -645,6 +661,69 @@ namespace devDept.Eyeshot.Translators
                 }
             }
 
+            /// <summary>
+            /// Writes a chain of lines and arcs in a plane parallel to XY as one LWPOLYLINE whose
+            /// arcs are bulges; false (nothing written) for any other composite curve.
+            /// </summary>
+            private bool WriteBulgePolyline(DxfOut o, DxfOut handles, CompositeCurve cc, string owner, Entity attributes)
+            {
+                const double tol = 1e-6;
+                List<ICurve> curves = cc.CurveList;
+                if (curves.Count == 0) return false;
+                List<Point3D> vertices = new List<Point3D>();
+                List<double> bulges = new List<double>();
+                Point3D current = null;
+                for (int i = 0; i < curves.Count; i++)
+                {
+                    ICurve c = curves[i];
+                    if (!(c is Line) && !(c is Arc)) return false;
+                    Point3D s = c.StartPoint, t = c.EndPoint;
+                    bool reversed;
+                    if (current == null)
+                    {
+                        // The first curve runs toward the next one.
+                        ICurve next = i + 1 < curves.Count ? curves[i + 1] : null;
+                        reversed = next != null && Math.Min(t.DistanceTo(next.StartPoint), t.DistanceTo(next.EndPoint)) > tol
+                            && Math.Min(s.DistanceTo(next.StartPoint), s.DistanceTo(next.EndPoint)) <= tol;
+                    }
+                    else if (current.DistanceTo(s) <= tol) reversed = false;
+                    else if (current.DistanceTo(t) <= tol) reversed = true;
+                    else return false;
+
+                    double bulge = 0;
+                    Arc a = c as Arc;
+                    if (a != null)
+                    {
+                        if (Math.Abs(Math.Abs(a.Plane.AxisZ.Z) - 1) > tol) return false;
+                        bulge = Math.Tan(a.AngleInRadians / 4) * (a.Plane.AxisZ.Z > 0 ? 1 : -1) * (reversed ? -1 : 1);
+                    }
+                    Point3D from = reversed ? t : s;
+                    if (vertices.Count > 0 && Math.Abs(from.Z - vertices[0].Z) > tol) return false;
+                    vertices.Add(from);
+                    bulges.Add(bulge);
+                    current = reversed ? s : t;
+                }
+                bool closed = current.DistanceTo(vertices[0]) <= tol;
+                if (!closed)
+                {
+                    vertices.Add(current);
+                    bulges.Add(0);
+                }
+
+                Head(o, handles, "LWPOLYLINE", cc, owner, attributes);
+                o.Pair(100, "AcDbPolyline");
+                o.Pair(90, vertices.Count);
+                o.Pair(70, closed ? 1 : 0);
+                if (vertices[0].Z != 0) o.Pair(38, vertices[0].Z);
+                for (int i = 0; i < vertices.Count; i++)
+                {
+                    o.Pair(10, vertices[i].X);
+                    o.Pair(20, vertices[i].Y);
+                    if (bulges[i] != 0) o.Pair(42, bulges[i]);
+                }
+                return true;
+            }
+
             private static double Degrees(double radians)
             {
                 double d = radians * 180 / Math.PI;
@@ -691,13 +770,23 @@ namespace devDept.Eyeshot.Translators
 
             private void WriteDimension(DxfOut o, DxfOut handles, Dimension d, string owner)
             {
+                LinearDim lin = d as LinearDim;
+                DiametricDim dia = d as DiametricDim;
+                RadialDim rad = d as RadialDim;
+                if (lin == null && dia == null && rad == null)
+                {
+                    // Other kinds of dimension go out as the block that draws them.
+                    Head(o, handles, "INSERT", d, owner);
+                    o.Pair(100, "AcDbBlockReference");
+                    o.Pair(2, _dimBlocks[d]);
+                    o.Point(10, Point3D.Origin);
+                    return;
+                }
+
                 Head(o, handles, "DIMENSION", d, owner);
                 o.Pair(100, "AcDbDimension");
                 o.Pair(2, _dimBlocks[d]);
 
-                LinearDim lin = d as LinearDim;
-                DiametricDim dia = d as DiametricDim;
-                RadialDim rad = d as RadialDim;
                 if (lin != null)
                 {
                     Point3D d1, d2;
