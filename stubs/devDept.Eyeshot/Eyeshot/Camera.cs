@@ -11,6 +11,10 @@ namespace devDept.Eyeshot
 
         public enum navigationType { Examine, Walk, Fly }
 
+        public Camera()
+        {
+        }
+
         public Camera(Point3D target, double distance, Quaternion rotation, projectionType projectionMode, double fieldOfView, double zoomFactor, bool moveTarget, double nearPlaneDistanceFactor)
         {
             Target = target;
@@ -27,5 +31,8 @@ namespace devDept.Eyeshot
         public projectionType ProjectionMode { get; set; }
         public double FieldOfView { get; set; }
         public double ZoomFactor { get; set; }
+
+        /// <summary>Distance of the far clipping plane.</summary>
+        public double Far { get; set; } = 1000;
     }
 }

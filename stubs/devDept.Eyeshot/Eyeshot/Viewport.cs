@@ -41,7 +41,7 @@ namespace devDept.Eyeshot
         public Point Location { get; set; }
         public Size Size { get; set; }
         public BackgroundSettings Background { get; set; }
-        public Camera Camera { get; set; }
+        public Camera Camera { get; set; } = new Camera();
         public ToolBar[] ToolBars { get; set; }
         public ToolBar ToolBar => ToolBars != null && ToolBars.Length > 0 ? ToolBars[0] : null;
         public displayType DisplayMode { get; set; }
