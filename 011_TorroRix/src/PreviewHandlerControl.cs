@@ -279,10 +279,8 @@ namespace TorroRix
 				{
 					_vObjectSelectionViewport.SetDisplayFileType(false);
 
-					// The objects read are drawn into the viewport; the size work unit then brings the
-					// completion handler (size text, zoom fit).
-					UnfoldFileFormat.ProcSurfaceObjectList.DeSerializeFromXMLFile(_sImportedFileName);
-					_vObjectSelectionViewport.StartWork(new ComputeInfos(_vObjectSelectionViewport.Entities, _vObjectSelectionViewport.CurrentBlock.Units));
+					ReadLuf wu = new ReadLuf(_sImportedFileName);
+					_vObjectSelectionViewport.StartWork(wu);
 				}
 
 				else if (_sImportedFileName.ToLower().EndsWith(".3d162"))

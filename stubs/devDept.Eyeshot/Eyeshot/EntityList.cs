@@ -21,7 +21,15 @@ namespace devDept.Eyeshot
         public Point3D BoxMin { get; private set; }
         public Point3D BoxMax { get; private set; }
 
-        public Size3D BoxSize => BoxMin == null ? new Size3D() : new Size3D(BoxMin, BoxMax);
+        /// <summary>The size of the overall box of the entities as they are now (the box is brought up to date first).</summary>
+        public Size3D BoxSize
+        {
+            get
+            {
+                UpdateBoundingBox();
+                return BoxMin == null ? new Size3D() : new Size3D(BoxMin, BoxMax);
+            }
+        }
 
         /// <summary>Adds the entity on the given layer.</summary>
         public void Add(Entity entity, string layerName)

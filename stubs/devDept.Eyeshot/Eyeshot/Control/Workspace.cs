@@ -14,7 +14,23 @@ namespace devDept.Eyeshot.Control
         private BackgroundWorker _worker;
 
         public LayerKeyedCollection Layers { get; } = new LayerKeyedCollection();
-        public BlockKeyedCollection Blocks { get; set; } = new BlockKeyedCollection();
+        private BlockKeyedCollection _blocks = new BlockKeyedCollection();
+
+        /// <summary>The block definitions; a collection given with its root block set brings that block as the document's root.</summary>
+        public BlockKeyedCollection Blocks
+        {
+            get { return _blocks; }
+            set
+            {
+                _blocks = value;
+                if (value.RootBlockName != null && value.Contains(value.RootBlockName))
+                {
+                    RootBlock = value[value.RootBlockName];
+                    RootBlock.Entities.Owner = this;
+                    CurrentBlock = RootBlock;
+                }
+            }
+        }
         public LineTypeKeyedCollection LineTypes { get; } = new LineTypeKeyedCollection();
         public TextStyleKeyedCollection TextStyles { get; } = new TextStyleKeyedCollection();
 
