@@ -12,9 +12,8 @@ using Vector3D = devDept.Geometry.Vector3D;
 
 namespace UnfoldFileFormat
 {
-	public static class CustomLib3D
+	public static partial class CustomLib3D
 	{
-		public static double _dTolerance;
 
 		private static bool DetectIntersectionSub1(int i, int j, List<CustomEntity> lCustomEntities, double dSuggestedInteriorRadius, double dSheetThickness, bool bAdaptRadius, ref List<int> lLinked, ref List<IntersectionOneSide> lResult)
 		{
@@ -467,7 +466,7 @@ namespace UnfoldFileFormat
 				else if (edgeRef.GetType().Name == "Curve")
 				{
 					var tempCurve = edgeRef as Curve;
-					bContinue = tempCurve.IsLinear(_dTolerance, ref segProcessRef);
+					bContinue = tempCurve.IsLinear(_dTolerance, out segProcessRef);
 				}
 
 
@@ -485,7 +484,7 @@ namespace UnfoldFileFormat
 						else if (edgeCandidate.GetType().Name == "Curve")
 						{
 							var tempCurve2 = edgeCandidate as Curve;
-							bSecond = tempCurve2.IsLinear(_dTolerance, ref segProcessCandidate);
+							bSecond = tempCurve2.IsLinear(_dTolerance, out segProcessCandidate);
 						}
 						if (bSecond)
 						{

@@ -459,7 +459,7 @@ namespace UnfoldFileFormat
 
                 if (iNumberOfInteriorEdgesPerpendicularExtrusionAxis > 1)
                 {
-                    proceObj.ObjectType = ObjectType.WithoutRadius;
+                    proceObj.ObjectType = (int)ENUM_OBJECT_TYPE.WITHOUT_RADIUS;
                 }
             }
         }
@@ -759,7 +759,7 @@ namespace UnfoldFileFormat
                 }
 
                 Entity cEntity = cListCurve[i] as Entity;
-                Point3D p;
+                Vector3D p;
 
                 if (cEntity.GetType().Name == "Line")
                 {

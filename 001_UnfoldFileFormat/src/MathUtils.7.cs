@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnfoldSettings;
 using devDept.Eyeshot.Entities;
-using CustomContourData;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;
-using devDept.Graphics;
 using devDept.Geometry;
-using Common;
 using System.Linq.Expressions;
 
 namespace UnfoldFileFormat
@@ -516,7 +513,7 @@ namespace UnfoldFileFormat
                 Segment3D seg = new Segment3D(pP1, pP2);
                 foreach (CustomEdge c in refContour.Edges)
                 {
-                    if (c.IEdgeType == EdgeType.Segment3D)
+                    if (c.IEdgeType == EdgeType.Line)
                     {
                         Point3D proj1 = c.P0.ProjectTo(seg);
                         Point3D proj2 = c.P1.ProjectTo(seg);
@@ -555,7 +552,7 @@ namespace UnfoldFileFormat
                 Segment3D seg = new Segment3D(pP1, pP2);
                 foreach (CustomEdge c in refContour.Edges)
                 {
-                    if (c.IEdgeType == EdgeType.Segment3D)
+                    if (c.IEdgeType == EdgeType.Line)
                     {
                         Point3D proj1 = c.P0.ProjectTo(seg);
                         Point3D proj2 = c.P1.ProjectTo(seg);

@@ -2,6 +2,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.Drawing;
+using Point = System.Drawing.Point;
 using System.Drawing.Imaging;
 using System.Drawing.Design;
 using System.IO;
@@ -15,7 +16,6 @@ using UnfoldSettings;
 using devDept.Geometry;
 
 using UnfoldFileFormat;
-using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using System.Linq;
