@@ -14,7 +14,23 @@ namespace devDept.Eyeshot.Control
         private BackgroundWorker _worker;
 
         public LayerKeyedCollection Layers { get; } = new LayerKeyedCollection();
-        public BlockKeyedCollection Blocks { get; set; } = new BlockKeyedCollection();
+        private BlockKeyedCollection _blocks = new BlockKeyedCollection();
+
+        /// <summary>The block definitions; a collection given with its root block set brings that block as the document's root.</summary>
+        public BlockKeyedCollection Blocks
+        {
+            get { return _blocks; }
+            set
+            {
+                _blocks = value;
+                if (value.RootBlockName != null && value.Contains(value.RootBlockName))
+                {
+                    RootBlock = value[value.RootBlockName];
+                    RootBlock.Entities.Owner = this;
+                    CurrentBlock = RootBlock;
+                }
+            }
+        }
         public LineTypeKeyedCollection LineTypes { get; } = new LineTypeKeyedCollection();
         public TextStyleKeyedCollection TextStyles { get; } = new TextStyleKeyedCollection();
 
@@ -46,11 +62,33 @@ namespace devDept.Eyeshot.Control
             CurrentBlock = RootBlock;
         }
 
-        /// <summary>True while StartWork runs a unit.</summary>
-        public bool IsBusy => _worker != null;
+        /// <summary>Units started on a shown control, waiting for the message loop.</summary>
+        private int _pending;
 
-        /// <summary>Runs the unit now: DoWork, then WorkCompleted (or WorkFailed / WorkCancelled) on the unit and as an event.</summary>
+        /// <summary>True while StartWork runs a unit or one waits to run.</summary>
+        public bool IsBusy => _worker != null || _pending > 0;
+
+        /// <summary>
+        /// Runs the unit: DoWork, then WorkCompleted (or WorkFailed / WorkCancelled) on the unit and as an event.
+        /// On a control that has its window, the unit runs from the message loop once the caller has returned,
+        /// as after the real asynchronous start; otherwise it runs at once.
+        /// </summary>
         public void StartWork(WorkUnit workUnit)
+        {
+            if (IsHandleCreated)
+            {
+                _pending++;
+                BeginInvoke(new Action(() =>
+                {
+                    _pending--;
+                    RunWork(workUnit);
+                }));
+                return;
+            }
+            RunWork(workUnit);
+        }
+
+        private void RunWork(WorkUnit workUnit)
         {
             BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             _worker = worker;
