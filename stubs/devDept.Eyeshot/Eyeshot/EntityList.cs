@@ -21,13 +21,27 @@ namespace devDept.Eyeshot
         public Point3D BoxMin { get; private set; }
         public Point3D BoxMax { get; private set; }
 
-        public Size3D BoxSize => BoxMin == null ? new Size3D() : new Size3D(BoxMin, BoxMax);
+        /// <summary>The size of the overall box of the entities as they are now (the box is brought up to date first).</summary>
+        public Size3D BoxSize
+        {
+            get
+            {
+                UpdateBoundingBox();
+                return BoxMin == null ? new Size3D() : new Size3D(BoxMin, BoxMax);
+            }
+        }
 
         /// <summary>Adds the entity on the given layer.</summary>
         public void Add(Entity entity, string layerName)
         {
             entity.LayerName = layerName;
             Add(entity);
+        }
+
+        /// <summary>Adds the entities on the given layer.</summary>
+        public void AddRange(IEnumerable<Entity> entities, string layerName)
+        {
+            foreach (Entity entity in entities) Add(entity, layerName);
         }
 
         /// <summary>Adds the entity on the given layer with its own colour.</summary>
