@@ -34,8 +34,5 @@ namespace devDept.Eyeshot
 
         /// <summary>Distance of the far clipping plane.</summary>
         public double Far { get; set; } = 1000;
-
-        /// <summary>How much the view is magnified; 1 shows one drawing unit per pixel.</summary>
-        public double ZoomFactor { get; set; } = 1;
     }
 }
