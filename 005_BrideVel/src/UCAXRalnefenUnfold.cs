@@ -577,7 +577,7 @@ namespace BrideVel
                     case ActionTypeEnum.EditDesign:
                         if (ctrlUnfold != null)
                         {
-                            ctrlUnfold.ForceButtonClick("BtnEditDesign");
+                            ctrlUnfold.ForceButtonClick("BtnEdit");
                         }
                         OutPut = "Btn Edit design invoke done";
                         break;

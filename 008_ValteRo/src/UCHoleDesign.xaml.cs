@@ -44,8 +44,8 @@ namespace ValteRo
                 this.DataContext = vml.ViewModelLogicSettings.VMHoleCreate;
 
                 // Get our current UCFDesign
-                ViewModelLogic varaintLogic = DataContext as ViewModelLogic;
-                // If the DataContext is not a ViewModelLogic, _DesignViewport stays null and the
+                ViewModelLogic varaintLogic = vml.ViewModelLogicSettings;
+                // If the locator gives no ViewModelLogic, _DesignViewport stays null and the
                 // checkbox is left unsynced with the settings.
                 if (varaintLogic != null)
                 {

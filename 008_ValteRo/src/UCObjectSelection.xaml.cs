@@ -361,9 +361,9 @@ namespace ValteRo
         {
             if (_viewport != null)
             {
-                // Index mapping: 0 gives Leaf, 1 gives Grand, 2 gives Super, and any other index,
-                // including -1 for no selection, gives Unknown.
-                EntityLevelType enumType = SplitUpCombo.SelectedIndex < 2 ? (SplitUpCombo.SelectedIndex == 0 ? EntityLevelType.Leaf : EntityLevelType.Grand) : (SplitUpCombo.SelectedIndex == 2 ? EntityLevelType.Super : EntityLevelType.Unknown);
+                // Index mapping: 0 gives toSurfaces, 1 gives toObjects, 2 gives toFold, and any other
+                // index, including -1 for no selection, gives toFoldParts.
+                EntityLevelType enumType = SplitUpCombo.SelectedIndex < 2 ? (SplitUpCombo.SelectedIndex == 0 ? EntityLevelType.toSurfaces : EntityLevelType.toObjects) : (SplitUpCombo.SelectedIndex == 2 ? EntityLevelType.toFold : EntityLevelType.toFoldParts);
                 _viewport.EditSelectedObjects(EditingType.Explode, enumType);
             }
         }
@@ -372,9 +372,9 @@ namespace ValteRo
         {
             if (_viewport != null)
             {
-                // Only index 0 maps to Leaf; every other index, including no selection, gives
-                // Unknown.
-                EntityLevelType enumType = JoinCombo.SelectedIndex == 0 ? EntityLevelType.Leaf : EntityLevelType.Unknown;
+                // Only index 0 maps to toSurfaces; every other index, including no selection, gives
+                // toFoldParts.
+                EntityLevelType enumType = JoinCombo.SelectedIndex == 0 ? EntityLevelType.toSurfaces : EntityLevelType.toFoldParts;
                 _viewport.EditSelectedObjects(EditingType.Join, enumType);
             }
         }
@@ -383,7 +383,7 @@ namespace ValteRo
         {
             if (_viewport != null)
             {
-                _viewport.EditSelectedObjects(EditingType.AutoRepair, EntityLevelType.Unknown);
+                _viewport.EditSelectedObjects(EditingType.AutoRepair, EntityLevelType.toFoldParts);
             }
         }
 
@@ -455,9 +455,9 @@ namespace ValteRo
 			{
 				ObjectSelection.IsWorking = true;
 
-				// Only a multiple selection pushes the grid rows to the viewport; a single
-				// selection only scrolls the row into view.
-				if (ObjectSelection.SelectionTypeOS == SelectionType.MultipleSelection)
+				// Only a selection made in the grid pushes the grid rows to the viewport; one
+				// coming from the viewport only scrolls the row into view.
+				if (ObjectSelection.SelectionTypeOS == SelectionType.GUItoViewport)
 				{
 					if (DGPartDetection.SelectedItems != null)
 					{
@@ -478,7 +478,7 @@ namespace ValteRo
 						}
 					}
 				}
-				else if (ObjectSelection.SelectionTypeOS == SelectionType.SingleSelection)
+				else if (ObjectSelection.SelectionTypeOS == SelectionType.ViewportToGUI)
 				{
 					if (DGPartDetection.SelectedItem != null)
 					{
@@ -723,9 +723,9 @@ namespace ValteRo
 
 		private void DGPartDetection_PreviewMouseDown(object sender, MouseButtonEventArgs e)
 		{
-			// Any mouse press on the grid switches the shared selection type to multiple
+			// Any mouse press on the grid switches the shared selection type to grid-to-viewport
 			// selection, which DGPartDetection_SelectionChanged relies on.
-			ObjectSelection.SelectionTypeOS = SelectionType.MultipleSelection;
+			ObjectSelection.SelectionTypeOS = SelectionType.GUItoViewport;
 		}
 
 

@@ -18,7 +18,6 @@ using DraleRix;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace ValteRo
 {
@@ -1482,6 +1481,7 @@ namespace ValteRo
 		private void MenuItemRecentFilePath_Click(object sender, RoutedEventArgs e)
 		{
 			Load_UCOS();
+			MainVM.CMDOpenRecent.Execute(new Tuple<object, object>(sender, ((MenuItem)sender).Tag));
 		}
 
 		private void _Import3DFile(StringEventArgs eventArgs)

@@ -190,16 +190,16 @@ namespace ValteRo
         #region Creation Type
 
         /////////////////////// SELECTION //////////////////////
-        private void CBWeldingManualSelected(object sender, RoutedEventArgs e) { SetCreationType(WeldingCreationType.eManual); }
-        private void CBWeldingSemiAutoSelected(object sender, RoutedEventArgs e) { SetCreationType(WeldingCreationType.eSemiAuto); }
+        private void CBWeldingManualSelected(object sender, RoutedEventArgs e) { SetCreationType(WeldingCreationType.MANUAL); }
+        private void CBWeldingSemiAutoSelected(object sender, RoutedEventArgs e) { SetCreationType(WeldingCreationType.SEMIAUTO); }
 
         private void SetCreationType(WeldingCreationType creationType)
         {
             if (_OSViewport != null && _OSViewport._weldingMode != null)
             {
-                // The semi-auto group is shown only for eSemiAuto. Both the visibility and the
+                // The semi-auto group is shown only for SEMIAUTO. Both the visibility and the
                 // mode change are skipped when no welding mode is available.
-                GBWeldingSemiAuto.Visibility = creationType == WeldingCreationType.eSemiAuto
+                GBWeldingSemiAuto.Visibility = creationType == WeldingCreationType.SEMIAUTO
                                                ? Visibility.Visible
                                                : Visibility.Collapsed;
 
