@@ -8,7 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using Common;
+using RegistryManager = Common.RegistryManager;
 using UnfoldFileFormat;
 using UnfoldFileFormat.Threading;
 using UnfoldSettings;

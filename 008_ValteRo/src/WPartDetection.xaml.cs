@@ -48,21 +48,21 @@ namespace ValteRo
                 List<DraleRix.ProductTemplateEntry> lProductTemplateEntries = DraleRix.GetInfos.ProductTemplateEntries;
 
                 //round pipe
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_RoundPipe,       DraleRix.PRODUCT_NAME.ROUND_PIPE,        ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_RoundPipe,       DraleRix.PRODUCT_NAME.TUBE_ROND,        ref lDetectedProductEntries, lProductTemplateEntries);
                 // The order of these calls is the row order in the grid.
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_SquarePipe,      DraleRix.PRODUCT_NAME.SQUARE_PIPE,       ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_RectangularPipe, DraleRix.PRODUCT_NAME.RECTANGULAR_PIPE,  ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_UPNBeam,         DraleRix.PRODUCT_NAME.BEAM_PROFILE,      ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_UAPBeam,         DraleRix.PRODUCT_NAME.UAP_PROFILE,       ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_EqualLegAngle,   DraleRix.PRODUCT_NAME.EQUAL_LEG_ANGLE,   ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_UnequalLegAngle, DraleRix.PRODUCT_NAME.UNEQUAL_LEG_ANGLE, ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_Round,           DraleRix.PRODUCT_NAME.ROUND_BAR,         ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_HEA,             DraleRix.PRODUCT_NAME.HEA_PROFILE,       ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_HEB,             DraleRix.PRODUCT_NAME.HEB_PROFILE,       ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_IPE,             DraleRix.PRODUCT_NAME.IPE_PROFILE,       ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_IPN,             DraleRix.PRODUCT_NAME.IPN_PROFILE,       ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_SquareBar,       DraleRix.PRODUCT_NAME.SQUARE_BAR,        ref lDetectedProductEntries, lProductTemplateEntries);
-                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_EqualTeeProfile, DraleRix.PRODUCT_NAME.T_EQUAL_LEG,       ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_SquarePipe,      DraleRix.PRODUCT_NAME.TUBE_CARRE,       ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_RectangularPipe, DraleRix.PRODUCT_NAME.TUBE_RECTANGULAIRE,  ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_UPNBeam,         DraleRix.PRODUCT_NAME.FER_UPN,      ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_UAPBeam,         DraleRix.PRODUCT_NAME.FER_UAP,       ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_EqualLegAngle,   DraleRix.PRODUCT_NAME.CORNIERE_AILES_EGALES,   ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_UnequalLegAngle, DraleRix.PRODUCT_NAME.CORNIERE_AILES_INEGALES, ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_Round,           DraleRix.PRODUCT_NAME.ROND,         ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_HEA,             DraleRix.PRODUCT_NAME.HEA,       ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_HEB,             DraleRix.PRODUCT_NAME.HEB,       ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_IPE,             DraleRix.PRODUCT_NAME.IPE,       ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_IPN,             DraleRix.PRODUCT_NAME.IPN,       ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_SquareBar,       DraleRix.PRODUCT_NAME.CARRE,        ref lDetectedProductEntries, lProductTemplateEntries);
+                AddEntry(ZalnoBex.LocalizationResources.WPartDetection_EqualTeeProfile, DraleRix.PRODUCT_NAME.FER_TE_AILES_EGALES,       ref lDetectedProductEntries, lProductTemplateEntries);
 
 
                 // The new list goes to the view model in one call, so the grid never shows a
@@ -148,60 +148,60 @@ namespace ValteRo
 
                     // Stores the id on every key release, so the setting follows the cell text as
                     // it is typed.
-                    if (d.EProduct == DraleRix.PRODUCT_NAME.ROUND_PIPE)
+                    if (d.EProduct == DraleRix.PRODUCT_NAME.TUBE_ROND)
                     {
                         UnfoldSettings.SettingsDatabase.IdRoundPipe = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.SQUARE_PIPE)
+                    else if (d.EProduct == PRODUCT_NAME.TUBE_CARRE)
                     {
                         UnfoldSettings.SettingsDatabase.IdSquarePipe = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.RECTANGULAR_PIPE)
+                    else if (d.EProduct == PRODUCT_NAME.TUBE_RECTANGULAIRE)
                     {
                         UnfoldSettings.SettingsDatabase.IdRectangularPipe = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.BEAM_PROFILE)
+                    else if (d.EProduct == PRODUCT_NAME.FER_UPN)
                     {
                         // BEAM_PROFILE rows are the UPN beam row and are saved to IdUPN.
                         UnfoldSettings.SettingsDatabase.IdUPN = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.UAP_PROFILE)
+                    else if (d.EProduct == PRODUCT_NAME.FER_UAP)
                     {
                         UnfoldSettings.SettingsDatabase.IdUAP = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.EQUAL_LEG_ANGLE)
+                    else if (d.EProduct == PRODUCT_NAME.CORNIERE_AILES_EGALES)
                     {
                         UnfoldSettings.SettingsDatabase.IdEqualLegAngle = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.UNEQUAL_LEG_ANGLE)
+                    else if (d.EProduct == PRODUCT_NAME.CORNIERE_AILES_INEGALES)
                     {
                         UnfoldSettings.SettingsDatabase.IdUnequalLegAngle = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.T_EQUAL_LEG)
+                    else if (d.EProduct == PRODUCT_NAME.FER_TE_AILES_EGALES)
                     {
                         UnfoldSettings.SettingsDatabase.IdTeeEqualLeg = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.ROUND_BAR)
+                    else if (d.EProduct == PRODUCT_NAME.ROND)
                     {
                         UnfoldSettings.SettingsDatabase.IdRound = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.SQUARE_BAR)
+                    else if (d.EProduct == PRODUCT_NAME.CARRE)
                     {
                         UnfoldSettings.SettingsDatabase.IdSquareBar = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.HEA_PROFILE)
+                    else if (d.EProduct == PRODUCT_NAME.HEA)
                     {
                         UnfoldSettings.SettingsDatabase.IdHEA = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.HEB_PROFILE)
+                    else if (d.EProduct == PRODUCT_NAME.HEB)
                     {
                         UnfoldSettings.SettingsDatabase.IdHEB = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.IPE_PROFILE)
+                    else if (d.EProduct == PRODUCT_NAME.IPE)
                     {
                         UnfoldSettings.SettingsDatabase.IdIPE = iIDProductTemplate;
                     }
-                    else if (d.EProduct == PRODUCT_NAME.IPN_PROFILE)
+                    else if (d.EProduct == PRODUCT_NAME.IPN)
                     {
                         UnfoldSettings.SettingsDatabase.IdIPN = iIDProductTemplate;
                     }
