@@ -67,6 +67,7 @@ namespace RalnefenUnfoldCore
             Controls.Add(_viewport);
             _viewport.Layers.Add(new Layer("main_layer"));
             Display.Init(_viewport);
+            EdgeSelectionManager.Init();
             Current = this;
         }
 

@@ -91,7 +91,14 @@ namespace RalnefenUnfoldCore
             statusBar?.Invoke(new StatusBarEventArgs() { iComputing = 0 });
 
             if (bReset)
+            {
                 ViewportManager._viewportImport3D_FileName.SetViewportFileName(sFileName, true, true);
+                // The part-detection list is saved beside the file just imported (.qlu).
+                if (SettingsManager.UseAutoSaveForDetection)
+                    AutoQLUSaveManger.Init();
+                else
+                    AutoQLUSaveManger.Reset();
+            }
             InitTree();
             _viewport.ZoomFit();
             _viewport.Invalidate();
@@ -150,6 +157,7 @@ namespace RalnefenUnfoldCore
         public void ResetViewport()
         {
             _viewport.Clear();
+            ViewportManager.InitLayers(_viewport);
             _viewport.Layers.Add(new Layer("main_layer"));
             _ObjectManipulator = null;
             ObjectSelection.Root = null;
