@@ -13,7 +13,6 @@ namespace devDept.Eyeshot
         public string LineTypeName { get; set; } = "Continuous";
         public float LineWeight { get; set; }
         public bool Visible { get; set; } = true;
-        public bool Locked { get; set; }
         /// <summary>False keeps the layer out of written files.</summary>
         public bool Exportable { get; set; } = true;
 
@@ -24,8 +23,6 @@ namespace devDept.Eyeshot
             Name = name;
             Color = color;
         }
-
-        public Layer(string name, Color color, string lineTypeName) : this(name, color) { LineTypeName = lineTypeName; }
 
         public override string ToString() { return Name; }
     }
