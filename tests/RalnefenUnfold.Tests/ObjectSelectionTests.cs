@@ -18,6 +18,7 @@ namespace RalnefenUnfold.Tests
         {
             Assert.Equal(0, SettingsManager.Init());
             SettingsManager.UseAutoSaveForDetection = true;
+            ObjectSelection._PartDetection = null; // none left on by an earlier test: the button toggles it
             string sFile = Path.Combine(Path.GetTempPath(), "ObjectSelectionTests.stp");
             File.WriteAllText(sFile, "");
 
