@@ -292,6 +292,7 @@ namespace RalnefenUnfoldCore
             }
             else if (ObjectSelection._PartDetection != null)
                 ObjectSelection._PartDetection._bEnable = false;
+            SettingsManager.OSDisplayMode = bEnable ? ObjectSelectionDisplayMode.PARTS_DETECT_VIEW : ObjectSelectionDisplayMode.TREE_VIEW;
             _ButtonChanged?.Invoke("PartDetection", bEnable);
             SetTreeViewAndTitleVisibility?.Invoke(new VisibilityEventArgs(!bEnable));
         }

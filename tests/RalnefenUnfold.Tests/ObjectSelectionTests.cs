@@ -32,6 +32,7 @@ namespace RalnefenUnfold.Tests
 
             Assert.NotNull(ObjectSelection._PartDetection);
             Assert.True(ObjectSelection._PartDetection._bEnable);
+            Assert.Equal(ObjectSelectionDisplayMode.PARTS_DETECT_VIEW, SettingsManager.OSDisplayMode);
             SettingsManager.UseAutoSaveForDetection = false;
             AutoQLUSaveManger.Reset();
         }
