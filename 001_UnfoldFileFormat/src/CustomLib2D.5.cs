@@ -4,9 +4,7 @@ using devDept.Eyeshot.Entities;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using devDept.Graphics;
 using devDept.Geometry;
-using Common;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.IO.Ports;
@@ -248,7 +246,7 @@ namespace UnfoldFileFormat
                             if (ccurve != null) { ccurve.Regen(_dTolerance); returnedCurve = ccurve.GetNurbsForm(); }
                         }
                     }
-                    else cCurr.SubCurve(pStratP, pEndP, ref returnedCurve);
+                    else cCurr.SubCurve(pStratP, pEndP, out returnedCurve);
                 }
 
             }

@@ -1,14 +1,10 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using ZalnoBex.Methods;
-using ZalnoBex.Properties;
-using Galvalia.Lib.cs.Log;
 using DraleRix;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnfoldSettings;
-using static DraleRix.EWarning;
 
 namespace UnfoldFileFormat
 {

@@ -1,10 +1,8 @@
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using Galvalia.Settings;
 using System;
 using System.Linq;
 using UnfoldSettings;
-using UnfoldSettings.CalcUtils;
 
 namespace UnfoldFileFormat
 {
@@ -450,7 +448,7 @@ namespace UnfoldFileFormat
         /// folds. It may also move the fold to follow a changed parent measure. It only acts for
         /// fold objects and always returns 0.
         /// </summary>
-        public int AdaptParentObject(bool bDisableVectorFolding, bool bVerifyParentChange, bool bZeroVectorFolding = false)
+        public int AdaptParentObject(bool bDisableVectorFolding, bool bVerifyParentChange = false, bool bZeroVectorFolding = false)
         {
             if (bFoldingObject)
             {

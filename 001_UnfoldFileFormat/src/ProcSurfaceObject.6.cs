@@ -10,7 +10,6 @@ using System.Drawing.Imaging;
 using System.Xml.XPath;
 
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 
 using UnfoldSettings;
@@ -417,19 +416,19 @@ namespace UnfoldFileFormat
                                 bIsOrigEdgeP2 = bTemp;
                             }
 
-                            Point3D p1Alter = p1 + vAlter;
-                            Point3D p2Alter = p2 + vAlter;
+                            Point3D p1AlterEnds = p1 + vAlter;
+                            Point3D p2AlterEnds = p2 + vAlter;
                             if (i == 0)
-                                extContour.Edges.Last().P1 = p1Alter;
+                                extContour.Edges.Last().P1 = p1AlterEnds;
                             else
-                                newContour.Edges.Last().P1 = p1Alter;
+                                newContour.Edges.Last().P1 = p1AlterEnds;
 
-                            CustomEdge newEdge1 = new CustomEdge(0, p1Alter, p2Alter);
+                            CustomEdge newEdge1 = new CustomEdge(0, p1AlterEnds, p2AlterEnds);
                             newContour.AddEdge(newEdge1);
                             if (i == extContour.Edges.Count() - 1)
-                                newContour.Edges.First().P0 = p2Alter;
+                                newContour.Edges.First().P0 = p2AlterEnds;
                             else
-                                pEnd = p2Alter;
+                                pEnd = p2AlterEnds;
                             bFound = true;
                             continue;
                         }
@@ -664,7 +663,7 @@ namespace UnfoldFileFormat
                 // supplies again.
                 foreach (CustomContour contour in intContour)
                 {
-                    if (contour.ContourType != ContourTypeEnum.FoldingContour)
+                    if (contour.ContourType != ContourType.Default)
                         newIntContours.Add(contour);
                 }
                 IntContour.Clear();

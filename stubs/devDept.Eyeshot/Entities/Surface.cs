@@ -1,0 +1,243 @@
+// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Geometry;
+
+namespace devDept.Eyeshot.Entities
+{
+    /// <summary>
+    /// A trimmed surface. Plain data holder: it keeps its frame (Plane), its NURBS data when given and
+    /// its boundary curves. Evaluation is that of its plane; the kernel work (trimming, intersection,
+    /// offsetting other than planar, tessellation) does nothing and reports so.
+    /// </summary>
+    public class Surface : Entity
+    {
+        private List<ICurve> _edges = new List<ICurve>();
+
+        public Surface() { }
+
+        public Surface(int degreeU, double[] knotVectorU, int degreeV, double[] knotVectorV, Point4D[,] controlPoints)
+        {
+            DegreeU = degreeU;
+            KnotVectorU = knotVectorU;
+            DegreeV = degreeV;
+            KnotVectorV = knotVectorV;
+            ControlPoints = controlPoints;
+        }
+
+        /// <summary>Frame of the surface; its AxisZ is the normal.</summary>
+        public Plane Plane { get; set; } = Plane.XY;
+
+        public int DegreeU { get; set; }
+        public int DegreeV { get; set; }
+        public double[] KnotVectorU { get; set; }
+        public double[] KnotVectorV { get; set; }
+        public Point4D[,] ControlPoints { get; set; }
+
+        /// <summary>Tessellation triangles: none are made.</summary>
+        public IndexTriangle[] Triangles { get; set; } = new IndexTriangle[0];
+
+        public bool IsTrimmed => _edges.Count > 0;
+
+        /// <summary>Boundary curves kept with the surface (first loop first).</summary>
+        internal List<ICurve> Edges
+        {
+            get { return _edges; }
+            set { _edges = value ?? new List<ICurve>(); }
+        }
+
+        public Vector3D Normal(double u, double v)
+        {
+            return new Vector3D(Plane.AxisZ.X, Plane.AxisZ.Y, Plane.AxisZ.Z);
+        }
+
+        public Vector3D Normal(Point2D uv)
+        {
+            return Normal(uv.X, uv.Y);
+        }
+
+        public bool Project(Point3D point, out Point2D uv)
+        {
+            uv = Plane.Project(point);
+            return true;
+        }
+
+        public Point3D PointAt(Point2D uv)
+        {
+            return Plane.PointAt(uv);
+        }
+
+        public Point3D PointAt(double u, double v)
+        {
+            return Plane.PointAt(u, v);
+        }
+
+        public bool ClosestPointTo(Point3D point, out Point3D closest)
+        {
+            closest = Plane.PointAt(Plane.Project(point));
+            return true;
+        }
+
+        public bool ClosestPointTo(Point3D point, out double u, out double v)
+        {
+            Point2D uv = Plane.Project(point);
+            u = uv.X;
+            v = uv.Y;
+            return true;
+        }
+
+        public virtual bool IsPlanar(double tolerance, out Plane plane)
+        {
+            plane = null;
+            return false;
+        }
+
+        /// <summary>The pieces of all the boundary loops (copies).</summary>
+        public ICurve[] ExtractEdges()
+        {
+            return _edges.SelectMany(c => c.GetIndividualCurves()).Select(c => (ICurve)((Entity)c).Clone()).ToArray();
+        }
+
+        /// <summary>Piece <paramref name="index"/> of boundary loop <paramref name="loop"/> (a copy), or null.</summary>
+        public ICurve ExtractEdge(int loop, int index)
+        {
+            if (loop < 0 || loop >= _edges.Count)
+                return null;
+            ICurve[] pieces = _edges[loop].GetIndividualCurves();
+            return index >= 0 && index < pieces.Length ? (ICurve)((Entity)pieces[index]).Clone() : null;
+        }
+
+        public void RebuildEdges(double tolerance) { }
+
+        /// <summary>Reverses the U direction, which turns the normal over.</summary>
+        public void ReverseU()
+        {
+            Plane = new Plane(Plane.Origin, Plane.AxisX, -1 * Plane.AxisY);
+        }
+
+        public void ReverseV()
+        {
+            Plane = new Plane(Plane.Origin, -1 * Plane.AxisX, Plane.AxisY);
+        }
+
+        /// <summary>The surface as its most particular kind: it already is.</summary>
+        public Surface Promote()
+        {
+            return this;
+        }
+
+        public bool TryGetPlanar(out PlanarSurface planar)
+        {
+            planar = this as PlanarSurface;
+            return planar != null;
+        }
+
+        public bool TryGetRevolved(out RevolvedSurface revolved)
+        {
+            revolved = this as RevolvedSurface;
+            return revolved != null;
+        }
+
+        public bool TryGetTabulated(out TabulatedSurface tabulated)
+        {
+            tabulated = this as TabulatedSurface;
+            return tabulated != null;
+        }
+
+        /// <summary>Trimming needs the kernel: the surface is left as it is.</summary>
+        public ssiFailureType TrimBy(Plane plane, double tolerance, bool keepOtherSide)
+        {
+            return ssiFailureType.Failed;
+        }
+
+        public ssiFailureType TrimBy(Plane plane, double tolerance, out Surface[] pieces)
+        {
+            pieces = new Surface[0];
+            return ssiFailureType.Failed;
+        }
+
+        public ssiFailureType TrimBy(ICurve curve, bool keepOtherSide)
+        {
+            return ssiFailureType.Failed;
+        }
+
+        /// <summary>Surface/curve intersection needs the kernel: none is found.</summary>
+        public ssiFailureType IntersectWith(ICurve curve, double tolerance, out ICurve[] intersections)
+        {
+            intersections = new ICurve[0];
+            return ssiFailureType.NoIntersection;
+        }
+
+        public ssiFailureType IntersectWith(Surface other, double tolerance, ref ICurve[] intersections)
+        {
+            intersections = new ICurve[0];
+            return ssiFailureType.NoIntersection;
+        }
+
+        public ICurve[] IntersectWith(Plane plane, double tolerance)
+        {
+            return new ICurve[0];
+        }
+
+        /// <summary>Copy moved along the normal by amount (exact for a planar surface).</summary>
+        public bool Offset(double amount, double tolerance, ref Surface offset)
+        {
+            offset = (Surface)Clone();
+            offset.Translate(Normal(0, 0) * amount);
+            return true;
+        }
+
+        /// <summary>Ruled surface between two curves: kept as a plain holder bounded by them.</summary>
+        public static Surface Ruled(ICurve first, ICurve second)
+        {
+            if (first == null || second == null)
+                return null;
+            Surface s = new Surface();
+            ICurve back = (ICurve)((Entity)second).Clone();
+            back.Reverse();
+            s.Edges = new List<ICurve> { new CompositeCurve(new List<ICurve> { first, new Line(first.EndPoint, second.EndPoint), back, new Line(second.StartPoint, first.StartPoint) }, false) };
+            Vector3D u = new Vector3D(first.StartPoint, first.EndPoint);
+            Vector3D v = new Vector3D(first.StartPoint, second.StartPoint);
+            if (!Vector3D.Cross(u, v).IsZero)
+                s.Plane = new Plane(first.StartPoint, u, v);
+            return s;
+        }
+
+        /// <summary>Trimming needs the kernel: nothing is trimmed.</summary>
+        public static ssiFailureType Trim(IList<Surface> surfaces, Plane plane, double tolerance)
+        {
+            return ssiFailureType.NoIntersection;
+        }
+
+        internal override Point3D[] Tessellate(double chordalErr)
+        {
+            List<Point3D> points = new List<Point3D>();
+            foreach (ICurve c in _edges)
+            {
+                points.Add(c.StartPoint);
+                points.Add(c.PointAt(c.Domain.Mid));
+                points.Add(c.EndPoint);
+            }
+            return points.Count > 0 ? points.ToArray() : Vertices;
+        }
+
+        public override void TransformBy(Transformation transform)
+        {
+            Plane p = (Plane)Plane.Clone();
+            p.TransformBy(transform);
+            Plane = p;
+            foreach (ICurve c in _edges)
+                ((Entity)c).TransformBy(transform);
+            base.TransformBy(transform);
+        }
+
+        public override object Clone()
+        {
+            Surface s = (Surface)MemberwiseClone();
+            s.Plane = (Plane)Plane.Clone();
+            s._edges = _edges.Select(c => (ICurve)((Entity)c).Clone()).ToList();
+            return s;
+        }
+    }
+}
