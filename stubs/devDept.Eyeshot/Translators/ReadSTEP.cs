@@ -11,6 +11,9 @@ namespace devDept.Eyeshot.Translators
         {
         }
 
+        /// <summary>Would merge the faces of the kernel's result; nothing is read here.</summary>
+        public bool Simplify { get; set; }
+
         protected override void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
         {
             Entities = new Entity[0];
