@@ -27,5 +27,29 @@ namespace RalnefenUnfold.Tests
                 File.Delete(palette);
             }
         }
+
+        [Fact]
+        public void UnknownIndexGivesNoColourAndAMissingOrEmptyPaletteFileKeepsTheLoadedOne()
+        {
+            string palette = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cfg");
+            File.WriteAllLines(palette, new[] { "#FF0000,1", "#FFFF00,2" });
+            try
+            {
+                ColorManager mgr = new ColorManager();
+                mgr.LoadConfiguration(palette);
+                Assert.Equal(Color.Empty, mgr.GetColorFromACI(99));
+
+                mgr.LoadConfiguration(palette + ".missing");
+                File.WriteAllText(palette, "");
+                mgr.LoadConfiguration(palette);
+
+                Assert.Equal(Color.FromArgb(255, 255, 0).ToArgb(), mgr.GetColorFromACI(2).ToArgb());
+                Assert.Equal(2, mgr.GetACIFromColor(Color.FromArgb(250, 250, 10)));
+            }
+            finally
+            {
+                File.Delete(palette);
+            }
+        }
     }
 }

@@ -47,5 +47,26 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(new[] { "Steel", "StainlessSteel", "Aluminium" }, lMaterials.Select(x => x.MaterialName));
             Assert.False(File.Exists(sLTEXP));
         }
+
+        [Fact]
+        public void TemplateIdOfAProfileKindComesFromTheSettingsElseFromTheDatabase()
+        {
+            GetInfos.Init(null, null, null, null, 11, 12, 13);
+            SettingsDatabase.IdRoundPipe = -1;
+            SettingsDatabase.IdRectangularPipe = -1;
+            SettingsDatabase.IdSquarePipe = 7;
+            try
+            {
+                Assert.Equal(11, GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_ROND));
+                Assert.Equal(12, GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_RECTANGULAIRE));
+                Assert.Equal(7, GetInfos.GetIDProductTemplate(PRODUCT_NAME.TUBE_CARRE));
+                Assert.Equal(SettingsDatabase.IdUPN, GetInfos.GetIDProductTemplate(PRODUCT_NAME.FER_UPN));
+                Assert.Equal(-1, GetInfos.GetIDProductTemplate(PRODUCT_NAME.GUTTER));
+            }
+            finally
+            {
+                SettingsDatabase.IdSquarePipe = -1;
+            }
+        }
     }
 }

@@ -12,5 +12,14 @@ namespace RalnefenUnfold.Tests
 
             Assert.Equal("3", settings.GetGALVALIASetting("Settings", "NombreDecimalesCotation", "2"));
         }
+
+        [Fact]
+        public void GetTextIsOneBasedWithoutQuotesAndMarksAMissingText()
+        {
+            IxreZa.IxreZa settings = IxreZa.IxreZa.DefaultSettings;
+
+            Assert.Equal("Customer: ", settings.GetText(228));
+            Assert.Equal("T(376)", settings.GetText(376));
+        }
     }
 }

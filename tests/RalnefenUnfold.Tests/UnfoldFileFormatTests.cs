@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 using DraleRix;
 using UnfoldFileFormat;
 using UnfoldSettings;
@@ -72,6 +74,23 @@ namespace RalnefenUnfold.Tests
 
             Assert.Equal("Steel;3;S355;8;quantity=1", File.ReadAllLines(sParamMat, Encoding.Default).Single());
             Assert.Equal("S355", SettingsManager._settings.sMaterialTone);
+        }
+
+        [Fact]
+        public void ReadingAMissingOrCorruptDesignFileFailsAndKeepsTheDesign()
+        {
+            List<ICurve> sides = new List<ICurve> { new Line(0, 0, 100, 0), new Line(100, 0, 100, 50), new Line(100, 50, 0, 50), new Line(0, 50, 0, 0) };
+            ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(sides), new List<ICurve>(), Vector3D.AxisZ);
+            IList<ProcSurfaceObject> design = ProcSurfaceObjectList.ProcSurfObj;
+            int iCount = design.Count;
+            string sCorrupt = Path.Combine(Path.GetTempPath(), "UnfoldFileFormatTests.corrupt.luf");
+            File.WriteAllText(sCorrupt, "<RALNEFEN_UNFOLD_V1><ProcSurfaceObject><ObjectName>P");
+
+            Assert.Equal(-1, ProcSurfaceObjectList.DeSerializeFromXMLFile(Path.Combine(Path.GetTempPath(), "no such design.luf")));
+            Assert.Equal(-1, ProcSurfaceObjectList.DeSerializeFromXMLFile(sCorrupt));
+
+            Assert.Same(design, ProcSurfaceObjectList.ProcSurfObj);
+            Assert.Equal(iCount, design.Count);
         }
     }
 }

@@ -63,5 +63,42 @@ namespace RalnefenUnfold.Tests
             Assert.Contains("Customer: ACME", texts);
             Assert.Contains("Quantity: 4", texts);
         }
+
+        [Fact]
+        public void UnfoldToPROfirstWithTheOptionsOffAndABendFileOfAnotherCountWritesThePartAlone()
+        {
+            SettingsManager.Init();
+            SettingsManager.UnfoldFileDrawBoundingRectangle = false;
+            SettingsManager.UnfoldFileDrawDimensions = false;
+            SettingsManager.UnfoldFileDrawCirclesAndArcsInfos = false;
+            SettingsManager.UnfoldFileDrawCartouche = false;
+
+            string dir = Path.Combine(Path.GetTempPath(), "UnfoldFileProcessingTests");
+            Directory.CreateDirectory(dir);
+            string pliFile = Path.Combine(dir, "one.PLI");
+            string outFile = Path.Combine(dir, "plain_out.dxf");
+            File.WriteAllLines(pliFile, new[] { "90 R=2,5" });
+
+            // A 100 x 60 flat part with a hole and two bend lines; the bend file has one line.
+            Model model = new Model();
+            model.Entities.Add(new LinearPath(new[] { new Point3D(0, 0), new Point3D(100, 0), new Point3D(100, 60), new Point3D(0, 60), new Point3D(0, 0) }));
+            model.Entities.Add(new Circle(new Point3D(30, 30), 12));
+            foreach (double x in new[] { 50.0, 75.0 })
+            {
+                Line bend = new Line(new Point3D(x, 0), new Point3D(x, 60));
+                bend.ColorMethod = colorMethodType.byEntity;
+                bend.Color = LineTypesManager.GetColor(eLineType.PLIAGE);
+                model.Entities.Add(bend);
+            }
+
+            UnfoldFileProcessingClass.UnfoldToPROfirst(Path.Combine(dir, "part.dxf"), pliFile, outFile, new Dictionary<string, string> { { "CUST", "ACME" } }, null, null, null, model);
+
+            ReadAutodesk reader = new ReadAutodesk(outFile);
+            reader.DoWork();
+
+            Assert.Empty(reader.Entities.OfType<Dimension>());
+            Assert.Empty(reader.Entities.OfType<Text>());
+            Assert.Equal(2, reader.Entities.OfType<Line>().Count());
+        }
     }
 }

@@ -75,5 +75,27 @@ namespace RalnefenUnfold.Tests
             Assert.Equal("BORDER2", LineTypesManager._lineTypes[(int)eLineType.CONSTRUCTION].LinePattern.PatternName);
             Assert.Equal("4Views", LineTypesManager._lineTypes[(int)eLineType.QUATRE_VUES].LineTypeName);
         }
+
+        [Fact]
+        public void GetVESettingsReadsTheLinesOfANewThicknessWithoutReload()
+        {
+            SettingsManager.GetVESettings(true, 2, true);
+
+            Assert.Equal(new[] { 15.0, 20.0, 25.0, 30.0 }, SettingsManager.GetVESettings(false, 2.5, true).Select(x => x._dVE));
+            Assert.Empty(SettingsManager.GetVESettings(false, 7, true));
+        }
+
+        [Fact]
+        public void RecentFilesSkipsOnlyARepeatOfTheNewestEntry()
+        {
+            SettingsManager.MaxNumberOfRecentFiles = 3;
+            RecentFiles.Init();
+            foreach (string sFile in new[] { "a.luf", "b.luf", "a.luf", "a.luf" })
+                RecentFiles.AddToRecentFiles(sFile);
+
+            RecentFiles.Init();
+
+            Assert.Equal(new[] { "a.luf", "b.luf", "a.luf" }, RecentFiles.SRecentFiles);
+        }
     }
 }
