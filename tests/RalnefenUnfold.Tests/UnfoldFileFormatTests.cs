@@ -79,6 +79,7 @@ namespace RalnefenUnfold.Tests
         [Fact]
         public void ReadingAMissingOrCorruptDesignFileFailsAndKeepsTheDesign()
         {
+            Display.Init(new devDept.Eyeshot.Model());
             List<ICurve> sides = new List<ICurve> { new Line(0, 0, 100, 0), new Line(100, 0, 100, 50), new Line(100, 50, 0, 50), new Line(0, 50, 0, 0) };
             ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(sides), new List<ICurve>(), Vector3D.AxisZ);
             IList<ProcSurfaceObject> design = ProcSurfaceObjectList.ProcSurfObj;
@@ -91,6 +92,36 @@ namespace RalnefenUnfold.Tests
 
             Assert.Same(design, ProcSurfaceObjectList.ProcSurfObj);
             Assert.Equal(iCount, design.Count);
+        }
+
+        /// <summary>
+        /// The K-factor of a bend: forced, else the bend table's row of the radius, else the
+        /// formula with the material's coefficient, kept within [1/3, 0.5].
+        /// </summary>
+        [Theory]
+        [InlineData(1, 1, 2.0, 2.56, 0.42)]    // forced value
+        [InlineData(0, 3, 2.0, 2.56, 0.353)]   // row of the bend table (VE.txt), whatever the material
+        [InlineData(0, 3, 2.0, 10.0, 0.4648)]  // formula, coefficient 0.93
+        [InlineData(0, 2, 2.0, 10.0, 0.5)]     // formula, coefficient 1.05, capped
+        [InlineData(0, 1, 2.0, 1.0, 0.3333)]   // formula, raised to 1/3
+        public void KFactorOfABend(int iForceValues, int iMaterialType, double dThickness, double dRadius, double dKFactor)
+        {
+            Settings settings = SettingsManager._settings;
+            int iForced = settings.iForceValues;
+            double dForcedK = settings.KFactor, dCoeff = settings.dMaterialToneCoeff;
+            settings.iForceValues = iForceValues;
+            settings.KFactor = 0.42;
+            settings.dMaterialToneCoeff = -1;
+            try
+            {
+                Assert.Equal(dKFactor, MaterialUtilities.ComputeKFactor(iMaterialType, dThickness, dRadius), 3);
+            }
+            finally
+            {
+                settings.iForceValues = iForced;
+                settings.KFactor = dForcedK;
+                settings.dMaterialToneCoeff = dCoeff;
+            }
         }
     }
 }
