@@ -23,7 +23,6 @@ namespace RalnefenUnfoldCore
         private readonly Model _viewport;
         private List<Surface> _lSelection = new List<Surface>();
         private bool _bInvertNormals;
-        private bool _bEditFoldLocation;
 
         public double SheetThickness { get; set; }
 
@@ -64,7 +63,6 @@ namespace RalnefenUnfoldCore
 
         internal void SetEditFoldLocation(bool bEnable)
         {
-            _bEditFoldLocation = bEnable;
             _OneSideEditFoldChanged?.Invoke(new IntEventArgs(0));
         }
 

@@ -1,30 +1,15 @@
-using devDept.Geometry;
-
 namespace RalnefenUnfoldCore
 {
     /// <summary>
-    /// State of the trim mode of the design: on or off, the whole scene or the selected object,
-    /// and the side of the trim plane that is kept.
+    /// State of the trim mode of the design: on or off.
     /// </summary>
     public static class TrimMode
     {
         private static bool _bEnabled;
-        private static bool _bSceneMode;
-        private static Plane _trimPlane = Plane.XY;
 
         public static bool IsEnable
         {
             get { return _bEnabled; }
-        }
-
-        public static bool IsSceneMode
-        {
-            get { return _bSceneMode; }
-        }
-
-        public static Plane TrimPlane
-        {
-            get { return _trimPlane; }
         }
 
         public static void SetTrimMode(bool bEnable)
@@ -34,7 +19,6 @@ namespace RalnefenUnfoldCore
 
         public static void SetTrimSceneMode(bool bScene)
         {
-            _bSceneMode = bScene;
         }
 
         /// <summary>
@@ -42,7 +26,6 @@ namespace RalnefenUnfoldCore
         /// </summary>
         public static void FlipPlane()
         {
-            _trimPlane.Flip();
         }
     }
 }

@@ -19,7 +19,6 @@ namespace RalnefenUnfoldCore
     {
         private IModeTaskObserver _holeObserver;
         private string _sHoleObjectName;
-        private bool _bHoleMouseLocked;
         private double _dHoleViewAngle;
         private double _dHoleViewSignX = 1;
         private double _dHoleViewSignY = 1;
@@ -67,7 +66,6 @@ namespace RalnefenUnfoldCore
         {
             _holeObserver = observer;
             _sHoleObjectName = Params[0] as string;
-            _bHoleMouseLocked = false;
             _eCurrentMode = ModeType.HoleCreateMode;
         }
 
@@ -76,7 +74,6 @@ namespace RalnefenUnfoldCore
         /// </summary>
         public void HoleLockMouse()
         {
-            _bHoleMouseLocked = true;
         }
 
         /// <summary>
@@ -85,7 +82,6 @@ namespace RalnefenUnfoldCore
         public void DisableHoleCreateMode()
         {
             _sHoleObjectName = null;
-            _bHoleMouseLocked = false;
             _eCurrentMode = ModeType.HoleFaceSelectionMode;
         }
 

@@ -625,8 +625,7 @@ namespace RalnefenUnfoldCore
             UserMode.ProfilModeSet.ProfilBasePattern = iPattern;
         }
 
-        public void MagneticModeChecked(bool bChecked) { _bMagneticMode = bChecked; }
-        private bool _bMagneticMode;
+        public void MagneticModeChecked(bool bChecked) { }
 
         public void AdaptationModeChecked(bool bChecked) { UserMode.AdaptationModeEnable = bChecked; }
 
@@ -637,37 +636,28 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// Display toggles (grid, shaded or wireframe, bounding box): kept here for the rendering.
+        /// Display toggles (grid, shaded or wireframe, bounding box): the viewport is drawn again.
         /// </summary>
         public void ToggleGridVisibility()
         {
-            _bGridVisible = !_bGridVisible;
             _viewport.Invalidate();
         }
-        private bool _bGridVisible = true;
 
         public void DisplayModeToolbarButtonClick(object sender, EventArgs e)
         {
-            _bWireframe = !_bWireframe;
             _viewport.Invalidate();
         }
-        private bool _bWireframe;
 
         public void ShowBoundingBox(bool bShow)
         {
-            _bBoundingBoxVisible = bShow;
             _viewport.Invalidate();
         }
-        private bool _bBoundingBoxVisible;
 
-        public void SetZoomMouseWheel(bool bRevert) { _bZoomMouseWheelReverted = bRevert; }
-        private bool _bZoomMouseWheelReverted;
+        public void SetZoomMouseWheel(bool bRevert) { }
 
-        public void EditGeometry(bool bEnable) { _bEditGeometry = bEnable; }
-        private bool _bEditGeometry;
+        public void EditGeometry(bool bEnable) { }
 
-        public void ChangeMeshMeasureMode(int iMode) { _iMeshMeasureMode = iMode; }
-        private int _iMeshMeasureMode;
+        public void ChangeMeshMeasureMode(int iMode) { }
 
         /// <summary>
         /// Removes the measures drawn on the design.
@@ -762,15 +752,13 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// Splitting a fold in iNbParts is kept with the fold; ProcSurfaceObjectList has no split
-        /// of its own, so only the radius is applied to the design.
+        /// ProcSurfaceObjectList has no split of a fold in iNbParts, so only the radius is applied
+        /// to the design.
         /// </summary>
         public void ComputeSplitRadius(string sObjectName, double dRadius, int iNbParts, UCFObjectSelection objectSelection)
         {
-            _dSplitParts[sObjectName] = iNbParts;
             ComputeEditRadiusButton(new List<EditRadius>() { new EditRadius(sObjectName, StringProcess.GetString(dRadius)) });
         }
-        private readonly Dictionary<string, int> _dSplitParts = new Dictionary<string, int>();
 
         internal void OnProcessUnfold()
         {

@@ -519,32 +519,25 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// Display toggles (clipping plane, bounding box, grid, shaded or wireframe): kept here for
-        /// the rendering.
+        /// Display toggles (clipping plane, bounding box, grid, shaded or wireframe): the viewport
+        /// is drawn again.
         /// </summary>
         public void ClipPlaneButton(bool bEnable)
         {
-            _bClipPlane = bEnable;
             _ButtonChanged?.Invoke("ClipPlane", bEnable);
             _viewport.Invalidate();
         }
-        private bool _bClipPlane;
 
         public void ShowBoundingBox(bool bShow)
         {
-            _bBoundingBoxVisible = bShow;
             _viewport.Invalidate();
         }
-        private bool _bBoundingBoxVisible;
 
-        public void SetZoomMouseWheel(bool bRevert) { _bZoomMouseWheelReverted = bRevert; }
-        private bool _bZoomMouseWheelReverted;
+        public void SetZoomMouseWheel(bool bRevert) { }
 
-        public void MagneticModeChecked(bool bChecked) { _bMagneticMode = bChecked; }
-        private bool _bMagneticMode;
+        public void MagneticModeChecked(bool bChecked) { }
 
-        public void ChangeMeshMeasureMode(int iMode) { _iMeshMeasureMode = iMode; }
-        private int _iMeshMeasureMode;
+        public void ChangeMeshMeasureMode(int iMode) { }
 
         public void ResetMeasures()
         {
@@ -553,17 +546,13 @@ namespace RalnefenUnfoldCore
 
         public void ToggleGridVisibility()
         {
-            _bGridVisible = !_bGridVisible;
             _viewport.Invalidate();
         }
-        private bool _bGridVisible = true;
 
         public void DisplayModeToolbarButtonClick(object sender, EventArgs e)
         {
-            _bWireframe = !_bWireframe;
             _viewport.Invalidate();
         }
-        private bool _bWireframe;
 
         public void UpdateStatusBar()
         {

@@ -102,7 +102,6 @@ namespace RalnefenUnfoldCore
             statusBar?.Invoke(new StatusBarEventArgs() { position = "", iComputing = 0 });
         }
 
-        public void SetZoomMouseWheel(bool bRevert) { _bZoomMouseWheelReverted = bRevert; }
-        private bool _bZoomMouseWheelReverted;
+        public void SetZoomMouseWheel(bool bRevert) { }
     }
 }

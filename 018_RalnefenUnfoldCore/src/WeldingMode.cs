@@ -17,7 +17,6 @@ namespace RalnefenUnfoldCore
         public static event StringEventHandler _WeldingMode_UserInfoChanged;
 
         private readonly Model _viewport;
-        private WeldingCreationType _eCreationType = WeldingCreationType.MANUAL;
 
         public WeldingMode(Model viewport)
         {
@@ -45,7 +44,6 @@ namespace RalnefenUnfoldCore
 
         public void SetCreationType(WeldingCreationType eCreationType)
         {
-            _eCreationType = eCreationType;
         }
 
         public void ProcessSemiAuto()
