@@ -196,10 +196,9 @@ namespace UnfoldFileFormat
             if (_iEdgeType == EdgeType.Arc)
             {
                 // Circle through the three points, cut by the line in the plane of the arc.
-                Point3D center;
-                double dRadius;
-                if (!GetCircle(_p0, _pm, _p1, out center, out dRadius))
-                    return null;
+                Arc arc = new Arc(_p0, _pm, _p1, false);
+                Point3D center = arc.Center;
+                double dRadius = arc.Radius;
                 Vector3D vDir = new Vector3D(line.StartPoint, line.EndPoint);
                 if (vDir.IsZero)
                     return null;
@@ -211,15 +210,20 @@ namespace UnfoldFileFormat
                 if (dDist > dRadius + dTolerance)
                     return null;
                 double h = Math.Sqrt(Math.Max(0, dRadius * dRadius - dDist * dDist));
+                double tInter = 0;
                 foreach (Point3D p in new Point3D[] { pFoot + vDir * h, pFoot - vDir * h })
                 {
                     if (!bInfinite && !IsOnSegment(p, line.StartPoint, line.EndPoint, dTolerance))
                         continue;
-                    if (IsOnArc(p, center, _p0, _pm, _p1, dTolerance))
-                    {
-                        pInter = p;
-                        break;
-                    }
+                    // Parameter of the point on the arc (its ends within the tolerance).
+                    if (p.DistanceTo(_p0) < dTolerance)
+                        tInter = arc.Domain.t0;
+                    else if (p.DistanceTo(_p1) < dTolerance)
+                        tInter = arc.Domain.t1;
+                    else if (!arc.Project(p, out tInter))
+                        continue;
+                    pInter = p;
+                    break;
                 }
                 if (pInter == null)
                     return null;
@@ -228,13 +232,8 @@ namespace UnfoldFileFormat
                 Point3D pStart = bKeepStart ? _p0 : pInter;
                 Point3D pEnd = bKeepStart ? pInter : _p1;
                 // Middle of the kept part, on the arc.
-                Vector3D vMid = new Vector3D(center, new Segment3D(pStart, pEnd).MidPoint);
-                if (vMid.IsZero)
-                    vMid = new Vector3D(center, _pm);
-                else if (Vector3D.Dot(vMid, new Vector3D(center, _pm)) < 0 && !IsOnArc(center + Normalized(vMid) * dRadius, center, _p0, _pm, _p1, dTolerance))
-                    vMid.Negate();
-                vMid.Normalize();
-                return new CustomEdge(EdgeType.Arc, pStart, pEnd, center + vMid * dRadius);
+                Point3D pMid = arc.PointAt(bKeepStart ? (arc.Domain.t0 + tInter) / 2 : (tInter + arc.Domain.t1) / 2);
+                return new CustomEdge(EdgeType.Arc, pStart, pEnd, pMid);
             }
 
             List<Point3D> lPoints = _iEdgeType == EdgeType.Curve && _points != null && _points.Count > 1
@@ -283,13 +282,6 @@ namespace UnfoldFileFormat
             return p == null ? null : new Point3D(p.X, p.Y, p.Z);
         }
 
-        private static Vector3D Normalized(Vector3D v)
-        {
-            Vector3D n = new Vector3D(v.X, v.Y, v.Z);
-            n.Normalize();
-            return n;
-        }
-
         /// <summary> Closest point of the two lines (a0,a1) and (b0,b1) when they meet within the tolerance.</summary>
         private static Point3D IntersectLines(Point3D a0, Point3D a1, Point3D b0, Point3D b1, double dTolerance)
         {
@@ -316,54 +308,6 @@ namespace UnfoldFileFormat
         private static bool IsOnSegment(Point3D p, Point3D s0, Point3D s1, double dTolerance)
         {
             return p.DistanceTo(s0) + p.DistanceTo(s1) <= s0.DistanceTo(s1) + dTolerance;
-        }
-
-        /// <summary> Centre and radius of the circle through three points.</summary>
-        private static bool GetCircle(Point3D p0, Point3D pm, Point3D p1, out Point3D center, out double dRadius)
-        {
-            center = null;
-            dRadius = 0;
-            if (p0 == null || pm == null || p1 == null)
-                return false;
-            Vector3D a = new Vector3D(pm, p0);
-            Vector3D b = new Vector3D(pm, p1);
-            Vector3D n = Vector3D.Cross(a, b);
-            double dN2 = Vector3D.Dot(n, n);
-            if (dN2 < 1e-20)
-                return false;
-            // Circumcentre: pm + (|a|^2 (b x n) + |b|^2 (n x a)) / (2 |n|^2)
-            Vector3D offset = (Vector3D.Cross(b, n) * Vector3D.Dot(a, a) + Vector3D.Cross(n, a) * Vector3D.Dot(b, b)) / (2 * dN2);
-            center = pm + offset;
-            dRadius = center.DistanceTo(p0);
-            return true;
-        }
-
-        /// <summary> True when p (on the circle) lies on the arc from p0 through pm to p1.</summary>
-        private static bool IsOnArc(Point3D p, Point3D center, Point3D p0, Point3D pm, Point3D p1, double dTolerance)
-        {
-            if (p.DistanceTo(p0) < dTolerance || p.DistanceTo(p1) < dTolerance)
-                return true;
-            Vector3D n = Vector3D.Cross(new Vector3D(center, p0), new Vector3D(center, pm));
-            if (n.IsZero)
-                n = Vector3D.Cross(new Vector3D(center, pm), new Vector3D(center, p1));
-            double dEnd = Angle(center, p0, p1, n);
-            double dMid = Angle(center, p0, pm, n);
-            // The arc runs from p0 in the direction that passes through pm.
-            if (dMid > dEnd)
-            {
-                n.Negate();
-                dEnd = Angle(center, p0, p1, n);
-            }
-            return Angle(center, p0, p, n) <= dEnd;
-        }
-
-        /// <summary> Angle in [0, 2π) from (p0 - center) to (p - center) around n.</summary>
-        private static double Angle(Point3D center, Point3D p0, Point3D p, Vector3D n)
-        {
-            Vector3D a = new Vector3D(center, p0);
-            Vector3D b = new Vector3D(center, p);
-            double dAngle = Math.Atan2(Vector3D.Dot(Vector3D.Cross(a, b), n) / n.Length, Vector3D.Dot(a, b));
-            return dAngle < 0 ? dAngle + 2 * Math.PI : dAngle;
         }
 
         #endregion
