@@ -622,13 +622,13 @@ namespace UnfoldSettings
 
         public static int MaxNumberOfRecentFiles { get { return GetInt("MaxNumberOfRecentFiles", 8); } set { SetInt("MaxNumberOfRecentFiles", value); } }
         public static string PreviousLanguage { get { return RegistryMgr.GetParameter("PreviousLanguage", ""); } set { RegistryMgr.SaveParameter("PreviousLanguage", value); } }
-        public static string DevelopmentOptions { get { return RegistryMgr.GetParameter("DevelopmentOptions", ""); } set { RegistryMgr.SaveParameter("DevelopmentOptions", value); } }
+        public static string DevelopmentOptions { get { return RegistryMgr.GetParameter("DevelopmentOptions", ""); } }
 
         /// <summary>
         /// Name of the log file in the user folder, empty for no log.
         /// </summary>
-        public static string AskForLogUnfold { get { return RegistryMgr.GetParameter("AskForLogUnfold", ""); } set { RegistryMgr.SaveParameter("AskForLogUnfold", value); } }
-        public static string AskForLogPreviewHandler { get { return RegistryMgr.GetParameter("AskForLogPreviewHandler", ""); } set { RegistryMgr.SaveParameter("AskForLogPreviewHandler", value); } }
+        public static string AskForLogUnfold { get { return RegistryMgr.GetParameter("AskForLogUnfold", ""); } }
+        public static string AskForLogPreviewHandler { get { return RegistryMgr.GetParameter("AskForLogPreviewHandler", ""); } }
 
         public static bool AskForAntiAliasing { get { return GetBool("AskForAntiAliasing", true); } set { SetBool("AskForAntiAliasing", value); } }
         public static bool AskForDirect3DLevel9_3 { get { return GetBool("AskForDirect3DLevel9_3", true); } set { SetBool("AskForDirect3DLevel9_3", value); } }
@@ -639,7 +639,7 @@ namespace UnfoldSettings
         public static bool AskForArtificialIntelligenceDetection { get { return GetBool("AskForArtificialIntelligenceDetection", false); } set { SetBool("AskForArtificialIntelligenceDetection", value); } }
         public static bool AskForArtificialIntelligenceQuantity { get { return GetBool("AskForArtificialIntelligenceQuantity", false); } set { SetBool("AskForArtificialIntelligenceQuantity", value); } }
         public static bool AskForAdvancedSectionAnalysis { get { return GetBool("AskForAdvancedSectionAnalysis", false); } set { SetBool("AskForAdvancedSectionAnalysis", value); } }
-        public static int NumberOfSectionsUsedForAnalysis { get { return GetInt("NumberOfSectionsUsedForAnalysis", 10); } set { SetInt("NumberOfSectionsUsedForAnalysis", value); } }
+        public static int NumberOfSectionsUsedForAnalysis { get { return GetInt("NumberOfSectionsUsedForAnalysis", 10); } }
 
         /// <summary>
         /// Parts smaller than this size (mm) are not computed.
@@ -648,7 +648,7 @@ namespace UnfoldSettings
         /// <summary>
         /// Radii under this size are not split.
         /// </summary>
-        public static double SplitRadiusMinSize { get { return GetDouble("SplitRadiusMinSize", 50); } set { SetDouble("SplitRadiusMinSize", value); } }
+        public static double SplitRadiusMinSize { get { return GetDouble("SplitRadiusMinSize", 50); } }
 
         /// <summary>
         /// 0: semicolon, 1: tabulation.
@@ -709,12 +709,12 @@ namespace UnfoldSettings
         /// 0: auto, 1: middle, 2: opposite fold.
         /// </summary>
         public static int OneSideCreationMethod { get { return GetInt("OneSideCreationMethod", 0); } set { SetInt("OneSideCreationMethod", value); } }
-        public static bool OneSideAutoRepair { get { return GetBool("OneSideAutoRepair", true); } set { SetBool("OneSideAutoRepair", value); } }
+        public static bool OneSideAutoRepair { set { SetBool("OneSideAutoRepair", value); } }
 
         public static bool MeshMeasureDKeep { get { return GetBool("MeshMeasureDKeep", false); } set { SetBool("MeshMeasureDKeep", value); } }
-        public static int MeshMeasureDMode { get { return GetInt("MeshMeasureDMode", 0); } set { SetInt("MeshMeasureDMode", value); } }
-        public static bool MeshMeasureOSKeep { get { return GetBool("MeshMeasureOSKeep", false); } set { SetBool("MeshMeasureOSKeep", value); } }
-        public static bool MeshMeasureDesignShowBoundingBox { get { return GetBool("MeshMeasureDesignShowBoundingBox", false); } set { SetBool("MeshMeasureDesignShowBoundingBox", value); } }
+        public static int MeshMeasureDMode { get { return GetInt("MeshMeasureDMode", 0); } }
+        public static bool MeshMeasureOSKeep { set { SetBool("MeshMeasureOSKeep", value); } }
+        public static bool MeshMeasureDesignShowBoundingBox { set { SetBool("MeshMeasureDesignShowBoundingBox", value); } }
         public static bool MeshMeasureOSShowBoundingBox { get { return GetBool("MeshMeasureOSShowBoundingBox", false); } set { SetBool("MeshMeasureOSShowBoundingBox", value); } }
 
         public static bool VectorizedPrinting { get { return GetBool("VectorizedPrinting", false); } set { SetBool("VectorizedPrinting", value); } }
