@@ -21,7 +21,7 @@ namespace RalnefenUnfoldCore
     /// model. The mode buttons make a mode current and raise the visibility events the view model
     /// listens to; file, undo/redo, radius and hole commands go through ProcSurfaceObjectList.
     /// </summary>
-    public partial class UCFDesign : UserControl
+    public partial class UCFDesign : UCFViewport
     {
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -30,7 +30,6 @@ namespace RalnefenUnfoldCore
         /// </summary>
         internal static UCFDesign Current;
 
-        internal Model _viewport;
         private ModeType _eCurrentMode = ModeType.Nothing;
 
         #region Events
@@ -56,15 +55,10 @@ namespace RalnefenUnfoldCore
         public event EditRadiusItemChangedEventHandler EditRadiusItemChanged;
         public event WarningBordMiniEventHandler WarningBordMiniChanged;
         public event ObjectWidthEventHandler LTRObjectWidthChanged;
-        public event StatusBarEventHandler statusBar;
         #endregion
 
         public UCFDesign()
         {
-            _viewport = new Model();
-            _viewport.Dock = DockStyle.Fill;
-            _viewport.CurrentBlock.Units = ViewportManager.Units;
-            Controls.Add(_viewport);
             _viewport.Layers.Add(new Layer("main_layer"));
             Display.Init(_viewport);
             EdgeSelectionManager.Init();
@@ -625,8 +619,6 @@ namespace RalnefenUnfoldCore
             UserMode.ProfilModeSet.ProfilBasePattern = iPattern;
         }
 
-        public void MagneticModeChecked(bool bChecked) { }
-
         public void AdaptationModeChecked(bool bChecked) { UserMode.AdaptationModeEnable = bChecked; }
 
         public void OnGridStepChange(int iStep)
@@ -635,29 +627,7 @@ namespace RalnefenUnfoldCore
             _viewport.Invalidate();
         }
 
-        /// <summary>
-        /// Display toggles (grid, shaded or wireframe, bounding box): the viewport is drawn again.
-        /// </summary>
-        public void ToggleGridVisibility()
-        {
-            _viewport.Invalidate();
-        }
-
-        public void DisplayModeToolbarButtonClick(object sender, EventArgs e)
-        {
-            _viewport.Invalidate();
-        }
-
-        public void ShowBoundingBox(bool bShow)
-        {
-            _viewport.Invalidate();
-        }
-
-        public void SetZoomMouseWheel(bool bRevert) { }
-
         public void EditGeometry(bool bEnable) { }
-
-        public void ChangeMeshMeasureMode(int iMode) { }
 
         /// <summary>
         /// Removes the measures drawn on the design.
@@ -685,15 +655,6 @@ namespace RalnefenUnfoldCore
             _viewport.Invalidate();
         }
 
-        public void UpdateStatusBar()
-        {
-            statusBar?.Invoke(new StatusBarEventArgs() { position = "", iComputing = 0 });
-        }
-
-        public void InitPrint(bool bVectorized, string sTitle, bool bDisplayBorder, bool bFileExport, Size size)
-        {
-            PrintLayout.Print(this, sTitle, bDisplayBorder, bFileExport, size);
-        }
         #endregion
 
         #region Bend radius

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -20,7 +19,7 @@ namespace RalnefenUnfoldCore
     /// detection, and the conversion of the selected object into the design through
     /// GeometryUtils.
     /// </summary>
-    public class UCFObjectSelection : UserControl
+    public class UCFObjectSelection : UCFViewport
     {
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -34,7 +33,6 @@ namespace RalnefenUnfoldCore
         /// </summary>
         public static bool ProcessAllObjects { get; set; }
 
-        internal Model _viewport;
         private bool _bEditGeometryMode;
         private string _sCurrentButton;
 
@@ -54,17 +52,12 @@ namespace RalnefenUnfoldCore
         public event VisibilityEventHandler LTRObjectSelectionVisibilityChanged;
         public event VisibilityEventHandler SetTreeViewAndTitleVisibility;
         public event ObjectSelectionTreeEventHandler ObjectSelectionTreeChanged;
-        public event StatusBarEventHandler statusBar;
         public event ViewportSelectionEventHandler ViewportSelectionChanged;
         public event BoolEventHandler DisplaySelectedEntityOnlyChanged;
         #endregion
 
         public UCFObjectSelection()
         {
-            _viewport = new Model();
-            _viewport.Dock = DockStyle.Fill;
-            _viewport.CurrentBlock.Units = ViewportManager.Units;
-            Controls.Add(_viewport);
             _viewport.Layers.Add(new Layer("main_layer"));
         }
 
@@ -85,10 +78,10 @@ namespace RalnefenUnfoldCore
             else
                 reader = new ReadSTEP(sFileName);
 
-            statusBar?.Invoke(new StatusBarEventArgs() { MessageName = "Loading", iComputing = 1 });
+            OnStatusBar(new StatusBarEventArgs() { MessageName = "Loading", iComputing = 1 });
             reader.DoWork();
             reader.AddToScene(_viewport);
-            statusBar?.Invoke(new StatusBarEventArgs() { iComputing = 0 });
+            OnStatusBar(new StatusBarEventArgs() { iComputing = 0 });
 
             if (bReset)
             {
@@ -205,7 +198,7 @@ namespace RalnefenUnfoldCore
 
         private void ConvertEntities(List<Entity> lEntities, string sName)
         {
-            statusBar?.Invoke(new StatusBarEventArgs() { MessageName = "Converting", iComputing = 1 });
+            OnStatusBar(new StatusBarEventArgs() { MessageName = "Converting", iComputing = 1 });
             UserMode.OnComputingChanges(true);
             UserMode.Import3D_InProgress = true;
             try
@@ -230,7 +223,7 @@ namespace RalnefenUnfoldCore
             {
                 UserMode.Import3D_InProgress = false;
                 UserMode.OnComputingChanges(false);
-                statusBar?.Invoke(new StatusBarEventArgs() { iComputing = 0 });
+                OnStatusBar(new StatusBarEventArgs() { iComputing = 0 });
             }
 
             FoldProcess?.Invoke(new BoolEventArgs(true));
@@ -519,8 +512,7 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// Display toggles (clipping plane, bounding box, grid, shaded or wireframe): the viewport
-        /// is drawn again.
+        /// Clipping plane toggle: the viewport is drawn again.
         /// </summary>
         public void ClipPlaneButton(bool bEnable)
         {
@@ -528,40 +520,9 @@ namespace RalnefenUnfoldCore
             _viewport.Invalidate();
         }
 
-        public void ShowBoundingBox(bool bShow)
-        {
-            _viewport.Invalidate();
-        }
-
-        public void SetZoomMouseWheel(bool bRevert) { }
-
-        public void MagneticModeChecked(bool bChecked) { }
-
-        public void ChangeMeshMeasureMode(int iMode) { }
-
         public void ResetMeasures()
         {
             _viewport.Invalidate();
-        }
-
-        public void ToggleGridVisibility()
-        {
-            _viewport.Invalidate();
-        }
-
-        public void DisplayModeToolbarButtonClick(object sender, EventArgs e)
-        {
-            _viewport.Invalidate();
-        }
-
-        public void UpdateStatusBar()
-        {
-            statusBar?.Invoke(new StatusBarEventArgs() { position = "", iComputing = 0 });
-        }
-
-        public void InitPrint(bool bVectorized, string sTitle, bool bDisplayBorder, bool bFileExport, Size size)
-        {
-            PrintLayout.Print(this, sTitle, bDisplayBorder, bFileExport, size);
         }
 
         internal void OnBatchModeVisibilityChanged(bool bVisible)

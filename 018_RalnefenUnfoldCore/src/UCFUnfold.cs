@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
@@ -17,21 +16,10 @@ namespace RalnefenUnfoldCore
     /// Unfold viewport: the flat pattern file of the current design, written through 001's export
     /// and, when the options ask for it, drawn by 002's UnfoldFileProcessingClass.
     /// </summary>
-    public class UCFUnfold : UserControl
+    public class UCFUnfold : UCFViewport
     {
-        internal Model _viewport;
-
-        public event StatusBarEventHandler statusBar;
         public event UnfoldProcessEventHandler UnfoldProcess;
         public event UnfoldEndEventHandler UnfoldEnd;
-
-        public UCFUnfold()
-        {
-            _viewport = new Model();
-            _viewport.Dock = DockStyle.Fill;
-            _viewport.CurrentBlock.Units = ViewportManager.Units;
-            Controls.Add(_viewport);
-        }
 
         /// <summary>
         /// The file goes to UnfoldSettings.ApplicationContext.UnfoldDestFolder/UnfoldDestFileName, or beside the
@@ -47,7 +35,7 @@ namespace RalnefenUnfoldCore
 
         public void Unfold()
         {
-            statusBar?.Invoke(new StatusBarEventArgs() { MessageName = "Unfold", iComputing = 1 });
+            OnStatusBar(new StatusBarEventArgs() { MessageName = "Unfold", iComputing = 1 });
             string sFileName = GetUnfoldFileName();
 
             IList<Entity> entList;
@@ -73,7 +61,7 @@ namespace RalnefenUnfoldCore
             }
             _viewport.ZoomFit();
             _viewport.Invalidate();
-            statusBar?.Invoke(new StatusBarEventArgs() { iComputing = 0 });
+            OnStatusBar(new StatusBarEventArgs() { iComputing = 0 });
 
             int iExternalContourEntities = ProcSurfaceObjectList.ProcSurfObj.Where(o => o.ExtContourAdapt != null).Sum(o => o.ExtContourAdapt.Edges.Count());
             UnfoldEnd?.Invoke(new UnfoldEndEventArgs() { FilePath = sFileName, ExternalContourEntitiesCount = iExternalContourEntities });
@@ -96,12 +84,5 @@ namespace RalnefenUnfoldCore
         {
             UnfoldFileProcessingClass.ReleaseResources();
         }
-
-        public void UpdateStatusBar()
-        {
-            statusBar?.Invoke(new StatusBarEventArgs() { position = "", iComputing = 0 });
-        }
-
-        public void SetZoomMouseWheel(bool bRevert) { }
     }
 }
