@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 using devDept.Eyeshot.Entities;
@@ -43,7 +42,7 @@ namespace RalnefenUnfoldCore
             {
                 OnProgress(i, lFileNames.Count);
                 string sFileName = lFileNames[i];
-                if (Path.GetExtension(sFileName).Equals(".luf", System.StringComparison.OrdinalIgnoreCase))
+                if (UCFDesign.IsDesignFile(sFileName))
                 {
                     if (design.OpenDesign(sFileName) == 0)
                         design.OnProcessUnfold();

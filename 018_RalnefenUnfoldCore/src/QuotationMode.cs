@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 
 using UnfoldFileFormat;
 using UnfoldSettings;
@@ -47,7 +46,7 @@ namespace RalnefenUnfoldCore
             if (sFileName == null)
                 return;
             UserMode.IsLoadingQuotationPreviousOrNextFile = true;
-            if (Path.GetExtension(sFileName).Equals(".luf", System.StringComparison.OrdinalIgnoreCase))
+            if (UCFDesign.IsDesignFile(sFileName))
                 _design.OpenDesign(sFileName);
             else
                 _viewport.Import3DFile(sFileName, true);
@@ -75,7 +74,7 @@ namespace RalnefenUnfoldCore
         {
             _QuotationPauseChanged?.Invoke(new BoolEventArgs(false));
             string sFileName = _lFileNames[_iCurrentFileIndex];
-            if (Path.GetExtension(sFileName).Equals(".luf", System.StringComparison.OrdinalIgnoreCase))
+            if (UCFDesign.IsDesignFile(sFileName))
                 _design.OnProcessUnfold();
             else
             {

@@ -345,7 +345,7 @@ namespace RalnefenUnfoldCore
                 LauchImportFromFileType(new List<string>() { sFile }, false, false, false, false);
         }
 
-        private static bool IsDesignFile(string sFile)
+        internal static bool IsDesignFile(string sFile)
         {
             return Path.GetExtension(sFile).Equals(".luf", StringComparison.OrdinalIgnoreCase);
         }
