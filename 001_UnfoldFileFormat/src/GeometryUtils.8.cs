@@ -216,29 +216,12 @@ namespace UnfoldFileFormat
 
         public string ErrorDetected(List<int> objectIndexList, System.Drawing.Color color)
         {
-            MarkEntities(objectIndexList, color);
             return null;
         }
 
         private string WarningDetected(List<int> objectIndexList, System.Drawing.Color color)
         {
-            MarkEntities(objectIndexList, color);
             return null;
-        }
-
-        /// <summary> Shows the faces of the listed entities in the given colour.</summary>
-        private void MarkEntities(List<int> objectIndexList, System.Drawing.Color color)
-        {
-            if (objectIndexList == null || _entities == null)
-                return;
-            foreach (int i in objectIndexList)
-            {
-                if (i >= 0 && i < _entities.Count)
-                {
-                    _entities[i].ColorMethod = colorMethodType.byEntity;
-                    _entities[i].Color = color;
-                }
-            }
         }
 
         #endregion
