@@ -182,13 +182,9 @@ namespace RalnefenUnfoldCore
                         lLocal.Add(new[] { dA * Math.Cos(2 * Math.PI * i / 64), dB * Math.Sin(2 * Math.PI * i / 64) });
                     break;
                 case HoleShapeType.OVAL:
-                    // Length between the centres of the two half circles.
-                    double dHalf = GetHoleParameter("CreateLength", dDiameter) / 2, dR = dDiameter / 2;
-                    for (int i = 0; i <= 16; i++)
-                        lLocal.Add(new[] { dHalf + dR * Math.Sin(Math.PI * i / 16), -dR * Math.Cos(Math.PI * i / 16) });
-                    for (int i = 0; i <= 16; i++)
-                        lLocal.Add(new[] { -dHalf - dR * Math.Sin(Math.PI * i / 16), dR * Math.Cos(Math.PI * i / 16) });
-                    break;
+                    // Length between the centres of the two half circles; the axis runs from apex to apex.
+                    double dHalf = GetHoleParameter("CreateLength", dDiameter) / 2 + dDiameter / 2;
+                    return CustomLib2D.CreateOblong(new Segment3D(ToPlane(plane, dX, dY, -dHalf, 0, dAngle), ToPlane(plane, dX, dY, dHalf, 0, dAngle)), dDiameter, plane.AxisZ);
                 case HoleShapeType.SLOT:
                     // Arc of radius CreateRadius over CreateHoleAngle degrees, CreateDiameter wide.
                     double dArcR = GetHoleParameter("CreateRadius", dDiameter), dSweep = GetHoleParameter("CreateHoleAngle", 90) * Math.PI / 180;
