@@ -3,18 +3,18 @@ using System;
 namespace RalnefenUnfoldCore
 {
     /// <summary>
-    /// Observer of a mode task (hole creation): errors, progress and the messages of the mode.
+    /// Observer of a mode task (hole creation): its errors and the messages of the mode.
     /// </summary>
     public interface IModeTaskObserver
     {
         void NotifyError(Exception ex);
-        void SetActionProgressRange(double RangeMin, double RangeMax);
-        void NotifyProgress(double Progress, out bool CancelAction);
         bool SendMessage(string Message, object[] Data);
     }
 
+    /// <summary>
+    /// Observer of a text box of the core; nothing of the core calls it yet, so it has no members.
+    /// </summary>
     public interface ITextBoxObserver
     {
-        void SetIsVisible(bool NewValue);
     }
 }
