@@ -19,7 +19,6 @@ namespace RalnefenUnfoldCore
     {
         private IModeTaskObserver _holeObserver;
         private string _sHoleObjectName;
-        private bool _bHoleMouseLocked;
         private double _dHoleViewAngle;
         private double _dHoleViewSignX = 1;
         private double _dHoleViewSignY = 1;
@@ -67,7 +66,6 @@ namespace RalnefenUnfoldCore
         {
             _holeObserver = observer;
             _sHoleObjectName = Params[0] as string;
-            _bHoleMouseLocked = false;
             _eCurrentMode = ModeType.HoleCreateMode;
         }
 
@@ -76,7 +74,6 @@ namespace RalnefenUnfoldCore
         /// </summary>
         public void HoleLockMouse()
         {
-            _bHoleMouseLocked = true;
         }
 
         /// <summary>
@@ -85,7 +82,6 @@ namespace RalnefenUnfoldCore
         public void DisableHoleCreateMode()
         {
             _sHoleObjectName = null;
-            _bHoleMouseLocked = false;
             _eCurrentMode = ModeType.HoleFaceSelectionMode;
         }
 
@@ -186,13 +182,9 @@ namespace RalnefenUnfoldCore
                         lLocal.Add(new[] { dA * Math.Cos(2 * Math.PI * i / 64), dB * Math.Sin(2 * Math.PI * i / 64) });
                     break;
                 case HoleShapeType.OVAL:
-                    // Length between the centres of the two half circles.
-                    double dHalf = GetHoleParameter("CreateLength", dDiameter) / 2, dR = dDiameter / 2;
-                    for (int i = 0; i <= 16; i++)
-                        lLocal.Add(new[] { dHalf + dR * Math.Sin(Math.PI * i / 16), -dR * Math.Cos(Math.PI * i / 16) });
-                    for (int i = 0; i <= 16; i++)
-                        lLocal.Add(new[] { -dHalf - dR * Math.Sin(Math.PI * i / 16), dR * Math.Cos(Math.PI * i / 16) });
-                    break;
+                    // Length between the centres of the two half circles; the axis runs from apex to apex.
+                    double dHalf = GetHoleParameter("CreateLength", dDiameter) / 2 + dDiameter / 2;
+                    return CustomLib2D.CreateOblong(new Segment3D(ToPlane(plane, dX, dY, -dHalf, 0, dAngle), ToPlane(plane, dX, dY, dHalf, 0, dAngle)), dDiameter, plane.AxisZ);
                 case HoleShapeType.SLOT:
                     // Arc of radius CreateRadius over CreateHoleAngle degrees, CreateDiameter wide.
                     double dArcR = GetHoleParameter("CreateRadius", dDiameter), dSweep = GetHoleParameter("CreateHoleAngle", 90) * Math.PI / 180;

@@ -21,7 +21,7 @@ namespace RalnefenUnfoldCore
     /// model. The mode buttons make a mode current and raise the visibility events the view model
     /// listens to; file, undo/redo, radius and hole commands go through ProcSurfaceObjectList.
     /// </summary>
-    public partial class UCFDesign : UserControl
+    public partial class UCFDesign : UCFViewport
     {
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -30,7 +30,6 @@ namespace RalnefenUnfoldCore
         /// </summary>
         internal static UCFDesign Current;
 
-        internal Model _viewport;
         private ModeType _eCurrentMode = ModeType.Nothing;
 
         #region Events
@@ -56,15 +55,10 @@ namespace RalnefenUnfoldCore
         public event EditRadiusItemChangedEventHandler EditRadiusItemChanged;
         public event WarningBordMiniEventHandler WarningBordMiniChanged;
         public event ObjectWidthEventHandler LTRObjectWidthChanged;
-        public event StatusBarEventHandler statusBar;
         #endregion
 
         public UCFDesign()
         {
-            _viewport = new Model();
-            _viewport.Dock = DockStyle.Fill;
-            _viewport.CurrentBlock.Units = ViewportManager.Units;
-            Controls.Add(_viewport);
             _viewport.Layers.Add(new Layer("main_layer"));
             Display.Init(_viewport);
             EdgeSelectionManager.Init();
@@ -351,7 +345,7 @@ namespace RalnefenUnfoldCore
                 LauchImportFromFileType(new List<string>() { sFile }, false, false, false, false);
         }
 
-        private static bool IsDesignFile(string sFile)
+        internal static bool IsDesignFile(string sFile)
         {
             return Path.GetExtension(sFile).Equals(".luf", StringComparison.OrdinalIgnoreCase);
         }
@@ -625,9 +619,6 @@ namespace RalnefenUnfoldCore
             UserMode.ProfilModeSet.ProfilBasePattern = iPattern;
         }
 
-        public void MagneticModeChecked(bool bChecked) { _bMagneticMode = bChecked; }
-        private bool _bMagneticMode;
-
         public void AdaptationModeChecked(bool bChecked) { UserMode.AdaptationModeEnable = bChecked; }
 
         public void OnGridStepChange(int iStep)
@@ -636,38 +627,7 @@ namespace RalnefenUnfoldCore
             _viewport.Invalidate();
         }
 
-        /// <summary>
-        /// Display toggles (grid, shaded or wireframe, bounding box): kept here for the rendering.
-        /// </summary>
-        public void ToggleGridVisibility()
-        {
-            _bGridVisible = !_bGridVisible;
-            _viewport.Invalidate();
-        }
-        private bool _bGridVisible = true;
-
-        public void DisplayModeToolbarButtonClick(object sender, EventArgs e)
-        {
-            _bWireframe = !_bWireframe;
-            _viewport.Invalidate();
-        }
-        private bool _bWireframe;
-
-        public void ShowBoundingBox(bool bShow)
-        {
-            _bBoundingBoxVisible = bShow;
-            _viewport.Invalidate();
-        }
-        private bool _bBoundingBoxVisible;
-
-        public void SetZoomMouseWheel(bool bRevert) { _bZoomMouseWheelReverted = bRevert; }
-        private bool _bZoomMouseWheelReverted;
-
-        public void EditGeometry(bool bEnable) { _bEditGeometry = bEnable; }
-        private bool _bEditGeometry;
-
-        public void ChangeMeshMeasureMode(int iMode) { _iMeshMeasureMode = iMode; }
-        private int _iMeshMeasureMode;
+        public void EditGeometry(bool bEnable) { }
 
         /// <summary>
         /// Removes the measures drawn on the design.
@@ -695,15 +655,6 @@ namespace RalnefenUnfoldCore
             _viewport.Invalidate();
         }
 
-        public void UpdateStatusBar()
-        {
-            statusBar?.Invoke(new StatusBarEventArgs() { position = "", iComputing = 0 });
-        }
-
-        public void InitPrint(bool bVectorized, string sTitle, bool bDisplayBorder, bool bFileExport, Size size)
-        {
-            PrintLayout.Print(this, sTitle, bDisplayBorder, bFileExport, size);
-        }
         #endregion
 
         #region Bend radius
@@ -762,15 +713,13 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// Splitting a fold in iNbParts is kept with the fold; ProcSurfaceObjectList has no split
-        /// of its own, so only the radius is applied to the design.
+        /// ProcSurfaceObjectList has no split of a fold in iNbParts, so only the radius is applied
+        /// to the design.
         /// </summary>
         public void ComputeSplitRadius(string sObjectName, double dRadius, int iNbParts, UCFObjectSelection objectSelection)
         {
-            _dSplitParts[sObjectName] = iNbParts;
             ComputeEditRadiusButton(new List<EditRadius>() { new EditRadius(sObjectName, StringProcess.GetString(dRadius)) });
         }
-        private readonly Dictionary<string, int> _dSplitParts = new Dictionary<string, int>();
 
         internal void OnProcessUnfold()
         {
