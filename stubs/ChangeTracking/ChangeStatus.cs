@@ -3,9 +3,6 @@ namespace ChangeTracking
 {
     public enum ChangeStatus
     {
-        Unchanged,
-        Added,
-        Changed,
-        Deleted
+        Unchanged
     }
 }

@@ -37,11 +37,6 @@ namespace Dapper.Contrib.Extensions
     [AttributeUsage(AttributeTargets.Property)]
     public class WriteAttribute : Attribute
     {
-        public WriteAttribute(bool write)
-        {
-            Write = write;
-        }
-
         public bool Write { get; }
     }
 }

@@ -18,15 +18,11 @@ namespace Teigha.Core
 
     public enum FileAccessMode
     {
-        kFileRead = 0x40000000,
-        kFileWrite = 0x20000000
+        kFileRead = 0x40000000
     }
 
     public enum FileShareMode
     {
-        kShareDenyReadWrite = 0x10,
-        kShareDenyWrite = 0x20,
-        kShareDenyRead = 0x30,
         kShareDenyNo = 0x40
     }
 
@@ -140,10 +136,6 @@ namespace Teigha.Core
         public double y;
         public double z;
 
-        public OdGePoint3d()
-        {
-        }
-
         public OdGePoint3d(double x, double y, double z)
         {
             this.x = x;
@@ -157,10 +149,6 @@ namespace Teigha.Core
         public double sx = 1;
         public double sy = 1;
         public double sz = 1;
-
-        public OdGeScale3d()
-        {
-        }
 
         public OdGeScale3d(double sx, double sy, double sz)
         {

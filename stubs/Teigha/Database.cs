@@ -11,29 +11,19 @@ namespace Teigha.TD
 {
     public enum OpenMode
     {
-        kNotOpen = -1,
         kForRead = 0,
-        kForWrite = 1,
-        kForNotify = 2
+        kForWrite = 1
     }
 
     public enum SaveType
     {
         kDwg = 0,
-        kDxf = 1,
-        kDxb = 2
+        kDxf = 1
     }
 
     public enum DwgVersion
     {
-        vAC12 = 16,
-        vAC14 = 21,
-        vAC15 = 23,
-        vAC18 = 25,
-        vAC21 = 27,
-        vAC24 = 29,
-        vAC27 = 31,
-        vAC32 = 33
+        vAC21 = 27
     }
 
     public class ExHostAppServices : IDisposable
@@ -86,11 +76,6 @@ namespace Teigha.TD
 
         internal OdDbObject Object { get; private set; }
         internal string Name { get; private set; }
-
-        public bool isNull()
-        {
-            return Object == null && Name == null;
-        }
 
         public OdDbObject safeOpenObject(OpenMode mode)
         {
@@ -428,11 +413,6 @@ namespace Teigha.TD
     {
         private static readonly OdRxClass _desc = new OdRxClass("AcDbBlockTableRecord", OdDbObject.desc());
 
-        public new static OdRxClass desc()
-        {
-            return _desc;
-        }
-
         internal override OdRxClass RxClass { get { return _desc; } }
 
         internal OdDbBlockTableRecord(OdDbDatabase db, List<DxfPair> begin) : base(db, begin)
@@ -603,11 +583,6 @@ namespace Teigha.TD
         public OdDbEntity entity()
         {
             return _items[_pos];
-        }
-
-        public OdDbObjectId objectId()
-        {
-            return _items[_pos].objectId();
         }
 
         private void Skip()

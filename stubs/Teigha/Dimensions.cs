@@ -137,11 +137,6 @@ namespace Teigha.TD
     {
         private static readonly OdRxClass _desc = new OdRxClass("AcDbArcDimension", OdDbDimension.desc());
 
-        public new static OdRxClass desc()
-        {
-            return _desc;
-        }
-
         internal override OdRxClass RxClass { get { return _desc; } }
 
         internal OdDbArcDimension(OdDbDatabase db, List<DxfPair> pairs) : base(db, pairs)

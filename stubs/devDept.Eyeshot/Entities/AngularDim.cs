@@ -32,12 +32,6 @@ namespace devDept.Eyeshot.Entities
             ExtLine2 = (Point3D)another.ExtLine2.Clone();
         }
 
-        protected AngularDim(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            ExtLine1 = (Point3D)info.GetValue("ExtLine1", typeof(Point3D));
-            ExtLine2 = (Point3D)info.GetValue("ExtLine2", typeof(Point3D));
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

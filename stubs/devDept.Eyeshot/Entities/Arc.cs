@@ -49,8 +49,6 @@ namespace devDept.Eyeshot.Entities
         /// <summary>For deserializers that build the object first (006 CAMSerializer).</summary>
         private Arc() { }
 
-        protected Arc(SerializationInfo info, StreamingContext context) : base(info, context) { }
-
         private void SetAngles(double startAngle, double endAngle)
         {
             if (endAngle < startAngle)

@@ -57,8 +57,6 @@ namespace devDept.Eyeshot.Entities
             info.AddValue("Transformation", m);
         }
 
-        public Point3D InsertionPoint => new Point3D(Transformation[0, 3], Transformation[1, 3], Transformation[2, 3]);
-
         /// <summary>
         /// Copies of the block's entities moved by Transformation (one level: nested references stay
         /// references). Entities whose attributes go byParent take this reference's; the flags are

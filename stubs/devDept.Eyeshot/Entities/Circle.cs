@@ -60,15 +60,6 @@ namespace devDept.Eyeshot.Entities
 
         protected Circle() { }
 
-        protected Circle(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            double[] f = (double[])info.GetValue("Frame", typeof(double[]));
-            _plane = new Plane(new Point3D(f[0], f[1], f[2]), new Vector3D(f[3], f[4], f[5]), new Vector3D(f[6], f[7], f[8]));
-            Radius = info.GetDouble("Radius");
-            t0 = info.GetDouble("t0");
-            t1 = info.GetDouble("t1");
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

@@ -39,11 +39,6 @@ namespace devDept.Eyeshot.Entities
             CurveList = another.CurveList.Select(c => (ICurve)((Entity)c).Clone()).ToList();
         }
 
-        protected CompositeCurve(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            CurveList = ((Entity[])info.GetValue("CurveList", typeof(Entity[]))).Cast<ICurve>().ToList();
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
@@ -62,12 +57,6 @@ namespace devDept.Eyeshot.Entities
         {
             IEnumerable<ICurve> pieces = flatten ? GetIndividualCurves() : CurveList;
             return pieces.Select(c => { Entity e = (Entity)((Entity)c).Clone(); if (e.ColorMethod == colorMethodType.byParent) { e.Color = Color; e.ColorMethod = colorMethodType.byEntity; } return e; }).ToArray();
-        }
-
-        public void SortAndOrient()
-        {
-            SortCurves(CurveTools.PointTolerance);
-            RegenMode = regenType.RegenAndCompile;
         }
 
         /// <summary>

@@ -38,16 +38,6 @@ namespace devDept.Eyeshot.Entities
             ControlPoints = another.ControlPoints.Select(p => new Point4D(p)).ToArray();
         }
 
-        protected Curve(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            Degree = info.GetInt32("Degree");
-            KnotVector = (double[])info.GetValue("KnotVector", typeof(double[]));
-            double[] c = (double[])info.GetValue("ControlPoints", typeof(double[]));
-            ControlPoints = new Point4D[c.Length / 4];
-            for (int i = 0; i < ControlPoints.Length; i++)
-                ControlPoints[i] = new Point4D(c[4 * i], c[4 * i + 1], c[4 * i + 2], c[4 * i + 3]);
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

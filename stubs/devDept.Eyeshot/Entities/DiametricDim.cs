@@ -23,11 +23,6 @@ namespace devDept.Eyeshot.Entities
             _radius = another._radius;
         }
 
-        protected DiametricDim(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            _radius = info.GetDouble("Radius");
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

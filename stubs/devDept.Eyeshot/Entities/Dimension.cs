@@ -39,17 +39,6 @@ namespace devDept.Eyeshot.Entities
             AutodeskProperties = another.AutodeskProperties;
         }
 
-        protected Dimension(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            Plane = (Plane)info.GetValue("Plane", typeof(Plane));
-            InsertionPoint = (Point3D)info.GetValue("InsertionPoint", typeof(Point3D));
-            DimLinePosition = (Point3D)info.GetValue("DimLinePosition", typeof(Point3D));
-            Height = info.GetDouble("Height");
-            TextPrefix = info.GetString("TextPrefix");
-            TextSuffix = info.GetString("TextSuffix");
-            TextOverride = info.GetString("TextOverride");
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

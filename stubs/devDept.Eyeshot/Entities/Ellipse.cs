@@ -46,13 +46,6 @@ namespace devDept.Eyeshot.Entities
             t1 = another.t1;
         }
 
-        protected Ellipse(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            double[] f = (double[])info.GetValue("Frame", typeof(double[]));
-            Plane = new Plane(new Point3D(f[0], f[1], f[2]), new Vector3D(f[3], f[4], f[5]), new Vector3D(f[6], f[7], f[8]));
-            RadiusX = f[9]; RadiusY = f[10]; t0 = f[11]; t1 = f[12];
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

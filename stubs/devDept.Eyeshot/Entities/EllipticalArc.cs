@@ -37,8 +37,6 @@ namespace devDept.Eyeshot.Entities
 
         public EllipticalArc(EllipticalArc another) : base(another) { }
 
-        protected EllipticalArc(SerializationInfo info, StreamingContext context) : base(info, context) { }
-
         public override object Clone() { return new EllipticalArc(this); }
     }
 }

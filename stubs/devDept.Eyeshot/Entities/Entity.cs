@@ -117,10 +117,8 @@ namespace devDept.Eyeshot.Entities
         public void Rotate(double angleInRadians, Vector3D axis, Point3D center) { TransformBy(new Rotation(angleInRadians, axis, center)); }
 
         public void Scale(double factor) { TransformBy(new Scaling(factor)); }
-        public void Scale(double sx, double sy, double sz) { TransformBy(new Scaling(sx, sy, sz)); }
         /// <summary>Scales by the factors X, Y, Z of the vector, about the origin.</summary>
         public void Scale(Vector3D factors) { TransformBy(new Scaling(factors.X, factors.Y, factors.Z)); }
-        public void Scale(Point3D center, double factor) { TransformBy(new Scaling(center, factor)); }
         public void Scale(Point3D center, double sx, double sy, double sz) { TransformBy(new Scaling(center, sx, sy, sz)); }
 
         /// <summary>A shallow copy with the geometry copied deep by each entity type.</summary>

@@ -10,8 +10,6 @@ namespace devDept.Eyeshot.Entities
     {
         public Leader(Leader another) : base(another) { }
 
-        protected Leader(SerializationInfo info, StreamingContext context) : base(info, context) { }
-
         public override object Clone() { return new Leader(this); }
     }
 }

@@ -35,12 +35,6 @@ namespace devDept.Eyeshot.Entities
             EndPoint = (Point3D)another.EndPoint.Clone();
         }
 
-        protected Line(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            StartPoint = new Point3D((double[])info.GetValue("StartPoint", typeof(double[])));
-            EndPoint = new Point3D((double[])info.GetValue("EndPoint", typeof(double[])));
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

@@ -21,13 +21,6 @@ namespace devDept.Eyeshot.Entities
             Vertices = another.Vertices.Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();
         }
 
-        protected LinearPath(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            double[] c = (double[])info.GetValue("Vertices", typeof(double[]));
-            Vertices = new Point3D[c.Length / 3];
-            for (int i = 0; i < Vertices.Length; i++) Vertices[i] = new Point3D(c[3 * i], c[3 * i + 1], c[3 * i + 2]);
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

@@ -27,12 +27,6 @@ namespace devDept.Eyeshot.Entities
             IsVertical = another.IsVertical;
         }
 
-        protected OrdinateDim(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            DefiningPoint = (Point3D)info.GetValue("DefiningPoint", typeof(Point3D));
-            IsVertical = info.GetBoolean("IsVertical");
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

@@ -11,17 +11,8 @@ namespace devDept.Eyeshot.Entities
     {
         public Point3D Position { get; set; }
 
-        /// <summary>The same as Position.</summary>
-        public Point3D StartPoint => Position;
-
         public Point(Point3D position) { Position = new Point3D(position.X, position.Y, position.Z); }
-        public Point(double x, double y, double z = 0) { Position = new Point3D(x, y, z); }
         public Point(Point another) : base(another) { Position = (Point3D)another.Position.Clone(); }
-
-        protected Point(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            Position = new Point3D((double[])info.GetValue("Position", typeof(double[])));
-        }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {

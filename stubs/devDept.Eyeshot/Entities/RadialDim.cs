@@ -21,11 +21,6 @@ namespace devDept.Eyeshot.Entities
             Radius = another.Radius;
         }
 
-        protected RadialDim(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            Radius = info.GetDouble("Radius");
-        }
-
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);

@@ -30,26 +30,16 @@ namespace devDept.Eyeshot.Entities
             }
         }
 
-        public Region(IList<ICurve> contours, Plane plane) : this(contours, plane, true) { }
-
         public Region(IList<ICurve> contours) : this(contours, Plane.XY, true) { }
 
         public Region(params ICurve[] contours) : this(contours, Plane.XY, true) { }
 
         public Region(ICurve contour, Plane plane, bool sort) : this(new[] { contour }, plane, sort) { }
 
-        public Region(ICurve contour, Plane plane) : this(new[] { contour }, plane, true) { }
-
         public Region(Region another) : base(another)
         {
             ContourList = another.ContourList.Select(c => (ICurve)((Entity)c).Clone()).ToList();
             Plane = (Plane)another.Plane.Clone();
-        }
-
-        protected Region(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            ContourList = ((Entity[])info.GetValue("ContourList", typeof(Entity[]))).Cast<ICurve>().ToList();
-            Plane = Plane.XY;
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
@@ -64,11 +54,6 @@ namespace devDept.Eyeshot.Entities
             List<Point3D> pts = points.ToList();
             if (!CurveTools.SamePoint(pts[0], pts[pts.Count - 1])) pts.Add(pts[0]);
             return new Region(new ICurve[] { new LinearPath(pts) }, Plane.XY, false);
-        }
-
-        public static Region CreatePolygon(Plane plane, IList<Point2D> points)
-        {
-            return CreatePolygon(points.Select(p => plane.PointAt(p)).ToList());
         }
 
         /// <summary>Signed area of a contour in the region plane (from its tessellation).</summary>

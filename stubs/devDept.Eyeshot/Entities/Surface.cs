@@ -168,13 +168,6 @@ namespace devDept.Eyeshot.Entities
             return ssiFailureType.Failed;
         }
 
-        /// <summary>Surface/curve intersection needs the kernel: none is found.</summary>
-        public ssiFailureType IntersectWith(ICurve curve, double tolerance, out ICurve[] intersections)
-        {
-            intersections = new ICurve[0];
-            return ssiFailureType.NoIntersection;
-        }
-
         public ssiFailureType IntersectWith(Surface other, double tolerance, ref ICurve[] intersections)
         {
             intersections = new ICurve[0];

@@ -232,46 +232,11 @@ namespace devDept.Eyeshot.Entities
             return Outlines(0.01 * Height, document).Select(p => (ICurve)MakePath(p)).ToArray();
         }
 
-        /// <summary>
-        /// The outlines as outer boundaries, in drawing order, and for each boundary the holes
-        /// directly inside it (a contour inside an odd number of others is a hole).
-        /// </summary>
-        public void ConvertToLinearPaths(double chordalErr, Workspace document, out LinearPath[] outer, out LinearPath[][] inner)
-        {
-            List<Point3D[]> all = Outlines(chordalErr, document);
-            List<Point2D[]> flat = all.Select(p => p.Select(q => _plane.Project(q)).ToArray()).ToList();
-            int[] depth = new int[all.Count];
-            for (int i = 0; i < all.Count; i++)
-                for (int j = 0; j < all.Count; j++)
-                    if (j != i && Inside(flat[i][0], flat[j])) depth[i]++;
-            List<int> outerIdx = Enumerable.Range(0, all.Count).Where(i => depth[i] % 2 == 0).ToList();
-            List<List<LinearPath>> holes = outerIdx.Select(i => new List<LinearPath>()).ToList();
-            for (int i = 0; i < all.Count; i++)
-            {
-                if (depth[i] % 2 == 0) continue;
-                // The boundary holding the hole is the one one level up that contains it.
-                int k = outerIdx.FindIndex(o => depth[o] == depth[i] - 1 && Inside(flat[i][0], flat[o]));
-                if (k >= 0) holes[k].Add(MakePath(all[i]));
-            }
-            outer = outerIdx.Select(i => MakePath(all[i])).ToArray();
-            inner = holes.Select(h => h.ToArray()).ToArray();
-        }
-
         private LinearPath MakePath(Point3D[] points)
         {
             LinearPath lp = new LinearPath(points);
             lp.CopyAttributesFrom(this);
             return lp;
-        }
-
-        private static bool Inside(Point2D p, Point2D[] poly)
-        {
-            bool inside = false;
-            for (int i = 0, j = poly.Length - 1; i < poly.Length; j = i++)
-                if ((poly[i].Y > p.Y) != (poly[j].Y > p.Y) &&
-                    p.X < (poly[j].X - poly[i].X) * (p.Y - poly[i].Y) / (poly[j].Y - poly[i].Y) + poly[i].X)
-                    inside = !inside;
-            return inside;
         }
 
         public override void TransformBy(Transformation transform)

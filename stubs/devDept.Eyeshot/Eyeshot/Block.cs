@@ -22,8 +22,6 @@ namespace devDept.Eyeshot
             BasePoint = basePoint;
         }
 
-        public void Add(Entity entity) { Entities.Add(entity); }
-
         /// <summary>A copy with copies of the entities.</summary>
         public object Clone()
         {

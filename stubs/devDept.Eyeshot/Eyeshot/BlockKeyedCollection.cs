@@ -26,11 +26,5 @@ namespace devDept.Eyeshot
         {
             foreach (Block item in items) Add(item);
         }
-
-        public bool TryGetValue(string name, out Block block)
-        {
-            block = Contains(name) ? this[name] : null;
-            return block != null;
-        }
     }
 }

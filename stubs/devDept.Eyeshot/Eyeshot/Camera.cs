@@ -9,7 +9,7 @@ namespace devDept.Eyeshot
     {
         public enum perspectiveFitType { Quick, Accurate }
 
-        public enum navigationType { Examine, Walk, Fly }
+        public enum navigationType { Examine }
 
         public Camera()
         {

@@ -6,7 +6,5 @@ namespace devDept.Eyeshot
     /// <summary>Error raised by the library.</summary>
     public class EyeshotException : Exception
     {
-        public EyeshotException() { }
-        public EyeshotException(string message) : base(message) { }
     }
 }

@@ -11,7 +11,6 @@ namespace devDept.Eyeshot
         public string Name { get; set; }
         public Color Color { get; set; } = Color.Black;
         public string LineTypeName { get; set; } = "Continuous";
-        public float LineWeight { get; set; }
         public bool Visible { get; set; } = true;
         /// <summary>False keeps the layer out of written files.</summary>
         public bool Exportable { get; set; } = true;

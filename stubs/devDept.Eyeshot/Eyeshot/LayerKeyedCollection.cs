@@ -29,11 +29,5 @@ namespace devDept.Eyeshot
             Add(new Layer(name, color));
             return Count - 1;
         }
-
-        public bool TryGetValue(string name, out Layer layer)
-        {
-            layer = Contains(name) ? this[name] : null;
-            return layer != null;
-        }
     }
 }

@@ -14,8 +14,6 @@ namespace devDept.Eyeshot
             Item = item;
         }
 
-        public SelectedItem(object item) : this(null, item) { }
-
         public object Item { get; set; }
 
         public Stack<BlockReference> Parents { get; private set; }

@@ -7,12 +7,6 @@ namespace devDept.Eyeshot
     /// <summary>What a selection change added and removed.</summary>
     public class SelectionChangedEventArgs : EventArgs
     {
-        public SelectionChangedEventArgs(List<SelectedItem> addedItems, List<SelectedItem> removedItems)
-        {
-            AddedItems = addedItems ?? new List<SelectedItem>();
-            RemovedItems = removedItems ?? new List<SelectedItem>();
-        }
-
         public List<SelectedItem> AddedItems { get; private set; }
 
         public List<SelectedItem> RemovedItems { get; private set; }

@@ -4,7 +4,7 @@ namespace devDept.Eyeshot
     /// <summary>A row of buttons drawn on a viewport (nothing is drawn in the stand-in).</summary>
     public class ToolBar
     {
-        public enum positionType { HorizontalTopLeft, HorizontalTopCenter, HorizontalTopRight, VerticalTopLeft, VerticalTopRight }
+        public enum positionType { HorizontalTopLeft }
 
         public ToolBar(positionType position, bool visible, ToolBarButton[] buttons)
         {

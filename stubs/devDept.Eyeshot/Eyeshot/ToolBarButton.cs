@@ -7,7 +7,7 @@ namespace devDept.Eyeshot
     /// <summary>A viewport toolbar button; Click is raised when it is pressed.</summary>
     public class ToolBarButton
     {
-        public enum styleType { PushButton, ToggleButton, Separator }
+        public enum styleType { PushButton, ToggleButton }
 
         public ToolBarButton(Image image, string name, string toolTipText, styleType style, bool visible)
         {

@@ -41,17 +41,5 @@ namespace devDept.Eyeshot
             if (worker != null && worker.WorkerReportsProgress)
                 worker.ReportProgress(max > 0 ? Math.Max(0, Math.Min(100, (int)(100L * value / max))) : 0, text);
         }
-
-        /// <summary>Reports progress; false when cancellation was asked (doWorkEventArgs.Cancel is then set).</summary>
-        public bool UpdateProgressAndCheckCancelled(int value, int max, string text, BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
-        {
-            UpdateProgress(value, max, text, worker);
-            if (worker != null && worker.CancellationPending)
-            {
-                if (doWorkEventArgs != null) doWorkEventArgs.Cancel = true;
-                return false;
-            }
-            return true;
-        }
     }
 }

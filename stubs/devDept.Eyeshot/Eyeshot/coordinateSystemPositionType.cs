@@ -4,9 +4,6 @@ namespace devDept.Eyeshot
     /// <summary>Corner of the coordinate system icon.</summary>
     public enum coordinateSystemPositionType
     {
-        BottomLeft,
-        BottomRight,
-        TopLeft,
-        TopRight
+        BottomLeft
     }
 }

@@ -6,7 +6,6 @@ namespace devDept.Eyeshot
     {
         None,
         Shift,
-        Ctrl,
-        Alt
+        Ctrl
     }
 }

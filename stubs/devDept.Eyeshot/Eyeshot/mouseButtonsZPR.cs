@@ -6,7 +6,6 @@ namespace devDept.Eyeshot
     {
         None,
         Left,
-        Middle,
-        Right
+        Middle
     }
 }

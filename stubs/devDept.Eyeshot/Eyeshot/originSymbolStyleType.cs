@@ -4,7 +4,6 @@ namespace devDept.Eyeshot
     /// <summary>Shape of the origin symbol.</summary>
     public enum originSymbolStyleType
     {
-        Ball,
-        CoordinateSystem
+        Ball
     }
 }

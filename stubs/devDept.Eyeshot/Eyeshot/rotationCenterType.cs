@@ -5,7 +5,6 @@ namespace devDept.Eyeshot
     public enum rotationCenterType
     {
         ViewportCenter,
-        CursorLocation,
-        Point
+        CursorLocation
     }
 }

@@ -11,7 +11,6 @@ namespace devDept.Eyeshot
         Left,
         Right,
         Isometric,
-        Trimetric,
-        Dimetric
+        Trimetric
     }
 }

@@ -4,6 +4,5 @@ namespace devDept.Eyeshot
     /// <summary>How a workspace arranges its viewports.</summary>
     public enum viewportLayoutType
     {
-        SingleViewport
     }
 }

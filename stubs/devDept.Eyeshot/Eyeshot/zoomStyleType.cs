@@ -4,7 +4,6 @@ namespace devDept.Eyeshot
     /// <summary>Where a zoom step is centred.</summary>
     public enum zoomStyleType
     {
-        AtCursorLocation,
-        ViewportCenter
+        AtCursorLocation
     }
 }

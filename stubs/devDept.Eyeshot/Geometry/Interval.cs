@@ -14,7 +14,6 @@ namespace devDept.Geometry
 
         public Interval() { }
         public Interval(double t0, double t1) { this.t0 = t0; this.t1 = t1; }
-        public Interval(Interval another) { t0 = another.t0; t1 = another.t1; }
 
         public double Min => Math.Min(t0, t1);
         public double Max => Math.Max(t0, t1);

@@ -28,8 +28,6 @@ namespace devDept.Geometry
             SetFrame(origin, x, Vector3D.Cross(n, x));
         }
 
-        public Plane(Vector3D normal) : this(Point3D.Origin, normal) { }
-
         /// <summary>Plane through three points: X toward p1, Y in the plane of the three.</summary>
         public Plane(Point3D origin, Point3D p1, Point3D p2)
         {
@@ -38,10 +36,6 @@ namespace devDept.Geometry
             Vector3D n = Vector3D.Cross(x, v);
             SetFrame(origin, x, Vector3D.Cross(n, x));
         }
-
-        /// <summary>Plane a*x + b*y + c*z + d = 0.</summary>
-        public Plane(double a, double b, double c, double d)
-            : this(new Point3D(-a * d / (a * a + b * b + c * c), -b * d / (a * a + b * b + c * c), -c * d / (a * a + b * b + c * c)), new Vector3D(a, b, c)) { }
 
         public Plane(Plane another) : this(another.Origin, another.AxisX, another.AxisY) { }
 
@@ -62,7 +56,6 @@ namespace devDept.Geometry
         public Vector3D AxisX { get { return _axisX; } set { _axisX = value; } }
         public Vector3D AxisY { get { return _axisY; } set { _axisY = value; } }
         public Vector3D AxisZ { get { return _axisZ; } set { _axisZ = value; } }
-        public Vector3D Normal => _axisZ;
 
         public Point3D PointAt(double u, double v)
         {
@@ -144,11 +137,6 @@ namespace devDept.Geometry
             _axisZ = -_axisZ;
         }
 
-        public void Translate(double dx, double dy, double dz)
-        {
-            _origin = new Point3D(_origin.X + dx, _origin.Y + dy, _origin.Z + dz);
-        }
-
         public void TransformBy(Transformation t)
         {
             Point3D o = t * _origin;
@@ -156,20 +144,6 @@ namespace devDept.Geometry
             Vector3D y = t * _axisY;
             SetFrame(o, x, y);
         }
-
-        /// <summary>Intersection with a line through p along dir; null when parallel.</summary>
-        public Point3D IntersectWith(Point3D p, Vector3D dir)
-        {
-            double den = Vector3D.Dot(dir, _axisZ);
-            if (Math.Abs(den) < 1e-12) return null;
-            double t = -DistanceTo(p) / den;
-            return new Point3D(p.X + t * dir.X, p.Y + t * dir.Y, p.Z + t * dir.Z);
-        }
-
-        public bool Contains(Point3D p, double tolerance = 1e-6) { return Math.Abs(DistanceTo(p)) <= tolerance; }
-
-        /// <summary>The transformation that maps plane coordinates (u, v, w) to world.</summary>
-        internal Transformation ToWorld() { return new Transformation(_origin, _axisX, _axisY, _axisZ); }
 
         public virtual object Clone() { return new Plane(this); }
     }

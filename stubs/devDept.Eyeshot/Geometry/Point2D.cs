@@ -22,20 +22,12 @@ namespace devDept.Geometry
 
         public static Point2D Origin => new Point2D(0, 0);
 
-        public double this[int index]
-        {
-            get { return index == 0 ? X : Y; }
-            set { if (index == 0) X = value; else Y = value; }
-        }
-
         public double DistanceTo(Point2D other)
         {
             double dx = X - other.X, dy = Y - other.Y;
             return Math.Sqrt(dx * dx + dy * dy);
         }
 
-
-        public double[] ToArray() { return new[] { X, Y }; }
 
         public virtual void TransformBy(Transformation transform)
         {
@@ -61,11 +53,5 @@ namespace devDept.Geometry
 
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "{0}, {1}", X, Y); }
 
-        public static Point2D operator +(Point2D a, Point2D b) { return new Point2D(a.X + b.X, a.Y + b.Y); }
-        public static Vector2D operator -(Point2D a, Point2D b) { return new Vector2D(a.X - b.X, a.Y - b.Y); }
-        public static Point2D operator -(Point2D a) { return new Point2D(-a.X, -a.Y); }
-        public static Point2D operator *(Point2D a, double d) { return new Point2D(a.X * d, a.Y * d); }
-        public static Point2D operator *(double d, Point2D a) { return new Point2D(a.X * d, a.Y * d); }
-        public static Point2D operator /(Point2D a, double d) { return new Point2D(a.X / d, a.Y / d); }
     }
 }

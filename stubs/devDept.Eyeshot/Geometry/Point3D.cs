@@ -21,12 +21,6 @@ namespace devDept.Geometry
 
         public static new Point3D Origin => new Point3D(0, 0, 0);
 
-        public new double this[int index]
-        {
-            get { return index == 0 ? X : index == 1 ? Y : Z; }
-            set { if (index == 0) X = value; else if (index == 1) Y = value; else Z = value; }
-        }
-
         public double DistanceTo(Point3D other)
         {
             return Distance(this, other);
@@ -118,8 +112,6 @@ namespace devDept.Geometry
         public static Point3D operator +(Point3D a, Vector3D b) { return new Point3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
         public static Point3D operator -(Point3D a, Vector3D b) { return new Point3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static Vector3D operator -(Point3D a, Point3D b) { return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
-        public static Point3D operator -(Point3D a) { return new Point3D(-a.X, -a.Y, -a.Z); }
-        public static Point3D operator *(Point3D a, double d) { return new Point3D(a.X * d, a.Y * d, a.Z * d); }
         public static Point3D operator *(double d, Point3D a) { return new Point3D(a.X * d, a.Y * d, a.Z * d); }
         public static Point3D operator /(Point3D a, double d) { return new Point3D(a.X / d, a.Y / d, a.Z / d); }
     

@@ -9,10 +9,7 @@ namespace devDept.Geometry
     {
         public double W = 1;
 
-        public Point4D() { }
-        public Point4D(double x, double y, double z) : base(x, y, z) { }
         public Point4D(double x, double y, double z, double w) : base(x, y, z) { W = w; }
-        public Point4D(Point3D p) : base(p) { }
         public Point4D(Point3D p, double w) : base(p) { W = w; }
         public Point4D(Point4D another) : base(another) { W = another.W; }
 

@@ -8,7 +8,6 @@ namespace devDept.Geometry
     {
         public Scaling(double factor) { Scaling(Point3D.Origin, factor, factor, factor); }
         public Scaling(double sx, double sy, double sz) { Scaling(Point3D.Origin, sx, sy, sz); }
-        public Scaling(Point3D center, double factor) { Scaling(center, factor, factor, factor); }
         public Scaling(Point3D center, double sx, double sy, double sz) { Scaling(center, sx, sy, sz); }
     }
 }

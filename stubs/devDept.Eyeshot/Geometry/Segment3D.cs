@@ -11,14 +11,9 @@ namespace devDept.Geometry
 
         public Segment3D() { P0 = new Point3D(); P1 = new Point3D(); }
         public Segment3D(Point3D p0, Point3D p1) { P0 = p0; P1 = p1; }
-        public Segment3D(double x0, double y0, double z0, double x1, double y1, double z1)
-        {
-            P0 = new Point3D(x0, y0, z0); P1 = new Point3D(x1, y1, z1);
-        }
 
         public double Length => P0.DistanceTo(P1);
         public Point3D MidPoint => Point3D.MidPoint(P0, P1);
-        public Vector3D Direction { get { Vector3D v = new Vector3D(P0, P1); v.Normalize(); return v; } }
 
         public Point3D PointAt(double t)
         {
@@ -133,10 +128,6 @@ namespace devDept.Geometry
             t = (aa * ee - bb * dd) / den;
             return true;
         }
-
-        public void TransformBy(Transformation t) { P0 = t * P0; P1 = t * P1; }
-
-        public void Reverse() { Point3D t = P0; P0 = P1; P1 = t; }
 
         public object Clone() { return new Segment3D((Point3D)P0.Clone(), (Point3D)P1.Clone()); }
     }

@@ -10,9 +10,7 @@ namespace devDept.Geometry
         public double X;
         public double Y;
 
-        public Size2D() { }
         public Size2D(double x, double y) { X = x; Y = y; }
-        public Size2D(Point2D min, Point2D max) { X = max.X - min.X; Y = max.Y - min.Y; }
 
         public double Diagonal => Math.Sqrt(X * X + Y * Y);
 

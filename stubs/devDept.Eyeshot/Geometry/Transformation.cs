@@ -112,15 +112,11 @@ namespace devDept.Geometry
             }
         }
 
-        public void Rotation(double angle, Vector3D axis) { Rotation(angle, axis, Point3D.Origin); }
-
         public void Translation(double dx, double dy, double dz)
         {
             Identity();
             m[0, 3] = dx; m[1, 3] = dy; m[2, 3] = dz;
         }
-
-        public void Translation(Vector3D delta) { Translation(delta.X, delta.Y, delta.Z); }
 
         public void Scaling(Point3D center, double sx, double sy, double sz)
         {
@@ -128,12 +124,6 @@ namespace devDept.Geometry
             m[0, 0] = sx; m[1, 1] = sy; m[2, 2] = sz;
             m[0, 3] = center.X * (1 - sx); m[1, 3] = center.Y * (1 - sy); m[2, 3] = center.Z * (1 - sz);
         }
-
-        public void Scaling(Point3D center, double factor) { Scaling(center, factor, factor, factor); }
-
-        public void Scaling(double sx, double sy, double sz) { Scaling(Point3D.Origin, sx, sy, sz); }
-
-        public void Scaling(double factor) { Scaling(Point3D.Origin, factor, factor, factor); }
 
         /// <summary>Product a*b: b is applied first.</summary>
         internal static Transformation Multiply(Transformation a, Transformation b)

@@ -8,6 +8,5 @@ namespace devDept.Geometry
     {
         public Translation(double dx, double dy, double dz = 0) { Translation(dx, dy, dz); }
         public Translation(Vector3D delta) { Translation(delta.X, delta.Y, delta.Z); }
-        public Translation(Point3D from, Point3D to) { Translation(to.X - from.X, to.Y - from.Y, to.Z - from.Z); }
     }
 }

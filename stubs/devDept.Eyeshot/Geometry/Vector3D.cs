@@ -103,8 +103,6 @@ namespace devDept.Geometry
             X = r.X * len; Y = r.Y * len; Z = r.Z * len;
         }
 
-        public new double[] ToArray() { return new[] { X, Y, Z }; }
-
         public override void TransformBy(Transformation transform)
         {
             Vector3D v = transform.ApplyToVector(this);
@@ -124,7 +122,6 @@ namespace devDept.Geometry
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", X, Y, Z); }
 
         public static Vector3D operator +(Vector3D a, Vector3D b) { return new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
-        public static Point3D operator +(Vector3D a, Point3D b) { return new Point3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
         public static Vector3D operator -(Vector3D a, Vector3D b) { return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static Vector3D operator -(Vector3D a) { return new Vector3D(-a.X, -a.Y, -a.Z); }
         public static Vector3D operator *(Vector3D a, double d) { return new Vector3D(a.X * d, a.Y * d, a.Z * d); }

@@ -7,7 +7,6 @@ namespace devDept.Geometry
     [Flags]
     public enum supportedLinearUnitsType
     {
-        None = 0,
         All = 0x1FFFFF
     }
 }

@@ -4,8 +4,6 @@ namespace devDept.Graphics
     /// <summary>Colour theme of the viewport decorations.</summary>
     public enum colorThemeType
     {
-        Auto,
-        Light,
-        Dark
+        Auto
     }
 }

@@ -4,7 +4,6 @@ namespace devDept.Graphics
     /// <summary>Camera projection.</summary>
     public enum projectionType
     {
-        Perspective,
-        Orthographic
+        Perspective
     }
 }

@@ -40,9 +40,6 @@ namespace devDept.Eyeshot.Control
         /// <summary>The block being edited (the root block).</summary>
         public Block CurrentBlock { get; set; }
 
-        /// <summary>Entities shown for a moment (previews); nothing draws them here.</summary>
-        public EntityList TempEntities { get; } = new EntityList();
-
         /// <summary>Size in pixels of the picking box.</summary>
         public int PickBoxSize { get; set; } = 8;
 
@@ -160,9 +157,6 @@ namespace devDept.Eyeshot.Control
             for (int i = Layers.Count - 1; i >= 0; i--)
                 if (Layers[i].Name != "0") Layers.RemoveAt(i);
         }
-    
-        /// <summary>The view shown (a single one).</summary>
-        public Viewport ActiveViewport { get; } = new Viewport();
 
         /// <summary>Box the view is fitted to.</summary>
         public BoundingBox BoundingBox { get; } = new BoundingBox();

@@ -1,8 +1,0 @@
-// Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
-namespace devDept.Eyeshot
-{
-    /// <summary>The 2D drawing document/control (drawing nothing here).</summary>
-    public class Drawings : Environment
-    {
-    }
-}
