@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -59,15 +58,6 @@ namespace devDept.Eyeshot.Entities
         }
 
         protected Circle() { }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Frame", new[] { _plane.Origin.X, _plane.Origin.Y, _plane.Origin.Z, _plane.AxisX.X, _plane.AxisX.Y, _plane.AxisX.Z, _plane.AxisY.X, _plane.AxisY.Y, _plane.AxisY.Z });
-            info.AddValue("Radius", Radius);
-            info.AddValue("t0", t0);
-            info.AddValue("t1", t1);
-        }
 
         /// <summary>Sets plane, centre and radius from three points; the plane normal follows p1, p2, p3 counter-clockwise.</summary>
         protected void SetThroughPoints(Point3D p1, Point3D p2, Point3D p3)

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -37,12 +36,6 @@ namespace devDept.Eyeshot.Entities
         public CompositeCurve(CompositeCurve another) : base(another)
         {
             CurveList = another.CurveList.Select(c => (ICurve)((Entity)c).Clone()).ToList();
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("CurveList", CurveList.Cast<Entity>().ToArray());
         }
 
         /// <summary>Puts the pieces end to end, reordering and reversing them where needed.</summary>

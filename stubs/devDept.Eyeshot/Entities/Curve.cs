@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -36,14 +35,6 @@ namespace devDept.Eyeshot.Entities
             Degree = another.Degree;
             KnotVector = (double[])another.KnotVector.Clone();
             ControlPoints = another.ControlPoints.Select(p => new Point4D(p)).ToArray();
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Degree", Degree);
-            info.AddValue("KnotVector", KnotVector);
-            info.AddValue("ControlPoints", ControlPoints.SelectMany(p => new[] { p.X, p.Y, p.Z, p.W }).ToArray());
         }
 
         private static double[] UniformKnots(int degree, int count)

@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -21,12 +20,6 @@ namespace devDept.Eyeshot.Entities
         public DiametricDim(DiametricDim another) : base(another)
         {
             _radius = another._radius;
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Radius", _radius);
         }
 
         public override double Distance

@@ -2,8 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -37,18 +35,6 @@ namespace devDept.Eyeshot.Entities
             TextOverride = another.TextOverride;
             DimStyle = another.DimStyle;
             AutodeskProperties = another.AutodeskProperties;
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Plane", Plane);
-            info.AddValue("InsertionPoint", InsertionPoint);
-            info.AddValue("DimLinePosition", DimLinePosition);
-            info.AddValue("Height", Height);
-            info.AddValue("TextPrefix", TextPrefix);
-            info.AddValue("TextSuffix", TextSuffix);
-            info.AddValue("TextOverride", TextOverride);
         }
 
         public Plane Plane { get; protected set; }

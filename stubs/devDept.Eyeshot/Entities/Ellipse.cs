@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -44,12 +43,6 @@ namespace devDept.Eyeshot.Entities
             RadiusY = another.RadiusY;
             t0 = another.t0;
             t1 = another.t1;
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Frame", new[] { Plane.Origin.X, Plane.Origin.Y, Plane.Origin.Z, Plane.AxisX.X, Plane.AxisX.Y, Plane.AxisX.Z, Plane.AxisY.X, Plane.AxisY.Y, Plane.AxisY.Z, RadiusX, RadiusY, t0, t1 });
         }
 
         /// <summary>The parameter of the direction of point seen from the centre, in [t0, t0 + 2pi).</summary>

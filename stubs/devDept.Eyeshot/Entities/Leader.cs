@@ -1,6 +1,5 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
-using System.Runtime.Serialization;
 
 namespace devDept.Eyeshot.Entities
 {

@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -33,13 +32,6 @@ namespace devDept.Eyeshot.Entities
         {
             StartPoint = (Point3D)another.StartPoint.Clone();
             EndPoint = (Point3D)another.EndPoint.Clone();
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("StartPoint", StartPoint.ToArray());
-            info.AddValue("EndPoint", EndPoint.ToArray());
         }
 
         public Interval Domain => new Interval(0, Length());

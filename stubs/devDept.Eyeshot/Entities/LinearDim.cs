@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -21,13 +20,6 @@ namespace devDept.Eyeshot.Entities
         {
             ExtLine1 = (Point3D)another.ExtLine1.Clone();
             ExtLine2 = (Point3D)another.ExtLine2.Clone();
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("ExtLine1", ExtLine1);
-            info.AddValue("ExtLine2", ExtLine2);
         }
 
         public Point3D ExtLine1 { get; set; }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -19,12 +18,6 @@ namespace devDept.Eyeshot.Entities
         public LinearPath(LinearPath another) : base(another)
         {
             Vertices = another.Vertices.Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Vertices", Vertices.SelectMany(p => new[] { p.X, p.Y, p.Z }).ToArray());
         }
 
         private double[] Stations()

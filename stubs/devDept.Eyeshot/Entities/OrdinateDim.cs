@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -25,13 +24,6 @@ namespace devDept.Eyeshot.Entities
         {
             DefiningPoint = (Point3D)another.DefiningPoint.Clone();
             IsVertical = another.IsVertical;
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("DefiningPoint", DefiningPoint);
-            info.AddValue("IsVertical", IsVertical);
         }
 
         public Point3D DefiningPoint { get; set; }

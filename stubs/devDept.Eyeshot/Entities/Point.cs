@@ -1,6 +1,5 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -13,12 +12,6 @@ namespace devDept.Eyeshot.Entities
 
         public Point(Point3D position) { Position = new Point3D(position.X, position.Y, position.Z); }
         public Point(Point another) : base(another) { Position = (Point3D)another.Position.Clone(); }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Position", Position.ToArray());
-        }
 
         internal override Point3D[] Tessellate(double chordalErr) { return new[] { (Point3D)Position.Clone() }; }
 

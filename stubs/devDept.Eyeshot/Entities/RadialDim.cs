@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -19,12 +18,6 @@ namespace devDept.Eyeshot.Entities
         public RadialDim(RadialDim another) : base(another)
         {
             Radius = another.Radius;
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Radius", Radius);
         }
 
         public double Radius { get; set; }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -40,12 +39,6 @@ namespace devDept.Eyeshot.Entities
         {
             ContourList = another.ContourList.Select(c => (ICurve)((Entity)c).Clone()).ToList();
             Plane = (Plane)another.Plane.Clone();
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("ContourList", ContourList.Cast<Entity>().ToArray());
         }
 
         /// <summary>A region bounded by the closed polygon through the points (on XY).</summary>

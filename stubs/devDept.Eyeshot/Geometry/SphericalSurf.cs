@@ -1,5 +1,4 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
-using devDept.Eyeshot.Entities;
 
 namespace devDept.Geometry
 {

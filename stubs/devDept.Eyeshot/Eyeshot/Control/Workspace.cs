@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.ComponentModel;
-using devDept.Eyeshot.Entities;
 
 namespace devDept.Eyeshot.Control
 {
