@@ -41,16 +41,7 @@ namespace devDept.Eyeshot.Entities
 
         protected Entity(Entity another)
         {
-            Color = another.Color;
-            ColorMethod = another.ColorMethod;
-            LayerName = another.LayerName;
-            LineTypeName = another.LineTypeName;
-            LineTypeMethod = another.LineTypeMethod;
-            LineWeight = another.LineWeight;
-            LineWeightMethod = another.LineWeightMethod;
-            EntityData = another.EntityData;
-            Selectable = another.Selectable;
-            Visible = another.Visible;
+            CopyAttributesFrom(another);
             RegenMode = another.RegenMode;
         }
 

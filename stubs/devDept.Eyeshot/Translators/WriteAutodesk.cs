@@ -238,12 +238,7 @@ namespace devDept.Eyeshot.Translators
                 // Viewport
                 string vportTable = h.NewHandle();
                 TableHead(o, "VPORT", vportTable, 1);
-                o.Pair(0, "VPORT");
-                o.Pair(5, h.NewHandle());
-                o.Pair(330, vportTable);
-                o.Pair(100, "AcDbSymbolTableRecord");
-                o.Pair(100, "AcDbViewportTableRecord");
-                o.Pair(2, "*Active");
+                RecordHead(o, "VPORT", 5, h.NewHandle(), vportTable, "AcDbViewportTableRecord", "*Active");
                 o.Pair(70, 0);
                 o.Pair(0, "ENDTAB");
 
@@ -285,12 +280,7 @@ namespace devDept.Eyeshot.Translators
                 TableHead(o, "LAYER", layerTable, layers.Count);
                 foreach (Layer l in layers)
                 {
-                    o.Pair(0, "LAYER");
-                    o.Pair(5, h.NewHandle());
-                    o.Pair(330, layerTable);
-                    o.Pair(100, "AcDbSymbolTableRecord");
-                    o.Pair(100, "AcDbLayerTableRecord");
-                    o.Pair(2, l.Name);
+                    RecordHead(o, "LAYER", 5, h.NewHandle(), layerTable, "AcDbLayerTableRecord", l.Name);
                     o.Pair(70, 0);
                     int aci = AciPalette.FromColor(l.Color);
                     o.Pair(62, l.Visible ? aci : -aci);
@@ -315,12 +305,7 @@ namespace devDept.Eyeshot.Translators
                 TableHead(o, "STYLE", styleTable, styles.Count);
                 foreach (TextStyle s in styles)
                 {
-                    o.Pair(0, "STYLE");
-                    o.Pair(5, h.NewHandle());
-                    o.Pair(330, styleTable);
-                    o.Pair(100, "AcDbSymbolTableRecord");
-                    o.Pair(100, "AcDbTextStyleTableRecord");
-                    o.Pair(2, s.Name);
+                    RecordHead(o, "STYLE", 5, h.NewHandle(), styleTable, "AcDbTextStyleTableRecord", s.Name);
                     o.Pair(70, 0);
                     o.Pair(40, 0.0);
                     o.Pair(41, 1.0);
@@ -354,12 +339,7 @@ namespace devDept.Eyeshot.Translators
                 TableHead(o, "APPID", appTable, apps.Count);
                 foreach (string app in apps)
                 {
-                    o.Pair(0, "APPID");
-                    o.Pair(5, h.NewHandle());
-                    o.Pair(330, appTable);
-                    o.Pair(100, "AcDbSymbolTableRecord");
-                    o.Pair(100, "AcDbRegAppTableRecord");
-                    o.Pair(2, app);
+                    RecordHead(o, "APPID", 5, h.NewHandle(), appTable, "AcDbRegAppTableRecord", app);
                     o.Pair(70, 0);
                 }
                 o.Pair(0, "ENDTAB");
@@ -375,12 +355,7 @@ namespace devDept.Eyeshot.Translators
                 o.Pair(100, "AcDbDimStyleTable");
                 foreach (string dimStyle in dimStyles)
                 {
-                    o.Pair(0, "DIMSTYLE");
-                    o.Pair(105, h.NewHandle());
-                    o.Pair(330, dimstyleTable);
-                    o.Pair(100, "AcDbSymbolTableRecord");
-                    o.Pair(100, "AcDbDimStyleTableRecord");
-                    o.Pair(2, dimStyle);
+                    RecordHead(o, "DIMSTYLE", 105, h.NewHandle(), dimstyleTable, "AcDbDimStyleTableRecord", dimStyle);
                     o.Pair(70, 0);
                 }
                 o.Pair(0, "ENDTAB");
@@ -388,16 +363,22 @@ namespace devDept.Eyeshot.Translators
                 TableHead(o, "BLOCK_RECORD", blockRecordTable, _blockRecordHandles.Count);
                 foreach (KeyValuePair<string, string> br in _blockRecordHandles)
                 {
-                    o.Pair(0, "BLOCK_RECORD");
-                    o.Pair(5, br.Value);
-                    o.Pair(330, blockRecordTable);
-                    o.Pair(100, "AcDbSymbolTableRecord");
-                    o.Pair(100, "AcDbBlockTableRecord");
-                    o.Pair(2, br.Key);
+                    RecordHead(o, "BLOCK_RECORD", 5, br.Value, blockRecordTable, "AcDbBlockTableRecord", br.Key);
                 }
                 o.Pair(0, "ENDTAB");
 
                 o.Pair(0, "ENDSEC");
+            }
+
+            /// <summary>The group codes every symbol table record starts with (DIMSTYLE gives its handle under 105).</summary>
+            private static void RecordHead(DxfOut o, string type, int handleCode, string handle, string table, string subclass, string name)
+            {
+                o.Pair(0, type);
+                o.Pair(handleCode, handle);
+                o.Pair(330, table);
+                o.Pair(100, "AcDbSymbolTableRecord");
+                o.Pair(100, subclass);
+                o.Pair(2, name);
             }
 
             private static void TableHead(DxfOut o, string name, string handle, int count)
@@ -413,12 +394,7 @@ namespace devDept.Eyeshot.Translators
             private static void LineTypeEntry(DxfOut o, DxfOut h, string table, string name, float[] pattern)
             {
                 float[] elements = pattern ?? new float[0];
-                o.Pair(0, "LTYPE");
-                o.Pair(5, h.NewHandle());
-                o.Pair(330, table);
-                o.Pair(100, "AcDbSymbolTableRecord");
-                o.Pair(100, "AcDbLinetypeTableRecord");
-                o.Pair(2, name);
+                RecordHead(o, "LTYPE", 5, h.NewHandle(), table, "AcDbLinetypeTableRecord", name);
                 o.Pair(70, 0);
                 o.Pair(3, "");
                 o.Pair(72, 65);
