@@ -74,8 +74,6 @@ namespace devDept.Geometry
         /// <summary>A copy (the same as Clone, typed).</summary>
         public Point3D Copy() { return (Point3D)Clone(); }
 
-        public new double[] ToArray() { return new[] { X, Y, Z }; }
-
         public override void TransformBy(Transformation transform)
         {
             Point3D p = transform.Apply(this);

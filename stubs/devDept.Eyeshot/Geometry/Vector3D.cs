@@ -26,14 +26,14 @@ namespace devDept.Geometry
         public static Vector3D AxisY => new Vector3D(0, 1, 0);
         public static Vector3D AxisZ => new Vector3D(0, 0, 1);
 
-        public new double this[int index]
+        public double this[int index]
         {
             get { return index == 0 ? X : index == 1 ? Y : Z; }
             set { if (index == 0) X = value; else if (index == 1) Y = value; else Z = value; }
         }
 
         /// <summary>The norm; setting it scales the vector to that length (a zero vector stays zero).</summary>
-        public new double Length
+        public double Length
         {
             get { return Math.Sqrt(X * X + Y * Y + Z * Z); }
             set
@@ -52,7 +52,7 @@ namespace devDept.Geometry
         /// <summary>The point with the same coordinates.</summary>
         public Point3D AsPoint => new Point3D(X, Y, Z);
 
-        public new bool Normalize()
+        public bool Normalize()
         {
             double l = Length;
             if (l == 0) return false;
@@ -60,7 +60,7 @@ namespace devDept.Geometry
             return true;
         }
 
-        public new void Negate() { X = -X; Y = -Y; Z = -Z; }
+        public void Negate() { X = -X; Y = -Y; Z = -Z; }
 
         public static double Dot(Vector3D a, Vector3D b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
 
