@@ -20,7 +20,7 @@ namespace ChangeTracking
             {
                 return target;
             }
-            var tracker = new Tracker<T>(target, status);
+            var tracker = new Tracker<T>(target);
             return (T)Generator.CreateClassProxyWithTarget(typeof(T),
                 new[] { typeof(IChangeTrackable<T>), typeof(IChangeTracking), typeof(INotifyPropertyChanged) },
                 target, tracker);
@@ -34,14 +34,12 @@ namespace ChangeTracking
         private class Tracker<T> : IInterceptor where T : class
         {
             private readonly T _Target;
-            private ChangeStatus _Status;
             private readonly Dictionary<string, object> _Originals = new Dictionary<string, object>();
             private PropertyChangedEventHandler _PropertyChanged;
 
-            public Tracker(T target, ChangeStatus status)
+            public Tracker(T target)
             {
                 _Target = target;
-                _Status = status;
             }
 
             public void Intercept(IInvocation invocation)
@@ -87,10 +85,9 @@ namespace ChangeTracking
                         _PropertyChanged -= (PropertyChangedEventHandler)invocation.Arguments[0];
                         return null;
                     case "get_IsChanged":
-                        return _Originals.Count > 0 || _Status != ChangeStatus.Unchanged;
+                        return _Originals.Count > 0;
                     case "AcceptChanges":
                         _Originals.Clear();
-                        _Status = ChangeStatus.Unchanged;
                         return null;
                     case "GetOriginalValue":
                         {

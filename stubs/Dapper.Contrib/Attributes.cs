@@ -32,11 +32,4 @@ namespace Dapper.Contrib.Extensions
     public class ComputedAttribute : Attribute
     {
     }
-
-    /// <summary>Write(false): property that is never written nor read as a column.</summary>
-    [AttributeUsage(AttributeTargets.Property)]
-    public class WriteAttribute : Attribute
-    {
-        public bool Write { get; }
-    }
 }

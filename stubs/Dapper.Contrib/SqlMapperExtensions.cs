@@ -1,5 +1,5 @@
 // Stand-in for Dapper.Contrib: Get, GetAll, Insert, Update and Delete build their SQL from the
-// mapping attributes ([Table], [Key], [ExplicitKey], [Computed], [Write]) and run it through the
+// mapping attributes ([Table], [Key], [ExplicitKey], [Computed]) and run it through the
 // real Dapper. Every value goes into the SQL as a parameter.
 using System;
 using System.Collections;
@@ -40,11 +40,6 @@ namespace Dapper.Contrib.Extensions
             var columns = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsColumnType(p.PropertyType))
                 .Where(p => !Attribute.IsDefined(p, typeof(ComputedAttribute), true))
-                .Where(p =>
-                {
-                    var write = (WriteAttribute)Attribute.GetCustomAttribute(p, typeof(WriteAttribute), true);
-                    return write == null || write.Write;
-                })
                 .GroupBy(p => p.Name)
                 .Select(g => g.OrderByDescending(p => Depth(p.DeclaringType)).First())
                 .ToList();
