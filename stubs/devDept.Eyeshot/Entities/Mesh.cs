@@ -12,8 +12,6 @@ namespace devDept.Eyeshot.Entities
         public enum natureType
         {
             Plain,
-            Smooth,
-            ColorPlain,
             ColorSmooth
         }
 

@@ -5,7 +5,6 @@ namespace devDept.Eyeshot
     public enum realisticShadowQualityType
     {
         Low,
-        Medium,
         High
     }
 }

@@ -5,7 +5,6 @@ namespace devDept.Eyeshot
     public enum shadowType
     {
         None,
-        Playback,
         Realistic
     }
 }

@@ -5,7 +5,6 @@ namespace devDept.Eyeshot
     public enum silhouettesDrawingType
     {
         Never,
-        LastFrame,
         Always
     }
 }

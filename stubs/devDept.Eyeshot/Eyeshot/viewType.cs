@@ -5,11 +5,6 @@ namespace devDept.Eyeshot
     public enum viewType
     {
         Top,
-        Bottom,
-        Front,
-        Rear,
-        Left,
-        Right,
         Isometric,
         Trimetric
     }
