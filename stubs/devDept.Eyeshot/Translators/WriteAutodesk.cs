@@ -554,17 +554,9 @@ namespace devDept.Eyeshot.Translators
                 else if (e is CompositeCurve && WriteBulgePolyline(o, handles, (CompositeCurve)e, owner, attributes))
                 {
                 }
-                else if (e is CompositeCurve)
+                else if (e is CompositeCurve || e is Region)
                 {
-                    foreach (ICurve c in ((CompositeCurve)e).CurveList)
-                    {
-                        Entity ce = c as Entity;
-                        if (ce != null) WriteEntity(o, handles, ce, owner, attributes ?? e);
-                    }
-                }
-                else if (e is Region)
-                {
-                    foreach (ICurve c in ((Region)e).ContourList)
+                    foreach (ICurve c in e is Region ? ((Region)e).ContourList : ((CompositeCurve)e).CurveList)
                     {
                         Entity ce = c as Entity;
                         if (ce != null) WriteEntity(o, handles, ce, owner, attributes ?? e);
