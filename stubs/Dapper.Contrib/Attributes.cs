@@ -32,16 +32,4 @@ namespace Dapper.Contrib.Extensions
     public class ComputedAttribute : Attribute
     {
     }
-
-    /// <summary>Write(false): property that is never written nor read as a column.</summary>
-    [AttributeUsage(AttributeTargets.Property)]
-    public class WriteAttribute : Attribute
-    {
-        public WriteAttribute(bool write)
-        {
-            Write = write;
-        }
-
-        public bool Write { get; }
-    }
 }

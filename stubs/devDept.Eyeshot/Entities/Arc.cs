@@ -1,6 +1,5 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -48,8 +47,6 @@ namespace devDept.Eyeshot.Entities
 
         /// <summary>For deserializers that build the object first (006 CAMSerializer).</summary>
         private Arc() { }
-
-        protected Arc(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         private void SetAngles(double startAngle, double endAngle)
         {

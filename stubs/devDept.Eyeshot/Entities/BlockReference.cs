@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.Serialization;
 using devDept.Geometry;
 
@@ -56,8 +55,6 @@ namespace devDept.Eyeshot.Entities
             for (int i = 0; i < 16; i++) m[i] = Transformation[i / 4, i % 4];
             info.AddValue("Transformation", m);
         }
-
-        public Point3D InsertionPoint => new Point3D(Transformation[0, 3], Transformation[1, 3], Transformation[2, 3]);
 
         /// <summary>
         /// Copies of the block's entities moved by Transformation (one level: nested references stay

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -39,17 +38,6 @@ namespace devDept.Eyeshot.Entities
             CurveList = another.CurveList.Select(c => (ICurve)((Entity)c).Clone()).ToList();
         }
 
-        protected CompositeCurve(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            CurveList = ((Entity[])info.GetValue("CurveList", typeof(Entity[]))).Cast<ICurve>().ToList();
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("CurveList", CurveList.Cast<Entity>().ToArray());
-        }
-
         /// <summary>Puts the pieces end to end, reordering and reversing them where needed.</summary>
         /// <summary>Whether every point of the chain lies within tolerance of the plane.</summary>
         public bool IsInPlane(Plane plane, double tolerance)
@@ -62,12 +50,6 @@ namespace devDept.Eyeshot.Entities
         {
             IEnumerable<ICurve> pieces = flatten ? GetIndividualCurves() : CurveList;
             return pieces.Select(c => { Entity e = (Entity)((Entity)c).Clone(); if (e.ColorMethod == colorMethodType.byParent) { e.Color = Color; e.ColorMethod = colorMethodType.byEntity; } return e; }).ToArray();
-        }
-
-        public void SortAndOrient()
-        {
-            SortCurves(CurveTools.PointTolerance);
-            RegenMode = regenType.RegenAndCompile;
         }
 
         /// <summary>

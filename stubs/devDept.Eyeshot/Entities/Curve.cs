@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -36,24 +35,6 @@ namespace devDept.Eyeshot.Entities
             Degree = another.Degree;
             KnotVector = (double[])another.KnotVector.Clone();
             ControlPoints = another.ControlPoints.Select(p => new Point4D(p)).ToArray();
-        }
-
-        protected Curve(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            Degree = info.GetInt32("Degree");
-            KnotVector = (double[])info.GetValue("KnotVector", typeof(double[]));
-            double[] c = (double[])info.GetValue("ControlPoints", typeof(double[]));
-            ControlPoints = new Point4D[c.Length / 4];
-            for (int i = 0; i < ControlPoints.Length; i++)
-                ControlPoints[i] = new Point4D(c[4 * i], c[4 * i + 1], c[4 * i + 2], c[4 * i + 3]);
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Degree", Degree);
-            info.AddValue("KnotVector", KnotVector);
-            info.AddValue("ControlPoints", ControlPoints.SelectMany(p => new[] { p.X, p.Y, p.Z, p.W }).ToArray());
         }
 
         private static double[] UniformKnots(int degree, int count)

@@ -1,7 +1,6 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -44,19 +43,6 @@ namespace devDept.Eyeshot.Entities
             RadiusY = another.RadiusY;
             t0 = another.t0;
             t1 = another.t1;
-        }
-
-        protected Ellipse(SerializationInfo info, StreamingContext context) : base(info, context)
-        {
-            double[] f = (double[])info.GetValue("Frame", typeof(double[]));
-            Plane = new Plane(new Point3D(f[0], f[1], f[2]), new Vector3D(f[3], f[4], f[5]), new Vector3D(f[6], f[7], f[8]));
-            RadiusX = f[9]; RadiusY = f[10]; t0 = f[11]; t1 = f[12];
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Frame", new[] { Plane.Origin.X, Plane.Origin.Y, Plane.Origin.Z, Plane.AxisX.X, Plane.AxisX.Y, Plane.AxisX.Z, Plane.AxisY.X, Plane.AxisY.Y, Plane.AxisY.Z, RadiusX, RadiusY, t0, t1 });
         }
 
         /// <summary>The parameter of the direction of point seen from the centre, in [t0, t0 + 2pi).</summary>

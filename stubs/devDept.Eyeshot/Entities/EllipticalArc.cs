@@ -1,6 +1,5 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -36,8 +35,6 @@ namespace devDept.Eyeshot.Entities
         }
 
         public EllipticalArc(EllipticalArc another) : base(another) { }
-
-        protected EllipticalArc(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         public override object Clone() { return new EllipticalArc(this); }
     }

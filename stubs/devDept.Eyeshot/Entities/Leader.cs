@@ -1,6 +1,5 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
 using System;
-using System.Runtime.Serialization;
 
 namespace devDept.Eyeshot.Entities
 {
@@ -9,8 +8,6 @@ namespace devDept.Eyeshot.Entities
     public class Leader : Entity
     {
         public Leader(Leader another) : base(another) { }
-
-        protected Leader(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         public override object Clone() { return new Leader(this); }
     }

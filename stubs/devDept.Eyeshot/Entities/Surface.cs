@@ -1,5 +1,4 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
@@ -166,13 +165,6 @@ namespace devDept.Eyeshot.Entities
         public ssiFailureType TrimBy(ICurve curve, bool keepOtherSide)
         {
             return ssiFailureType.Failed;
-        }
-
-        /// <summary>Surface/curve intersection needs the kernel: none is found.</summary>
-        public ssiFailureType IntersectWith(ICurve curve, double tolerance, out ICurve[] intersections)
-        {
-            intersections = new ICurve[0];
-            return ssiFailureType.NoIntersection;
         }
 
         public ssiFailureType IntersectWith(Surface other, double tolerance, ref ICurve[] intersections)

@@ -5,13 +5,7 @@ namespace devDept.Eyeshot
     public enum viewType
     {
         Top,
-        Bottom,
-        Front,
-        Rear,
-        Left,
-        Right,
         Isometric,
-        Trimetric,
-        Dimetric
+        Trimetric
     }
 }
