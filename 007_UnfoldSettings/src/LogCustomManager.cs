@@ -24,6 +24,7 @@ namespace UnfoldSettings
         /// </summary>
         public static void WriteLog(List<string> lsMessage, bool append = false)
         {
+            if (!NeedLog()) return;
             DateTime dt = DateTime.Now;
 
             // The file name is cached on first write; later changes to the setting are not picked
@@ -50,7 +51,7 @@ namespace UnfoldSettings
         /// </summary>
         public static void WriteLog(string sMessage, bool append = true)
         {
-            if (string.IsNullOrEmpty(sMessage)) return;
+            if (string.IsNullOrEmpty(sMessage) || !NeedLog()) return;
             DateTime dt = DateTime.Now;
 
             if (_sLogFile == null) _sLogFile = SettingsManager.AskForLogUnfold;
