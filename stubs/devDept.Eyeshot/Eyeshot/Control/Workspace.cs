@@ -6,7 +6,7 @@ namespace devDept.Eyeshot.Control
 {
     /// <summary>
     /// The document behind a viewport: entities, layers, blocks, line types and text styles, and the
-    /// runner of WorkUnits. It draws nothing: Invalidate, Refresh and ZoomFit change no picture.
+    /// runner of WorkUnits. It draws nothing: Invalidate and Refresh change no picture; ZoomFit sets a Model's camera.
     /// </summary>
     public class Workspace : System.Windows.Forms.UserControl
     {
@@ -136,15 +136,16 @@ namespace devDept.Eyeshot.Control
             Entities.UpdateBoundingBox();
         }
 
-        /// <summary>Would fit the view to the entities: only the box is brought up to date.</summary>
+        /// <summary>Fits the view to the entities: the box is brought up to date and a Model's camera centred on it.</summary>
         public void ZoomFit()
         {
-            Entities.UpdateBoundingBox();
+            ZoomFit(5);
         }
 
         public void ZoomFit(int marginPercent)
         {
             Entities.UpdateBoundingBox();
+            (this as Model)?.FitCamera(marginPercent);
         }
 
         /// <summary>Empties the document: entities, blocks other than the root, layers other than "0".</summary>
@@ -162,16 +163,5 @@ namespace devDept.Eyeshot.Control
 
         /// <summary>Would draw the surface normals; nothing is drawn.</summary>
         public bool ShowNormals { get; set; }
-
-        /// <summary>Nothing is drawn, so no item is ever under the mouse.</summary>
-        public SelectedItem GetItemUnderMouseCursor(System.Drawing.Point mousePosition, bool selectableOnly = true)
-        {
-            return null;
-        }
-
-        public SelectedItem[] GetAllItemsUnderMouseCursor(System.Drawing.Point mousePosition, bool selectableOnly = true)
-        {
-            return new SelectedItem[0];
-        }
 }
 }
