@@ -428,15 +428,15 @@ namespace UnfoldFileFormat
 			CustomContour extContour = bExtOrig ? this.extContourOrig : this.extContourAdapt;
 			double dTol = UserMode._dTolerance;
 
-			//if the point is on the origin (because of x,0 coordinates) then move it in Z+
+			//a point of the far face is moved back onto the plane of the contour
 			//check wether the 2 planes are the same
 			Plane pl0 = new Plane(_origEdgeP1, this.depthDirection);
 			Plane pl1 = new Plane(pCorner, this.depthDirection);
 
-			//if the planes are the same then move the point in Z+
+			//if the planes are parallel (not the same) then move the point
 			Segment3D inter = null;
 			planeIntersectionType pIntType = MathUtils.Intersection(pl0, pl1, out inter);
-			if (pIntType.Equals(planeIntersectionType.Coincident))
+			if (pIntType.Equals(planeIntersectionType.Parallel))
 			{
 				pCorner -= this.depthDirection;
 			}
@@ -522,15 +522,15 @@ namespace UnfoldFileFormat
 			CustomContour extContour = bExtOrig ? this.extContourOrig : this.extContourAdapt;
 			double dTol = UserMode._dTolerance;
 
-			//if the point is on the origin (because of x,0 coordinates) then move it in Z+
+			//a point of the far face is moved back onto the plane of the contour
 			//check wether the 2 planes are the same
 			Plane pl0 = new Plane(_origEdgeP1, this.depthDirection);
 			Plane pl1 = new Plane(pCorner, this.depthDirection);
 
-			//if the planes are the same then move the point in Z+
+			//if the planes are parallel (not the same) then move the point
 			Segment3D inter = null;
 			planeIntersectionType pIntType = MathUtils.Intersection(pl0, pl1, out inter);
-			if (pIntType.Equals(planeIntersectionType.Coincident))
+			if (pIntType.Equals(planeIntersectionType.Parallel))
 			{
 				pCorner -= this.depthDirection;
 			}
