@@ -67,6 +67,7 @@ namespace RalnefenUnfoldCore
             _holeObserver = observer;
             _sHoleObjectName = Params[0] as string;
             _eCurrentMode = ModeType.HoleCreateMode;
+            _bHoleMouseLocked = false;
         }
 
         /// <summary>
@@ -74,6 +75,7 @@ namespace RalnefenUnfoldCore
         /// </summary>
         public void HoleLockMouse()
         {
+            _bHoleMouseLocked = true;
         }
 
         /// <summary>

@@ -63,6 +63,7 @@ namespace RalnefenUnfoldCore
             Display.Init(_viewport);
             EdgeSelectionManager.Init();
             Current = this;
+            HookMouse();
         }
 
         #region Properties

@@ -59,7 +59,10 @@ namespace RalnefenUnfoldCore
 
         public void MagneticModeChecked(bool bChecked) { }
 
-        public void ChangeMeshMeasureMode(int iMode) { }
+        /// <summary>What a measure gives: 0 the distance, 1 the angle.</summary>
+        protected int _iMeasureMode = SettingsManager.MeshMeasureDMode;
+
+        public void ChangeMeshMeasureMode(int iMode) { _iMeasureMode = iMode; }
 
         public void InitPrint(bool bVectorized, string sTitle, bool bDisplayBorder, bool bFileExport, Size size)
         {
