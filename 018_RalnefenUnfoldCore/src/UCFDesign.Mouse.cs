@@ -208,8 +208,9 @@ namespace RalnefenUnfoldCore
                 string sPlate = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(lSides), new List<ICurve>(), Vector3D.AxisZ);
                 if (sPlate == null)
                     return;
+                // addProcSurfObj put the plate into the undo list.
                 ProcSurfaceObjectList.RefreshAndDrawObjects();
-                ModeChanged(sPlate, ActionType.Create);
+                ModeChanged(null, ActionType.Create);
             }
             else if (_lClickedPoints.Count == 0 || !_lClickedPoints.Last().Equals(p))
                 _lClickedPoints.Add(p);
@@ -237,24 +238,29 @@ namespace RalnefenUnfoldCore
             Vector3D vWidth = Vector3D.AxisZ * -UserMode.ProfilModeSet.Width;
             Point3D a = lPoints[0], b = lPoints[1];
             List<ICurve> lSides = new List<ICurve>() { new Line(a, b), new Line(b, b + vWidth), new Line(b + vWidth, a + vWidth), new Line(a + vWidth, a) };
+            // The sheet's depth goes the way the line turns, so the folds turn that way.
             Vector3D vDepth = Vector3D.Cross(new Vector3D(a, b), Vector3D.AxisZ);
             vDepth.Normalize();
-            string sLast = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(lSides), new List<ICurve>(), vDepth);
-            if (sLast == null)
+            if (lPoints.Count > 2 && Vector3D.Dot(vDepth, new Vector3D(b, lPoints[2])) < 0)
+                vDepth.Negate();
+            string sBase = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(lSides), new List<ICurve>(), vDepth);
+            if (sBase == null)
                 return;
+            string sLast = sBase;
             for (int i = 2; i < lPoints.Count && sLast != null; i++)
             {
                 Vector3D vPrevious = new Vector3D(lPoints[i - 2], lPoints[i - 1]), vNext = new Vector3D(lPoints[i - 1], lPoints[i]);
                 double dTurn = Vector3D.AngleBetween(vPrevious, vNext) * 180 / Math.PI;
                 Point3D p1 = lPoints[i - 1], p2 = lPoints[i - 1] + vWidth;
-                sLast = AddFoldAndFlange(sLast, ref p1, ref p2, vPrevious, dTurn, vNext.Length);
+                sLast = AddFoldAndFlange(sLast, ref p1, ref p2, vPrevious, dTurn, vNext.Length, i + 1 < lPoints.Count ? new Vector3D(lPoints[i], lPoints[i + 1]) : null);
             }
+            // The folds and flanges join the plate's creation in the undo list: one undo takes the profile back.
             ProcSurfaceObjectList.RefreshAndDrawObjects();
-            ModeChanged(ProcSurfaceObjectList.ProcSurfObj.Last().ObjectName, ActionType.Create);
+            ModeChanged(sBase, ActionType.Extrude);
         }
 
         /// <summary>A fold of dAngle degrees on the edge p1-p2 of sParent, going along vOut, and a flange dLength long after it; the flange's name or null.</summary>
-        private static string AddFoldAndFlange(string sParent, ref Point3D p1, ref Point3D p2, Vector3D vOut, double dAngle, double dLength)
+        private static string AddFoldAndFlange(string sParent, ref Point3D p1, ref Point3D p2, Vector3D vOut, double dAngle, double dLength, Vector3D vNextTurn = null)
         {
             ProcSurfaceObject parent = ProcSurfaceObjectList.getProcSurObjByName(sParent);
             Vector3D vOutUnit = vOut.Clone() as Vector3D;
@@ -269,6 +275,9 @@ namespace RalnefenUnfoldCore
             Vector3D vFlange = vOutUnit * Math.Cos(dRad) + vDepth * Math.Sin(dRad);
             Vector3D vFlangeDepth = vDepth * Math.Cos(dRad) - vOutUnit * Math.Sin(dRad);
             vFlange.Length = dLength;
+            // In a profile, the flange's depth goes the way the next fold turns.
+            if (vNextTurn != null && Vector3D.Dot(vFlangeDepth, vNextTurn) < 0)
+                vFlangeDepth.Negate();
             return ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vFlange, vFlangeDepth, 0, 1, sFold, true);
         }
         #endregion

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CysaDex;
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using UnfoldFileFormat;
+using UnfoldSettings;
+using Xunit;
+
+namespace RalnefenUnfold.Tests
+{
+    /// <summary>
+    /// The design modes driven as a user does: a mode button of 004's ViewModelLogic, then mouse
+    /// events on the design viewport at the screen point of a known corner, edge or face (from the
+    /// view's world-to-screen mapping). Each change is taken back by Undo.
+    /// </summary>
+    [Collection("UnfoldSettings")]
+    public class DesignModesTests
+    {
+        private static readonly string _sFolder = Path.Combine(Path.GetTempPath(), "DesignModesTests");
+
+        private static List<ProcSurfaceObject> Objects => ProcSurfaceObjectList.ProcSurfObj.ToList();
+
+        /// <summary>
+        /// Opens a 100 x 50 plate (in XY, 10 thick along +Z, seen from above) and, with bFold, a fold
+        /// and a 40 long flange on its right edge.
+        /// </summary>
+        private static ViewModelLogic OpenPlate(bool bFold)
+        {
+            SettingsManager.Init();
+            Directory.CreateDirectory(_sFolder);
+            ViewModelLogic vm = new ViewModelLogic();
+            vm.Init_UCFDesign();
+            vm.currentUC.Size = new Size(800, 600);
+            vm.currentUC.ResetViewport();
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0) };
+            string sPlate = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) }), new List<ICurve>(), Vector3D.AxisZ);
+            if (bFold)
+            {
+                Point3D p1 = new Point3D(100, 0, 0), p2 = new Point3D(100, 50, 0);
+                string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
+                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisZ * 40, Vector3D.AxisX, 0, 1, sFold, true);
+            }
+            string sFileName = Path.Combine(_sFolder, "plate.luf");
+            ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
+            vm.currentUC.ResetViewport();
+            RecentFiles.AddToRecentFiles(sFileName);
+            vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "1"));
+            return vm;
+        }
+
+        private static void Mouse(string sEvent, Point3D world, MouseButtons button = MouseButtons.Left)
+        {
+            Model model = ProcSurfaceObjectList.SingleViewportLayout;
+            Point3D screen = model.WorldToScreen(world);
+            typeof(Control).GetMethod(sEvent, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(model, new object[] { new MouseEventArgs(button, 1, (int)Math.Round(screen.X), (int)Math.Round(screen.Y), 0) });
+        }
+
+        /// <summary>A press at the point and a release at releasedAt (the same point when none).</summary>
+        private static void Click(Point3D world, Point3D releasedAt = null)
+        {
+            Mouse("OnMouseDown", world);
+            Mouse("OnMouseUp", releasedAt ?? world);
+        }
+
+        private static double Extent(ProcSurfaceObject obj, Func<Point3D, double> coordinate)
+        {
+            return obj.ExtContourAdapt.Edges.Max(e => coordinate(e.P0)) - obj.ExtContourAdapt.Edges.Min(e => coordinate(e.P0));
+        }
+
+        [Fact]
+        public void CreateAndProfileModesBuildFromTheClickedPoints()
+        {
+            ViewModelLogic vm = OpenPlate(false);
+            vm.currentUC.ResetViewport();
+            vm.currentUC.CreateModeButton();
+            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(60, 0, 0), new Point3D(60, 30, 0), new Point3D(0, 30, 0) })
+                Click(p);
+            Assert.Empty(Objects);
+            Click(new Point3D(0, 0, 0));
+            ProcSurfaceObject plate = Assert.Single(Objects);
+            Assert.Equal(4, plate.ExtContourAdapt.Edges.Count);
+            Assert.Equal(60, Extent(plate, p => p.X), 6);
+            Assert.Equal(30, Extent(plate, p => p.Y), 6);
+            vm.CMDUndo.Execute(null);
+            Assert.Empty(Objects);
+
+            // Profile: the line 0,0 - 60,0 - 60,30 (ended by a click back on its last point), 40 wide.
+            vm.currentUC.ProfilModeButton();
+            UserMode.ProfilModeSet.Width = 40;
+            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(60, 0, 0), new Point3D(60, 30, 0), new Point3D(60, 30, 0) })
+                Click(p);
+            Assert.Equal(3, Objects.Count);
+            Assert.True(Objects[1].FoldingObject);
+            Assert.Equal(40, Extent(Objects[2], p => p.Z), 6);
+            Assert.Equal(0, Extent(Objects[2], p => p.X), 6);
+            vm.CMDUndo.Execute(null);
+            Assert.Empty(Objects);
+        }
+
+        [Fact]
+        public void PullModeAddsAFoldAndAFlangeOnTheFreeEdgeUnderTheMouse()
+        {
+            ViewModelLogic vm = OpenPlate(false);
+            vm.currentUC.PullModeButton();
+            Click(new Point3D(200, 25, 0));
+            Click(new Point3D(50, 25, 0));
+            Assert.Single(Objects);
+
+            // Dragged 30 from the right edge.
+            Click(new Point3D(100, 25, 0), new Point3D(130, 25, 0));
+            Assert.Equal(3, Objects.Count);
+            Assert.True(Objects[1].FoldingObject);
+            Assert.Equal(Objects[1].ObjectName, Objects[2].ParentBlockName);
+            Assert.Equal(30, Extent(Objects[2], p => p.Z), 6);
+            Assert.Equal(50, Extent(Objects[2], p => p.Y), 6);
+
+            vm.CMDUndo.Execute(null);
+            Assert.Single(Objects);
+        }
+
+        [Fact]
+        public void CornerModesRoundChamferAndNotchTheCornerUnderTheMouse()
+        {
+            ViewModelLogic vm = OpenPlate(false);
+            SettingsManager._settings.dCornerAdjustmentRadius = 5;
+            SettingsManager._settings.dNotchWidth = 4;
+            SettingsManager._settings.dNotchDepth = 3;
+            ProcSurfaceObject plate = Objects[0];
+
+            vm.currentUC.SmoothCornerModeButton();
+            Click(new Point3D(50, 25, 10));
+            Assert.Equal(4, Objects[0].ExtContourAdapt.Edges.Count);
+            Click(new Point3D(0, 0, 10));
+            Assert.Contains(Objects[0].ExtContourAdapt.Edges, e => e.IEdgeType == 1 && e.P0.DistanceTo(new Point3D(0, 5, 0)) < 1e-6);
+
+            vm.currentUC.ChamferModeButton();
+            Click(new Point3D(0, 50, 10));
+            Assert.Contains(Objects[0].ExtContourAdapt.Edges, e => e.P0.DistanceTo(new Point3D(5, 50, 0)) < 1e-6 && e.P1.DistanceTo(new Point3D(0, 45, 0)) < 1e-6);
+
+            vm.currentUC.GrugeageModeButton();
+            Click(new Point3D(100, 50, 10));
+            Assert.Contains(Objects[0].ExtContourAdapt.Edges, e => e.P0.DistanceTo(new Point3D(97, 46, 0)) < 1e-6);
+            Assert.Equal(8, Objects[0].ExtContourAdapt.Edges.Count);
+
+            for (int i = 0; i < 3; i++)
+                vm.CMDUndo.Execute(null);
+            Assert.Equal(4, Objects[0].ExtContourAdapt.Edges.Count);
+            Assert.All(Objects[0].ExtContourAdapt.Edges, e => Assert.Equal(0, e.IEdgeType));
+        }
+
+        [Fact]
+        public void DeleteAndFilmModesActOnThePickedObjectAndFace()
+        {
+            ViewModelLogic vm = OpenPlate(true);
+            vm.currentUC.ProtectiveFilmButton();
+            Click(new Point3D(50, 25, 10));
+            Assert.Equal(1, Objects[0].ProtectiveFilm);
+            vm.CMDUndo.Execute(null);
+            Assert.Equal(-1, Objects[0].ProtectiveFilm);
+
+            vm.currentUC.DeleteModeButton();
+            Click(new Point3D(-50, 25, 10));
+            Assert.Equal(3, Objects.Count);
+            Click(new Point3D(50, 25, 10));
+            Assert.Empty(Objects);
+            vm.CMDUndo.Execute(null);
+            Assert.Equal(3, Objects.Count);
+        }
+
+        [Fact]
+        public void MeasureAndHoleModesReportWhatIsUnderTheMouse()
+        {
+            ViewModelLogic vm = OpenPlate(false);
+            string sMeasure = null;
+            vm.currentUC.statusBar += args => sMeasure = args.position;
+            vm.currentUC.MeasureModeButton();
+            Click(new Point3D(0.5, 0.5, 10));
+            Click(new Point3D(99.5, 49.5, 10));
+            Assert.Equal(StringProcess.GetString(Math.Round(Math.Sqrt(100 * 100 + 50 * 50), 3)), sMeasure);
+
+            vm.CMDHole.Execute(null);
+            vm.Init_UCHoleDesign();
+            Click(new Point3D(50, 25, 10));
+            Assert.NotNull(vm.VMHoleCreate);
+            Mouse("OnMouseMove", new Point3D(30, 20, 10), MouseButtons.None);
+            double dX = vm.VMHoleCreate.Xpos, dY = vm.VMHoleCreate.Ypos;
+            Assert.True(dX > 0 && dY > 0);
+            vm.currentUC.AddHolesButton();
+            Assert.Single(Objects[0].IntContour);
+            vm.CMDUndo.Execute(null);
+            Assert.Empty(Objects[0].IntContour);
+        }
+    }
+}
