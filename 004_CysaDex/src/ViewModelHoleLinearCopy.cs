@@ -115,17 +115,17 @@ namespace CysaDex
         /// <summary>
         /// Created once on first read and reused after.
         /// </summary>
-        private GalaSoft.MvvmLight.Command.RelayCommand _CMDShowDirection;
+        private GalaSoft.MvvmLight.CommandWpf.RelayCommand _CMDShowDirection;
 
         /// <summary>
         /// Gets the CMDShowDirection.
         /// </summary>
-        public GalaSoft.MvvmLight.Command.RelayCommand CMDShowDirection
+        public GalaSoft.MvvmLight.CommandWpf.RelayCommand CMDShowDirection
         {
             get
             {
                 return _CMDShowDirection
-                    ?? (_CMDShowDirection = new GalaSoft.MvvmLight.Command.RelayCommand(
+                    ?? (_CMDShowDirection = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(
                                           ExecuteCMDShowDirection,
                                           CanExecuteCMDShowDirection));
             }

@@ -1,7 +1,7 @@
 using RalnefenUnfoldCore;
 using System;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using log4net;
 
 namespace CysaDex

@@ -9,7 +9,7 @@ using System.Resources;
 using System.Text;
 
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 using UnfoldSettings;
 
