@@ -30,8 +30,14 @@ namespace ValteRo
         public void Load()
         {
             // Load can be called more than once, so this guard keeps InitializeComponent and the
-            // focus list from running twice. Named fields stay null until Load has run.
-            if (_isLoaded) return;
+            // focus list from running twice. Named fields stay null until Load has run. Each hole
+            // session has its own ViewModelHoles (after an exit Init_UCHoleDesign makes a new one),
+            // so the panel takes the current one each time it is shown.
+            if (_isLoaded)
+            {
+                this.DataContext = new ViewModelLocator().ViewModelLogicSettings.VMHoleCreate;
+                return;
+            }
 
             InitializeComponent();
 
