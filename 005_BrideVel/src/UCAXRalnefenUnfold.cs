@@ -687,6 +687,17 @@ namespace BrideVel
 
 		protected override void Dispose(bool disposing)
 		{
+            if (disposing)
+            {
+                // Closing the control asks to save the design, clears the autosave and releases
+                // the unfold resources (nothing left to do when the Quit item has done it).
+                ValteRo.UCRalnefenUnfoldMain ctrlUnfold = (this.elementHost1 != null) ? this.elementHost1.Child as ValteRo.UCRalnefenUnfoldMain : null;
+                if (ctrlUnfold != null)
+                {
+                    ctrlUnfold.OnClose();
+                }
+            }
+
             if (disposing && (this.components != null))
             {
                 this.components.Dispose();

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms.Integration;
 using System.Windows.Input;
+using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using log4net;
@@ -466,6 +467,11 @@ namespace ValteRo
 		/// <returns></returns>
 		public int OnClose()
 		{
+			// Quit and the host's disposal both close the control: after a Quit, nothing is left
+			// to do.
+			if (_bClosed)
+				return 0;
+
 			// The unfold viewport is notified first. The design viewport's exit result, which
 			// receives all three viewports, becomes the return value, or 0 when no design viewport
 			// exists.
@@ -479,6 +485,33 @@ namespace ValteRo
 			}
 			else
 				return 0;
+		}
+
+		private bool _bClosed;
+
+		/// <summary>
+		/// Quit: OnClose asks to save the design, clears the autosave and releases the unfold
+		/// resources; unless the user cancelled, the window holding the control is closed (a WPF
+		/// window, else the form of the WinForms host).
+		/// </summary>
+		private void MenuItemQuit_Click(object sender, RoutedEventArgs e)
+		{
+			if (OnClose() < 0)
+				return;
+			_bClosed = true;
+
+			Window window = Window.GetWindow(this);
+			if (window != null)
+			{
+				window.Close();
+				return;
+			}
+			HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
+			System.Windows.Forms.Control host = (source != null) ? System.Windows.Forms.Control.FromChildHandle(source.Handle) : null;
+			if (host != null && host.FindForm() != null)
+			{
+				host.FindForm().Close();
+			}
 		}
 
 		/// <summary>
