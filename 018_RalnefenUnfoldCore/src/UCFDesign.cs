@@ -545,19 +545,36 @@ namespace RalnefenUnfoldCore
 
         #region Settings
         /// <summary>
-        /// The current parameters (iPage: 8 design, 9 quick measure) become effective: the
-        /// listeners read them again.
+        /// Opens the parameters window on its page (iPage: 8 design, 9 quick measure); after OK
+        /// the stored parameters are the design's and the listeners read them again. Cancel
+        /// changes nothing.
         /// </summary>
         public void SettingsButton(int iPage)
         {
-            SettingsManager.ReadSettings(false);
-            OnSettingsModified();
+            using (WParameters window = new WParameters(iPage))
+            {
+                if (window.ShowDialog() == DialogResult.OK)
+                    OnSettingsModified();
+            }
         }
 
         private void OnSettingsModified()
         {
             SettingsModified?.Invoke();
-            ParametersCompatibilityChanged?.Invoke(new ParameterCompatibilityChangedEventArgs() { bAreParametersCompatible = true });
+            ParametersCompatibilityChanged?.Invoke(new ParameterCompatibilityChangedEventArgs() { bAreParametersCompatible = AreParametersCompatible() });
+        }
+
+        /// <summary>
+        /// The open design keeps the sheet thickness and material of its objects (every object
+        /// takes the first one's thickness): they must be those of the current parameters. An
+        /// empty design fits any.
+        /// </summary>
+        private static bool AreParametersCompatible()
+        {
+            ProcSurfaceObject first = ProcSurfaceObjectList.ProcSurfObj?.FirstOrDefault();
+            Settings settings = SettingsManager._settings;
+            return first == null
+                || (Math.Abs(first.SheetThickness - settings.Ep) <= UserMode._dTolerance && first.MaterialType == settings.iMaterialType);
         }
 
         /// <summary>
