@@ -20,16 +20,6 @@ namespace RalnefenUnfold.Tests
     [Collection("UnfoldSettings")]
     public class ParametersTests
     {
-        private static ViewModelLogic NewViewModel()
-        {
-            SettingsManager.Init();
-            ViewModelLogic vm = new ViewModelLogic();
-            vm.Init_UCFDesign();
-            vm.Init_UCUnfold();
-            vm.currentUC.ResetViewport();
-            return vm;
-        }
-
         /// <summary>
         /// Runs the command; fill gets each parameters window it opens (a failure in fill closes
         /// the window and is thrown once the command is back).
@@ -75,19 +65,25 @@ namespace RalnefenUnfold.Tests
         }
 
         /// <summary>
-        /// Runs the test with the stored parameters kept aside and written back afterwards.
+        /// Runs the test on a view model made as the main window makes it, over an empty design;
+        /// the stored parameters are kept aside and written back, and the design emptied, after.
         /// </summary>
-        private static void KeepingStoredSettings(Action test)
+        private static void WithViewModel(Action<ViewModelLogic> test)
         {
             Settings before = SettingsManager.ReadSettings(true);
-            SettingsManager.ReadSettings(true);
             List<MaterialEntry> lMaterials = SettingsManager._lMaterialSettings;
+            SettingsManager.Init();
+            ViewModelLogic vm = new ViewModelLogic();
+            vm.Init_UCFDesign();
+            vm.Init_UCUnfold();
+            vm.currentUC.ResetViewport();
             try
             {
-                test();
+                test(vm);
             }
             finally
             {
+                vm.currentUC.ResetViewport();
                 SettingsManager._lMaterialSettings = lMaterials;
                 SettingsManager.WriteSettings(before, true);
             }
@@ -101,9 +97,8 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
-        public void EditParametersOkStoresThicknessRadiusAndMaterialForTheNextObjects() => KeepingStoredSettings(() =>
+        public void EditParametersOkStoresThicknessRadiusAndMaterialForTheNextObjects() => WithViewModel(vm =>
         {
-            ViewModelLogic vm = NewViewModel();
             SettingsManager._lMaterialSettings = new List<MaterialEntry>()
             {
                 new MaterialEntry("Steel", 2, new List<MaterialToneEntry>() { new MaterialToneEntry("Raw", 1) }, new List<MaterialThicknessEntry>()),
@@ -132,9 +127,8 @@ namespace RalnefenUnfold.Tests
         });
 
         [Fact]
-        public void RefusedValuesKeepTheStoredOnesAndCancelChangesNothing() => KeepingStoredSettings(() =>
+        public void RefusedValuesKeepTheStoredOnesAndCancelChangesNothing() => WithViewModel(vm =>
         {
-            ViewModelLogic vm = NewViewModel();
             Settings settings = SettingsManager._settings;
             double dEp = settings.Ep, dRadius = settings.dInteriorRadius;
 
@@ -172,9 +166,8 @@ namespace RalnefenUnfold.Tests
         });
 
         [Fact]
-        public void DesignOfAnotherThicknessIsReportedIncompatible() => KeepingStoredSettings(() =>
+        public void DesignOfAnotherThicknessIsReportedIncompatible() => WithViewModel(vm =>
         {
-            ViewModelLogic vm = NewViewModel();
             string sEp = StringProcess.GetString(SettingsManager._settings.Ep);
             AddPlate();
 
