@@ -301,7 +301,10 @@ namespace RalnefenUnfoldCore
             if (Math.Abs(downPt.X - upPt.X) + Math.Abs(downPt.Y - upPt.Y) <= 2)
                 dLength = UserMode.ProfilModeSet.Width;
             Point3D p1 = edge.P0.Clone() as Point3D, p2 = edge.P1.Clone() as Point3D;
+            int iCount = ProcSurfaceObjectList.ProcSurfObj.Count;
             string sFlange = AddFoldAndFlange(obj.ObjectName, ref p1, ref p2, Outward(obj, edge), 90, dLength);
+            if (ProcSurfaceObjectList.ProcSurfObj.Count == iCount)
+                return;
             ProcSurfaceObjectList.RefreshAndDrawObjects();
             ModeChanged(sFlange ?? obj.ObjectName, sFlange != null ? ActionType.Create : ActionType.Edit);
         }
