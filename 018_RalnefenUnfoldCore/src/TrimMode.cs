@@ -40,9 +40,13 @@ namespace RalnefenUnfoldCore
         /// <summary>The object whose face gave the plane (not cut in all-objects mode).</summary>
         internal static string PlaneObjectName { get; private set; }
 
+        /// <summary>
+        /// The plane mode on or off: the plane is to be picked again, on its unflipped side.
+        /// </summary>
         public static void SetTrimMode(bool bEnable)
         {
             _bEnabled = bEnable;
+            _bFlipped = false;
             SetPlane(null, null);
         }
 

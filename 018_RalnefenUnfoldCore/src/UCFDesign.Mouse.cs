@@ -209,6 +209,7 @@ namespace RalnefenUnfoldCore
                 if (sPlate == null)
                     return;
                 // addProcSurfObj put the plate into the undo list.
+                ProcSurfaceObjectList.AddToDrawingList(sPlate);
                 ProcSurfaceObjectList.RefreshAndDrawObjects();
                 ModeChanged(null, ActionType.Create);
             }
@@ -255,6 +256,7 @@ namespace RalnefenUnfoldCore
                 sLast = AddFoldAndFlange(sLast, ref p1, ref p2, vPrevious, dTurn, vNext.Length, i + 1 < lPoints.Count ? new Vector3D(lPoints[i], lPoints[i + 1]) : null);
             }
             // The folds and flanges join the plate's creation in the undo list: one undo takes the profile back.
+            ProcSurfaceObjectList.AddToDrawingList(sBase);
             ProcSurfaceObjectList.RefreshAndDrawObjects();
             ModeChanged(sBase, ActionType.Extrude);
         }

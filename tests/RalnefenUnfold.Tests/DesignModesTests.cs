@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using CysaDex;
+using RalnefenUnfoldCore;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -86,6 +87,7 @@ namespace RalnefenUnfold.Tests
             Assert.Empty(Objects);
             Click(new Point3D(0, 0, 0));
             ProcSurfaceObject plate = Assert.Single(Objects);
+            Assert.Equal(6, ProcSurfaceObjectList.SingleViewportLayout.Blocks[plate.ObjectName].Entities.Count);
             Assert.Equal(4, plate.ExtContourAdapt.Edges.Count);
             Assert.Equal(60, Extent(plate, p => p.X), 6);
             Assert.Equal(30, Extent(plate, p => p.Y), 6);
@@ -197,6 +199,33 @@ namespace RalnefenUnfold.Tests
             Assert.Single(Objects[0].IntContour);
             vm.CMDUndo.Execute(null);
             Assert.Empty(Objects[0].IntContour);
+        }
+
+        [Fact]
+        public void TrimModeCutsThePickedObjectByThePlaneOfThePickedFace()
+        {
+            ViewModelLogic vm = OpenPlate(false);
+            // A plate standing across the first one at x = 60, seen from a corner.
+            Point3D[] p = { new Point3D(60, -10, -20), new Point3D(60, 60, -20), new Point3D(60, 60, 20), new Point3D(60, -10, 20) };
+            string sWall = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) }), new List<ICurve>(), Vector3D.AxisX);
+            ProcSurfaceObjectList.AddToDrawingList(sWall);
+            ProcSurfaceObjectList.RefreshAndDrawObjects();
+            ProcSurfaceObjectList.SingleViewportLayout.SetView(viewType.Isometric);
+            ProcSurfaceObjectList.SingleViewportLayout.ZoomFit();
+
+            vm.CMDTrimMode.Execute(null);
+            Click(new Point3D(60, 25, 18));
+            Click(new Point3D(20, 25, 10));
+            Assert.Equal(60, Objects[0].ExtContourAdapt.Edges.Min(e => e.P0.X), 6);
+            Assert.Equal(100, Objects[0].ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
+            vm.CMDUndo.Execute(null);
+            Assert.Equal(0, Objects[0].ExtContourAdapt.Edges.Min(e => e.P0.X), 6);
+
+            TrimMode.FlipPlane();
+            Click(new Point3D(60, 25, 18));
+            Click(new Point3D(80, 25, 10));
+            Assert.Equal(0, Objects[0].ExtContourAdapt.Edges.Min(e => e.P0.X), 6);
+            Assert.Equal(60, Objects[0].ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
         }
     }
 }

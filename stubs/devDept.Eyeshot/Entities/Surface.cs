@@ -1,4 +1,5 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
@@ -173,9 +174,50 @@ namespace devDept.Eyeshot.Entities
             return ssiFailureType.NoIntersection;
         }
 
+        /// <summary>
+        /// For a planar surface: the pieces of the planes' common line that lie inside its outer
+        /// boundary (between the crossings of the boundary, paired along the line); none otherwise.
+        /// </summary>
         public ICurve[] IntersectWith(Plane plane, double tolerance)
         {
-            return new ICurve[0];
+            Segment3D line;
+            if (_edges.Count == 0 || Plane.Intersection(Plane, plane, out line) != planeIntersectionType.Intersection)
+                return new ICurve[0];
+            Vector3D dir = new Vector3D(line.P0, line.P1);
+            List<Point3D> crossings = new List<Point3D>();
+            foreach (ICurve piece in _edges[0].GetIndividualCurves())
+            {
+                Point3D p = CrossingWith(piece, plane, tolerance);
+                if (p != null && !crossings.Any(q => q.DistanceTo(p) < tolerance))
+                    crossings.Add(p);
+            }
+            crossings = crossings.OrderBy(p => Vector3D.Dot(new Vector3D(line.P0, p), dir)).ToList();
+            List<ICurve> result = new List<ICurve>();
+            for (int i = 0; i + 1 < crossings.Count; i += 2)
+                result.Add(new Line(crossings[i], crossings[i + 1]));
+            return result.ToArray();
+        }
+
+        /// <summary>Where the piece goes from one side of the plane to the other (by bisection of its parameter), or null.</summary>
+        private static Point3D CrossingWith(ICurve piece, Plane plane, double tolerance)
+        {
+            double t0 = piece.Domain.t0, t1 = piece.Domain.t1;
+            double d0 = SignedDistance(plane, piece.PointAt(t0)), d1 = SignedDistance(plane, piece.PointAt(t1));
+            if (Math.Abs(d0) <= tolerance)
+                return piece.PointAt(t0);
+            if (Math.Abs(d1) <= tolerance || (d0 < 0) == (d1 < 0))
+                return null;
+            for (int i = 0; i < 60; i++)
+            {
+                double tm = (t0 + t1) / 2, dm = SignedDistance(plane, piece.PointAt(tm));
+                if ((dm < 0) == (d0 < 0)) { t0 = tm; d0 = dm; } else t1 = tm;
+            }
+            return piece.PointAt((t0 + t1) / 2);
+        }
+
+        private static double SignedDistance(Plane plane, Point3D p)
+        {
+            return Vector3D.Dot(new Vector3D(plane.Origin, p), plane.AxisZ);
         }
 
         /// <summary>Copy moved along the normal by amount (exact for a planar surface).</summary>
@@ -202,10 +244,81 @@ namespace devDept.Eyeshot.Entities
             return s;
         }
 
-        /// <summary>Trimming needs the kernel: nothing is trimmed.</summary>
+        /// <summary>
+        /// Cuts each surface by the plane: of its boundary loops only what lies behind the plane (against
+        /// its normal) stays, a cut loop being closed along the plane; loops wholly in front go. NoIntersection
+        /// when no loop crosses the plane (nothing is changed then).
+        /// </summary>
         public static ssiFailureType Trim(IList<Surface> surfaces, Plane plane, double tolerance)
         {
-            return ssiFailureType.NoIntersection;
+            ssiFailureType result = ssiFailureType.NoIntersection;
+            foreach (Surface surface in surfaces)
+            {
+                List<ICurve> loops = new List<ICurve>();
+                bool bCut = false;
+                foreach (ICurve loop in surface._edges)
+                {
+                    ICurve[] pieces = loop.GetIndividualCurves();
+                    if (pieces.All(c => SignedDistance(plane, c.PointAt(c.Domain.Mid)) < 0 && SignedDistance(plane, c.StartPoint) <= tolerance))
+                    {
+                        loops.Add(loop);
+                        continue;
+                    }
+                    bCut = true;
+                    // Start the walk on a piece that begins behind the plane; none: the loop goes.
+                    int iStart = Array.FindIndex(pieces, c => SignedDistance(plane, c.StartPoint) < -tolerance);
+                    if (iStart < 0)
+                        continue;
+                    List<ICurve> kept = new List<ICurve>();
+                    Point3D exit = null;
+                    for (int k = 0; k < pieces.Length; k++)
+                    {
+                        ICurve piece = (ICurve)((Entity)pieces[(iStart + k) % pieces.Length]).Clone();
+                        Point3D crossing = CrossingWith(piece, plane, tolerance);
+                        bool bStartBehind = SignedDistance(plane, piece.StartPoint) < -tolerance;
+                        double t;
+                        if (crossing != null && crossing.DistanceTo(piece.StartPoint) > tolerance && piece.ClosestPointTo(crossing, out t))
+                        {
+                            ICurve lower, upper;
+                            if (!piece.SplitAt(t, out lower, out upper))
+                                continue;
+                            if (bStartBehind)
+                            {
+                                kept.Add(lower);
+                                exit = lower.EndPoint;
+                            }
+                            else
+                            {
+                                if (exit != null)
+                                    kept.Add(new Line(exit, upper.StartPoint));
+                                exit = null;
+                                kept.Add(upper);
+                            }
+                        }
+                        else if (bStartBehind || SignedDistance(plane, piece.EndPoint) < -tolerance)
+                        {
+                            if (exit != null)
+                            {
+                                kept.Add(new Line(exit, piece.StartPoint));
+                                exit = null;
+                            }
+                            kept.Add(piece);
+                        }
+                        else if (exit == null)
+                            exit = piece.StartPoint;
+                    }
+                    if (exit != null && kept.Count > 0)
+                        kept.Add(new Line(exit, kept[0].StartPoint));
+                    if (kept.Count > 1)
+                        loops.Add(new CompositeCurve(kept, false));
+                }
+                if (bCut && loops.Count > 0)
+                {
+                    surface.Edges = loops;
+                    result = ssiFailureType.NoFailure;
+                }
+            }
+            return result;
         }
 
         internal override Point3D[] Tessellate(double chordalErr)
