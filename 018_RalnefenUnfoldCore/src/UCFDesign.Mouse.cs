@@ -341,25 +341,13 @@ namespace RalnefenUnfoldCore
                 ModeChanged(obj.ObjectName, ActionType.Edit);
         }
 
-        /// <summary>A notch of the settings' width and depth at both ends of the picked free edge, with a fold and a flange on it.</summary>
+        /// <summary>
+        /// As pull, on the picked free edge: the fold made in notch mode cuts, through 001's
+        /// AddNotchAndFold, the notch of the settings' width and depth into the sheet it stands on.
+        /// </summary>
         private void NotchClick(Point pt)
         {
-            Surface face;
-            Point3D onFace;
-            ProcSurfaceObject obj = PickObject(pt, out face, out onFace);
-            if (obj == null || obj.FoldingObject)
-                return;
-            CustomEdge edge = PickEdge(obj, pt);
-            if (edge == null || !IsFreeEdge(obj, edge))
-                return;
-            Settings settings = SettingsManager._settings;
-            Vector3D vOut = Outward(obj, edge);
-            Point3D p1 = edge.P0.Clone() as Point3D, p2 = edge.P1.Clone() as Point3D;
-            if (!ProcSurfaceObjectList.AddNotchAndFold(obj.ObjectName, ref p1, ref p2, vOut, obj.DepthDirection, settings.dNotchDepth, settings.dNotchWidth, 0, false))
-                return;
-            string sFlange = AddFoldAndFlange(obj.ObjectName, ref p1, ref p2, vOut, 90, UserMode.ProfilModeSet.Width);
-            ProcSurfaceObjectList.RefreshAndDrawObjects();
-            ModeChanged(sFlange ?? obj.ObjectName, sFlange != null ? ActionType.Create : ActionType.Edit);
+            Pull(pt, pt);
         }
         #endregion
 

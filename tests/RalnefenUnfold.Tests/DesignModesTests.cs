@@ -108,7 +108,7 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
-        public void PullModeAddsAFoldAndAFlangeOnTheFreeEdgeUnderTheMouse()
+        public void PullAndNotchModesAddAFoldAndAFlangeOnTheFreeEdgeUnderTheMouse()
         {
             ViewModelLogic vm = OpenPlate(false);
             vm.currentUC.PullModeButton();
@@ -124,6 +124,18 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(30, Extent(Objects[2], p => p.Z), 6);
             Assert.Equal(50, Extent(Objects[2], p => p.Y), 6);
 
+            vm.CMDUndo.Execute(null);
+            Assert.Single(Objects);
+
+            // Notch mode: the fold on the left edge is a relief bend, cut with the settings' notch.
+            SettingsManager._settings.dNotchWidth = 4;
+            SettingsManager._settings.dNotchDepth = 3;
+            vm.currentUC.NotchModeButton();
+            Click(new Point3D(0, 25, 0));
+            Assert.Equal(3, Objects.Count);
+            Assert.Equal(1, Objects[1].CreationMode);
+            Assert.Equal(2, Objects[1].NotchFoldingType);
+            Assert.Equal(0, Objects[1].ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
             vm.CMDUndo.Execute(null);
             Assert.Single(Objects);
         }
