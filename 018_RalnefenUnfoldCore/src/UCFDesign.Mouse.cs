@@ -425,7 +425,7 @@ namespace RalnefenUnfoldCore
         #region Measure
         /// <summary>
         /// Two picks give a measure, drawn on the design and shown in the status bar: the distance
-        /// between the points (corners within reach are snapped to) or the angle between the faces.
+        /// between the points (snap points within reach are taken instead) or the angle between the faces.
         /// </summary>
         private void MeasureClick(Point pt)
         {
@@ -434,9 +434,11 @@ namespace RalnefenUnfoldCore
             ProcSurfaceObject obj = PickObject(pt, out face, out onFace);
             if (obj == null || onFace == null)
                 return;
-            Point3D corner = obj.ExtContourAdapt.Edges.SelectMany(ed => new[] { ed.P0, ed.P0 + obj.DepthDirection })
-                .OrderBy(p => PixelDistance(pt, p)).FirstOrDefault(p => PixelDistance(pt, p) <= PickPixels && Math.Abs(face.Plane.DistanceTo(p)) < UserMode._dTolerance);
-            Point3D point = corner ?? onFace;
+            // 001's snap points of the object on the face clicked.
+            IList<EditablePoint> lSnapPoints = new List<EditablePoint>();
+            IList<DrawingPoint> lDrawingPoints = new List<DrawingPoint>();
+            ProcSurfaceObjectList.GetScenePoints(obj.ObjectName, onFace, ref lSnapPoints, ref lDrawingPoints, 0);
+            Point3D point = lSnapPoints.Select(sp => sp.Point).OrderBy(p => PixelDistance(pt, p)).FirstOrDefault(p => PixelDistance(pt, p) <= PickPixels) ?? onFace;
             if (_measureFirstPoint == null)
             {
                 _measureFirstPoint = point;
