@@ -30,11 +30,14 @@ namespace RalnefenUnfoldCore
         /// <summary>Corners clicked in create or profile mode, in the plane of the design (XY).</summary>
         private readonly List<Point3D> _lClickedPoints = new List<Point3D>();
 
+        /// <summary>The mode the clicked points and the first measure pick belong to.</summary>
+        private ModeType _eClickedMode = ModeType.Nothing;
+
         /// <summary>First pick of a measure: its point and the normal of its face.</summary>
         private Point3D _measureFirstPoint;
         private Vector3D _measureFirstNormal;
 
-        /// <summary>Pixels per world unit of the view: the distances the mouse picks within.</summary>
+        /// <summary>PickPixels as a length in the world at the view's scale.</summary>
         private double PickTolerance
         {
             get { return PickPixels / Math.Max(_viewport.ActiveViewport.Camera.ZoomFactor, 1e-9); }
@@ -69,6 +72,12 @@ namespace RalnefenUnfoldCore
             if (e.Button != MouseButtons.Left || !_bMouseDown)
                 return;
             _bMouseDown = false;
+            if (_eClickedMode != _eCurrentMode)
+            {
+                _lClickedPoints.Clear();
+                _measureFirstPoint = null;
+                _eClickedMode = _eCurrentMode;
+            }
             switch (_eCurrentMode)
             {
                 case ModeType.CreateMode: CreateClick(e.Location); break;
