@@ -234,17 +234,12 @@ namespace UnfoldSettings
         #region Licence
 
         /// <summary>
-        /// Licence level, as the store holds it (DEMO when it holds nothing).
+        /// Licence level: DEMO. No store value sets it (a setting any user writes would unlock the
+        /// levels), and the licence (012) grants none of these levels.
         /// </summary>
         public static LType LevelType
         {
-            get
-            {
-                LType eLevel;
-                if (Enum.TryParse(RegistryMgr.GetParameter("LevelType", ""), out eLevel) && Enum.IsDefined(typeof(LType), eLevel))
-                    return eLevel;
-                return LType.DEMO;
-            }
+            get { return LType.DEMO; }
         }
 
         /// <summary>
