@@ -162,6 +162,7 @@ namespace RalnefenUnfoldCore
         public void StartModeButton()
         {
             DisableCurrentMode(ModeType.StartMode, false);
+            RaiseResetProcess();
             ResetViewport();
             _eCurrentMode = ModeType.StartMode;
             RaiseVisibility(LTRDesignModeVisibilityChanged, false);
@@ -289,6 +290,15 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
+        /// The whole process starts again (a design opened, New): the host erases every viewport,
+        /// the unfold one too, after keeping the current design in the autosave file.
+        /// </summary>
+        private void RaiseResetProcess()
+        {
+            resetProcess?.Invoke(new ResetEventArgs() { bReset = true });
+        }
+
+        /// <summary>
         /// Keeps the current design in the autosave file before the viewports are erased.
         /// </summary>
         public void SaveViewport()
@@ -379,6 +389,9 @@ namespace RalnefenUnfoldCore
         internal int OpenDesign(string sFileName)
         {
             DisableCurrentMode(ModeType.Nothing, false);
+            // Not for the autosave file: the host would first keep the current design in it.
+            if (sFileName != AutoLUFSaveManager.FilePath)
+                RaiseResetProcess();
             ResetViewport();
             int iError = ProcSurfaceObjectList.DeSerializeFromXMLFile(sFileName);
             if (iError == 0)
@@ -505,6 +518,17 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
+        /// While the ActiveX control's IsCheckAutoSaveAutomatic is set, the autosave file is offered
+        /// as soon as the design control loads.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (UserMode.IsCheckAutoSaveAutomatic)
+                CheckAutosave();
+        }
+
+        /// <summary>
         /// Yes restores the autosave file, No discards it, Cancel keeps it for later.
         /// </summary>
         public void AutoSaveAnswer(DialogResult answer)
@@ -513,7 +537,12 @@ namespace RalnefenUnfoldCore
             if (answer == DialogResult.Yes)
             {
                 if (OpenDesign(AutoLUFSaveManager.FilePath) == 0)
-                    ViewportManager._viewportDesign_FileName.SetViewportFileName(LocalizationResources.NoName + ".luf", false, true);
+                {
+                    // Restored, not saved: named as a new design (Save goes through Save As) and changed.
+                    ViewportManager._viewportDesign_FileName.Reset();
+                    ViewportManager._viewportDesign_FileName.UpdateDisplay();
+                    ViewportManager.BSceneChanges = true;
+                }
             }
             else if (answer == DialogResult.No)
                 FileManagement.Delete(AutoLUFSaveManager.FilePath);
