@@ -164,14 +164,23 @@ namespace RalnefenUnfoldCore
             return vOut;
         }
 
-        /// <summary>An edge is free when no child object stands on it and it is not the edge the object stands on.</summary>
+        /// <summary>
+        /// An edge is free when no child object stands on it and it is not the edge the object stands on.
+        /// A fold stands along the edge, set back from it by up to its sheet's thickness.
+        /// </summary>
         private static bool IsFreeEdge(ProcSurfaceObject obj, CustomEdge edge)
         {
-            double dTol = UserMode._dTolerance;
-            Func<Point3D, bool> onEdge = p => p.DistanceTo(new Segment3D(edge.P0, edge.P1)) < dTol || (p - obj.DepthDirection).DistanceTo(new Segment3D(edge.P0, edge.P1)) < dTol;
-            if (obj.ParentBlockName != null && onEdge(obj.OrigEdgeP1) && onEdge(obj.OrigEdgeP2))
+            Segment3D segment = new Segment3D(edge.P0, edge.P1);
+            double dReach = 2 * obj.DepthDirection.Length + UserMode._dTolerance;
+            Func<ProcSurfaceObject, bool> standsOn = o =>
+            {
+                Point3D middle = new Point3D((o.OrigEdgeP1.X + o.OrigEdgeP2.X) / 2, (o.OrigEdgeP1.Y + o.OrigEdgeP2.Y) / 2, (o.OrigEdgeP1.Z + o.OrigEdgeP2.Z) / 2);
+                return Vector3D.AreParallel(new Vector3D(o.OrigEdgeP1, o.OrigEdgeP2), new Vector3D(edge.P0, edge.P1), 1e-3) &&
+                    Math.Min(middle.DistanceTo(segment), (middle - obj.DepthDirection).DistanceTo(segment)) <= dReach;
+            };
+            if (obj.ParentBlockName != null && standsOn(obj))
                 return false;
-            return !ProcSurfaceObjectList.ProcSurfObj.Any(child => child.ParentBlockName == obj.ObjectName && onEdge(child.OrigEdgeP1) && onEdge(child.OrigEdgeP2));
+            return !ProcSurfaceObjectList.ProcSurfObj.Any(child => child.ParentBlockName == obj.ObjectName && standsOn(child));
         }
 
         /// <summary>The point of the design plane (XY) under the mouse, on the grid step.</summary>

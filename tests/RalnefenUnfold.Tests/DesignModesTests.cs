@@ -116,8 +116,10 @@ namespace RalnefenUnfold.Tests
             Click(new Point3D(50, 25, 0));
             Assert.Single(Objects);
 
-            // Dragged 30 from the right edge.
+            // Dragged 30 from the right edge; that edge is then taken.
             Click(new Point3D(100, 25, 0), new Point3D(130, 25, 0));
+            Assert.Equal(3, Objects.Count);
+            Click(new Point3D(100, 25, 0));
             Assert.Equal(3, Objects.Count);
             Assert.True(Objects[1].FoldingObject);
             Assert.Equal(Objects[1].ObjectName, Objects[2].ParentBlockName);
