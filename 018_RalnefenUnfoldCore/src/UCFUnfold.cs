@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 
-using devDept.Eyeshot;
-using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 
 using UnfoldFileFormat;
@@ -13,7 +10,7 @@ using UnfoldSettings;
 namespace RalnefenUnfoldCore
 {
     /// <summary>
-    /// Unfold viewport: the flat pattern file of the current design, written through 001's export
+    /// Unfold viewport: the flat pattern of the current design (FlatPattern), shown and written to DXF,
     /// and, when the options ask for it, drawn by 002's UnfoldFileProcessingClass.
     /// </summary>
     public class UCFUnfold : UCFViewport
@@ -22,14 +19,33 @@ namespace RalnefenUnfoldCore
         public event UnfoldEndEventHandler UnfoldEnd;
 
         /// <summary>
-        /// The file goes to UnfoldSettings.ApplicationContext.UnfoldDestFolder/UnfoldDestFileName, or beside the
-        /// design under its name with the .dxf extension.
+        /// The file goes to UnfoldSettings.ApplicationContext.UnfoldDestFolder/UnfoldDestFileName. Without
+        /// them, the folder is the options' output folder (CustomOutputDirectory, OutputDirectory), else the
+        /// design's, in a sub folder "name_2D" when CreateOutputSubDirectories asks for one (1: always, 2: for
+        /// more than one part); the name is the design's, joined to the part's by the separator as the
+        /// DXFFileName* options say (ViewportFileName.GetFullCurrentBlockNameWithoutExtensionSub), with .dxf.
         /// </summary>
         private static string GetUnfoldFileName()
         {
             string sDesignFileName = ViewportManager._viewportDesign_FileName.FullFileName;
-            string sFolder = string.IsNullOrEmpty(UnfoldSettings.ApplicationContext.UnfoldDestFolder) ? Path.GetDirectoryName(sDesignFileName) : UnfoldSettings.ApplicationContext.UnfoldDestFolder;
-            string sName = string.IsNullOrEmpty(UnfoldSettings.ApplicationContext.UnfoldDestFileName) ? Path.GetFileNameWithoutExtension(sDesignFileName) + ".dxf" : UnfoldSettings.ApplicationContext.UnfoldDestFileName;
+            string sDesignName = Path.GetFileNameWithoutExtension(sDesignFileName);
+            bool bOnlyOnePart = ViewportFileName.GetNbPartDetected() < 2;
+
+            string sFolder = UnfoldSettings.ApplicationContext.UnfoldDestFolder;
+            if (string.IsNullOrEmpty(sFolder))
+            {
+                sFolder = SettingsManager.CustomOutputDirectory && !string.IsNullOrEmpty(SettingsManager.OutputDirectory) ? SettingsManager.OutputDirectory : Path.GetDirectoryName(sDesignFileName);
+                if (SettingsManager.CreateOutputSubDirectories == 1 || (SettingsManager.CreateOutputSubDirectories == 2 && !bOnlyOnePart))
+                    sFolder = Path.Combine(sFolder, sDesignName + "_2D");
+            }
+
+            string sName = UnfoldSettings.ApplicationContext.UnfoldDestFileName;
+            if (string.IsNullOrEmpty(sName))
+            {
+                sName = ObjectSelection.CurrentAliasName == null ? sDesignName
+                    : StringProcess.CleanFileName(ViewportFileName.GetFullCurrentBlockNameWithoutExtensionSub(sDesignName, ObjectSelection.CurrentAliasName, bOnlyOnePart));
+                sName += ".dxf";
+            }
             return Path.Combine(sFolder, sName);
         }
 
@@ -37,34 +53,45 @@ namespace RalnefenUnfoldCore
         {
             OnStatusBar(new StatusBarEventArgs() { MessageName = "Unfold", iComputing = 1 });
             string sFileName = GetUnfoldFileName();
+            Directory.CreateDirectory(Path.GetDirectoryName(sFileName));
 
-            IList<Entity> entList;
-            LayerKeyedCollection layerList;
-            BlockKeyedCollection blockDict;
-            ProcSurfaceObjectList.PrepareExport(sFileName, out entList, out layerList, out blockDict);
-            FileManagement.Delete(sFileName);
-            new WriteAutodesk(new WriteAutodeskParams(entList, layerList, blockDict), sFileName).DoWork();
-
+            FlatPattern flat = FlatPattern.Compute(ProcSurfaceObjectList.ProcSurfObj);
             ResetViewport();
-            foreach (Block block in blockDict)
-                _viewport.Blocks.Add(block);
-            foreach (Entity ent in entList)
-                _viewport.Entities.Add(ent);
+            _viewport.Entities.AddRange(flat.GetEntities());
+            FileManagement.Delete(sFileName);
+            new WriteAutodesk(new WriteAutodeskParams(_viewport), sFileName).DoWork();
             ViewportManager._viewportUnfold_FileName.SetViewportFileName(sFileName, true, true);
 
-            if (SettingsManager.UnfoldFileDrawBoundingRectangle || SettingsManager.UnfoldFileDrawDimensions || SettingsManager.UnfoldFileDrawCirclesAndArcsInfos
+            bool b4Views = ViewportManager.Process4viewsModeOnCurrentPart();
+            if (b4Views || SettingsManager.UnfoldFileDrawBoundingRectangle || SettingsManager.UnfoldFileDrawDimensions || SettingsManager.UnfoldFileDrawCirclesAndArcsInfos
                 || SettingsManager.UnfoldFileDrawCartouche || SettingsManager.UnfoldFileDrawFoldingLines || SettingsManager.UnfoldFileDrawVeContactLines
                 || SettingsManager.UnfoldFileDrawBuildingLines)
             {
+                string sBendFileName = null;
+                if (SettingsManager.UnfoldFileDrawFoldingLines)
+                {
+                    sBendFileName = Path.ChangeExtension(sFileName, ".PLI");
+                    flat.WriteBendFile(sBendFileName);
+                }
+                // Four views: the views go to a file of their own, which 002 inserts beside the unfold in the
+                // "_4v_" file, named as ViewportFileName names it.
+                string sViewsFileName = null, sOutputFileName4V = null;
+                if (b4Views)
+                {
+                    sViewsFileName = Path.Combine(Path.GetTempPath(), "_views_" + Path.GetFileName(sFileName));
+                    sOutputFileName4V = Path.Combine(Path.GetDirectoryName(sFileName), "_4v_" + Path.GetFileName(sFileName));
+                    FourViews.Write(ProcSurfaceObjectList.ProcSurfObj, sViewsFileName);
+                }
                 Dictionary<string, string> drawingInfos = new Dictionary<string, string>() { { "DESC", ViewportManager._viewportDesign_FileName.GetFilenameWithoutDirectoryAndExtension() } };
-                UnfoldFileProcessingClass.UnfoldToPROfirst(sFileName, null, sFileName, drawingInfos, null, null, null, _viewport);
+                UnfoldFileProcessingClass.UnfoldToPROfirst(sFileName, sBendFileName, sFileName, drawingInfos, sViewsFileName, null, sOutputFileName4V, _viewport);
+                if (sViewsFileName != null)
+                    FileManagement.Delete(sViewsFileName);
             }
             _viewport.ZoomFit();
             _viewport.Invalidate();
             OnStatusBar(new StatusBarEventArgs() { iComputing = 0 });
 
-            int iExternalContourEntities = ProcSurfaceObjectList.ProcSurfObj.Where(o => o.ExtContourAdapt != null).Sum(o => o.ExtContourAdapt.Edges.Count());
-            UnfoldEnd?.Invoke(new UnfoldEndEventArgs() { FilePath = sFileName, ExternalContourEntitiesCount = iExternalContourEntities });
+            UnfoldEnd?.Invoke(new UnfoldEndEventArgs() { FilePath = sFileName, ExternalContourEntitiesCount = flat.Outline.Count });
             UnfoldProcess?.Invoke(new BoolEventArgs(true));
         }
 
