@@ -82,7 +82,7 @@ namespace RalnefenUnfoldCore
                     sOutputFileName4V = Path.Combine(Path.GetDirectoryName(sFileName), "_4v_" + Path.GetFileName(sFileName));
                     FourViews.Write(ProcSurfaceObjectList.ProcSurfObj, sViewsFileName);
                 }
-                Dictionary<string, string> drawingInfos = new Dictionary<string, string>() { { "DESC", ViewportManager._viewportDesign_FileName.GetFilenameWithoutDirectoryAndExtension() } };
+                Dictionary<string, string> drawingInfos = new Dictionary<string, string>() { { "DESC", Path.GetFileNameWithoutExtension(ViewportManager._viewportDesign_FileName.FullFileName) } };
                 UnfoldFileProcessingClass.UnfoldToPROfirst(sFileName, sBendFileName, sFileName, drawingInfos, sViewsFileName, null, sOutputFileName4V, _viewport);
                 if (sViewsFileName != null)
                     FileManagement.Delete(sViewsFileName);

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using CysaDex;
 using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using RalnefenUnfoldCore;
 using UnfoldFileFormat;
@@ -35,7 +37,7 @@ namespace RalnefenUnfold.Tests
 
         /// <summary>
         /// Writes a design through 001: a 100 x 50 plate and, with bFold, a 90 degree fold on its
-        /// right edge and a flange; the design is emptied again.
+        /// right edge and a 30 mm flange; the design is emptied again.
         /// </summary>
         private static string SaveBentPart(ViewModelLogic vm, string sName, bool bFold = true)
         {
@@ -46,7 +48,7 @@ namespace RalnefenUnfold.Tests
             if (bFold)
             {
                 string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
-                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
+                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, 30 * Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
             }
 
             string sFileName = Path.Combine(_sFolder, sName);
@@ -93,17 +95,28 @@ namespace RalnefenUnfold.Tests
         public void UnfoldWritesTheFlatPatternAndRaisesUnfoldEnd()
         {
             ViewModelLogic vm = NewViewModel();
+            SettingsManager._settings.Ep = 2;
+            SettingsManager._settings.dInteriorRadius = 2.56;
             OpenRecent(vm, SaveBentPart(vm, "unfold.luf"));
             UnfoldSettings.ApplicationContext.UnfoldDestFolder = _sFolder;
             UnfoldSettings.ApplicationContext.UnfoldDestFileName = "flat.dxf";
+            SettingsManager.UnfoldFileDrawBoundingRectangle = false;
             UnfoldEndEventArgs end = null;
             vm.currentUF.UnfoldEnd += args => end = args;
 
             vm.CMDUnfold.Execute(null);
 
             Assert.Equal(Path.Combine(_sFolder, "flat.dxf"), end.FilePath);
-            Assert.True(end.ExternalContourEntitiesCount > 0);
-            Assert.Contains("ENTITIES", File.ReadAllText(end.FilePath));
+            Assert.Equal(4, end.ExternalContourEntitiesCount);
+            // The plate, the strip of the fold (angle x (inner radius + K x thickness), K of the bend table)
+            // and the 30 mm flange, read back from the lines of the DXF (no bounding rectangle drawn).
+            double dK = SettingsManager.GetVESettings(true, 2, true).Single(x => Math.Abs(x._dIR - 2.56) < 1e-6)._dKFactor;
+            double dStrip = Math.PI / 2 * (2.56 + dK * 2);
+            ReadAutodesk reader = new ReadAutodesk(end.FilePath);
+            reader.DoWork();
+            List<Point3D> outline = reader.Entities.OfType<Line>().SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList();
+            Assert.Equal(100 + dStrip + 30, outline.Max(q => q.X) - outline.Min(q => q.X), 3);
+            Assert.Equal(50, outline.Max(q => q.Y) - outline.Min(q => q.Y), 3);
         }
 
         [Fact]
