@@ -19,7 +19,7 @@ namespace RalnefenUnfold.Tests
             IxreZa.IxreZa settings = IxreZa.IxreZa.DefaultSettings;
 
             Assert.Equal("Customer: ", settings.GetText(228));
-            Assert.Equal("T(376)", settings.GetText(376));
+            Assert.Equal("T(1031)", settings.GetText(1031));
         }
     }
 }
