@@ -76,7 +76,7 @@ namespace RalnefenUnfoldCore
         /// Developed length of a fold: angle x (inner radius + K x thickness); K from the bend table for that
         /// thickness and radius, else from 001's MathUtils.ComputeKFactor.
         /// </summary>
-        public static double DevelopedLength(ProcSurfaceObject fold, out double dRadius, out VELineSettings veLine)
+        private static double DevelopedLength(ProcSurfaceObject fold, out double dRadius, out VELineSettings veLine)
         {
             dRadius = fold.ModifiedRadius > 0 ? fold.ModifiedRadius : fold.Radius;
             double r = dRadius;
