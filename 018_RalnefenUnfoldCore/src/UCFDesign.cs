@@ -680,7 +680,9 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// Gives each folding object of the list its radius and rebuilds the design once.
+        /// Gives each folding object of the list its radius (and the arc length that goes with it)
+        /// and rebuilds the design once: each fold notches its parent again and the face after it
+        /// follows its new end.
         /// </summary>
         public void ComputeEditRadiusButton(List<EditRadius> lEditRadius)
         {
@@ -692,6 +694,8 @@ namespace RalnefenUnfoldCore
                 if (obj != null && obj.FoldingObject && dRadius >= UserMode._dMinFoldRadius && dRadius != obj.ModifiedRadius)
                 {
                     obj.ModifiedRadius = dRadius;
+                    obj.Radius = dRadius;
+                    obj.Direction.Length = dRadius * obj.GetCylindricalRadAngle();
                     sLastChanged = obj.ObjectName;
                 }
             }

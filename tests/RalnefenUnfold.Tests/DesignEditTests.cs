@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CysaDex;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using RalnefenUnfoldCore;
+using UnfoldFileFormat;
+using UnfoldSettings;
+using Xunit;
+
+namespace RalnefenUnfold.Tests
+{
+    /// <summary>
+    /// The design's edits through 004's ViewModelLogic and the core: bend radius, split, DXF
+    /// opened as a plate.
+    /// </summary>
+    [Collection("UnfoldSettings")]
+    public class DesignEditTests
+    {
+        private static readonly string _sFolder = Path.Combine(Path.GetTempPath(), "DesignEditTests");
+
+        private static ViewModelLogic NewViewModel()
+        {
+            SettingsManager.Init();
+            Directory.CreateDirectory(_sFolder);
+            ViewModelLogic vm = new ViewModelLogic();
+            vm.Init_UCFDesign();
+            vm.Init_UCUnfold();
+            vm.currentUC.ResetViewport();
+            return vm;
+        }
+
+        /// <summary>
+        /// Opens the file as the user does from the recent list; a .luf is first written from
+        /// the design built.
+        /// </summary>
+        private static void Open(ViewModelLogic vm, string sFileName)
+        {
+            if (sFileName.EndsWith(".luf"))
+            {
+                ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
+                vm.currentUC.ResetViewport();
+            }
+            RecentFiles.AddToRecentFiles(sFileName);
+            vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "1"));
+        }
+
+        /// <summary>
+        /// A 100 x 50 plate with a hole, and on its right and left edges a 90 degree fold of
+        /// radius 10 and a 20 mm flange. The outline runs as a DXF opens (clockwise seen along
+        /// the depth) and each fold's edge as the outline runs. Returns the plate's name.
+        /// </summary>
+        private static string BuildFoldedPlate()
+        {
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0) };
+            CompositeCurve outline = new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) });
+            string sPlate = ProcSurfaceObjectList.addProcSurfObj(outline, new List<ICurve>() { new Circle(Plane.XY, new Point3D(50, 25, 0), 5) }, Vector3D.AxisZ);
+            foreach (Vector3D vOut in new[] { Vector3D.AxisX, -1 * Vector3D.AxisX })
+            {
+                Point3D p1 = vOut.X > 0 ? p[2] : p[0], p2 = vOut.X > 0 ? p[3] : p[1];
+                string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vOut, Vector3D.AxisZ, 90, 0, sPlate, true, 10);
+                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, -20 * Vector3D.AxisZ, vOut, 0, 1, sFold, true);
+            }
+            return sPlate;
+        }
+
+        [Fact]
+        public void RadiusChangeKeepsThePlateWholeAndMovesTheFlanges()
+        {
+            ViewModelLogic vm = NewViewModel();
+            string sPlate = BuildFoldedPlate();
+            Open(vm, Path.Combine(_sFolder, "radius.luf"));
+            ProcSurfaceObject fold = ProcSurfaceObjectList.ProcSurfObj[1], flange = ProcSurfaceObjectList.ProcSurfObj[2];
+            double dFoldX = fold.OrigEdgeP1.X;
+            Assert.Equal(-10, flange.OrigEdgeP1.Z, 6);
+
+            vm.EditRadiusOption = 0;
+            vm.CMDEditMode.Execute(null);
+            vm.EditRadiusOldValue = "10";
+            vm.EditRadiusNewValue = "3";
+            vm.EditRadiusReplace.Execute(null);
+            vm.ComputeEditRadius.Execute(null);
+
+            ProcSurfaceObject plate = ProcSurfaceObjectList.getProcSurObjByName(sPlate);
+            fold = ProcSurfaceObjectList.ProcSurfObj[1];
+            flange = ProcSurfaceObjectList.ProcSurfObj[2];
+            Assert.Equal(3, fold.Radius);
+            Assert.Equal(4, plate.ExtContourAdapt.Edges.Count);
+            Assert.Single(plate.IntContour);
+            // The plate's flat part now reaches the new fold's start, and the fold its flange.
+            Assert.True(fold.OrigEdgeP1.X > dFoldX);
+            Assert.Equal(new[] { 0.0, 50.0 }, plate.ExtContourAdapt.Edges.Select(e => Math.Round(e.P0.Y, 6)).Distinct().OrderBy(y => y));
+            Assert.Equal(fold.OrigEdgeP1.X, plate.ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
+            Assert.Equal(-3, flange.OrigEdgeP1.Z, 6);
+            Assert.Equal(-23, flange.ExtContourAdapt.Edges.Min(e => e.P0.Z), 6);
+        }
+
+        [Fact]
+        public void DxfRectangleOpensWithItsCornersAndHole()
+        {
+            string sFileName = Path.Combine(_sFolder, "plate.dxf");
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0) };
+            string sDxf = "0\nSECTION\n2\nTABLES\n0\nTABLE\n2\nLAYER\n0\nLAYER\n2\n0\n70\n0\n62\n7\n6\nCONTINUOUS\n0\nENDTAB\n0\nENDSEC\n0\nSECTION\n2\nENTITIES\n";
+            for (int i = 0; i < 4; i++)
+                sDxf += string.Format("0\nLINE\n8\n0\n10\n{0}\n20\n{1}\n11\n{2}\n21\n{3}\n", p[i].X, p[i].Y, p[(i + 1) % 4].X, p[(i + 1) % 4].Y);
+            File.WriteAllText(sFileName, sDxf + "0\nCIRCLE\n8\n0\n10\n30\n20\n25\n40\n5\n0\nENDSEC\n0\nEOF\n");
+
+            Open(NewViewModel(), sFileName);
+
+            ProcSurfaceObject plate = Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
+            Assert.Equal(p.Select(c => c.X + "," + c.Y).OrderBy(s => s), plate.ExtContourAdapt.Edges.Select(e => e.P0.X + "," + e.P0.Y).OrderBy(s => s));
+            Assert.Equal(30, Assert.Single(plate.IntContour).Edges.Average(e => e.P0.X), 6);
+        }
+    }
+}
