@@ -717,12 +717,87 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// ProcSurfaceObjectList has no split of a fold in iNbParts, so only the radius is applied
-        /// to the design.
+        /// Splits a fold into iNbParts flat parts joined by folds of radius dRadius, as 001's
+        /// GetSplitNbParts, GetBorder and GetUnFoldedLengthTheo lay it out: the parts are the
+        /// chords of the fold's arc, one per iNbParts-th of its angle, with a whole part angle
+        /// folded between two parts and a half one at each end. The folds and parts are built
+        /// from the fold's start as the design builds any fold and face, each part ending on the
+        /// next corner of the chords; they take the fold's place in the list, and its children
+        /// are moved onto the last fold's end. Nothing is split when GetBorder leaves no flat
+        /// between two folds, and the design is given back when a fold cannot be built.
         /// </summary>
         public void ComputeSplitRadius(string sObjectName, double dRadius, int iNbParts, UCFObjectSelection objectSelection)
         {
-            ComputeEditRadiusButton(new List<EditRadius>() { new EditRadius(sObjectName, StringProcess.GetString(dRadius)) });
+            IList<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;
+            int iFold = ProcSurfaceObjectList.getProcSurfObjIndex(sObjectName);
+            if (iFold < 0 || !lObjects[iFold].FoldingObject || iNbParts < 1 || dRadius < UserMode._dMinFoldRadius
+                || ProcSurfaceObjectList.GetBorder(sObjectName, dRadius, iNbParts) <= 0)
+                return;
+
+            List<ProcSurfaceObject> lBefore = lObjects.Select(o => new ProcSurfaceObject(o)).ToList();
+            ProcSurfaceObject fold = lObjects[iFold];
+            double dPartAngle = fold.GetCylindricalRadAngle() * 180 / Math.PI / iNbParts;
+            double dChord = 2 * fold.Radius * Math.Sin(dPartAngle / 2 * Math.PI / 180);
+            lObjects.RemoveAt(iFold);
+            int iFirstNew = lObjects.Count;
+            // c1-c2: the corner of the chords the next fold is put on.
+            Point3D c1 = fold.OrigEdgeP1.Clone() as Point3D, c2 = fold.OrigEdgeP2.Clone() as Point3D;
+            Point3D p1 = c1.Clone() as Point3D, p2 = c2.Clone() as Point3D;
+            Vector3D vDirection = fold.Direction.Clone() as Vector3D;
+            Vector3D vDepth = ProcSurfaceObjectList.getProcSurfObjDepthDirection(fold.ParentBlockName).Clone() as Vector3D;
+            vDirection.Normalize();
+            string sParent = fold.ParentBlockName, sLastFold = null;
+            for (int i = 0; i <= iNbParts && sParent != null; i++)
+            {
+                double dAngle = (i == 0 || i == iNbParts) ? dPartAngle / 2 : dPartAngle;
+                sLastFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vDirection, vDepth, 180 - dAngle, 0, sParent, true, dRadius);
+                sParent = null;
+                if (sLastFold != null && i < iNbParts)
+                {
+                    // The part after a fold runs along the fold's direction and depth turned by
+                    // it, from the fold's end to the next corner.
+                    Point3D pEnd1, pEnd2;
+                    Rotation rotation = ProcSurfaceObjectList.getProcSurObjByName(sLastFold).getEndSurfaceFolding(out pEnd1, out pEnd2);
+                    vDirection.TransformBy(rotation);
+                    vDepth.TransformBy(rotation);
+                    c1 = c1 + vDirection * dChord;
+                    c2 = c2 + vDirection * dChord;
+                    double dLength = Vector3D.Dot(new Vector3D(p1, c1), vDirection);
+                    sParent = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vDirection * dLength, vDepth, 0, 1, sLastFold, true);
+                    p1 = p1 + vDirection * dLength;
+                    p2 = p2 + vDirection * dLength;
+                }
+            }
+            if (sLastFold == null)
+            {
+                ProcSurfaceObjectList.Load(lBefore);
+                ProcSurfaceObjectList.RefreshGeometry(true);
+                return;
+            }
+
+            // Each new object comes after its parent and before the fold's children.
+            List<ProcSurfaceObject> lNew = lObjects.Skip(iFirstNew).ToList();
+            while (lObjects.Count > iFirstNew)
+                lObjects.RemoveAt(lObjects.Count - 1);
+            for (int i = 0; i < lNew.Count; i++)
+                lObjects.Insert(iFold + i, lNew[i]);
+            fold.DisposeGeometry(false);
+            fold.Dispose();
+            for (int i = iFold + lNew.Count; i < lObjects.Count; i++)
+            {
+                if (lObjects[i].ParentBlockName == sObjectName)
+                {
+                    lObjects[i].ParentBlockName = sLastFold;
+                    Point3D pEnd1, pEnd2;
+                    ProcSurfaceObjectList.updateProcSurfObj(i, p1, p2, out pEnd1, out pEnd2, false);
+                }
+            }
+
+            ProcSurfaceObjectList.RefreshGeometry(true);
+            ProcSurfaceObjectList.AddObjectToActionsList(sLastFold, ActionType.Create);
+            ViewportManager.BSceneChanges = true;
+            _viewport.Invalidate();
+            InitEditRadiusWindow();
         }
 
         internal void OnProcessUnfold()

@@ -98,6 +98,34 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
+        public void SplitTurnsTheFoldIntoThePartsAsked()
+        {
+            ViewModelLogic vm = NewViewModel();
+            BuildFoldedPlate();
+            Open(vm, Path.Combine(_sFolder, "split.luf"));
+            vm.EditRadiusOption = 0;
+            vm.CMDEditMode.Execute(null);
+            string sFold = vm.EditRadius[0].SRadiusName;
+            ProcSurfaceObject flange = ProcSurfaceObjectList.ProcSurfObj[2];
+            Point3D pFlange = flange.OrigEdgeP1.Clone() as Point3D;
+
+            vm.currentUC.ComputeSplitRadius(sFold, 3, 3, vm.currentUC_OS);
+
+            // A half fold, then three parts each followed by a fold, the last one a half fold.
+            List<ProcSurfaceObject> lChain = ProcSurfaceObjectList.ProcSurfObj.Skip(1).Take(7).ToList();
+            Assert.Null(ProcSurfaceObjectList.getProcSurObjByName(sFold));
+            Assert.Equal(new[] { true, false, true, false, true, false, true }, lChain.Select(o => o.FoldingObject));
+            Assert.All(lChain.Where(o => o.FoldingObject), o => Assert.Equal(3, o.Radius));
+            Assert.Equal(new[] { 15.0, 30, 30, 15 }, lChain.Where(o => o.FoldingObject).Select(o => Math.Round(o.GetCylindricalRadAngle() * 180 / Math.PI, 6)));
+            Assert.Equal(5, vm.EditRadius.Count);
+            // The flange hangs on the last fold, still downwards and near where the fold's arc ended.
+            Assert.Same(flange, ProcSurfaceObjectList.ProcSurfObj[8]);
+            Assert.Equal(lChain.Last().ObjectName, flange.ParentBlockName);
+            Assert.Equal(-1, flange.Direction.Z / flange.Direction.Length, 6);
+            Assert.InRange(flange.OrigEdgeP1.DistanceTo(pFlange), 0, 5);
+        }
+
+        [Fact]
         public void DxfRectangleOpensWithItsCornersAndHole()
         {
             string sFileName = Path.Combine(_sFolder, "plate.dxf");
