@@ -134,10 +134,10 @@ namespace UnfoldFileFormat
                 _origEdgeP2 = CustomLib3D.Copy(origEdgeP1);
             }
 
-            // The selected parent edge keeps the caller's order unchanged, unlike OrigEdgeP1/P2
-            // above which may have been swapped.
-            _parentEdgeSelectedP1 = CustomLib3D.Copy(origEdgeP1);
-            _parentEdgeSelectedP2 = CustomLib3D.Copy(origEdgeP2);
+            // The selected parent edge takes the same order, since ResetOrigPoints and
+            // updateProcSurfObj set OrigEdgeP1/P2 back from it.
+            _parentEdgeSelectedP1 = CustomLib3D.Copy(_origEdgeP1);
+            _parentEdgeSelectedP2 = CustomLib3D.Copy(_origEdgeP2);
 
             this.bEnableNeighbourAdaptation = UserMode.AdaptationModeEnable;
             this.color = UserMode.TemporaryObject == true ? Color.FromArgb(128, 0, 255, 0) : Color.LightCyan;

@@ -577,10 +577,6 @@ namespace UnfoldFileFormat
                     dir = Vector3D.Cross(new Vector3D(p0, p1), vDepthDirection);
 
                     procSurfaceObj = new ProcSurfaceObject(p0, p1, dir, vDepthDirection, 0, null, -1);
-                    // The constructor may swap the start edge; the selected edge follows it, so
-                    // ResetOrigPoints leaves the outline as it is.
-                    procSurfaceObj.parentEdgeSelectedP1 = procSurfaceObj.OrigEdgeP1.Clone() as Point3D;
-                    procSurfaceObj.parentEdgeSelectedP2 = procSurfaceObj.OrigEdgeP2.Clone() as Point3D;
                     procSurfaceObj.FoldingObject = false;
                     procSurfaceObj.ObjectName = GetUnusedName();
                     sCurrentBlock = procSurfaceObj.ObjectName;
