@@ -5,7 +5,6 @@ using System.Linq;
 using CysaDex;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using RalnefenUnfoldCore;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using Xunit;
