@@ -223,7 +223,7 @@ namespace RalnefenUnfoldCore
                 for (int i = 0; i < _lClickedPoints.Count; i++)
                     lSides.Add(new Line(_lClickedPoints[i], _lClickedPoints[(i + 1) % _lClickedPoints.Count]));
                 _lClickedPoints.Clear();
-                string sPlate = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(lSides), new List<ICurve>(), Vector3D.AxisZ);
+                string sPlate = ProcSurfaceObjectList.addProcSurfObj(Outline(lSides, Vector3D.AxisZ), new List<ICurve>(), Vector3D.AxisZ);
                 if (sPlate == null)
                     return;
                 // addProcSurfObj put the plate into the undo list.
@@ -233,6 +233,18 @@ namespace RalnefenUnfoldCore
             }
             else if (_lClickedPoints.Count == 0 || !_lClickedPoints.Last().Equals(p))
                 _lClickedPoints.Add(p);
+        }
+
+        /// <summary>
+        /// The outline of a plate turned as 001's DXF loader turns it (counter-clockwise in the plane whose
+        /// normal is against the depth), the way 001 cuts a plate back under the folds made on it.
+        /// </summary>
+        private static CompositeCurve Outline(List<ICurve> lSides, Vector3D vDepth)
+        {
+            CompositeCurve outline = new CompositeCurve(lSides);
+            if (MathUtils.IsPlanarCurveOrientedClockwise(outline, new Plane(outline.StartPoint, -1 * vDepth)))
+                outline.Reverse();
+            return outline;
         }
 
         /// <summary>
@@ -257,12 +269,13 @@ namespace RalnefenUnfoldCore
             Vector3D vWidth = Vector3D.AxisZ * -UserMode.ProfilModeSet.Width;
             Point3D a = lPoints[0], b = lPoints[1];
             List<ICurve> lSides = new List<ICurve>() { new Line(a, b), new Line(b, b + vWidth), new Line(b + vWidth, a + vWidth), new Line(a + vWidth, a) };
-            // The sheet's depth goes the way the line turns, so the folds turn that way.
+            // The sheet's depth goes against the way the line turns: a fold made on the base face (the
+            // clicked line) turns away from the depth, so the folds turn the way the line does.
             Vector3D vDepth = Vector3D.Cross(new Vector3D(a, b), Vector3D.AxisZ);
             vDepth.Normalize();
-            if (lPoints.Count > 2 && Vector3D.Dot(vDepth, new Vector3D(b, lPoints[2])) < 0)
+            if (lPoints.Count > 2 && Vector3D.Dot(vDepth, new Vector3D(b, lPoints[2])) > 0)
                 vDepth.Negate();
-            string sBase = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(lSides), new List<ICurve>(), vDepth);
+            string sBase = ProcSurfaceObjectList.addProcSurfObj(Outline(lSides, vDepth), new List<ICurve>(), vDepth);
             if (sBase == null)
                 return;
             string sLast = sBase;
@@ -290,13 +303,17 @@ namespace RalnefenUnfoldCore
             string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vOutUnit, vDepth, dAngle, 0, sParent, true);
             if (sFold == null || dLength <= UserMode._dTolerance)
                 return null;
-            // The flange goes on from the fold's end edge: turned by the fold's angle towards the depth side.
+            // The flange goes on from the fold's end edge, turned by the fold's angle the way 001 turns the
+            // fold: away from the depth side for a fold on the parent's base face (IsInteriorParentOriented,
+            // its axis on that side), else towards it. Its depth goes from the bend's inner face (where its
+            // start edge lies) into the sheet, away from the fold's axis.
             double dRad = dAngle * Math.PI / 180;
-            Vector3D vFlange = vOutUnit * Math.Cos(dRad) + vDepth * Math.Sin(dRad);
-            Vector3D vFlangeDepth = vDepth * Math.Cos(dRad) - vOutUnit * Math.Sin(dRad);
+            double dSide = ProcSurfaceObjectList.getProcSurObjByName(sFold).IsInteriorParentOriented() ? -1 : 1;
+            Vector3D vFlange = vOutUnit * Math.Cos(dRad) + vDepth * (dSide * Math.Sin(dRad));
+            Vector3D vFlangeDepth = vDepth * (-dSide * Math.Cos(dRad)) + vOutUnit * Math.Sin(dRad);
             vFlange.Length = dLength;
-            // In a profile, the flange's depth goes the way the next fold turns.
-            if (vNextTurn != null && Vector3D.Dot(vFlangeDepth, vNextTurn) < 0)
+            // In a profile, the flange's depth goes against the way the next fold turns (see ProfilClick).
+            if (vNextTurn != null && Vector3D.Dot(vFlangeDepth, vNextTurn) > 0)
                 vFlangeDepth.Negate();
             return ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vFlange, vFlangeDepth, 0, 1, sFold, true);
         }
