@@ -141,13 +141,15 @@ namespace RalnefenUnfoldCore
 
         /// <summary>
         /// The line of the parent where an edge (given in the flat plane) starts: the parent's outline edge
-        /// parallel to it and nearest, and the way out of the parent across it.
+        /// parallel to it and nearest, and the way out of the parent across it: the side the object's own
+        /// direction (3D) goes, else the side away from the parent's centre.
         /// </summary>
-        private static void GetAttachment(Piece parent, Point3D a1, Point3D a2, out Point3D s1, out Point3D s2, out Vector3D d)
+        private static void GetAttachment(Piece parent, Point3D a1, Point3D a2, Vector3D direction, out Point3D s1, out Point3D s2, out Vector3D d)
         {
             Vector3D along = Unit(new Vector3D(a1, a2)) ?? Vector3D.AxisX;
             d = new Vector3D(-along.Y, along.X, 0);
-            if (parent.Outline.Count > 0 && Vector3D.Dot(new Vector3D(a1, parent.Centroid()), d) > 0)
+            double dSide = direction == null ? 0 : Vector3D.Dot(new Vector3D(parent.Q, parent.Map(parent.O + direction)), d);
+            if (Math.Abs(dSide) > dTol ? dSide < 0 : parent.Outline.Count > 0 && Vector3D.Dot(new Vector3D(a1, parent.Centroid()), d) > 0)
                 d.Negate();
             double dOffset = 0, dBest = double.MaxValue;
             foreach (Edge e in parent.Outline.Where(e => e.PM == null))
@@ -171,7 +173,7 @@ namespace RalnefenUnfoldCore
             Point3D a1 = parent.Map(fold.OrigEdgeP1), a2 = parent.Map(fold.OrigEdgeP2);
             if (a1.DistanceTo(a2) < dTol)
                 return null;
-            GetAttachment(parent, a1, a2, out Point3D s1, out Point3D s2, out Vector3D d);
+            GetAttachment(parent, a1, a2, fold.Direction, out Point3D s1, out Point3D s2, out Vector3D d);
             double dLength = DevelopedLength(fold, out double dRadius, out VELineSettings veLine);
             Piece piece = new Piece() { Obj = fold, T1 = s1 + dLength * d, T2 = s2 + dLength * d, D = d };
             piece.Outline.AddRange(new[] { new Edge(s1, s2), new Edge(s2, piece.T2), new Edge(piece.T2, piece.T1), new Edge(piece.T1, s1) });
@@ -207,7 +209,7 @@ namespace RalnefenUnfoldCore
             else
             {
                 b1 = obj.OrigEdgeP1; b2 = obj.OrigEdgeP2;
-                GetAttachment(parent, parent.Map(b1), parent.Map(b2), out e1, out e2, out d);
+                GetAttachment(parent, parent.Map(b1), parent.Map(b2), obj.Direction, out e1, out e2, out d);
             }
             Vector3D edge3D = Unit(new Vector3D(b1, b2));
             Vector3D edgeFlat = Unit(new Vector3D(e1, e2));
