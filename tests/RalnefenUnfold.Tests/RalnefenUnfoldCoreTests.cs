@@ -36,19 +36,21 @@ namespace RalnefenUnfold.Tests
         }
 
         /// <summary>
-        /// Writes a design through 001: a 100 x 50 plate and, with bFold, a 90 degree fold on its
-        /// right edge and a 30 mm flange; the design is emptied again.
+        /// Writes a design through 001 as the program builds it: a 100 x 50 plate, its outline turned
+        /// as a DXF opens (clockwise seen from the depth side), and, with bFold, the 90 degree fold and
+        /// 30 mm flange pull mode makes on its right edge (the fold, on the plate's base face, turns
+        /// away from the depth, and the flange goes on that way); the design is emptied again.
         /// </summary>
         private static string SaveBentPart(ViewModelLogic vm, string sName, bool bFold = true)
         {
-            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0) };
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0) };
             CompositeCurve outline = new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) });
             string sPlate = ProcSurfaceObjectList.addProcSurfObj(outline, new List<ICurve>(), Vector3D.AxisZ);
-            Point3D p1 = new Point3D(100, 0, 0), p2 = new Point3D(100, 50, 0);
+            Point3D p1 = p[2], p2 = p[3];
             if (bFold)
             {
                 string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
-                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, 30 * Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
+                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, -30 * Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
             }
 
             string sFileName = Path.Combine(_sFolder, sName);
@@ -108,14 +110,20 @@ namespace RalnefenUnfold.Tests
 
             Assert.Equal(Path.Combine(_sFolder, "flat.dxf"), end.FilePath);
             Assert.Equal(4, end.ExternalContourEntitiesCount);
-            // The plate, the strip of the fold (angle x (inner radius + K x thickness), K of the bend table)
-            // and the 30 mm flange, read back from the lines of the DXF (no bounding rectangle drawn).
+            // Read back from the lines of the DXF (no bounding rectangle drawn): the plate's flat part as
+            // 001 holds it (cut back under the fold by the inner radius: 97.44), the strip of the fold
+            // (angle x (inner radius + K x thickness), K of the bend table: 5.13) and the flange as 001
+            // holds it (30), by the plate's 50.
+            List<ProcSurfaceObject> objects = ProcSurfaceObjectList.ProcSurfObj.ToList();
+            double dPlate = objects[0].ExtContourAdapt.Edges.Max(e => e.P0.X) - objects[0].ExtContourAdapt.Edges.Min(e => e.P0.X);
+            double dFlange = objects[2].ExtContourAdapt.Edges.Max(e => e.P0.Z) - objects[2].ExtContourAdapt.Edges.Min(e => e.P0.Z);
             double dK = SettingsManager.GetVESettings(true, 2, true).Single(x => Math.Abs(x._dIR - 2.56) < 1e-6)._dKFactor;
             double dStrip = Math.PI / 2 * (2.56 + dK * 2);
             ReadAutodesk reader = new ReadAutodesk(end.FilePath);
             reader.DoWork();
             List<Point3D> outline = reader.Entities.OfType<Line>().SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList();
-            Assert.Equal(100 + dStrip + 30, outline.Max(q => q.X) - outline.Min(q => q.X), 3);
+            Assert.Equal(100 - 2.56, dPlate, 6);
+            Assert.Equal(dPlate + dStrip + dFlange, outline.Max(q => q.X) - outline.Min(q => q.X), 3);
             Assert.Equal(50, outline.Max(q => q.Y) - outline.Min(q => q.Y), 3);
         }
 

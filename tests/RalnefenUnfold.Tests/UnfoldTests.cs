@@ -36,15 +36,17 @@ namespace RalnefenUnfold.Tests
             vm.Init_UCFDesign();
             vm.Init_UCUnfold();
 
-            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0) };
+            // As the program builds it: the outline turned as a DXF opens, the fold and flange as pull mode
+            // makes them (the flange going on the way the fold turns, away from the depth).
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0) };
             CompositeCurve outline = new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) });
             List<ICurve> holes = new List<ICurve>();
             if (bHole)
                 holes.Add(new Circle(new Point3D(30, 25, 0), 4));
             string sPlate = ProcSurfaceObjectList.addProcSurfObj(outline, holes, Vector3D.AxisZ);
-            Point3D p1 = new Point3D(100, 0, 0), p2 = new Point3D(100, 50, 0);
+            Point3D p1 = p[2], p2 = p[3];
             string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
-            ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, 30 * Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
+            ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, -30 * Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
             string sFileName = Path.Combine(_sFolder, sName + ".luf");
             ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
             vm.currentUC.ResetViewport();
@@ -62,6 +64,13 @@ namespace RalnefenUnfold.Tests
             ReadAutodesk reader = new ReadAutodesk(sFileName);
             reader.DoWork();
             return reader;
+        }
+
+        /// <summary>The plate's flat length as 001 holds it: 100 cut back under the fold by the inner radius.</summary>
+        private static double Plate()
+        {
+            List<CustomEdge> edges = ProcSurfaceObjectList.ProcSurfObj[0].ExtContourAdapt.Edges;
+            return edges.Max(e => e.P0.X) - edges.Min(e => e.P0.X);
         }
 
         /// <summary>The developed length of the fold, from the bend table's K-factor.</summary>
@@ -94,10 +103,11 @@ namespace RalnefenUnfold.Tests
 
                 ReadAutodesk reader = Read(end.FilePath);
                 List<string> texts = reader.Entities.OfType<Text>().Select(t => t.TextString).ToList();
-                Assert.Contains("90° R2.56 V16", texts);
+                // The fold turns away from the depth side, the side the flat pattern is seen from: a negative angle.
+                Assert.Contains("-90° R2.56 V16", texts);
                 Assert.Contains("Description: annotated", texts);
                 // The bend line, in the middle of the fold's strip.
-                Assert.Contains(reader.Entities.OfType<Line>(), l => Math.Abs(l.StartPoint.X - (100 + Strip() / 2)) < 1e-3 && Math.Abs(l.Length() - 50) < 1e-3);
+                Assert.Contains(reader.Entities.OfType<Line>(), l => Math.Abs(l.StartPoint.X - (Plate() + Strip() / 2)) < 1e-3 && Math.Abs(l.Length() - 50) < 1e-3);
             }
             finally
             {
@@ -115,9 +125,9 @@ namespace RalnefenUnfold.Tests
 
                 ReadAutodesk reader = Read(Path.Combine(_sFolder, "_4v_views.dxf"));
                 Assert.Single(reader.Entities.OfType<BlockReference>(), b => b.BlockName == "4Views");
-                // The front view: the plate seen edge on (100 long) and the flange standing 30 high.
+                // The front view: the plate seen edge on (as long as 001 holds it) and the flange hanging 30 deep.
                 List<Line> views = reader.Blocks["4Views"].Entities.OfType<Line>().ToList();
-                Assert.Contains(views, l => Math.Abs(l.StartPoint.Y) < 1e-6 && Math.Abs(l.EndPoint.Y) < 1e-6 && Math.Abs(l.Length() - 100) < 1e-3);
+                Assert.Contains(views, l => Math.Abs(l.StartPoint.Y) < 1e-6 && Math.Abs(l.EndPoint.Y) < 1e-6 && Math.Abs(l.Length() - Plate()) < 1e-3);
                 Assert.Contains(views, l => Math.Abs(l.StartPoint.X - 100) < 1e-6 && Math.Abs(l.EndPoint.X - 100) < 1e-6 && Math.Abs(l.Length() - 30) < 1e-3);
                 Assert.True(File.Exists(end.FilePath));
             }
@@ -139,7 +149,7 @@ namespace RalnefenUnfold.Tests
                 UnfoldEndEventArgs end = Unfold("optioned");
 
                 Assert.Equal(Path.Combine(sOutput, "optioned_2D", "optioned.dxf"), end.FilePath);
-                Assert.Equal(130 + Strip(), Read(end.FilePath).Entities.OfType<Line>().Max(l => Math.Max(l.StartPoint.X, l.EndPoint.X)), 3);
+                Assert.Equal(Plate() + Strip() + 30, Read(end.FilePath).Entities.OfType<Line>().Max(l => Math.Max(l.StartPoint.X, l.EndPoint.X)), 3);
             }
             finally
             {
