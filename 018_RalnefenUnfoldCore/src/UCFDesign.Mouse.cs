@@ -156,10 +156,24 @@ namespace RalnefenUnfoldCore
         {
             Vector3D vOut = Vector3D.Cross(new Vector3D(edge.P0, edge.P1), obj.DepthDirection);
             vOut.Normalize();
-            List<CustomEdge> lEdges = obj.ExtContourAdapt.Edges;
-            Point3D centre = new Point3D(lEdges.Average(ed => ed.P0.X), lEdges.Average(ed => ed.P0.Y), lEdges.Average(ed => ed.P0.Z));
+            // A point just beyond the edge's middle must lie outside the outline (arcs taken through their
+            // middle point): the edges crossed on a ray from it, in the object's plane, are even. The
+            // outline's centre would not do for an edge of a concave plate.
+            Plane plane = new Plane(edge.P0, obj.DepthDirection);
             Point3D middle = new Point3D((edge.P0.X + edge.P1.X) / 2, (edge.P0.Y + edge.P1.Y) / 2, (edge.P0.Z + edge.P1.Z) / 2);
-            if (Vector3D.Dot(vOut, middle - centre) < 0)
+            Point2D q = plane.Project(middle + vOut * (edge.P0.DistanceTo(edge.P1) * 1e-3));
+            int iCrossings = 0;
+            foreach (CustomEdge ed in obj.ExtContourAdapt.Edges)
+            {
+                List<Point3D> lPoints = ed.IEdgeType == 1 && ed.PM != null ? new List<Point3D>() { ed.P0, ed.PM, ed.P1 } : new List<Point3D>() { ed.P0, ed.P1 };
+                for (int i = 0; i + 1 < lPoints.Count; i++)
+                {
+                    Point2D a = plane.Project(lPoints[i]), b = plane.Project(lPoints[i + 1]);
+                    if ((a.Y > q.Y) != (b.Y > q.Y) && q.X < a.X + (q.Y - a.Y) * (b.X - a.X) / (b.Y - a.Y))
+                        iCrossings++;
+                }
+            }
+            if (iCrossings % 2 == 1)
                 vOut.Negate();
             return vOut;
         }
