@@ -407,6 +407,44 @@ namespace RalnefenUnfoldCore
             }
         }
 
+        private List<ProcSurfaceObject> _lKeptDesign;
+        private string _sKeptFileName;
+        private bool _bKeptFileSaved;
+        private bool _bKeptSceneChanges;
+
+        /// <summary>
+        /// Keeps a copy of the current design (its objects, file name and changed flag), which
+        /// RestoreDesign puts back when a read or a conversion fails.
+        /// </summary>
+        internal void KeepDesign()
+        {
+            _lKeptDesign = ProcSurfaceObjectList.ProcSurfObj.Select(obj => new ProcSurfaceObject(obj)).ToList();
+            _sKeptFileName = ViewportManager._viewportDesign_FileName.FullFileName;
+            _bKeptFileSaved = ViewportManager._viewportDesign_FileName.FileSaved;
+            _bKeptSceneChanges = ViewportManager.BSceneChanges;
+        }
+
+        /// <summary>
+        /// The design kept by KeepDesign replaces what is in the viewport; the undo history starts
+        /// again from it.
+        /// </summary>
+        internal void RestoreDesign()
+        {
+            if (_lKeptDesign == null)
+                return;
+            ResetViewport();
+            ProcSurfaceObjectList.Load(_lKeptDesign);
+            foreach (ProcSurfaceObject obj in ProcSurfaceObjectList.ProcSurfObj)
+                ProcSurfaceObjectList.AddObjectToActionsList(obj, ActionType.Create);
+            if (ProcSurfaceObjectList.ProcSurfObj.Count > 0)
+                ProcSurfaceObjectList.RefreshGeometry(true);
+            ViewportManager._viewportDesign_FileName.SetViewportFileName(_sKeptFileName, _bKeptFileSaved, true);
+            ViewportManager.BSceneChanges = _bKeptSceneChanges;
+            _viewport.Invalidate();
+            UpdateToolbarIcons();
+            _lKeptDesign = null;
+        }
+
         /// <summary>
         /// The object selection converted an object into the design, named after it.
         /// </summary>

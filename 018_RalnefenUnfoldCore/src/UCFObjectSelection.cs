@@ -196,39 +196,72 @@ namespace RalnefenUnfoldCore
             ConvertEntities(lEntities, sBlockName);
         }
 
-        private void ConvertEntities(List<Entity> lEntities, string sName)
+        /// <summary>
+        /// Detects the sheet in lEntities into an emptied design: its first face, then each object
+        /// joined to what is already detected (folds first), as GeometryUtils finds them. On a
+        /// failure the design is put back as it was and no success is raised.
+        /// </summary>
+        private bool ConvertEntities(List<Entity> lEntities, string sName)
         {
             OnStatusBar(new StatusBarEventArgs() { MessageName = "Converting", iComputing = 1 });
             UserMode.OnComputingChanges(true);
             UserMode.Import3D_InProgress = true;
+            UCFDesign.Current.KeepDesign();
+            bool bConverted = false;
             try
             {
-                UCFDesign.Current.ResetViewport();
-
                 GeometryUtils gu = new GeometryUtils(lEntities, UserMode._dDisplayTolerance, ProcessType.LUF_FORMAT);
                 if (UserMode.UseAutoRepair)
                     gu.AutoRepair();
-                gu.DetectObject(gu.GetFirstSurface(), null);
-                ProcSurfaceObjectList.RefreshGeometry(true);
-
-                string sImportName = ViewportManager._viewportImport3D_FileName.FullFileName;
-                UCFDesign.Current.DesignConverted(Path.Combine(Path.GetDirectoryName(sImportName) ?? "", (sName ?? Path.GetFileNameWithoutExtension(sImportName)) + ".luf"));
-                ObjectSelection.SetConvertState(1);
+                int iFirstSurface = gu.GetFirstSurface();
+                if (iFirstSurface > -1)
+                {
+                    UCFDesign.Current.ResetViewport();
+                    bConverted = !string.IsNullOrEmpty(gu.DetectObject(iFirstSurface, new CustomIntersection()));
+                    // Each pass takes the next face joined to the detected objects; it ends when
+                    // none is found or the detection adds nothing.
+                    while (bConverted)
+                    {
+                        CustomIntersection ci;
+                        gu.GetNextFoldingObject(out ci, true, false);
+                        if (ci.EntityIndex < 0 || ci.ProcSurfaceObjectIndex < 0)
+                            gu.GetNextFoldingObject(out ci, false, false);
+                        int iCount = ProcSurfaceObjectList.ProcSurfObj.Count;
+                        if (ci.EntityIndex < 0 || ci.ProcSurfaceObjectIndex < 0 || string.IsNullOrEmpty(gu.DetectObject(ci.EntityIndex, ci)) || ProcSurfaceObjectList.ProcSurfObj.Count == iCount)
+                            break;
+                    }
+                    bConverted = bConverted && ProcSurfaceObjectList.ProcSurfObj.Count > 0;
+                }
+                if (bConverted)
+                {
+                    ProcSurfaceObjectList.RefreshGeometry(true);
+                    string sImportName = ViewportManager._viewportImport3D_FileName.FullFileName;
+                    UCFDesign.Current.DesignConverted(Path.Combine(Path.GetDirectoryName(sImportName) ?? "", (sName ?? Path.GetFileNameWithoutExtension(sImportName)) + ".luf"));
+                    ObjectSelection.SetConvertState(1);
+                }
+                else
+                    log.Error("Conversion failed: no sheet found in " + sName);
             }
             catch (Exception ex)
             {
+                bConverted = false;
                 log.Error("Conversion failed", ex);
             }
             finally
             {
+                if (!bConverted)
+                    UCFDesign.Current.RestoreDesign();
                 UserMode.Import3D_InProgress = false;
                 UserMode.OnComputingChanges(false);
                 OnStatusBar(new StatusBarEventArgs() { iComputing = 0 });
             }
 
+            if (!bConverted)
+                return false;
             FoldProcess?.Invoke(new BoolEventArgs(true));
             if (FullCycle && UCFDesign.Current != null)
                 UCFDesign.Current.OnProcessUnfold();
+            return true;
         }
 
         /// <summary>
