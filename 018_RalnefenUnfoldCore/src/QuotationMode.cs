@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using UnfoldFileFormat;
 using UnfoldSettings;
@@ -16,6 +17,12 @@ namespace RalnefenUnfoldCore
         public static List<string> _lFileNames = new List<string>();
         public static int _iCurrentFileIndex = -1;
 
+        /// <summary>
+        /// The parts of each file of the list as the quotation list gives them (materials, types,
+        /// quantities, unfold ticks), in the order of the files.
+        /// </summary>
+        public static List<List<PartDetectionTreeItem>> _llPartLists = new List<List<PartDetectionTreeItem>>();
+
         private static UCFDesign _design;
         private static UCFObjectSelection _viewport;
 
@@ -23,8 +30,7 @@ namespace RalnefenUnfoldCore
         {
             _design = design;
             _viewport = viewport;
-            List<List<PartDetectionTreeItem>> llPdti;
-            ExportManager.ReadQLU(sQuotationFileName, out _lFileNames, out llPdti);
+            ExportManager.ReadQLU(sQuotationFileName, out _lFileNames, out _llPartLists);
             _iCurrentFileIndex = -1;
         }
 
@@ -39,19 +45,56 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// A design goes to the design viewport, any other file to the object selection.
+        /// A 3D file goes to the object selection, where part detection takes the parts of the
+        /// list for it; a design (.luf, .dxf) goes to the design viewport.
         /// </summary>
         public static void Load(string sFileName)
         {
             if (sFileName == null)
                 return;
             UserMode.IsLoadingQuotationPreviousOrNextFile = true;
-            if (UCFDesign.IsDesignFile(sFileName))
-                _design.OpenDesign(sFileName);
-            else
+            if (UCFObjectSelection.Is3DFile(sFileName))
+            {
                 _viewport.Import3DFile(sFileName, true);
+                int iIndex = _iCurrentFileIndex >= 0 && _iCurrentFileIndex < _lFileNames.Count && _lFileNames[_iCurrentFileIndex] == sFileName ? _iCurrentFileIndex : _lFileNames.IndexOf(sFileName);
+                if (iIndex >= 0 && iIndex < _llPartLists.Count)
+                    ApplyPartList(_llPartLists[iIndex]);
+            }
+            else
+                _design.OpenFile(sFileName, false, false);
             UserMode.IsLoadingQuotationPreviousOrNextFile = false;
             _viewport.OnQuotationCounterChanged();
+        }
+
+        /// <summary>
+        /// Part detection is started if it is off; each detected part takes the material, type,
+        /// quantity and unfold tick of the part of the same name in lParts.
+        /// </summary>
+        private static void ApplyPartList(List<PartDetectionTreeItem> lParts)
+        {
+            if (ObjectSelection._PartDetection == null || !ObjectSelection._PartDetection._bEnable)
+                _viewport.OSDisplayModeButton(0);
+            foreach (PartDetectionTreeItem pdti in ObjectSelection._PartDetection._lPartDetectionRoot)
+            {
+                PartDetectionTreeItem saved = lParts.FirstOrDefault(part => part.PartName == pdti.PartName);
+                if (saved == null)
+                    continue;
+                if (saved.SelectedModel != null)
+                {
+                    pdti.ModelEntries = saved.ModelEntries;
+                    pdti.SelectedModel = saved.SelectedModel;
+                    pdti.SelectedType = saved.SelectedType;
+                }
+                if (saved.SelectedMaterialType != null)
+                {
+                    pdti.MaterialEntries = saved.MaterialEntries;
+                    pdti.SelectedMaterialType = saved.SelectedMaterialType;
+                    pdti.SelectedMaterialToneIndex = saved.SelectedMaterialToneIndex;
+                }
+                pdti.Quantity = saved.Quantity;
+                pdti.ComputeUnfold = saved.ComputeUnfold;
+            }
+            ObjectSelection.OnPartDetectionChanged();
         }
 
         private static void LoadAt(int iIndex)
@@ -74,7 +117,7 @@ namespace RalnefenUnfoldCore
         {
             _QuotationPauseChanged?.Invoke(new BoolEventArgs(false));
             string sFileName = _lFileNames[_iCurrentFileIndex];
-            if (UCFDesign.IsDesignFile(sFileName))
+            if (!UCFObjectSelection.Is3DFile(sFileName))
                 _design.OnProcessUnfold();
             else
             {

@@ -310,39 +310,42 @@ namespace RalnefenUnfoldCore
 
         /// <summary>
         /// iFileType -1: any file the program reads, 3: 3D files only. bPreview opens without
-        /// adding the file to the recent list.
+        /// adding the file to the recent list. Only a file that could be read goes to the recent
+        /// list.
         /// </summary>
         public void OpenButton(int iFileType, bool bPreview)
         {
             using (OpenFileDialog dlg = new OpenFileDialog())
             {
-                dlg.Filter = iFileType == 3 ? "STEP/IGES|*.stp;*.step;*.igs;*.iges" : "Ralnefen Unfold|*.luf|STEP/IGES|*.stp;*.step;*.igs;*.iges|DXF|*.dxf|*.*|*.*";
+                dlg.Filter = iFileType == 3 ? "STEP/IGES/STL|*.stp;*.step;*.igs;*.iges;*.stl" : "Ralnefen Unfold|*.luf|STEP/IGES/STL|*.stp;*.step;*.igs;*.iges;*.stl|DXF|*.dxf|*.*|*.*";
                 dlg.Multiselect = iFileType == 3;
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
+                    List<string> lRead = ImportFiles(dlg.FileNames.ToList(), false, bPreview, false, false);
                     if (!bPreview)
                     {
-                        foreach (string sFile in dlg.FileNames)
+                        foreach (string sFile in lRead)
                             RecentFiles.AddToRecentFiles(sFile);
                     }
-                    LauchImportFromFileType(dlg.FileNames.ToList(), false, bPreview, false, false);
                 }
             }
         }
 
         /// <summary>
         /// Opens recent file iIndex (1 is the newest). In object selection, or for a file that is
-        /// not a design, it goes to the import.
+        /// not a design, it goes to the import. A file that cannot be read keeps its place.
         /// </summary>
         public void Open(int iIndex, bool bObjectSelection)
         {
             List<string> lRecent = RecentFiles.SRecentFiles;
             string sFile = lRecent[lRecent.Count - iIndex];
-            RecentFiles.AddToRecentFiles(sFile);
             if (bObjectSelection && !IsDesignFile(sFile))
+            {
+                RecentFiles.AddToRecentFiles(sFile);
                 Import3DFileChanged?.Invoke(new StringEventArgs(sFile));
-            else
-                LauchImportFromFileType(new List<string>() { sFile }, false, false, false, false);
+            }
+            else if (ImportFiles(new List<string>() { sFile }, false, false, false, false).Count > 0)
+                RecentFiles.AddToRecentFiles(sFile);
         }
 
         internal static bool IsDesignFile(string sFile)
@@ -352,33 +355,70 @@ namespace RalnefenUnfoldCore
 
         /// <summary>
         /// Routes files by type: a .luf is opened as the design, a .dxf becomes a flat sheet of
-        /// the design, anything else goes to the object selection import (one file or a list).
+        /// the design, anything else goes to the object selection import. bInsert adds a .dxf to
+        /// the design instead of replacing it; bPreview shows a design without naming it after
+        /// its file, so that a save does not write over it; bBatch hands the whole list to the
+        /// batch, as does a list of more than one file; bQuotation loads it as the current file of
+        /// the quotation.
         /// </summary>
         public void LauchImportFromFileType(List<string> lFileNames, bool bInsert, bool bPreview, bool bBatch, bool bQuotation)
         {
-            List<string> l3DFiles = new List<string>();
-            foreach (string sFile in lFileNames)
-            {
-                string sExt = Path.GetExtension(sFile).ToLowerInvariant();
-                if (sExt == ".luf")
-                    OpenDesign(sFile);
-                else if (sExt == ".dxf")
-                    ImportDXF(sFile);
-                else
-                    l3DFiles.Add(sFile);
-            }
-            if (l3DFiles.Count == 1)
-                Import3DFileChanged?.Invoke(new StringEventArgs(l3DFiles[0]));
-            else if (l3DFiles.Count > 1)
-                Import3DFileListChanged?.Invoke(new ListStringEventArgs(l3DFiles));
+            ImportFiles(lFileNames, bInsert, bPreview, bBatch, bQuotation);
         }
 
         /// <summary>
-        /// Reads a .luf into the design. Returns the error code of DeSerializeFromXMLFile.
+        /// LauchImportFromFileType: returns the files read or handed on.
+        /// </summary>
+        private List<string> ImportFiles(List<string> lFileNames, bool bInsert, bool bPreview, bool bBatch, bool bQuotation)
+        {
+            if (bBatch || lFileNames.Count > 1)
+            {
+                Import3DFileListChanged?.Invoke(new ListStringEventArgs(lFileNames));
+                return lFileNames;
+            }
+            List<string> lRead = new List<string>();
+            if (bQuotation)
+                UserMode.IsLoadingQuotationPreviousOrNextFile = true;
+            foreach (string sFile in lFileNames)
+            {
+                if (OpenFile(sFile, bInsert, bPreview) == 0)
+                    lRead.Add(sFile);
+            }
+            if (bQuotation)
+                UserMode.IsLoadingQuotationPreviousOrNextFile = false;
+            return lRead;
+        }
+
+        /// <summary>
+        /// One file of LauchImportFromFileType; a 3D file is handed to the object selection.
+        /// Returns 0, or -1 when the file cannot be read (the design is then kept).
+        /// </summary>
+        internal int OpenFile(string sFile, bool bInsert, bool bPreview)
+        {
+            string sExt = Path.GetExtension(sFile).ToLowerInvariant();
+            int iError = 0;
+            if (sExt == ".luf")
+                iError = OpenDesign(sFile);
+            else if (sExt == ".dxf")
+                iError = ImportDXF(sFile, bInsert);
+            else
+            {
+                Import3DFileChanged?.Invoke(new StringEventArgs(sFile));
+                return 0;
+            }
+            if (iError == 0 && bPreview)
+                ViewportManager._viewportDesign_FileName.SetViewportFileName(LocalizationResources.NoName + ".luf", false, true);
+            return iError;
+        }
+
+        /// <summary>
+        /// Reads a .luf into the design. Returns the error code of DeSerializeFromXMLFile; when the
+        /// file cannot be read the design stays as it was.
         /// </summary>
         internal int OpenDesign(string sFileName)
         {
             DisableCurrentMode(ModeType.Nothing, false);
+            KeepDesign();
             ResetViewport();
             int iError = ProcSurfaceObjectList.DeSerializeFromXMLFile(sFileName);
             if (iError == 0)
@@ -387,24 +427,40 @@ namespace RalnefenUnfoldCore
                 DesignLoaded();
             }
             else
+            {
                 log.Error("Cannot read " + sFileName);
+                RestoreDesign();
+            }
             return iError;
         }
 
-        private void ImportDXF(string sFileName)
+        /// <summary>
+        /// Reads the outline of a .dxf as a flat sheet: it replaces the design, or with bInsert is
+        /// added to it. Returns -1, the design kept, when the file holds no outline.
+        /// </summary>
+        internal int ImportDXF(string sFileName, bool bInsert)
         {
             ICurve extContour;
             List<ICurve> intContour;
             ProcSurfaceObjectList.LoadDXF(sFileName, Vector3D.AxisZ, out extContour, out intContour);
-            if (extContour != null)
+            if (extContour == null)
             {
-                string sObjectName = ProcSurfaceObjectList.addProcSurfObj(extContour, intContour, Vector3D.AxisZ);
-                ProcSurfaceObjectList.AddObjectToActionsList(sObjectName, ActionType.Create);
-                ProcSurfaceObjectList.RefreshGeometry(false);
-                ViewportManager._viewportDesign_FileName.SetViewportFileName(Path.ChangeExtension(sFileName, ".luf"), false, true);
-                ViewportManager.BSceneChanges = true;
-                DesignLoaded();
+                log.Error("Cannot read " + sFileName);
+                return -1;
             }
+            if (!bInsert)
+            {
+                DisableCurrentMode(ModeType.Nothing, false);
+                ResetViewport();
+            }
+            string sObjectName = ProcSurfaceObjectList.addProcSurfObj(extContour, intContour, Vector3D.AxisZ);
+            ProcSurfaceObjectList.AddObjectToActionsList(sObjectName, ActionType.Create);
+            ProcSurfaceObjectList.RefreshGeometry(false);
+            if (!bInsert)
+                ViewportManager._viewportDesign_FileName.SetViewportFileName(Path.ChangeExtension(sFileName, ".luf"), false, true);
+            ViewportManager.BSceneChanges = true;
+            DesignLoaded();
+            return 0;
         }
 
         private List<ProcSurfaceObject> _lKeptDesign;

@@ -63,7 +63,7 @@ namespace RalnefenUnfoldCore
 
         #region Import
         /// <summary>
-        /// Reads a STEP or IGES file into the viewport and builds its tree. bReset empties the
+        /// Reads a STEP, IGES or STL file into the viewport and builds its tree. bReset empties the
         /// viewport first; otherwise the file is inserted beside what is there.
         /// </summary>
         public void Import3DFile(string sFileName, bool bReset)
@@ -72,9 +72,11 @@ namespace RalnefenUnfoldCore
                 ResetViewport();
 
             string sExt = Path.GetExtension(sFileName).ToLowerInvariant();
-            ReadFileAsyncWithBlocksAndLayers reader;
+            ReadFileAsync reader;
             if (sExt == ".igs" || sExt == ".iges")
                 reader = new ReadIGES(sFileName, false);
+            else if (sExt == ".stl")
+                reader = new ReadSTL(sFileName);
             else
                 reader = new ReadSTEP(sFileName);
 
@@ -102,13 +104,22 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
+        /// A file Import3DFile reads: STEP, IGES or STL.
+        /// </summary>
+        internal static bool Is3DFile(string sFileName)
+        {
+            string sExt = Path.GetExtension(sFileName).ToLowerInvariant();
+            return sExt == ".stp" || sExt == ".step" || sExt == ".igs" || sExt == ".iges" || sExt == ".stl";
+        }
+
+        /// <summary>
         /// Adds a file of the same kind to the current import.
         /// </summary>
         public void InsertFile()
         {
             using (OpenFileDialog dlg = new OpenFileDialog())
             {
-                dlg.Filter = "STEP/IGES|*.stp;*.step;*.igs;*.iges";
+                dlg.Filter = "STEP/IGES/STL|*.stp;*.step;*.igs;*.iges;*.stl";
                 if (dlg.ShowDialog() == DialogResult.OK)
                     Import3DFile(dlg.FileName, false);
             }

@@ -8,6 +8,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RalnefenUnfoldCore;
 using UnfoldFileFormat;
+using UnfoldFileFormat.AI;
 using UnfoldSettings;
 using Xunit;
 
@@ -19,9 +20,23 @@ namespace RalnefenUnfold.Tests
     /// holding a 100 x 50 x 2 plate twice and an 80 x 40 x 3 box, each made of planar faces.
     /// </summary>
     [Collection("UnfoldSettings")]
-    public class ObjectSelectionJobsTests
+    public class ObjectSelectionJobsTests : IDisposable
     {
         private static readonly string _sFolder = Path.Combine(Path.GetTempPath(), "ObjectSelectionJobsTests");
+
+        // A conversion stores the sheet thickness it finds: the stored parameters are written back.
+        private readonly Settings _before;
+
+        public ObjectSelectionJobsTests()
+        {
+            SettingsManager.Init();
+            _before = SettingsManager.ReadSettings(true);
+        }
+
+        public void Dispose()
+        {
+            SettingsManager.WriteSettings(_before, true);
+        }
 
         private static ViewModelLogic NewViewModel()
         {
@@ -117,6 +132,116 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(2, Assert.Single(ProcSurfaceObjectList.ProcSurfObj).SheetThickness, 6);
             Assert.EndsWith("Plate.luf", vm.FileName);
             Assert.Equal(1, iFoldProcess);
+        }
+
+        /// <summary>
+        /// A design of one dX x dY plate, written through 001; the design is emptied again.
+        /// </summary>
+        private static string SavePlate(ViewModelLogic vm, string sName, double dX, double dY)
+        {
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(dX, 0, 0), new Point3D(dX, dY, 0), new Point3D(0, dY, 0) };
+            ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(p.Select((pt, i) => (ICurve)new Line(pt, p[(i + 1) % 4])).ToList()), new List<ICurve>(), Vector3D.AxisZ);
+            string sFileName = Path.Combine(_sFolder, sName);
+            ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
+            vm.currentUC.ResetViewport();
+            return sFileName;
+        }
+
+        /// <summary>
+        /// A DXF holding the dX x dY rectangle on layer 0.
+        /// </summary>
+        private static string SaveSheetDXF(string sName, double dX, double dY)
+        {
+            string sFileName = Path.Combine(_sFolder, sName);
+            string sLines = string.Concat(new[] { new[] { 0, 0, dX, 0 }, new[] { dX, 0, dX, dY }, new[] { dX, dY, 0, dY }, new[] { 0, dY, 0, 0 } }
+                .Select(c => $"0\nLINE\n8\n0\n10\n{c[0]}\n20\n{c[1]}\n30\n0\n11\n{c[2]}\n21\n{c[3]}\n31\n0\n"));
+            File.WriteAllText(sFileName, "0\nSECTION\n2\nTABLES\n0\nTABLE\n2\nLAYER\n0\nLAYER\n2\n0\n70\n0\n62\n7\n0\nENDTAB\n0\nENDSEC\n"
+                + "0\nSECTION\n2\nENTITIES\n" + sLines + "0\nENDSEC\n0\nEOF\n");
+            return sFileName;
+        }
+
+        /// <summary>
+        /// The longer side of the outline of the design's only object, or of the outline 001
+        /// reads from the DXF sDXF.
+        /// </summary>
+        private static double Width(string sDXF = null)
+        {
+            ICurve outline = ProcSurfaceObjectList.ProcSurfObj.Single().ExtContourAdapt.CompositeCurve;
+            if (sDXF != null)
+                ProcSurfaceObjectList.LoadDXF(sDXF, Vector3D.AxisZ, out outline, out _);
+            if (outline == null)
+                return 0;
+            ((Entity)outline).Regen(0.01);
+            return Math.Round(Math.Max(((Entity)outline).BoxSize.X, ((Entity)outline).BoxSize.Y), 6);
+        }
+
+        [Fact]
+        public void OpenReplacesTheDesignAndABadFileKeepsIt()
+        {
+            ViewModelLogic vm = NewViewModel();
+            string sFirst = SavePlate(vm, "first.luf", 100, 50), sSecond = SavePlate(vm, "second.luf", 70, 20);
+            string sDXF = SaveSheetDXF("sheet.dxf", 120, 30);
+            string sCorrupt = Path.Combine(_sFolder, "corrupt.luf");
+            File.WriteAllText(sCorrupt, "<RALNEFEN_UNFOLD_V1><ProcSurfaceObject>");
+
+            foreach (var open in new[] { Tuple.Create(sFirst, 100.0), Tuple.Create(sDXF, 120.0), Tuple.Create(sSecond, 70.0) })
+            {
+                RecentFiles.AddToRecentFiles(open.Item1);
+                vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "1"));
+                Assert.Equal(open.Item2, Width());
+            }
+
+            // The corrupt file (second in the recent list) keeps the design and its place.
+            RecentFiles.AddToRecentFiles(sCorrupt);
+            RecentFiles.AddToRecentFiles(sSecond);
+            vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "2"));
+            Assert.Equal(70.0, Width());
+            Assert.EndsWith("second.luf", vm.FileName);
+            Assert.Equal(sSecond, RecentFiles.SRecentFiles.Last());
+        }
+
+        [Fact]
+        public void AULFBatchUnfoldsEachDesignItLists()
+        {
+            ViewModelLogic vm = NewViewModel();
+            string sOut = Path.Combine(_sFolder, "ulf");
+            Directory.CreateDirectory(sOut);
+            foreach (string sOld in Directory.GetFiles(sOut))
+                File.Delete(sOld);
+            string sList = Path.Combine(_sFolder, "list.ulf");
+            File.WriteAllLines(sList, new[] { "# designs", SavePlate(vm, "ulf1.luf", 100, 50), Path.Combine(_sFolder, "missing.luf"), SavePlate(vm, "ulf2.luf", 70, 20), SaveSheetDXF("ulf3.dxf", 120, 30) });
+            UnfoldSettings.ApplicationContext.UnfoldDestFolder = sOut;
+
+            // 008 hands the list over as it is, in a one-item list.
+            BatchMode.Init(vm.currentUC_OS, true);
+            BatchMode.ImportMultiFiles(new List<string>() { sList }, vm.currentUC);
+
+            Assert.Equal(new[] { "ulf1.dxf", "ulf2.dxf", "ulf3.dxf" }, Directory.GetFiles(sOut).Select(Path.GetFileName).OrderBy(s => s));
+            Assert.Equal(new[] { 100.0, 70.0, 120.0 }, new[] { "ulf1.dxf", "ulf2.dxf", "ulf3.dxf" }.Select(s => Width(Path.Combine(sOut, s))));
+        }
+
+        [Fact]
+        public void SemiAutoWeldsTheFacesThatMeet()
+        {
+            ViewModelLogic vm = NewViewModel();
+            Model model = ImportAssembly(vm);
+            AIManager.Reset();
+            // The box lies on the first plate, 10 from its edges: its four sides meet the plate.
+            ((Block)model.Blocks["Assembly"]).Entities.Add(new BlockReference(new Point3D(10, 5, 2), "Box", 0));
+            vm.currentUC_OS.InitObjectSelectionWindow(true);
+
+            vm.currentUC_OS.WeldingModeButton();
+            // Stitches of 30 every 40 along the four seams (40, 40, 80 and 80 long).
+            vm.currentUC_OS._weldingMode.SetWeldingThicknessFromGUI(1);
+            vm.currentUC_OS._weldingMode.SetWeldingLengthFromGUI(30);
+            vm.currentUC_OS._weldingMode.SetWeldingSpacingFromGUI(10);
+            vm.currentUC_OS._weldingMode.SetCreationType(WeldingCreationType.SEMIAUTO);
+            vm.currentUC_OS._weldingMode.ProcessSemiAuto();
+
+            Assert.Equal(new[] { 30.0, 30.0, 60.0, 60.0 }, AIManager.Welding.Select(w => w.GetWeldingLength()).OrderBy(d => d));
+            Assert.All(AIManager.Welding, w => Assert.Equal(1, w._dWeldingThickness));
+            AIManager.Reset();
+            WeldingSettings._dWeldingLength = WeldingSettings._dWeldingSpacing = 0;
         }
     }
 }

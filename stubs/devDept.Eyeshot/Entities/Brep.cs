@@ -1,10 +1,12 @@
 // Stand-in for the devDept Eyeshot library (not the real product): only the members this project calls.
+using System.Collections.Generic;
+using System.Linq;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
     /// <summary>A boundary representation solid: vertices, edges and faces kept as given. Plain data holder:
-    /// the kernel work (tessellation, ruled solids) does nothing.</summary>
+    /// the kernel work (tessellation, the sides of ruled solids) does nothing.</summary>
     public class Brep : Entity
     {
         /// <summary>A vertex of the solid.</summary>
@@ -119,10 +121,30 @@ namespace devDept.Eyeshot.Entities
             return new Surface[0];
         }
 
-        /// <summary>A ruled solid between two surfaces needs the kernel: none is made.</summary>
+        /// <summary>
+        /// The solid between two surfaces, kept as a holder: its faces are the two surfaces, bounded
+        /// by their own edges (the sides joining them are not built); null without both.
+        /// </summary>
         public static Brep Ruled(Surface first, Surface second, double tolerance)
         {
-            return null;
+            if (first == null || second == null)
+                return null;
+            List<Vertex> vertices = new List<Vertex>();
+            List<Edge> edges = new List<Edge>();
+            List<Face> faces = new List<Face>();
+            foreach (Surface surface in new[] { first, second })
+            {
+                List<OrientedEdge> loop = new List<OrientedEdge>();
+                foreach (ICurve curve in surface.Edges.SelectMany(c => c.GetIndividualCurves()))
+                {
+                    vertices.Add(new Vertex(curve.StartPoint.X, curve.StartPoint.Y, curve.StartPoint.Z));
+                    vertices.Add(new Vertex(curve.EndPoint.X, curve.EndPoint.Y, curve.EndPoint.Z));
+                    edges.Add(new Edge((ICurve)((Entity)curve).Clone(), vertices.Count - 2, vertices.Count - 1));
+                    loop.Add(new OrientedEdge(edges.Count - 1, true));
+                }
+                faces.Add(new Face(new AnalyticSurf { Plane = (Plane)surface.Plane.Clone() }, new[] { new Loop(loop.ToArray(), true) }, true));
+            }
+            return new Brep(vertices.ToArray(), edges.ToArray(), faces.ToArray(), null, false, tolerance);
         }
 
         public override object Clone()

@@ -262,7 +262,8 @@ namespace devDept.Eyeshot.Entities
 
         public Point3D[] IntersectWith(ICurve other) { return CurveTools.Intersect(this, other); }
 
-        /// <summary>Points where the curve crosses the plane (sign changes of the distance, refined by bisection).</summary>
+        /// <summary>Points where the curve crosses the plane (sign changes of the distance, refined by bisection),
+        /// and both ends of a piece lying in it.</summary>
         public Point3D[] IntersectWith(Plane plane, double tolerance)
         {
             Interval d = Domain;
@@ -274,6 +275,17 @@ namespace devDept.Eyeshot.Entities
             {
                 double t = d.t0 + (d.t1 - d.t0) * i / n, dist = plane.DistanceTo(PointAt(t));
                 if (Math.Abs(dist) <= tolerance && Math.Abs(prevD) > tolerance) result.Add(PointAt(t));
+                else if (Math.Abs(dist) > tolerance && Math.Abs(prevD) <= tolerance)
+                {
+                    // The curve leaves the plane: the end of the piece lying in it.
+                    double a = prevT, b = t;
+                    for (int k = 0; k < 60; k++)
+                    {
+                        double m = (a + b) / 2;
+                        if (Math.Abs(plane.DistanceTo(PointAt(m))) <= tolerance) a = m; else b = m;
+                    }
+                    if (result.Count == 0 || result[result.Count - 1].DistanceTo(PointAt(a)) > tolerance) result.Add(PointAt(a));
+                }
                 else if (prevD * dist < 0 && Math.Abs(dist) > tolerance)
                 {
                     double a = prevT, b = t, da = prevD;
