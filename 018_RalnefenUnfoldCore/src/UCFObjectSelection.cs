@@ -308,6 +308,9 @@ namespace RalnefenUnfoldCore
             if (sBlockName == null || !_viewport.Blocks.Contains(sBlockName))
                 return false;
             ObjectSelection.DeleteBlock(sBlockName, _viewport.Blocks, _viewport.Entities);
+            // DeleteBlock detaches the references held by blocks; those placed in the root go here.
+            foreach (BlockReference br in _viewport.Entities.OfType<BlockReference>().Where(br => !_viewport.Blocks.Contains(br.BlockName)).ToList())
+                _viewport.Entities.Remove(br);
             ObjectSelection.CurrentBlockName = null;
             ObjectSelection.SetLastSelectedItems(new List<SelectedItem>());
             InitTree();
@@ -441,11 +444,25 @@ namespace RalnefenUnfoldCore
                 ObjectTransformationMode.Enable(null);
                 if (value && GetSelectedBlockName() != null)
                 {
-                    _ObjectManipulator = new CustomObjectManipulatorWithSurfaces(_viewport,
-                        _viewport.Entities.OfType<BlockReference>().Where(br => br.BlockName == ObjectSelection.CurrentBlockName));
+                    _ObjectManipulator = new CustomObjectManipulatorWithSurfaces(_viewport, GetSelectedReferences());
                     ObjectTransformationMode.Enable(this);
                 }
             }
+        }
+
+        /// <summary>
+        /// The placements of the current block that are selected, at any depth of the tree; without
+        /// any, all its placements (in the root and in the assemblies).
+        /// </summary>
+        private List<BlockReference> GetSelectedReferences()
+        {
+            string sBlockName = ObjectSelection.CurrentBlockName;
+            List<BlockReference> lReferences = ObjectSelection.GetLastSelectedItems()
+                .Select(item => item.Item as BlockReference ?? item.Parents.FirstOrDefault())
+                .Where(br => br != null && br.BlockName == sBlockName).Distinct().ToList();
+            if (lReferences.Count == 0)
+                lReferences = _viewport.Entities.Concat(_viewport.Blocks.SelectMany(block => block.Entities)).OfType<BlockReference>().Where(br => br.BlockName == sBlockName).ToList();
+            return lReferences;
         }
 
         /// <summary>

@@ -134,6 +134,32 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(1, iFoldProcess);
         }
 
+        [Fact]
+        public void EditGeometryMovesTheSelectedPlacementAndDeleteRemovesARootPart()
+        {
+            ViewModelLogic vm = NewViewModel();
+            Model model = ImportAssembly(vm);
+            model.Blocks.Add(Box("Loose", 30, 20, 1));
+            model.Entities.Add(new BlockReference(new Point3D(0, 300, 0), "Loose", 0));
+            vm.currentUC_OS.InitObjectSelectionWindow(true);
+
+            // The second plate of the assembly moves 15 along X; the first stays.
+            TreeItem second = Find(ObjectSelection.Root, "Assembly").Items[1];
+            ObjectSelection.SelectEntity(second);
+            vm.currentUC_OS.EditGeometryMode = true;
+            vm.ObjectTransfTranValueX = "15";
+            vm.currentUC_OS.SaveTransformation();
+            BlockReference[] plates = ((Block)model.Blocks["Assembly"]).Entities.OfType<BlockReference>().Where(br => br.BlockName == "Plate").ToArray();
+            Assert.Equal(new[] { 0.0, 15.0 }, plates.Select(br => br.Transformation.Apply(new Point3D(0, 0, 0)).X));
+            vm.currentUC_OS.EditGeometryMode = false;
+
+            SelectPart("Loose");
+            Assert.True(vm.currentUC_OS.DeleteSelectedBlocks());
+            Assert.DoesNotContain(model.Entities.OfType<BlockReference>(), br => br.BlockName == "Loose");
+            Assert.Null(Find(ObjectSelection.Root, "Loose"));
+            Assert.NotNull(Find(ObjectSelection.Root, "Box"));
+        }
+
         /// <summary>
         /// A design of one dX x dY plate, written through 001; the design is emptied again.
         /// </summary>
