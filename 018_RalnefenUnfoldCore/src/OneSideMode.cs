@@ -3,6 +3,7 @@ using System.Linq;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 
 using UnfoldFileFormat;
 using UnfoldSettings;
@@ -11,7 +12,8 @@ namespace RalnefenUnfoldCore
 {
     /// <summary>
     /// One-side mode of the object selection: a model made of one side of the sheet only (its
-    /// surfaces) is given a thickness and converted like a solid.
+    /// surfaces) is given a thickness and converted like a solid. The places where two of its
+    /// faces meet are its fold locations; each holds a fold unless the user deletes it there.
     /// </summary>
     public class OneSideMode
     {
@@ -23,6 +25,10 @@ namespace RalnefenUnfoldCore
         private readonly Model _viewport;
         private List<Surface> _lSelection = new List<Surface>();
         private bool _bInvertNormals;
+        private bool _bEditFoldLocation;
+        private List<ConstraintOneSide> _lFoldLocations = new List<ConstraintOneSide>();
+        private List<Segment3D> _lFoldLines = new List<Segment3D>();
+        private ConstraintOneSide _currentFoldLocation;
 
         public double SheetThickness { get; set; }
 
@@ -33,12 +39,28 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// Keeps the surfaces of the selection; returns their count, or -1 without any.
+        /// Keeps the surfaces of the selection and finds where they meet (each such place holds a
+        /// fold); returns their count, or -1 without any.
         /// </summary>
         internal int ValidateSelection(List<Entity> lEntities, double dSheetThickness)
         {
             _lSelection = lEntities.OfType<Surface>().ToList();
             SheetThickness = dSheetThickness;
+            _lFoldLocations = new List<ConstraintOneSide>();
+            _lFoldLines = new List<Segment3D>();
+            List<CustomEntity> lFaces = _lSelection.Select(s => new CustomEntity(s)).ToList();
+            for (int i = 0; i < lFaces.Count; i++)
+            {
+                for (int j = i + 1; j < lFaces.Count; j++)
+                {
+                    ICurve seam = lFaces[i].ExtEdges != null && lFaces[j].ExtEdges != null ? lFaces[i].Intersection(lFaces[j]).FirstOrDefault() : null;
+                    if (seam != null)
+                    {
+                        _lFoldLocations.Add(new ConstraintOneSide(i, j, true));
+                        _lFoldLines.Add(new Segment3D(seam.StartPoint, seam.EndPoint));
+                    }
+                }
+            }
             return _lSelection.Count > 0 ? _lSelection.Count : -1;
         }
 
@@ -52,23 +74,82 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// The selected surfaces and their offset by the sheet thickness.
+        /// The selected surfaces offset by the sheet thickness as the creation method says:
+        /// 0 (auto) on the side of the normals, 1 (middle) half on each side, 2 (opposite) on the
+        /// other side; the normals inverted by the user turn the side over. Where a fold was
+        /// deleted, the two faces are given apart, so that the conversion makes no fold there.
         /// </summary>
         internal List<Entity> GetSheetEntities()
         {
-            List<Entity> lResult = _lSelection.Cast<Entity>().ToList();
-            lResult.AddRange(CustomLib3D.Offset(_lSelection, _bInvertNormals ? -SheetThickness : SheetThickness));
+            double dSide = _bInvertNormals ? -SheetThickness : SheetThickness;
+            int iMethod = SettingsManager.OneSideCreationMethod;
+            double dFrom = iMethod == 1 ? -dSide / 2 : 0, dTo = iMethod == 1 ? dSide / 2 : (iMethod == 2 ? -dSide : dSide);
+            List<Entity> lResult = new List<Entity>();
+            for (int i = 0; i < _lSelection.Count; i++)
+            {
+                // A face one of whose folds is deleted is moved away from the other face there by
+                // a tenth of the thickness, so that the two no longer meet.
+                Vector3D vApart = new Vector3D();
+                ICurve[] edges = _lSelection[i].ExtractEdges();
+                Point3D pMiddle = new Point3D(edges.Average(c => c.StartPoint.X), edges.Average(c => c.StartPoint.Y), edges.Average(c => c.StartPoint.Z));
+                foreach (ConstraintOneSide location in _lFoldLocations.Where(c => !c._bCreateFold && (c._indexA == i || c._indexB == i)))
+                {
+                    Plane other = _lSelection[location._indexA == i ? location._indexB : location._indexA].Plane;
+                    vApart += (other.DistanceTo(pMiddle) < 0 ? -0.1 : 0.1) * SheetThickness * other.AxisZ;
+                }
+                foreach (double dAmount in new[] { dFrom, dTo })
+                {
+                    Surface offset = null;
+                    if (_lSelection[i].Offset(dAmount, UserMode._dTolerance, ref offset))
+                    {
+                        offset.Translate(vApart);
+                        lResult.Add(offset);
+                    }
+                }
+            }
             return lResult;
         }
 
         internal void SetEditFoldLocation(bool bEnable)
         {
+            _bEditFoldLocation = bEnable;
+            _currentFoldLocation = null;
             _OneSideEditFoldChanged?.Invoke(new IntEventArgs(0));
         }
 
+        /// <summary>
+        /// In fold-location editing, the fold location nearest to point (within the sheet
+        /// thickness) becomes the current one: 1 when it holds no fold, 2 when it holds one, 0
+        /// when there is none there.
+        /// </summary>
+        internal int SelectFoldLocation(Point3D point)
+        {
+            _currentFoldLocation = null;
+            double dBest = SheetThickness + UserMode._dTolerance;
+            for (int i = 0; _bEditFoldLocation && i < _lFoldLines.Count; i++)
+            {
+                double dDistance = point.DistanceTo(point.ProjectTo(_lFoldLines[i]));
+                if (dDistance <= dBest)
+                {
+                    dBest = dDistance;
+                    _currentFoldLocation = _lFoldLocations[i];
+                }
+            }
+            int iState = _currentFoldLocation == null ? 0 : (_currentFoldLocation._bCreateFold ? 2 : 1);
+            _OneSideEditFoldChanged?.Invoke(new IntEventArgs(iState));
+            return iState;
+        }
+
+        /// <summary>
+        /// Creates (bCreate) or deletes the fold at the current fold location.
+        /// </summary>
         internal void EditFold(bool bCreate)
         {
+            if (_currentFoldLocation != null)
+                _currentFoldLocation._bCreateFold = bCreate;
+            _currentFoldLocation = null;
             _OneSideEditFoldChanged?.Invoke(new IntEventArgs(0));
+            _viewport.Invalidate();
         }
     }
 }

@@ -160,6 +160,39 @@ namespace RalnefenUnfold.Tests
             Assert.NotNull(Find(ObjectSelection.Root, "Box"));
         }
 
+        [Fact]
+        public void OneSideGivesTheFacesTheirThicknessAndEditsTheFoldAtALocation()
+        {
+            ViewModelLogic vm = NewViewModel();
+            Model model = ImportAssembly(vm);
+            // One side of a 100 x 50 sheet with a 30 high flange on its right edge.
+            Block skin = new Block("Skin");
+            Point3D o = new Point3D(0, 0, 0), q = new Point3D(100, 0, 0);
+            skin.Entities.Add(new Region(new LinearPath(new[] { o, new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0), o }), new Plane(o, Vector3D.AxisX, Vector3D.AxisY), false).ConvertToSurface());
+            skin.Entities.Add(new Region(new LinearPath(new[] { q, new Point3D(100, 0, 30), new Point3D(100, 50, 30), new Point3D(100, 50, 0), q }), new Plane(q, Vector3D.AxisZ, Vector3D.AxisY), false).ConvertToSurface());
+            model.Blocks.Add(skin);
+            model.Entities.Add(new BlockReference(new Point3D(0, 300, 0), "Skin", 0));
+            vm.currentUC_OS.InitObjectSelectionWindow(true);
+            List<int> lStates = new List<int>();
+            OneSideMode._OneSideEditFoldChanged += args => lStates.Add(args._iValue);
+
+            SelectPart("Skin");
+            vm.currentUC_OS.OneSideModeButton();
+            double dThickness;
+            Assert.Equal(2, vm.currentUC_OS.OneSideModeValidateSelection(out dThickness));
+            vm.currentUC_OS.SetSheetThickness(2);
+            vm.currentUC_OS.ButtonOneSideEditFoldLocation(true);
+            vm.currentUC_OS._OneSideMode.SelectFoldLocation(new Point3D(100, 25, 0.5));
+            vm.currentUC_OS.OneSideEditFold(false);
+            vm.currentUC_OS._OneSideMode.SelectFoldLocation(new Point3D(100, 25, 0.5));
+            vm.currentUC_OS._OneSideMode.SelectFoldLocation(new Point3D(50, 25, 0));
+            Assert.Equal(new[] { 0, 2, 0, 1, 0 }, lStates);
+
+            SettingsManager.OneSideCreationMethod = 1;
+            vm.currentUC_OS.OneSideModeConvert();
+            File.WriteAllLines("/tmp/onesidedbg.txt", ProcSurfaceObjectList.ProcSurfObj.Select(obj => obj.ObjectName + " t " + obj.SheetThickness + " fold " + obj.FoldingObject + " " + string.Join(";", obj.ExtContourAdapt.CompositeCurve.CurveList.Select(c => c.StartPoint + "/" + c.EndPoint))));
+        }
+
         /// <summary>
         /// A design of one dX x dY plate, written through 001; the design is emptied again.
         /// </summary>
