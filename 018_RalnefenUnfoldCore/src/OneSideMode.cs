@@ -32,6 +32,12 @@ namespace RalnefenUnfoldCore
 
         public double SheetThickness { get; set; }
 
+        /// <summary>A click in the viewport picks a fold location.</summary>
+        internal bool EditFoldLocation
+        {
+            get { return _bEditFoldLocation; }
+        }
+
         public OneSideMode(Model viewport)
         {
             _viewport = viewport;
@@ -118,15 +124,15 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// In fold-location editing, the fold location nearest to point (within the sheet
-        /// thickness) becomes the current one: 1 when it holds no fold, 2 when it holds one, 0
-        /// when there is none there.
+        /// In fold-location editing, the fold location nearest to point (in the part's
+        /// coordinates, within the sheet thickness) becomes the current one: 1 when it holds no
+        /// fold, 2 when it holds one, 0 when there is none there (or no point).
         /// </summary>
         internal int SelectFoldLocation(Point3D point)
         {
             _currentFoldLocation = null;
             double dBest = SheetThickness + UserMode._dTolerance;
-            for (int i = 0; _bEditFoldLocation && i < _lFoldLines.Count; i++)
+            for (int i = 0; _bEditFoldLocation && point != null && i < _lFoldLines.Count; i++)
             {
                 double dDistance = point.DistanceTo(point.ProjectTo(_lFoldLines[i]));
                 if (dDistance <= dBest)

@@ -56,10 +56,85 @@ namespace RalnefenUnfoldCore
         public event BoolEventHandler DisplaySelectedEntityOnlyChanged;
         #endregion
 
+        /// <summary>Pixels the mouse may move between press and release for a click.</summary>
+        private const int ClickPixels = 4;
+
+        private System.Drawing.Point _mouseDownPos;
+        private bool _bMouseDown;
+
         public UCFObjectSelection()
         {
             _viewport.Layers.Add(new Layer("main_layer"));
+            _viewport.MouseDown += ViewportMouseDown;
+            _viewport.MouseUp += ViewportMouseUp;
         }
+
+        #region Mouse
+        private void ViewportMouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left)
+                return;
+            _mouseDownPos = e.Location;
+            _bMouseDown = true;
+        }
+
+        /// <summary>
+        /// A click (not a drag) acts on what is under the mouse: in one side's fold-location
+        /// editing it picks the fold location, in manual welding the face, otherwise it selects
+        /// the part.
+        /// </summary>
+        private void ViewportMouseUp(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left || !_bMouseDown)
+                return;
+            _bMouseDown = false;
+            if (Math.Abs(e.X - _mouseDownPos.X) > ClickPixels || Math.Abs(e.Y - _mouseDownPos.Y) > ClickPixels)
+                return;
+            SelectedItem item = ObjectSelection.GetItemUnderMouseCursor(_viewport, e.Location);
+            BlockReference part = item != null && item.Parents.Count > 0 ? item.Parents.First() : null;
+            Surface face = item != null ? item.Item as Surface : null;
+            if (_OneSideMode != null && _OneSideMode.EditFoldLocation)
+            {
+                Point3D point = null;
+                Plane plane;
+                if (part != null && face != null && face.IsPlanar(UserMode._dTolerance, out plane))
+                {
+                    Transformation toWorld = MathUtils.GetFullTransformation(part, _viewport.Entities.ToArray(), _viewport.Blocks);
+                    Plane worldPlane = (Plane)plane.Clone();
+                    worldPlane.TransformBy(toWorld);
+                    if (_viewport.ScreenToPlane(e.Location, worldPlane, out point))
+                    {
+                        Transformation toPart = (Transformation)toWorld.Clone();
+                        toPart.Invert();
+                        point = toPart.Apply(point);
+                    }
+                }
+                _OneSideMode.SelectFoldLocation(point);
+            }
+            else if (_weldingMode != null)
+            {
+                if (part != null && face != null)
+                    _weldingMode.SelectFace(part, ObjectSelection.GetEntities(part.BlockName).OfType<Surface>().ToList().IndexOf(face));
+            }
+            else
+                SelectInViewport(item);
+        }
+
+        /// <summary>
+        /// The part of item (null: none) becomes the selection, in the tree and in part
+        /// detection; the rows of the selected parts are raised.
+        /// </summary>
+        private void SelectInViewport(SelectedItem item)
+        {
+            ObjectSelection.SelectItem(item);
+            ObjectSelection.CurrentBlockName = null;
+            GetSelectedBlockName();
+            List<string> lBlockNames = ObjectSelection.GetLastSelectedItems()
+                .Select(selected => selected.Item is BlockReference ? ((BlockReference)selected.Item).BlockName : (selected.Parents.Count > 0 ? selected.Parents.First().BlockName : null))
+                .Where(sName => sName != null).Distinct().ToList();
+            ViewportSelectionChanged?.Invoke(new ListStringEventArgs(lBlockNames));
+        }
+        #endregion
 
         #region Import
         /// <summary>

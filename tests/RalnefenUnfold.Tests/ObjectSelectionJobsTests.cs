@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Size = System.Drawing.Size;
 using CysaDex;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
@@ -160,12 +163,22 @@ namespace RalnefenUnfold.Tests
             Assert.NotNull(Find(ObjectSelection.Root, "Box"));
         }
 
+        /// <summary>A press and a release of the left button on the world point, in the object-selection viewport.</summary>
+        private static void Click(Model model, Point3D world)
+        {
+            Point3D screen = model.WorldToScreen(world);
+            foreach (string sEvent in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(sEvent, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(model, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(screen.X), (int)Math.Round(screen.Y), 0) });
+        }
+
         [Fact]
-        public void OneSideGivesTheFacesTheirThicknessAndEditsTheFoldAtALocation()
+        public void AClickSelectsThePartAndOneSideEditsTheFoldAtTheLocationClicked()
         {
             ViewModelLogic vm = NewViewModel();
+            vm.currentUC_OS.Size = new Size(800, 600);
             Model model = ImportAssembly(vm);
-            // One side of a 100 x 50 sheet with a 30 high flange on its right edge.
+            // One side of a 100 x 50 sheet with a 30 high flange on its right edge, beside the assembly.
             Block skin = new Block("Skin");
             Point3D o = new Point3D(0, 0, 0), q = new Point3D(100, 0, 0);
             skin.Entities.Add(new Region(new LinearPath(new[] { o, new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0), o }), new Plane(o, Vector3D.AxisX, Vector3D.AxisY), false).ConvertToSurface());
@@ -173,24 +186,44 @@ namespace RalnefenUnfold.Tests
             model.Blocks.Add(skin);
             model.Entities.Add(new BlockReference(new Point3D(0, 300, 0), "Skin", 0));
             vm.currentUC_OS.InitObjectSelectionWindow(true);
+            model.ZoomFit();
+            List<string> lSelected = new List<string>();
+            vm.currentUC_OS.ViewportSelectionChanged += args => lSelected = args._sValue;
             List<int> lStates = new List<int>();
-            OneSideMode._OneSideEditFoldChanged += args => lStates.Add(args._iValue);
+            IntEventHandler onState = args => lStates.Add(args._iValue);
+            OneSideMode._OneSideEditFoldChanged += onState;
 
-            SelectPart("Skin");
+            Click(model, new Point3D(230, 20, 3));
+            Assert.Equal(new[] { "Box" }, lSelected);
+            Click(model, new Point3D(50, 325, 0));
+            Assert.Equal(new[] { "Skin" }, lSelected);
+
             vm.currentUC_OS.OneSideModeButton();
             double dThickness;
             Assert.Equal(2, vm.currentUC_OS.OneSideModeValidateSelection(out dThickness));
-            vm.currentUC_OS.SetSheetThickness(2);
             vm.currentUC_OS.ButtonOneSideEditFoldLocation(true);
-            vm.currentUC_OS._OneSideMode.SelectFoldLocation(new Point3D(100, 25, 0.5));
+            Click(model, new Point3D(99, 325, 0));   // on the fold location: it holds a fold
             vm.currentUC_OS.OneSideEditFold(false);
-            vm.currentUC_OS._OneSideMode.SelectFoldLocation(new Point3D(100, 25, 0.5));
-            vm.currentUC_OS._OneSideMode.SelectFoldLocation(new Point3D(50, 25, 0));
+            Click(model, new Point3D(99, 325, 0));   // now without: one can be made
+            Click(model, new Point3D(40, 325, 0));   // away from it: nothing
             Assert.Equal(new[] { 0, 2, 0, 1, 0 }, lStates);
+            OneSideMode._OneSideEditFoldChanged -= onState;
 
-            SettingsManager.OneSideCreationMethod = 1;
+            // Without the fold the flange stays apart; with it, plate, fold and flange. The
+            // thickness goes along the normals (auto) or against them (opposite).
+            vm.currentUC_OS.SetSheetThickness(2);
+            SettingsManager.OneSideCreationMethod = 0;
             vm.currentUC_OS.OneSideModeConvert();
-            File.WriteAllLines("/tmp/onesidedbg.txt", ProcSurfaceObjectList.ProcSurfObj.Select(obj => obj.ObjectName + " t " + obj.SheetThickness + " fold " + obj.FoldingObject + " " + string.Join(";", obj.ExtContourAdapt.CompositeCurve.CurveList.Select(c => c.StartPoint + "/" + c.EndPoint))));
+            Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
+            Click(model, new Point3D(99, 325, 0));
+            vm.currentUC_OS.OneSideEditFold(true);
+            vm.currentUC_OS.OneSideModeConvert();
+            Assert.Equal(new[] { false, true, false }, ProcSurfaceObjectList.ProcSurfObj.Select(obj => obj.FoldingObject));
+            Assert.Equal(2, ProcSurfaceObjectList.ProcSurfObj[0].DepthDirection.Z, 6);
+            SettingsManager.OneSideCreationMethod = 2;
+            vm.currentUC_OS.OneSideModeConvert();
+            Assert.Equal(-2, ProcSurfaceObjectList.ProcSurfObj[0].DepthDirection.Z, 6);
+            SettingsManager.OneSideCreationMethod = 0;
         }
 
         /// <summary>

@@ -132,7 +132,7 @@ namespace devDept.Eyeshot
         /// <summary>
         /// The visible entities under the mouse, nearest first (by pixels, then depth): those whose projected
         /// curves or edges pass within half the pick box, and planar faces that hold the point. Each item is the
-        /// innermost entity, with the block references above it (outermost on top).
+        /// innermost entity, with the block references above it (the innermost on top, as the callers read it).
         /// </summary>
         public SelectedItem[] GetAllItemsUnderMouseCursor(System.Drawing.Point mousePos, bool selectableOnly = true)
         {
@@ -214,8 +214,8 @@ namespace devDept.Eyeshot
                 if (dBest <= dTolerance)
                 {
                     Stack<BlockReference> stack = new Stack<BlockReference>();
-                    for (int i = parents.Count - 1; i >= 0; i--)
-                        stack.Push(parents[i]);
+                    foreach (BlockReference parent in parents)
+                        stack.Push(parent);
                     hits.Add(Tuple.Create(dBest, dDepth, new SelectedItem(stack, entity)));
                 }
             }

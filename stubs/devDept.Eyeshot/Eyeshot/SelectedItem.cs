@@ -5,7 +5,7 @@ using devDept.Eyeshot.Entities;
 
 namespace devDept.Eyeshot
 {
-    /// <summary>A selected item: the entity (or other object) and the block references above it, outermost on top.</summary>
+    /// <summary>A selected item: the entity (or other object) and the block references above it, innermost on top.</summary>
     public class SelectedItem
     {
         public SelectedItem(Stack<BlockReference> parents, object item)
