@@ -163,6 +163,7 @@ namespace RalnefenUnfoldCore
         public void StartModeButton()
         {
             DisableCurrentMode(ModeType.StartMode, false);
+            RaiseResetProcess();
             ResetViewport();
             _eCurrentMode = ModeType.StartMode;
             RaiseVisibility(LTRDesignModeVisibilityChanged, false);
@@ -290,6 +291,15 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
+        /// The whole process starts again (a design opened, New): the host erases every viewport,
+        /// the unfold one too, after keeping the current design in the autosave file.
+        /// </summary>
+        private void RaiseResetProcess()
+        {
+            resetProcess?.Invoke(new ResetEventArgs() { bReset = true });
+        }
+
+        /// <summary>
         /// Keeps the current design in the autosave file before the viewports are erased.
         /// </summary>
         public void SaveViewport()
@@ -414,7 +424,7 @@ namespace RalnefenUnfoldCore
 
         /// <summary>
         /// Reads a .luf into the design. Returns the error code of DeSerializeFromXMLFile; when the
-        /// file cannot be read the design stays as it was.
+        /// file cannot be read the design stays as it was and the host is not told to reset.
         /// </summary>
         internal int OpenDesign(string sFileName)
         {
@@ -422,16 +432,24 @@ namespace RalnefenUnfoldCore
             KeepDesign();
             ResetViewport();
             int iError = ProcSurfaceObjectList.DeSerializeFromXMLFile(sFileName);
-            if (iError == 0)
-            {
-                ViewportManager._viewportDesign_FileName.SetViewportFileName(sFileName, true, true);
-                DesignLoaded();
-            }
-            else
+            if (iError != 0)
             {
                 log.Error("Cannot read " + sFileName);
                 RestoreDesign();
+                return iError;
             }
+            // Not for the autosave file: the host would first keep the current design in it. The
+            // host keeps the current design and erases the viewports, then the file's design is
+            // shown.
+            if (sFileName != AutoLUFSaveManager.FilePath)
+            {
+                List<ProcSurfaceObject> lRead = ProcSurfaceObjectList.ProcSurfObj.Select(obj => new ProcSurfaceObject(obj)).ToList();
+                RestoreDesign();
+                RaiseResetProcess();
+                ShowObjects(lRead);
+            }
+            ViewportManager._viewportDesign_FileName.SetViewportFileName(sFileName, true, true);
+            DesignLoaded();
             return iError;
         }
 
@@ -489,17 +507,25 @@ namespace RalnefenUnfoldCore
         {
             if (_lKeptDesign == null)
                 return;
-            ResetViewport();
-            ProcSurfaceObjectList.Load(_lKeptDesign);
-            foreach (ProcSurfaceObject obj in ProcSurfaceObjectList.ProcSurfObj)
-                ProcSurfaceObjectList.AddObjectToActionsList(obj, ActionType.Create);
-            if (ProcSurfaceObjectList.ProcSurfObj.Count > 0)
-                ProcSurfaceObjectList.RefreshGeometry(true);
+            ShowObjects(_lKeptDesign);
             ViewportManager._viewportDesign_FileName.SetViewportFileName(_sKeptFileName, _bKeptFileSaved, true);
             ViewportManager.BSceneChanges = _bKeptSceneChanges;
             _viewport.Invalidate();
             UpdateToolbarIcons();
             _lKeptDesign = null;
+        }
+
+        /// <summary>
+        /// The design becomes lObjects, as a file read gives it.
+        /// </summary>
+        private void ShowObjects(List<ProcSurfaceObject> lObjects)
+        {
+            ResetViewport();
+            ProcSurfaceObjectList.Load(lObjects);
+            foreach (ProcSurfaceObject obj in ProcSurfaceObjectList.ProcSurfObj)
+                ProcSurfaceObjectList.AddObjectToActionsList(obj, ActionType.Create);
+            if (ProcSurfaceObjectList.ProcSurfObj.Count > 0)
+                ProcSurfaceObjectList.RefreshGeometry(true);
         }
 
         /// <summary>
@@ -600,6 +626,17 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
+        /// While the ActiveX control's IsCheckAutoSaveAutomatic is set, the autosave file is offered
+        /// as soon as the design control loads.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (UserMode.IsCheckAutoSaveAutomatic)
+                CheckAutosave();
+        }
+
+        /// <summary>
         /// Yes restores the autosave file, No discards it, Cancel keeps it for later.
         /// </summary>
         public void AutoSaveAnswer(DialogResult answer)
@@ -608,7 +645,12 @@ namespace RalnefenUnfoldCore
             if (answer == DialogResult.Yes)
             {
                 if (OpenDesign(AutoLUFSaveManager.FilePath) == 0)
-                    ViewportManager._viewportDesign_FileName.SetViewportFileName(LocalizationResources.NoName + ".luf", false, true);
+                {
+                    // Restored, not saved: named as a new design (Save goes through Save As) and changed.
+                    ViewportManager._viewportDesign_FileName.Reset();
+                    ViewportManager._viewportDesign_FileName.UpdateDisplay();
+                    ViewportManager.BSceneChanges = true;
+                }
             }
             else if (answer == DialogResult.No)
                 FileManagement.Delete(AutoLUFSaveManager.FilePath);
