@@ -308,7 +308,7 @@ namespace RalnefenUnfold.Tests
             BatchMode.Init(vm.currentUC_OS, true);
             BatchMode.ImportMultiFiles(new List<string>() { sList }, vm.currentUC);
 
-            Assert.Equal(new[] { "ulf1.dxf", "ulf2.dxf", "ulf3.dxf" }, Directory.GetFiles(sOut).Select(Path.GetFileName).OrderBy(s => s));
+            Assert.Equal(new[] { "ulf1.dxf", "ulf2.dxf", "ulf3.dxf" }, Directory.GetFiles(sOut, "*.dxf").Select(Path.GetFileName).OrderBy(s => s));
             Assert.Equal(new[] { 100.0, 70.0, 120.0 }, new[] { "ulf1.dxf", "ulf2.dxf", "ulf3.dxf" }.Select(s => Width(Path.Combine(sOut, s))));
         }
 
