@@ -292,10 +292,10 @@ namespace RalnefenUnfoldCore
             OnStatusBar(new StatusBarEventArgs() { MessageName = "Converting", iComputing = 1 });
             UserMode.OnComputingChanges(true);
             UserMode.Import3D_InProgress = true;
-            UCFDesign.Current.KeepDesign();
             bool bConverted = false;
             try
             {
+                UCFDesign.Current.KeepDesign();
                 GeometryUtils gu = new GeometryUtils(lEntities, UserMode._dDisplayTolerance, ProcessType.LUF_FORMAT);
                 if (UserMode.UseAutoRepair)
                     gu.AutoRepair();
