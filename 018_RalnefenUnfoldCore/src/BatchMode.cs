@@ -95,7 +95,7 @@ namespace RalnefenUnfoldCore
             if (_bImport || UCFObjectSelection.ProcessAllObjects)
                 AddParts(ObjectSelection.Root, lBlockNames);
             else
-                lBlockNames = ObjectSelection.GetLastSelectedItems().Select(item => item.Item as BlockReference).Where(br => br != null).Select(br => br.BlockName).Distinct().ToList();
+                lBlockNames = ObjectSelection.GetLastSelectedItems().Select(item => item.Item as BlockReference ?? item.Parents.FirstOrDefault()).Where(br => br != null).Select(br => br.BlockName).Distinct().ToList();
             lBlockNames = lBlockNames.Where(sBlockName => IsToUnfold(sBlockName)).ToList();
             for (int i = 0; i < lBlockNames.Count && !_bAbort; i++)
             {
@@ -112,7 +112,7 @@ namespace RalnefenUnfoldCore
                 foreach (TreeItem child in item.Items)
                     AddParts(child, lBlockNames);
             }
-            else if (br != null && !lBlockNames.Contains(br.BlockName))
+            else if (br != null && br.LayerName != ViewportManager._sWeldingLayerName && !lBlockNames.Contains(br.BlockName))
                 lBlockNames.Add(br.BlockName);
         }
 

@@ -313,25 +313,34 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
-        public void SemiAutoWeldsTheFacesThatMeet()
+        public void AWeldIsMadeBetweenTwoFacesClickedAndSemiAutoWeldsTheOthersThatMeet()
         {
             ViewModelLogic vm = NewViewModel();
+            vm.currentUC_OS.Size = new Size(800, 600);
             Model model = ImportAssembly(vm);
             AIManager.Reset();
             // The box lies on the first plate, 10 from its edges: its four sides meet the plate.
             ((Block)model.Blocks["Assembly"]).Entities.Add(new BlockReference(new Point3D(10, 5, 2), "Box", 0));
             vm.currentUC_OS.InitObjectSelectionWindow(true);
+            model.SetView(viewType.Isometric);
+            model.ZoomFit();
 
+            // Stitches of 30 every 40 along the seams (40 and 80 long).
             vm.currentUC_OS.WeldingModeButton();
-            // Stitches of 30 every 40 along the four seams (40, 40, 80 and 80 long).
             vm.currentUC_OS._weldingMode.SetWeldingThicknessFromGUI(1);
             vm.currentUC_OS._weldingMode.SetWeldingLengthFromGUI(30);
             vm.currentUC_OS._weldingMode.SetWeldingSpacingFromGUI(10);
+            vm.currentUC_OS._weldingMode.SetCreationType(WeldingCreationType.MANUAL);
+            Click(model, new Point3D(5, 2.5, 2));     // the plate's top face
+            Click(model, new Point3D(50, 5, 3.5));    // the front side of the box
+            Assert.Equal(60.0, Assert.Single(AIManager.Welding).GetWeldingLength());
+
             vm.currentUC_OS._weldingMode.SetCreationType(WeldingCreationType.SEMIAUTO);
             vm.currentUC_OS._weldingMode.ProcessSemiAuto();
 
             Assert.Equal(new[] { 30.0, 30.0, 60.0, 60.0 }, AIManager.Welding.Select(w => w.GetWeldingLength()).OrderBy(d => d));
             Assert.All(AIManager.Welding, w => Assert.Equal(1, w._dWeldingThickness));
+            Assert.Equal(6, ((Block)model.Blocks["Welding 1"]).Entities.Count);   // one bead per stitch
             AIManager.Reset();
             WeldingSettings._dWeldingLength = WeldingSettings._dWeldingSpacing = 0;
         }
