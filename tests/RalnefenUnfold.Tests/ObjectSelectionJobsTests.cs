@@ -258,7 +258,7 @@ namespace RalnefenUnfold.Tests
         /// </summary>
         private static double Width(string sDXF = null)
         {
-            ICurve outline = ProcSurfaceObjectList.ProcSurfObj.Single().ExtContourAdapt.CompositeCurve;
+            ICurve outline = sDXF == null ? ProcSurfaceObjectList.ProcSurfObj.Single().ExtContourAdapt.CompositeCurve : null;
             if (sDXF != null)
                 ProcSurfaceObjectList.LoadDXF(sDXF, Vector3D.AxisZ, out outline, out _);
             if (outline == null)
