@@ -30,11 +30,14 @@ namespace RalnefenUnfoldCore
         /// <summary>Corners clicked in create or profile mode, in the plane of the design (XY).</summary>
         private readonly List<Point3D> _lClickedPoints = new List<Point3D>();
 
+        /// <summary>The mode the clicked points and the first measure pick belong to.</summary>
+        private ModeType _eClickedMode = ModeType.Nothing;
+
         /// <summary>First pick of a measure: its point and the normal of its face.</summary>
         private Point3D _measureFirstPoint;
         private Vector3D _measureFirstNormal;
 
-        /// <summary>Pixels per world unit of the view: the distances the mouse picks within.</summary>
+        /// <summary>PickPixels as a length in the world at the view's scale.</summary>
         private double PickTolerance
         {
             get { return PickPixels / Math.Max(_viewport.ActiveViewport.Camera.ZoomFactor, 1e-9); }
@@ -69,6 +72,12 @@ namespace RalnefenUnfoldCore
             if (e.Button != MouseButtons.Left || !_bMouseDown)
                 return;
             _bMouseDown = false;
+            if (_eClickedMode != _eCurrentMode)
+            {
+                _lClickedPoints.Clear();
+                _measureFirstPoint = null;
+                _eClickedMode = _eCurrentMode;
+            }
             switch (_eCurrentMode)
             {
                 case ModeType.CreateMode: CreateClick(e.Location); break;
@@ -155,14 +164,23 @@ namespace RalnefenUnfoldCore
             return vOut;
         }
 
-        /// <summary>An edge is free when no child object stands on it and it is not the edge the object stands on.</summary>
+        /// <summary>
+        /// An edge is free when no child object stands on it and it is not the edge the object stands on.
+        /// A fold stands along the edge, set back from it by up to its sheet's thickness.
+        /// </summary>
         private static bool IsFreeEdge(ProcSurfaceObject obj, CustomEdge edge)
         {
-            double dTol = UserMode._dTolerance;
-            Func<Point3D, bool> onEdge = p => p.DistanceTo(new Segment3D(edge.P0, edge.P1)) < dTol || (p - obj.DepthDirection).DistanceTo(new Segment3D(edge.P0, edge.P1)) < dTol;
-            if (obj.ParentBlockName != null && onEdge(obj.OrigEdgeP1) && onEdge(obj.OrigEdgeP2))
+            Segment3D segment = new Segment3D(edge.P0, edge.P1);
+            double dReach = 2 * obj.DepthDirection.Length + UserMode._dTolerance;
+            Func<ProcSurfaceObject, bool> standsOn = o =>
+            {
+                Point3D middle = new Point3D((o.OrigEdgeP1.X + o.OrigEdgeP2.X) / 2, (o.OrigEdgeP1.Y + o.OrigEdgeP2.Y) / 2, (o.OrigEdgeP1.Z + o.OrigEdgeP2.Z) / 2);
+                return Vector3D.AreParallel(new Vector3D(o.OrigEdgeP1, o.OrigEdgeP2), new Vector3D(edge.P0, edge.P1), 1e-3) &&
+                    Math.Min(middle.DistanceTo(segment), (middle - obj.DepthDirection).DistanceTo(segment)) <= dReach;
+            };
+            if (obj.ParentBlockName != null && standsOn(obj))
                 return false;
-            return !ProcSurfaceObjectList.ProcSurfObj.Any(child => child.ParentBlockName == obj.ObjectName && onEdge(child.OrigEdgeP1) && onEdge(child.OrigEdgeP2));
+            return !ProcSurfaceObjectList.ProcSurfObj.Any(child => child.ParentBlockName == obj.ObjectName && standsOn(child));
         }
 
         /// <summary>The point of the design plane (XY) under the mouse, on the grid step.</summary>
@@ -209,6 +227,7 @@ namespace RalnefenUnfoldCore
                 if (sPlate == null)
                     return;
                 // addProcSurfObj put the plate into the undo list.
+                ProcSurfaceObjectList.AddToDrawingList(sPlate);
                 ProcSurfaceObjectList.RefreshAndDrawObjects();
                 ModeChanged(null, ActionType.Create);
             }
@@ -255,6 +274,7 @@ namespace RalnefenUnfoldCore
                 sLast = AddFoldAndFlange(sLast, ref p1, ref p2, vPrevious, dTurn, vNext.Length, i + 1 < lPoints.Count ? new Vector3D(lPoints[i], lPoints[i + 1]) : null);
             }
             // The folds and flanges join the plate's creation in the undo list: one undo takes the profile back.
+            ProcSurfaceObjectList.AddToDrawingList(sBase);
             ProcSurfaceObjectList.RefreshAndDrawObjects();
             ModeChanged(sBase, ActionType.Extrude);
         }
@@ -339,25 +359,13 @@ namespace RalnefenUnfoldCore
                 ModeChanged(obj.ObjectName, ActionType.Edit);
         }
 
-        /// <summary>A notch of the settings' width and depth at both ends of the picked free edge, with a fold and a flange on it.</summary>
+        /// <summary>
+        /// As pull, on the picked free edge: the fold made in notch mode cuts, through 001's
+        /// AddNotchAndFold, the notch of the settings' width and depth into the sheet it stands on.
+        /// </summary>
         private void NotchClick(Point pt)
         {
-            Surface face;
-            Point3D onFace;
-            ProcSurfaceObject obj = PickObject(pt, out face, out onFace);
-            if (obj == null || obj.FoldingObject)
-                return;
-            CustomEdge edge = PickEdge(obj, pt);
-            if (edge == null || !IsFreeEdge(obj, edge))
-                return;
-            Settings settings = SettingsManager._settings;
-            Vector3D vOut = Outward(obj, edge);
-            Point3D p1 = edge.P0.Clone() as Point3D, p2 = edge.P1.Clone() as Point3D;
-            if (!ProcSurfaceObjectList.AddNotchAndFold(obj.ObjectName, ref p1, ref p2, vOut, obj.DepthDirection, settings.dNotchDepth, settings.dNotchWidth, 0, false))
-                return;
-            string sFlange = AddFoldAndFlange(obj.ObjectName, ref p1, ref p2, vOut, 90, UserMode.ProfilModeSet.Width);
-            ProcSurfaceObjectList.RefreshAndDrawObjects();
-            ModeChanged(sFlange ?? obj.ObjectName, sFlange != null ? ActionType.Create : ActionType.Edit);
+            Pull(pt, pt);
         }
         #endregion
 
@@ -435,7 +443,7 @@ namespace RalnefenUnfoldCore
         #region Measure
         /// <summary>
         /// Two picks give a measure, drawn on the design and shown in the status bar: the distance
-        /// between the points (corners within reach are snapped to) or the angle between the faces.
+        /// between the points (snap points within reach are taken instead) or the angle between the faces.
         /// </summary>
         private void MeasureClick(Point pt)
         {
@@ -444,9 +452,11 @@ namespace RalnefenUnfoldCore
             ProcSurfaceObject obj = PickObject(pt, out face, out onFace);
             if (obj == null || onFace == null)
                 return;
-            Point3D corner = obj.ExtContourAdapt.Edges.SelectMany(ed => new[] { ed.P0, ed.P0 + obj.DepthDirection })
-                .OrderBy(p => PixelDistance(pt, p)).FirstOrDefault(p => PixelDistance(pt, p) <= PickPixels && Math.Abs(face.Plane.DistanceTo(p)) < UserMode._dTolerance);
-            Point3D point = corner ?? onFace;
+            // 001's snap points of the object on the face clicked.
+            IList<EditablePoint> lSnapPoints = new List<EditablePoint>();
+            IList<DrawingPoint> lDrawingPoints = new List<DrawingPoint>();
+            ProcSurfaceObjectList.GetScenePoints(obj.ObjectName, onFace, ref lSnapPoints, ref lDrawingPoints, 0);
+            Point3D point = lSnapPoints.Select(sp => sp.Point).OrderBy(p => PixelDistance(pt, p)).FirstOrDefault(p => PixelDistance(pt, p) <= PickPixels) ?? onFace;
             if (_measureFirstPoint == null)
             {
                 _measureFirstPoint = point;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using CysaDex;
+using RalnefenUnfoldCore;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -86,6 +87,7 @@ namespace RalnefenUnfold.Tests
             Assert.Empty(Objects);
             Click(new Point3D(0, 0, 0));
             ProcSurfaceObject plate = Assert.Single(Objects);
+            Assert.Equal(6, ProcSurfaceObjectList.SingleViewportLayout.Blocks[plate.ObjectName].Entities.Count);
             Assert.Equal(4, plate.ExtContourAdapt.Edges.Count);
             Assert.Equal(60, Extent(plate, p => p.X), 6);
             Assert.Equal(30, Extent(plate, p => p.Y), 6);
@@ -106,7 +108,7 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
-        public void PullModeAddsAFoldAndAFlangeOnTheFreeEdgeUnderTheMouse()
+        public void PullAndNotchModesAddAFoldAndAFlangeOnTheFreeEdgeUnderTheMouse()
         {
             ViewModelLogic vm = OpenPlate(false);
             vm.currentUC.PullModeButton();
@@ -114,14 +116,28 @@ namespace RalnefenUnfold.Tests
             Click(new Point3D(50, 25, 0));
             Assert.Single(Objects);
 
-            // Dragged 30 from the right edge.
+            // Dragged 30 from the right edge; that edge is then taken.
             Click(new Point3D(100, 25, 0), new Point3D(130, 25, 0));
+            Assert.Equal(3, Objects.Count);
+            Click(new Point3D(100, 25, 0));
             Assert.Equal(3, Objects.Count);
             Assert.True(Objects[1].FoldingObject);
             Assert.Equal(Objects[1].ObjectName, Objects[2].ParentBlockName);
             Assert.Equal(30, Extent(Objects[2], p => p.Z), 6);
             Assert.Equal(50, Extent(Objects[2], p => p.Y), 6);
 
+            vm.CMDUndo.Execute(null);
+            Assert.Single(Objects);
+
+            // Notch mode: the fold on the left edge is a relief bend, cut with the settings' notch.
+            SettingsManager._settings.dNotchWidth = 4;
+            SettingsManager._settings.dNotchDepth = 3;
+            vm.currentUC.NotchModeButton();
+            Click(new Point3D(0, 25, 0));
+            Assert.Equal(3, Objects.Count);
+            Assert.Equal(1, Objects[1].CreationMode);
+            Assert.Equal(2, Objects[1].NotchFoldingType);
+            Assert.Equal(0, Objects[1].ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
             vm.CMDUndo.Execute(null);
             Assert.Single(Objects);
         }
@@ -197,6 +213,33 @@ namespace RalnefenUnfold.Tests
             Assert.Single(Objects[0].IntContour);
             vm.CMDUndo.Execute(null);
             Assert.Empty(Objects[0].IntContour);
+        }
+
+        [Fact]
+        public void TrimModeCutsThePickedObjectByThePlaneOfThePickedFace()
+        {
+            ViewModelLogic vm = OpenPlate(false);
+            // A plate standing across the first one at x = 60, seen from a corner.
+            Point3D[] p = { new Point3D(60, -10, -20), new Point3D(60, 60, -20), new Point3D(60, 60, 20), new Point3D(60, -10, 20) };
+            string sWall = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) }), new List<ICurve>(), Vector3D.AxisX);
+            ProcSurfaceObjectList.AddToDrawingList(sWall);
+            ProcSurfaceObjectList.RefreshAndDrawObjects();
+            ProcSurfaceObjectList.SingleViewportLayout.SetView(viewType.Isometric);
+            ProcSurfaceObjectList.SingleViewportLayout.ZoomFit();
+
+            vm.CMDTrimMode.Execute(null);
+            Click(new Point3D(60, 25, 18));
+            Click(new Point3D(20, 25, 10));
+            Assert.Equal(60, Objects[0].ExtContourAdapt.Edges.Min(e => e.P0.X), 6);
+            Assert.Equal(100, Objects[0].ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
+            vm.CMDUndo.Execute(null);
+            Assert.Equal(0, Objects[0].ExtContourAdapt.Edges.Min(e => e.P0.X), 6);
+
+            TrimMode.FlipPlane();
+            Click(new Point3D(60, 25, 18));
+            Click(new Point3D(80, 25, 10));
+            Assert.Equal(0, Objects[0].ExtContourAdapt.Edges.Min(e => e.P0.X), 6);
+            Assert.Equal(60, Objects[0].ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
         }
     }
 }
