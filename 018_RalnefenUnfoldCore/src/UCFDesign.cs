@@ -472,8 +472,8 @@ namespace RalnefenUnfoldCore
                 DisableCurrentMode(ModeType.Nothing, false);
                 ResetViewport();
             }
-            string sObjectName = ProcSurfaceObjectList.addProcSurfObj(extContour, intContour, Vector3D.AxisZ);
-            ProcSurfaceObjectList.AddObjectToActionsList(sObjectName, ActionType.Create);
+            // addProcSurfObj records the Create action itself.
+            ProcSurfaceObjectList.addProcSurfObj(extContour, intContour, Vector3D.AxisZ);
             ProcSurfaceObjectList.RefreshGeometry(false);
             if (!bInsert)
                 ViewportManager._viewportDesign_FileName.SetViewportFileName(Path.ChangeExtension(sFileName, ".luf"), false, true);
@@ -545,6 +545,7 @@ namespace RalnefenUnfoldCore
             _viewport.Invalidate();
             PullModeButton();
             UpdateToolbarIcons();
+            ParametersCompatibilityChanged?.Invoke(new ParameterCompatibilityChangedEventArgs() { bAreParametersCompatible = AreParametersCompatible() });
             FoldProcess?.Invoke(new BoolEventArgs(true));
         }
 

@@ -134,11 +134,17 @@ namespace RalnefenUnfold.Tests
                 sDxf += string.Format("0\nLINE\n8\n0\n10\n{0}\n20\n{1}\n11\n{2}\n21\n{3}\n", p[i].X, p[i].Y, p[(i + 1) % 4].X, p[(i + 1) % 4].Y);
             File.WriteAllText(sFileName, sDxf + "0\nCIRCLE\n8\n0\n10\n30\n20\n25\n40\n5\n0\nENDSEC\n0\nEOF\n");
 
-            Open(NewViewModel(), sFileName);
+            ViewModelLogic vm = NewViewModel();
+            Open(vm, sFileName);
 
             ProcSurfaceObject plate = Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
             Assert.Equal(p.Select(c => c.X + "," + c.Y).OrderBy(s => s), plate.ExtContourAdapt.Edges.Select(e => e.P0.X + "," + e.P0.Y).OrderBy(s => s));
             Assert.Equal(30, Assert.Single(plate.IntContour).Edges.Average(e => e.P0.X), 6);
+            // The plate's creation is one step: one Undo takes it back, Redo brings it again.
+            vm.CMDUndo.Execute(null);
+            Assert.Empty(ProcSurfaceObjectList.ProcSurfObj);
+            vm.CMDRedo.Execute(null);
+            Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
         }
     }
 }
