@@ -24,9 +24,6 @@ namespace RalnefenUnfoldCore
         /// <summary>Pixels within which an edge, a corner or a clicked point counts as picked.</summary>
         private const int PickPixels = 8;
 
-        private Point _mouseDownPos;
-        private bool _bMouseDown;
-
         /// <summary>Corners clicked in create or profile mode, in the plane of the design (XY).</summary>
         private readonly List<Point3D> _lClickedPoints = new List<Point3D>();
 
@@ -51,14 +48,6 @@ namespace RalnefenUnfoldCore
             _viewport.MouseDown += ViewportMouseDown;
             _viewport.MouseMove += ViewportMouseMove;
             _viewport.MouseUp += ViewportMouseUp;
-        }
-
-        private void ViewportMouseDown(object sender, MouseEventArgs e)
-        {
-            if (e.Button != MouseButtons.Left)
-                return;
-            _mouseDownPos = e.Location;
-            _bMouseDown = true;
         }
 
         private void ViewportMouseMove(object sender, MouseEventArgs e)

@@ -59,9 +59,6 @@ namespace RalnefenUnfoldCore
         /// <summary>Pixels the mouse may move between press and release for a click.</summary>
         private const int ClickPixels = 4;
 
-        private System.Drawing.Point _mouseDownPos;
-        private bool _bMouseDown;
-
         public UCFObjectSelection()
         {
             _viewport.Layers.Add(new Layer("main_layer"));
@@ -70,14 +67,6 @@ namespace RalnefenUnfoldCore
         }
 
         #region Mouse
-        private void ViewportMouseDown(object sender, MouseEventArgs e)
-        {
-            if (e.Button != MouseButtons.Left)
-                return;
-            _mouseDownPos = e.Location;
-            _bMouseDown = true;
-        }
-
         /// <summary>
         /// A click (not a drag) acts on what is under the mouse: in one side's fold-location
         /// editing it picks the fold location, in manual welding the face, otherwise it selects

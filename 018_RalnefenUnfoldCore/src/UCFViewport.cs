@@ -32,6 +32,18 @@ namespace RalnefenUnfoldCore
             statusBar?.Invoke(args);
         }
 
+        /// <summary>Where the left button went down, for the click or drag its release ends.</summary>
+        protected Point _mouseDownPos;
+        protected bool _bMouseDown;
+
+        protected void ViewportMouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left)
+                return;
+            _mouseDownPos = e.Location;
+            _bMouseDown = true;
+        }
+
         public void UpdateStatusBar()
         {
             OnStatusBar(new StatusBarEventArgs() { position = "", iComputing = 0 });
