@@ -56,14 +56,78 @@ namespace RalnefenUnfoldCore
         public event BoolEventHandler DisplaySelectedEntityOnlyChanged;
         #endregion
 
+        /// <summary>Pixels the mouse may move between press and release for a click.</summary>
+        private const int ClickPixels = 4;
+
         public UCFObjectSelection()
         {
             _viewport.Layers.Add(new Layer("main_layer"));
+            _viewport.MouseDown += ViewportMouseDown;
+            _viewport.MouseUp += ViewportMouseUp;
         }
+
+        #region Mouse
+        /// <summary>
+        /// A click (not a drag) acts on what is under the mouse: in one side's fold-location
+        /// editing it picks the fold location, in manual welding the face, otherwise it selects
+        /// the part.
+        /// </summary>
+        private void ViewportMouseUp(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left || !_bMouseDown)
+                return;
+            _bMouseDown = false;
+            if (Math.Abs(e.X - _mouseDownPos.X) > ClickPixels || Math.Abs(e.Y - _mouseDownPos.Y) > ClickPixels)
+                return;
+            SelectedItem item = ObjectSelection.GetItemUnderMouseCursor(_viewport, e.Location);
+            BlockReference part = item != null && item.Parents.Count > 0 ? item.Parents.First() : null;
+            Surface face = item != null ? item.Item as Surface : null;
+            if (_OneSideMode != null && _OneSideMode.EditFoldLocation)
+            {
+                Point3D point = null;
+                Plane plane;
+                if (part != null && face != null && face.IsPlanar(UserMode._dTolerance, out plane))
+                {
+                    Transformation toWorld = MathUtils.GetFullTransformation(part, _viewport.Entities.ToArray(), _viewport.Blocks);
+                    Plane worldPlane = (Plane)plane.Clone();
+                    worldPlane.TransformBy(toWorld);
+                    if (_viewport.ScreenToPlane(e.Location, worldPlane, out point))
+                    {
+                        Transformation toPart = (Transformation)toWorld.Clone();
+                        toPart.Invert();
+                        point = toPart.Apply(point);
+                    }
+                }
+                _OneSideMode.SelectFoldLocation(point);
+            }
+            else if (_weldingMode != null)
+            {
+                if (part != null && face != null)
+                    _weldingMode.SelectFace(part, ObjectSelection.GetEntities(part.BlockName).OfType<Surface>().ToList().IndexOf(face));
+            }
+            else
+                SelectInViewport(item);
+        }
+
+        /// <summary>
+        /// The part of item (null: none) becomes the selection, in the tree and in part
+        /// detection; the rows of the selected parts are raised.
+        /// </summary>
+        private void SelectInViewport(SelectedItem item)
+        {
+            ObjectSelection.SelectItem(item);
+            ObjectSelection.CurrentBlockName = null;
+            GetSelectedBlockName();
+            List<string> lBlockNames = ObjectSelection.GetLastSelectedItems()
+                .Select(selected => selected.Item is BlockReference ? ((BlockReference)selected.Item).BlockName : (selected.Parents.Count > 0 ? selected.Parents.First().BlockName : null))
+                .Where(sName => sName != null).Distinct().ToList();
+            ViewportSelectionChanged?.Invoke(new ListStringEventArgs(lBlockNames));
+        }
+        #endregion
 
         #region Import
         /// <summary>
-        /// Reads a STEP or IGES file into the viewport and builds its tree. bReset empties the
+        /// Reads a STEP, IGES or STL file into the viewport and builds its tree. bReset empties the
         /// viewport first; otherwise the file is inserted beside what is there.
         /// </summary>
         public void Import3DFile(string sFileName, bool bReset)
@@ -72,9 +136,11 @@ namespace RalnefenUnfoldCore
                 ResetViewport();
 
             string sExt = Path.GetExtension(sFileName).ToLowerInvariant();
-            ReadFileAsyncWithBlocksAndLayers reader;
+            ReadFileAsync reader;
             if (sExt == ".igs" || sExt == ".iges")
                 reader = new ReadIGES(sFileName, false);
+            else if (sExt == ".stl")
+                reader = new ReadSTL(sFileName);
             else
                 reader = new ReadSTEP(sFileName);
 
@@ -102,13 +168,22 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
+        /// A file Import3DFile reads: STEP, IGES or STL.
+        /// </summary>
+        internal static bool Is3DFile(string sFileName)
+        {
+            string sExt = Path.GetExtension(sFileName).ToLowerInvariant();
+            return sExt == ".stp" || sExt == ".step" || sExt == ".igs" || sExt == ".iges" || sExt == ".stl";
+        }
+
+        /// <summary>
         /// Adds a file of the same kind to the current import.
         /// </summary>
         public void InsertFile()
         {
             using (OpenFileDialog dlg = new OpenFileDialog())
             {
-                dlg.Filter = "STEP/IGES|*.stp;*.step;*.igs;*.iges";
+                dlg.Filter = "STEP/IGES/STL|*.stp;*.step;*.igs;*.iges;*.stl";
                 if (dlg.ShowDialog() == DialogResult.OK)
                     Import3DFile(dlg.FileName, false);
             }
@@ -196,39 +271,72 @@ namespace RalnefenUnfoldCore
             ConvertEntities(lEntities, sBlockName);
         }
 
-        private void ConvertEntities(List<Entity> lEntities, string sName)
+        /// <summary>
+        /// Detects the sheet in lEntities into an emptied design: its first face, then each object
+        /// joined to what is already detected (folds first), as GeometryUtils finds them. On a
+        /// failure the design is put back as it was and no success is raised.
+        /// </summary>
+        private bool ConvertEntities(List<Entity> lEntities, string sName)
         {
             OnStatusBar(new StatusBarEventArgs() { MessageName = "Converting", iComputing = 1 });
             UserMode.OnComputingChanges(true);
             UserMode.Import3D_InProgress = true;
+            bool bConverted = false;
             try
             {
-                UCFDesign.Current.ResetViewport();
-
+                UCFDesign.Current.KeepDesign();
                 GeometryUtils gu = new GeometryUtils(lEntities, UserMode._dDisplayTolerance, ProcessType.LUF_FORMAT);
                 if (UserMode.UseAutoRepair)
                     gu.AutoRepair();
-                gu.DetectObject(gu.GetFirstSurface(), null);
-                ProcSurfaceObjectList.RefreshGeometry(true);
-
-                string sImportName = ViewportManager._viewportImport3D_FileName.FullFileName;
-                UCFDesign.Current.DesignConverted(Path.Combine(Path.GetDirectoryName(sImportName) ?? "", (sName ?? Path.GetFileNameWithoutExtension(sImportName)) + ".luf"));
-                ObjectSelection.SetConvertState(1);
+                int iFirstSurface = gu.GetFirstSurface();
+                if (iFirstSurface > -1)
+                {
+                    UCFDesign.Current.ResetViewport();
+                    bConverted = !string.IsNullOrEmpty(gu.DetectObject(iFirstSurface, new CustomIntersection()));
+                    // Each pass takes the next face joined to the detected objects; it ends when
+                    // none is found or the detection adds nothing.
+                    while (bConverted)
+                    {
+                        CustomIntersection ci;
+                        gu.GetNextFoldingObject(out ci, true, false);
+                        if (ci.EntityIndex < 0 || ci.ProcSurfaceObjectIndex < 0)
+                            gu.GetNextFoldingObject(out ci, false, false);
+                        int iCount = ProcSurfaceObjectList.ProcSurfObj.Count;
+                        if (ci.EntityIndex < 0 || ci.ProcSurfaceObjectIndex < 0 || string.IsNullOrEmpty(gu.DetectObject(ci.EntityIndex, ci)) || ProcSurfaceObjectList.ProcSurfObj.Count == iCount)
+                            break;
+                    }
+                    bConverted = bConverted && ProcSurfaceObjectList.ProcSurfObj.Count > 0;
+                }
+                if (bConverted)
+                {
+                    ProcSurfaceObjectList.RefreshGeometry(true);
+                    string sImportName = ViewportManager._viewportImport3D_FileName.FullFileName;
+                    UCFDesign.Current.DesignConverted(Path.Combine(Path.GetDirectoryName(sImportName) ?? "", (sName ?? Path.GetFileNameWithoutExtension(sImportName)) + ".luf"));
+                    ObjectSelection.SetConvertState(1);
+                }
+                else
+                    log.Error("Conversion failed: no sheet found in " + sName);
             }
             catch (Exception ex)
             {
+                bConverted = false;
                 log.Error("Conversion failed", ex);
             }
             finally
             {
+                if (!bConverted)
+                    UCFDesign.Current.RestoreDesign();
                 UserMode.Import3D_InProgress = false;
                 UserMode.OnComputingChanges(false);
                 OnStatusBar(new StatusBarEventArgs() { iComputing = 0 });
             }
 
+            if (!bConverted)
+                return false;
             FoldProcess?.Invoke(new BoolEventArgs(true));
             if (FullCycle && UCFDesign.Current != null)
                 UCFDesign.Current.OnProcessUnfold();
+            return true;
         }
 
         /// <summary>
@@ -264,6 +372,9 @@ namespace RalnefenUnfoldCore
             if (sBlockName == null || !_viewport.Blocks.Contains(sBlockName))
                 return false;
             ObjectSelection.DeleteBlock(sBlockName, _viewport.Blocks, _viewport.Entities);
+            // DeleteBlock detaches the references held by blocks; those placed in the root go here.
+            foreach (BlockReference br in _viewport.Entities.OfType<BlockReference>().Where(br => !_viewport.Blocks.Contains(br.BlockName)).ToList())
+                _viewport.Entities.Remove(br);
             ObjectSelection.CurrentBlockName = null;
             ObjectSelection.SetLastSelectedItems(new List<SelectedItem>());
             InitTree();
@@ -397,11 +508,25 @@ namespace RalnefenUnfoldCore
                 ObjectTransformationMode.Enable(null);
                 if (value && GetSelectedBlockName() != null)
                 {
-                    _ObjectManipulator = new CustomObjectManipulatorWithSurfaces(_viewport,
-                        _viewport.Entities.OfType<BlockReference>().Where(br => br.BlockName == ObjectSelection.CurrentBlockName));
+                    _ObjectManipulator = new CustomObjectManipulatorWithSurfaces(_viewport, GetSelectedReferences());
                     ObjectTransformationMode.Enable(this);
                 }
             }
+        }
+
+        /// <summary>
+        /// The placements of the current block that are selected, at any depth of the tree; without
+        /// any, all its placements (in the root and in the assemblies).
+        /// </summary>
+        private List<BlockReference> GetSelectedReferences()
+        {
+            string sBlockName = ObjectSelection.CurrentBlockName;
+            List<BlockReference> lReferences = ObjectSelection.GetLastSelectedItems()
+                .Select(item => item.Item as BlockReference ?? item.Parents.FirstOrDefault())
+                .Where(br => br != null && br.BlockName == sBlockName).Distinct().ToList();
+            if (lReferences.Count == 0)
+                lReferences = _viewport.Entities.Concat(_viewport.Blocks.SelectMany(block => block.Entities)).OfType<BlockReference>().Where(br => br.BlockName == sBlockName).ToList();
+            return lReferences;
         }
 
         /// <summary>
