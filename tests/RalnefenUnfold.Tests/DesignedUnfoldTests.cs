@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CysaDex;
+using RalnefenUnfoldCore;
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
+using devDept.Geometry;
+using UnfoldFileFormat;
+using UnfoldSettings;
+using Xunit;
+
+namespace RalnefenUnfold.Tests
+{
+    /// <summary>
+    /// The unfold of a design made as a user makes it: the design modes under the mouse (as in
+    /// DesignModesTests), then CMDUnfold, the flat pattern read back from the DXF.
+    /// </summary>
+    [Collection("UnfoldSettings")]
+    public class DesignedUnfoldTests
+    {
+        private static readonly string _sFolder = Path.Combine(Path.GetTempPath(), "DesignedUnfoldTests");
+
+        private static void Click(Point3D world, Point3D releasedAt = null)
+        {
+            Model model = ProcSurfaceObjectList.SingleViewportLayout;
+            foreach (Tuple<string, Point3D> e in new[] { Tuple.Create("OnMouseDown", world), Tuple.Create("OnMouseUp", releasedAt ?? world) })
+            {
+                Point3D screen = model.WorldToScreen(e.Item2);
+                typeof(Control).GetMethod(e.Item1, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(model, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(screen.X), (int)Math.Round(screen.Y), 0) });
+            }
+        }
+
+        private static double Extent(ProcSurfaceObject obj, Func<Point3D, double> coordinate)
+        {
+            return obj.ExtContourAdapt.Edges.Max(e => coordinate(e.P0)) - obj.ExtContourAdapt.Edges.Min(e => coordinate(e.P0));
+        }
+
+        [Fact]
+        public void APlateClickedAndPulledOnTwoEdgesUnfoldsToTheStripsAndFlangesOf001sModel()
+        {
+            SettingsManager.Init();
+            SettingsManager._settings.Ep = 2;
+            SettingsManager._settings.dInteriorRadius = 2.56;
+            SettingsManager.UnfoldFileDrawBoundingRectangle = false;
+            Directory.CreateDirectory(_sFolder);
+            UnfoldSettings.ApplicationContext.UnfoldDestFolder = _sFolder;
+            UnfoldSettings.ApplicationContext.UnfoldDestFileName = "clicked.dxf";
+            ViewModelLogic vm = new ViewModelLogic();
+            vm.Init_UCFDesign();
+            vm.Init_UCUnfold();
+            vm.currentUC.Size = new Size(800, 600);
+            vm.currentUC.ResetViewport();
+
+            // A 100 x 50 plate clicked counter-clockwise seen from above, then a 30 mm flange pulled on its
+            // right edge and a 20 mm one on its left edge.
+            vm.currentUC.CreateModeButton();
+            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0), new Point3D(0, 0, 0) })
+                Click(p);
+            vm.currentUC.PullModeButton();
+            Click(new Point3D(100, 25, 0), new Point3D(130, 25, 0));
+            Click(new Point3D(0, 25, 0), new Point3D(-20, 25, 0));
+            List<ProcSurfaceObject> objects = ProcSurfaceObjectList.ProcSurfObj.ToList();
+            Assert.Equal(new[] { false, true, false, true, false }, objects.Select(o => o.FoldingObject));
+            // 001 cuts the plate back under each fold by the inner radius, and each flange goes on the way
+            // its fold turns (down, away from the plate's depth), not up into the fold.
+            double dPlate = Extent(objects[0], p => p.X);
+            Assert.Equal(100 - 2 * 2.56, dPlate, 6);
+            Assert.All(new[] { objects[2], objects[4] }, f => Assert.True(f.ExtContourAdapt.Edges.Max(e => e.P0.Z) <= -2.56 + 1e-6));
+
+            UnfoldEndEventArgs end = null;
+            vm.currentUF.UnfoldEnd += args => end = args;
+            vm.CMDUnfold.Execute(null);
+
+            // The plate as 001 holds it, each fold's strip of angle x (inner radius + K x thickness) with K
+            // of the bend table, and each flange as 001 holds it (30 and 20), by the plate's 50.
+            double dK = SettingsManager.GetVESettings(true, 2, true).Single(x => Math.Abs(x._dIR - 2.56) < 1e-6)._dKFactor;
+            double dStrip = Math.PI / 2 * (2.56 + dK * 2);
+            ReadAutodesk reader = new ReadAutodesk(end.FilePath);
+            reader.DoWork();
+            List<Point3D> outline = reader.Entities.OfType<Line>().SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList();
+            Assert.Equal(4, end.ExternalContourEntitiesCount);
+            Assert.Equal(dPlate + 2 * dStrip + Extent(objects[2], p => p.Z) + Extent(objects[4], p => p.Z), outline.Max(q => q.X) - outline.Min(q => q.X), 3);
+            Assert.Equal(50, outline.Max(q => q.Y) - outline.Min(q => q.Y), 3);
+        }
+    }
+}
