@@ -10,10 +10,12 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using TorroRix;
 using UnfoldFileFormat;
+using UnfoldSettings;
 using Xunit;
 
 namespace RalnefenUnfold.Tests
 {
+    [Collection("UnfoldSettings")]
     public class PreviewHandlerTests
     {
         // A 100 x 50 flat part in each format the handler reads here. (EMF/WMF: Mono's GDI+ does
@@ -52,7 +54,11 @@ namespace RalnefenUnfold.Tests
 
                 if (fileName.EndsWith(".luf"))
                 {
-                    // The design file: one 100 x 50 plate drawn by the program, saved as .luf.
+                    // The design file: one 100 x 50 plate of sheet 3 drawn by the program, saved as .luf
+                    // (the design alone: what other tests left in it is cleared).
+                    SettingsManager.Init();
+                    SettingsManager._settings.Ep = 3;
+                    ProcSurfaceObjectList.Load(null, false);
                     List<ICurve> sides = new List<ICurve> { new Line(0, 0, 100, 0), new Line(100, 0, 100, 50), new Line(100, 50, 0, 50), new Line(0, 50, 0, 0) };
                     ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(sides), new List<ICurve>(), Vector3D.AxisZ);
                     ProcSurfaceObjectList.SerializeToXMLFile(path);
