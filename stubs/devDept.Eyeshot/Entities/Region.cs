@@ -29,9 +29,23 @@ namespace devDept.Eyeshot.Entities
             }
         }
 
-        public Region(IList<ICurve> contours) : this(contours, Plane.XY, true) { }
+        public Region(IList<ICurve> contours) : this(contours, PlaneOf(contours), true) { }
 
-        public Region(params ICurve[] contours) : this(contours, Plane.XY, true) { }
+        public Region(params ICurve[] contours) : this(contours, PlaneOf(contours), true) { }
+
+        /// <summary>
+        /// The plane the first contour lies in: the XY frame (moved to the contour's height) when it
+        /// lies parallel to XY; XY when it is not planar.
+        /// </summary>
+        private static Plane PlaneOf(IList<ICurve> contours)
+        {
+            Plane plane;
+            if (contours.Count == 0 || contours[0] == null || !contours[0].IsPlanar(CurveTools.PointTolerance * 1000, out plane))
+                return Plane.XY;
+            if (Math.Abs(plane.AxisZ.Z) > 1 - CurveTools.PointTolerance)
+                return new Plane(new Point3D(0, 0, plane.Origin.Z), Vector3D.AxisX, Vector3D.AxisY);
+            return plane;
+        }
 
         public Region(ICurve contour, Plane plane, bool sort) : this(new[] { contour }, plane, sort) { }
 
