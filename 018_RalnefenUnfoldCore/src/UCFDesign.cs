@@ -858,10 +858,50 @@ namespace RalnefenUnfoldCore
             if (sLastChanged != null)
             {
                 ProcSurfaceObjectList.RefreshGeometry(false);
+                CarryMovedFaces();
                 ProcSurfaceObjectList.AddObjectToActionsList(sLastChanged, ActionType.Edit);
                 ViewportManager.BSceneChanges = true;
                 _viewport.Invalidate();
                 InitEditRadiusWindow();
+            }
+        }
+
+        /// <summary>
+        /// The rebuild puts the face after each fold on the fold's new end (its OrigEdgeP1/P2) but
+        /// keeps the start the face was built from (parentEdgeSelectedP1/P2), from which the next
+        /// rebuild starts it again and the folds standing on it keep their place: a chain of folds
+        /// and faces came apart after its first face. Each moved face is set on its new start
+        /// through 001's updateProcSurfObj (its holes go with it), the folds on it are moved as far,
+        /// and the design is rebuilt again until no face moves.
+        /// </summary>
+        private static void CarryMovedFaces()
+        {
+            IList<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;
+            for (int iPass = 0; iPass < lObjects.Count; iPass++)
+            {
+                bool bMoved = false;
+                for (int i = 0; i < lObjects.Count; i++)
+                {
+                    ProcSurfaceObject face = lObjects[i];
+                    Vector3D vMove = new Vector3D(face.parentEdgeSelectedP1, face.OrigEdgeP1);
+                    if (face.FoldingObject || face.ParentBlockName == null || vMove.Length <= UserMode._dTolerance)
+                        continue;
+                    Point3D p1 = face.OrigEdgeP1.Clone() as Point3D, p2 = face.OrigEdgeP2.Clone() as Point3D;
+                    // Back on its old start first, so that updateProcSurfObj moves the holes by the same step.
+                    face.OrigEdgeP1 = face.parentEdgeSelectedP1;
+                    face.OrigEdgeP2 = face.parentEdgeSelectedP2;
+                    Point3D pEnd1, pEnd2;
+                    ProcSurfaceObjectList.updateProcSurfObj(i, p1, p2, out pEnd1, out pEnd2, false);
+                    foreach (ProcSurfaceObject fold in lObjects.Where(o => o.FoldingObject && o.ParentBlockName == face.ObjectName))
+                    {
+                        fold.parentEdgeSelectedP1 = fold.parentEdgeSelectedP1 + vMove;
+                        fold.parentEdgeSelectedP2 = fold.parentEdgeSelectedP2 + vMove;
+                    }
+                    bMoved = true;
+                }
+                if (!bMoved)
+                    return;
+                ProcSurfaceObjectList.RefreshGeometry(false);
             }
         }
 

@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using CysaDex;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using UnfoldFileFormat;
@@ -94,6 +98,54 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(fold.OrigEdgeP1.X, plate.ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
             Assert.Equal(-3, flange.OrigEdgeP1.Z, 6);
             Assert.Equal(-23, flange.ExtContourAdapt.Edges.Min(e => e.P0.Z), 6);
+        }
+
+        /// <summary>A press and a release of the left button on the world point in the design viewport.</summary>
+        private static void Click(Point3D world)
+        {
+            Model model = ProcSurfaceObjectList.SingleViewportLayout;
+            Point3D screen = model.WorldToScreen(world);
+            foreach (string sEvent in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(sEvent, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(model, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(screen.X), (int)Math.Round(screen.Y), 0) });
+        }
+
+        [Fact]
+        public void RadiusChangeOnAChainMovesEachFoldWithTheFaceItStandsOn()
+        {
+            ViewModelLogic vm = NewViewModel();
+            vm.currentUC.Size = new Size(800, 600);
+            vm.currentUC.ResetViewport();
+            // A 100 x 50 plate clicked in create mode, a 30 mm flange pulled on its right edge, then a
+            // 20 mm flange pulled on that flange's lower edge (seen from a corner).
+            vm.currentUC.CreateModeButton();
+            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0), new Point3D(0, 0, 0) })
+                Click(p);
+            vm.currentUC.PullModeButton();
+            UserMode.ProfilModeSet.Width = 30;
+            Click(new Point3D(100, 25, 0));
+            ProcSurfaceObjectList.SingleViewportLayout.SetView(viewType.Isometric);
+            ProcSurfaceObjectList.SingleViewportLayout.ZoomFit();
+            UserMode.ProfilModeSet.Width = 20;
+            double dLowest = ProcSurfaceObjectList.ProcSurfObj[2].ExtContourAdapt.Edges.Min(e => e.P0.Z);
+            Click(new Point3D(100, 25, dLowest));
+            Assert.Equal(new[] { false, true, false, true, false }, ProcSurfaceObjectList.ProcSurfObj.Select(o => o.FoldingObject));
+
+            vm.EditRadiusOption = 0;
+            vm.CMDEditMode.Execute(null);
+            vm.EditRadiusOldValue = vm.EditRadius[0].SRadiusValue;
+            vm.EditRadiusNewValue = "3";
+            vm.EditRadiusReplace.Execute(null);
+            vm.ComputeEditRadius.Execute(null);
+
+            // The second fold stands where the first flange now ends, and the second flange on its end.
+            List<ProcSurfaceObject> objects = ProcSurfaceObjectList.ProcSurfObj.ToList();
+            Point3D pEnd1, pEnd2;
+            objects[3].getEndSurfaceFolding(out pEnd1, out pEnd2);
+            Assert.Equal(3, objects[3].Radius);
+            Assert.Equal(objects[2].ExtContourAdapt.Edges.Min(e => e.P0.Z), objects[3].OrigEdgeP1.Z, 6);
+            Assert.Equal(0, objects[4].OrigEdgeP1.DistanceTo(pEnd1), 6);
+            Assert.Equal(objects[3].OrigEdgeP1.Z - 3, objects[4].ExtContourAdapt.Edges.Max(e => e.P0.Z), 6);
         }
 
         [Fact]
