@@ -867,7 +867,7 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// The rebuild puts the face after each fold on the fold's new end (its OrigEdgeP1/P2) but
+        /// The rebuild puts the face after a fold on the fold's new end (its OrigEdgeP1/P2) but
         /// keeps the start the face was built from (parentEdgeSelectedP1/P2), from which the next
         /// rebuild starts it again and the folds standing on it keep their place: a chain of folds
         /// and faces came apart after its first face. Each moved face is set on its new start
@@ -882,9 +882,13 @@ namespace RalnefenUnfoldCore
                 bool bMoved = false;
                 for (int i = 0; i < lObjects.Count; i++)
                 {
-                    ProcSurfaceObject face = lObjects[i];
+                    ProcSurfaceObject face = lObjects[i], fold = ProcSurfaceObjectList.getProcSurObjByName(face.ParentBlockName);
                     Vector3D vMove = new Vector3D(face.parentEdgeSelectedP1, face.OrigEdgeP1);
-                    if (face.FoldingObject || face.ParentBlockName == null || vMove.Length <= UserMode._dTolerance)
+                    if (face.FoldingObject || fold == null || !fold.FoldingObject || vMove.Length <= UserMode._dTolerance)
+                        continue;
+                    Point3D pFoldEnd1, pFoldEnd2;
+                    fold.getEndSurfaceFolding(out pFoldEnd1, out pFoldEnd2);
+                    if (pFoldEnd1 == null || pFoldEnd1.DistanceTo(face.OrigEdgeP1) > UserMode._dTolerance)
                         continue;
                     Point3D p1 = face.OrigEdgeP1.Clone() as Point3D, p2 = face.OrigEdgeP2.Clone() as Point3D;
                     // Back on its old start first, so that updateProcSurfObj moves the holes by the same step.
@@ -892,10 +896,10 @@ namespace RalnefenUnfoldCore
                     face.OrigEdgeP2 = face.parentEdgeSelectedP2;
                     Point3D pEnd1, pEnd2;
                     ProcSurfaceObjectList.updateProcSurfObj(i, p1, p2, out pEnd1, out pEnd2, false);
-                    foreach (ProcSurfaceObject fold in lObjects.Where(o => o.FoldingObject && o.ParentBlockName == face.ObjectName))
+                    foreach (ProcSurfaceObject child in lObjects.Where(o => o.FoldingObject && o.ParentBlockName == face.ObjectName))
                     {
-                        fold.parentEdgeSelectedP1 = fold.parentEdgeSelectedP1 + vMove;
-                        fold.parentEdgeSelectedP2 = fold.parentEdgeSelectedP2 + vMove;
+                        child.parentEdgeSelectedP1 = child.parentEdgeSelectedP1 + vMove;
+                        child.parentEdgeSelectedP2 = child.parentEdgeSelectedP2 + vMove;
                     }
                     bMoved = true;
                 }

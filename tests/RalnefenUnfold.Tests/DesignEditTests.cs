@@ -114,10 +114,11 @@ namespace RalnefenUnfold.Tests
         public void RadiusChangeOnAChainMovesEachFoldWithTheFaceItStandsOn()
         {
             ViewModelLogic vm = NewViewModel();
+            SettingsManager._settings.dInteriorRadius = 10;
             vm.currentUC.Size = new Size(800, 600);
             vm.currentUC.ResetViewport();
             // A 100 x 50 plate clicked in create mode, a 30 mm flange pulled on its right edge, then a
-            // 20 mm flange pulled on that flange's lower edge (seen from a corner).
+            // 20 mm flange pulled on that flange's lower edge (seen from a corner), folds of radius 10.
             vm.currentUC.CreateModeButton();
             foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0), new Point3D(0, 0, 0) })
                 Click(p);
@@ -133,7 +134,7 @@ namespace RalnefenUnfold.Tests
 
             vm.EditRadiusOption = 0;
             vm.CMDEditMode.Execute(null);
-            vm.EditRadiusOldValue = vm.EditRadius[0].SRadiusValue;
+            vm.EditRadiusOldValue = "10";
             vm.EditRadiusNewValue = "3";
             vm.EditRadiusReplace.Execute(null);
             vm.ComputeEditRadius.Execute(null);
