@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using Common.RegistryManager;
 using CysaDex;
@@ -12,8 +14,8 @@ using ZalnoBex;
 namespace RalnefenUnfold.Tests
 {
     /// <summary>
-    /// The licence level and the autosave restore, through the settings and the core as the program
-    /// reaches them.
+    /// The licence level, the autosave restore and the print capture, through the settings and the
+    /// core as the program reaches them.
     /// </summary>
     [Collection("UnfoldSettings")]
     public class SmallJobsTests
@@ -58,6 +60,24 @@ namespace RalnefenUnfold.Tests
             Assert.True(ViewportManager.BSceneChanges);
             Assert.Equal(LocalizationResources.NoName, ViewportManager._viewportDesign_FileName.ShortFileName);
             AutoLUFSaveManager.ResetAutoSave();
+        }
+    
+        [Fact]
+        public void PrintToFileCapturesTheViewportAtTheSizeChosenBesideTheDesign()
+        {
+            SettingsManager.Init();
+            ViewModelLogic vm = new ViewModelLogic();
+            vm.Init_UCFDesign();
+            string sFolder = Path.Combine(Path.GetTempPath(), "SmallJobsTests");
+            Directory.CreateDirectory(sFolder);
+            ViewportManager._viewportDesign_FileName.SetViewportFileName(Path.Combine(sFolder, "plate.luf"), true, true);
+
+            // What WPrinting does for an export to a file.
+            vm.currentUC.InitPrint(false, "plate print", false, true, new Size(200, 100));
+
+            using (Image picture = Image.FromFile(Path.Combine(sFolder, "plate print.png")))
+                Assert.Equal(new Size(200, 100), picture.Size);
+            vm.currentUC.ResetViewport();
         }
     }
 }
