@@ -29,8 +29,10 @@ namespace RalnefenUnfold.Tests
         private static List<ProcSurfaceObject> Objects => ProcSurfaceObjectList.ProcSurfObj.ToList();
 
         /// <summary>
-        /// Opens a 100 x 50 plate (in XY, 10 thick along +Z, seen from above) and, with bFold, a fold
-        /// and a 40 long flange on its right edge.
+        /// Opens a 100 x 50 plate (in XY, 10 thick along +Z, seen from above), its outline turned as
+        /// a DXF opens (clockwise seen from above), and, with bFold, the fold and 40 long flange pull
+        /// mode makes on its right edge (the fold's edge as the outline runs, the flange going on the
+        /// way 001 turns the fold: down, away from the depth).
         /// </summary>
         private static ViewModelLogic OpenPlate(bool bFold)
         {
@@ -40,13 +42,13 @@ namespace RalnefenUnfold.Tests
             vm.Init_UCFDesign();
             vm.currentUC.Size = new Size(800, 600);
             vm.currentUC.ResetViewport();
-            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0) };
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0) };
             string sPlate = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) }), new List<ICurve>(), Vector3D.AxisZ);
             if (bFold)
             {
-                Point3D p1 = new Point3D(100, 0, 0), p2 = new Point3D(100, 50, 0);
+                Point3D p1 = p[2], p2 = p[3];
                 string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
-                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisZ * 40, Vector3D.AxisX, 0, 1, sFold, true);
+                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, -40 * Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
             }
             string sFileName = Path.Combine(_sFolder, "plate.luf");
             ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
@@ -155,15 +157,15 @@ namespace RalnefenUnfold.Tests
             Click(new Point3D(50, 25, 10));
             Assert.Equal(4, Objects[0].ExtContourAdapt.Edges.Count);
             Click(new Point3D(0, 0, 10));
-            Assert.Contains(Objects[0].ExtContourAdapt.Edges, e => e.IEdgeType == 1 && e.P0.DistanceTo(new Point3D(0, 5, 0)) < 1e-6);
+            Assert.Contains(Objects[0].ExtContourAdapt.Edges, e => e.IEdgeType == 1 && e.P0.DistanceTo(new Point3D(5, 0, 0)) < 1e-6);
 
             vm.currentUC.ChamferModeButton();
             Click(new Point3D(0, 50, 10));
-            Assert.Contains(Objects[0].ExtContourAdapt.Edges, e => e.P0.DistanceTo(new Point3D(5, 50, 0)) < 1e-6 && e.P1.DistanceTo(new Point3D(0, 45, 0)) < 1e-6);
+            Assert.Contains(Objects[0].ExtContourAdapt.Edges, e => e.P0.DistanceTo(new Point3D(0, 45, 0)) < 1e-6 && e.P1.DistanceTo(new Point3D(5, 50, 0)) < 1e-6);
 
             vm.currentUC.GrugeageModeButton();
             Click(new Point3D(100, 50, 10));
-            Assert.Contains(Objects[0].ExtContourAdapt.Edges, e => e.P0.DistanceTo(new Point3D(97, 46, 0)) < 1e-6);
+            Assert.Contains(Objects[0].ExtContourAdapt.Edges, e => e.P0.DistanceTo(new Point3D(96, 47, 0)) < 1e-6);
             Assert.Equal(8, Objects[0].ExtContourAdapt.Edges.Count);
 
             for (int i = 0; i < 3; i++)
@@ -219,8 +221,9 @@ namespace RalnefenUnfold.Tests
         public void TrimModeCutsThePickedObjectByThePlaneOfThePickedFace()
         {
             ViewModelLogic vm = OpenPlate(false);
-            // A plate standing across the first one at x = 60, seen from a corner.
-            Point3D[] p = { new Point3D(60, -10, -20), new Point3D(60, 60, -20), new Point3D(60, 60, 20), new Point3D(60, -10, 20) };
+            // A plate standing across the first one at x = 60 (its outline clockwise seen from +X, its
+            // depth side), seen from a corner.
+            Point3D[] p = { new Point3D(60, -10, -20), new Point3D(60, -10, 20), new Point3D(60, 60, 20), new Point3D(60, 60, -20) };
             string sWall = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) }), new List<ICurve>(), Vector3D.AxisX);
             ProcSurfaceObjectList.AddToDrawingList(sWall);
             ProcSurfaceObjectList.RefreshAndDrawObjects();

@@ -89,9 +89,10 @@ namespace RalnefenUnfold.Tests
             }
         }
 
+        /// <summary>A 100 x 50 plate, its outline turned as a DXF opens (clockwise seen from above).</summary>
         private static string AddPlate()
         {
-            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0) };
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0) };
             CompositeCurve outline = new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) });
             return ProcSurfaceObjectList.addProcSurfObj(outline, new List<ICurve>(), Vector3D.AxisZ);
         }
@@ -119,7 +120,7 @@ namespace RalnefenUnfold.Tests
                 new object[] { stored.Ep, stored.dInteriorRadius, stored.iMaterialType, stored.sMaterialType, stored.sMaterialTone });
 
             string sPlate = AddPlate();
-            Point3D p1 = new Point3D(100, 0, 0), p2 = new Point3D(100, 50, 0);
+            Point3D p1 = new Point3D(100, 50, 0), p2 = new Point3D(100, 0, 0);
             string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
             ProcSurfaceObject fold = ProcSurfaceObjectList.getProcSurObjByName(sFold);
             Assert.Equal(2, ProcSurfaceObjectList.getProcSurObjByName(sPlate).SheetThickness);
