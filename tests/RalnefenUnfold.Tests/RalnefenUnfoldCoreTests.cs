@@ -162,7 +162,11 @@ namespace RalnefenUnfold.Tests
             ((ViewModelHoleLinearCopy)vm.VMHoleCreate.HoleCopySettings.CopySettings).Distance = 25;
             vm.VMHoleCreate.CMDCreateHoles.Execute(null);
 
-            Assert.Equal(iHoles + 3, ProcSurfaceObjectList.getProcSurObjByName(sPlate).IntContour.Count);
+            // The copies run across the 50 mm plate from 20: at 20 and 45; the third, at 70, would lie
+            // off the plate and is not cut.
+            List<CustomContour> lHoles = ProcSurfaceObjectList.getProcSurObjByName(sPlate).IntContour;
+            Assert.Equal(iHoles + 2, lHoles.Count);
+            Assert.Equal(new[] { 20.0, 45 }, lHoles.Skip(iHoles).Select(h => Math.Round(h.Edges.Average(e => e.P0.Y), 6)).OrderBy(y => y));
         }
 
         [Fact]

@@ -75,7 +75,9 @@ namespace devDept.Eyeshot.Entities
 
         public bool ClosestPointTo(Point3D point, out Point3D closest)
         {
-            closest = Plane.PointAt(Plane.Project(point));
+            double u, v;
+            ClosestPointTo(point, out u, out v);
+            closest = Plane.PointAt(u, v);
             return true;
         }
 
@@ -84,6 +86,13 @@ namespace devDept.Eyeshot.Entities
             Point2D uv = Plane.Project(point);
             u = uv.X;
             v = uv.Y;
+            // The surface spans the box of its edges in its plane: a point beyond it comes back to its border.
+            if (_edges.Count > 0)
+            {
+                List<Point2D> box = _edges.SelectMany(c => ((Entity)c).Tessellate(1e-3)).Select(p => Plane.Project(p)).ToList();
+                u = Math.Max(box.Min(p => p.X), Math.Min(box.Max(p => p.X), u));
+                v = Math.Max(box.Min(p => p.Y), Math.Min(box.Max(p => p.Y), v));
+            }
             return true;
         }
 
