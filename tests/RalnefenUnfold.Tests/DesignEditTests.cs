@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using CysaDex;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
@@ -12,6 +10,8 @@ using devDept.Geometry;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using Xunit;
+
+using static RalnefenUnfold.Tests.TestDesign;
 
 namespace RalnefenUnfold.Tests
 {
@@ -98,16 +98,6 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(fold.OrigEdgeP1.X, plate.ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
             Assert.Equal(-3, flange.OrigEdgeP1.Z, 6);
             Assert.Equal(-23, flange.ExtContourAdapt.Edges.Min(e => e.P0.Z), 6);
-        }
-
-        /// <summary>A press and a release of the left button on the world point in the design viewport.</summary>
-        private static void Click(Point3D world)
-        {
-            Model model = ProcSurfaceObjectList.SingleViewportLayout;
-            Point3D screen = model.WorldToScreen(world);
-            foreach (string sEvent in new[] { "OnMouseDown", "OnMouseUp" })
-                typeof(Control).GetMethod(sEvent, BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(model, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(screen.X), (int)Math.Round(screen.Y), 0) });
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using CysaDex;
 using RalnefenUnfoldCore;
@@ -13,6 +12,8 @@ using devDept.Geometry;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using Xunit;
+
+using static RalnefenUnfold.Tests.TestDesign;
 
 namespace RalnefenUnfold.Tests
 {
@@ -42,40 +43,9 @@ namespace RalnefenUnfold.Tests
             vm.Init_UCFDesign();
             vm.currentUC.Size = new Size(800, 600);
             vm.currentUC.ResetViewport();
-            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0) };
-            string sPlate = ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) }), new List<ICurve>(), Vector3D.AxisZ);
-            if (bFold)
-            {
-                Point3D p1 = p[2], p2 = p[3];
-                string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
-                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, -40 * Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
-            }
-            string sFileName = Path.Combine(_sFolder, "plate.luf");
-            ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
-            vm.currentUC.ResetViewport();
-            RecentFiles.AddToRecentFiles(sFileName);
-            vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "1"));
+            AddBentPart(bFold ? 40 : 0);
+            SaveAndOpen(vm, Path.Combine(_sFolder, "plate.luf"));
             return vm;
-        }
-
-        private static void Mouse(string sEvent, Point3D world, MouseButtons button = MouseButtons.Left)
-        {
-            Model model = ProcSurfaceObjectList.SingleViewportLayout;
-            Point3D screen = model.WorldToScreen(world);
-            typeof(Control).GetMethod(sEvent, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(model, new object[] { new MouseEventArgs(button, 1, (int)Math.Round(screen.X), (int)Math.Round(screen.Y), 0) });
-        }
-
-        /// <summary>A press at the point and a release at releasedAt (the same point when none).</summary>
-        private static void Click(Point3D world, Point3D releasedAt = null)
-        {
-            Mouse("OnMouseDown", world);
-            Mouse("OnMouseUp", releasedAt ?? world);
-        }
-
-        private static double Extent(ProcSurfaceObject obj, Func<Point3D, double> coordinate)
-        {
-            return obj.ExtContourAdapt.Edges.Max(e => coordinate(e.P0)) - obj.ExtContourAdapt.Edges.Min(e => coordinate(e.P0));
         }
 
         [Fact]

@@ -3,17 +3,16 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using CysaDex;
 using RalnefenUnfoldCore;
-using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using Xunit;
+
+using static RalnefenUnfold.Tests.TestDesign;
 
 namespace RalnefenUnfold.Tests
 {
@@ -25,22 +24,6 @@ namespace RalnefenUnfold.Tests
     public class DesignedUnfoldTests
     {
         private static readonly string _sFolder = Path.Combine(Path.GetTempPath(), "DesignedUnfoldTests");
-
-        private static void Click(Point3D world, Point3D releasedAt = null)
-        {
-            Model model = ProcSurfaceObjectList.SingleViewportLayout;
-            foreach (Tuple<string, Point3D> e in new[] { Tuple.Create("OnMouseDown", world), Tuple.Create("OnMouseUp", releasedAt ?? world) })
-            {
-                Point3D screen = model.WorldToScreen(e.Item2);
-                typeof(Control).GetMethod(e.Item1, BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(model, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(screen.X), (int)Math.Round(screen.Y), 0) });
-            }
-        }
-
-        private static double Extent(ProcSurfaceObject obj, Func<Point3D, double> coordinate)
-        {
-            return obj.ExtContourAdapt.Edges.Max(e => coordinate(e.P0)) - obj.ExtContourAdapt.Edges.Min(e => coordinate(e.P0));
-        }
 
         [Fact]
         public void APlateClickedAndPulledOnTwoEdgesUnfoldsToTheStripsAndFlangesOf001sModel()

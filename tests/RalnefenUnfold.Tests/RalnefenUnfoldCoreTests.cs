@@ -11,6 +11,8 @@ using UnfoldFileFormat;
 using UnfoldSettings;
 using Xunit;
 
+using static RalnefenUnfold.Tests.TestDesign;
+
 namespace RalnefenUnfold.Tests
 {
     /// <summary>
@@ -36,23 +38,12 @@ namespace RalnefenUnfold.Tests
         }
 
         /// <summary>
-        /// Writes a design through 001 as the program builds it: a 100 x 50 plate, its outline turned
-        /// as a DXF opens (clockwise seen from the depth side), and, with bFold, the 90 degree fold and
-        /// 30 mm flange pull mode makes on its right edge (the fold, on the plate's base face, turns
-        /// away from the depth, and the flange goes on that way); the design is emptied again.
+        /// Writes the bent part (TestDesign.AddBentPart, with a 30 mm flange when bFold) to sName;
+        /// the design is emptied again.
         /// </summary>
         private static string SaveBentPart(ViewModelLogic vm, string sName, bool bFold = true)
         {
-            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0) };
-            CompositeCurve outline = new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) });
-            string sPlate = ProcSurfaceObjectList.addProcSurfObj(outline, new List<ICurve>(), Vector3D.AxisZ);
-            Point3D p1 = p[2], p2 = p[3];
-            if (bFold)
-            {
-                string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
-                ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, -30 * Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
-            }
-
+            AddBentPart(bFold ? 30 : 0);
             string sFileName = Path.Combine(_sFolder, sName);
             ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
             vm.currentUC.ResetViewport();

@@ -11,6 +11,8 @@ using UnfoldFileFormat;
 using UnfoldSettings;
 using Xunit;
 
+using static RalnefenUnfold.Tests.TestDesign;
+
 namespace RalnefenUnfold.Tests
 {
     /// <summary>
@@ -36,22 +38,11 @@ namespace RalnefenUnfold.Tests
             vm.Init_UCFDesign();
             vm.Init_UCUnfold();
 
-            // As the program builds it: the outline turned as a DXF opens, the fold and flange as pull mode
-            // makes them (the flange going on the way the fold turns, away from the depth).
-            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0) };
-            CompositeCurve outline = new CompositeCurve(new List<ICurve>() { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) });
             List<ICurve> holes = new List<ICurve>();
             if (bHole)
                 holes.Add(new Circle(new Point3D(30, 25, 0), 4));
-            string sPlate = ProcSurfaceObjectList.addProcSurfObj(outline, holes, Vector3D.AxisZ);
-            Point3D p1 = p[2], p2 = p[3];
-            string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, Vector3D.AxisX, Vector3D.AxisZ, 90, 0, sPlate, true);
-            ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, -30 * Vector3D.AxisZ, Vector3D.AxisX, 0, 1, sFold, true);
-            string sFileName = Path.Combine(_sFolder, sName + ".luf");
-            ProcSurfaceObjectList.SerializeToXMLFile(sFileName);
-            vm.currentUC.ResetViewport();
-            RecentFiles.AddToRecentFiles(sFileName);
-            vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "1"));
+            AddBentPart(30, holes);
+            SaveAndOpen(vm, Path.Combine(_sFolder, sName + ".luf"));
 
             UnfoldEndEventArgs end = null;
             vm.currentUF.UnfoldEnd += args => end = args;
