@@ -28,16 +28,8 @@ namespace RalnefenUnfold.Tests
         [Fact]
         public void APlateClickedAndPulledOnTwoEdgesUnfoldsToTheStripsAndFlangesOf001sModel()
         {
-            SettingsManager.Init();
-            SettingsManager._settings.Ep = 2;
-            SettingsManager._settings.dInteriorRadius = 2.56;
+            ViewModelLogic vm = NewUnfoldViewModel(_sFolder, "clicked.dxf");
             SettingsManager.UnfoldFileDrawBoundingRectangle = false;
-            Directory.CreateDirectory(_sFolder);
-            UnfoldSettings.ApplicationContext.UnfoldDestFolder = _sFolder;
-            UnfoldSettings.ApplicationContext.UnfoldDestFileName = "clicked.dxf";
-            ViewModelLogic vm = new ViewModelLogic();
-            vm.Init_UCFDesign();
-            vm.Init_UCUnfold();
             vm.currentUC.Size = new Size(800, 600);
             vm.currentUC.ResetViewport();
 

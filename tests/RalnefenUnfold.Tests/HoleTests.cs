@@ -28,16 +28,8 @@ namespace RalnefenUnfold.Tests
         [Fact]
         public void AHoleOfThePanelIsCutOnTheFlangeAndUnfoldsOnItsPartOfTheFlat()
         {
-            SettingsManager.Init();
-            SettingsManager._settings.Ep = 2;
-            SettingsManager._settings.dInteriorRadius = 2.56;
+            ViewModelLogic vm = NewUnfoldViewModel(_sFolder, "flange.dxf");
             SettingsManager.UnfoldFileDrawBoundingRectangle = false;
-            Directory.CreateDirectory(_sFolder);
-            UnfoldSettings.ApplicationContext.UnfoldDestFolder = _sFolder;
-            UnfoldSettings.ApplicationContext.UnfoldDestFileName = "flange.dxf";
-            ViewModelLogic vm = new ViewModelLogic();
-            vm.Init_UCFDesign();
-            vm.Init_UCUnfold();
             AddBentPart(30);
             SaveAndOpen(vm, Path.Combine(_sFolder, "flange.luf"));
             ProcSurfaceObject flange = ProcSurfaceObjectList.ProcSurfObj[2];

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -18,6 +19,24 @@ namespace RalnefenUnfold.Tests
     /// </summary>
     internal static class TestDesign
     {
+        /// <summary>
+        /// The design and unfold viewports' view model, as 008 makes it, on sheet 2 with inner radius
+        /// 2.56; the unfold goes to sFolder as sDestFileName (where the options say, when null).
+        /// </summary>
+        internal static ViewModelLogic NewUnfoldViewModel(string sFolder, string sDestFileName)
+        {
+            SettingsManager.Init();
+            SettingsManager._settings.Ep = 2;
+            SettingsManager._settings.dInteriorRadius = 2.56;
+            Directory.CreateDirectory(sFolder);
+            UnfoldSettings.ApplicationContext.UnfoldDestFolder = sDestFileName == null ? null : sFolder;
+            UnfoldSettings.ApplicationContext.UnfoldDestFileName = sDestFileName;
+            ViewModelLogic vm = new ViewModelLogic();
+            vm.Init_UCFDesign();
+            vm.Init_UCUnfold();
+            return vm;
+        }
+
         /// <summary>
         /// Adds through 001 a 100 x 50 plate (with its holes), its outline turned as a DXF opens
         /// (clockwise seen from the depth side), and, when dFlange is not 0, the 90 degree fold and

@@ -28,15 +28,7 @@ namespace RalnefenUnfold.Tests
         /// <summary>Opens the design (with a round hole of diameter 8 at (30, 25) when bHole) and unfolds it.</summary>
         private static UnfoldEndEventArgs Unfold(string sName, bool bHole = false)
         {
-            SettingsManager.Init();
-            SettingsManager._settings.Ep = 2;
-            SettingsManager._settings.dInteriorRadius = 2.56;
-            UnfoldSettings.ApplicationContext.UnfoldDestFolder = null;
-            UnfoldSettings.ApplicationContext.UnfoldDestFileName = null;
-            Directory.CreateDirectory(_sFolder);
-            ViewModelLogic vm = new ViewModelLogic();
-            vm.Init_UCFDesign();
-            vm.Init_UCUnfold();
+            ViewModelLogic vm = NewUnfoldViewModel(_sFolder, null);
 
             List<ICurve> holes = new List<ICurve>();
             if (bHole)
