@@ -291,6 +291,10 @@ namespace UnfoldSettings
                 settings.dNotchWidth = GetDouble(sSettingsKey + "NotchWidth", settings.dNotchWidth);
                 settings.dNotchDepth = GetDouble(sSettingsKey + "NotchDepth", settings.dNotchDepth);
                 settings.iForceValues = GetInt(sSettingsKey + "ForceValues", settings.iForceValues);
+                settings.iCota_startFace = GetInt(sSettingsKey + "CotaStartFace", settings.iCota_startFace);
+                settings.iCota_endFace0 = GetInt(sSettingsKey + "CotaEndFace0", settings.iCota_endFace0);
+                settings.iCota_endFace1 = GetInt(sSettingsKey + "CotaEndFace1", settings.iCota_endFace1);
+                settings.iCota_endFace2 = GetInt(sSettingsKey + "CotaEndFace2", settings.iCota_endFace2);
                 _settings = settings;
             }
             return _settings;
@@ -319,6 +323,10 @@ namespace UnfoldSettings
                 SetDouble(sSettingsKey + "NotchWidth", settings.dNotchWidth);
                 SetDouble(sSettingsKey + "NotchDepth", settings.dNotchDepth);
                 SetInt(sSettingsKey + "ForceValues", settings.iForceValues);
+                SetInt(sSettingsKey + "CotaStartFace", settings.iCota_startFace);
+                SetInt(sSettingsKey + "CotaEndFace0", settings.iCota_endFace0);
+                SetInt(sSettingsKey + "CotaEndFace1", settings.iCota_endFace1);
+                SetInt(sSettingsKey + "CotaEndFace2", settings.iCota_endFace2);
             }
         }
 

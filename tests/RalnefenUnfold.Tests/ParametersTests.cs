@@ -159,7 +159,7 @@ namespace RalnefenUnfold.Tests
                 form.AcceptButton.PerformClick();
             });
 
-            settings = SettingsManager._settings;
+            settings = SettingsManager.ReadSettings(true);
             Assert.Equal(1, iPage);
             Assert.True(bOpenAfterRefusal);
             Assert.Equal(new[] { StringProcess.GetString(dEp), StringProcess.GetString(dRadius), "-1" }, sAfterRefusal);
