@@ -149,7 +149,7 @@ namespace RalnefenUnfoldCore
             // middle point): the edges crossed on a ray from it, in the object's plane, are even. The
             // outline's centre would not do for an edge of a concave plate.
             Plane plane = new Plane(edge.P0, obj.DepthDirection);
-            Point3D middle = new Point3D((edge.P0.X + edge.P1.X) / 2, (edge.P0.Y + edge.P1.Y) / 2, (edge.P0.Z + edge.P1.Z) / 2);
+            Point3D middle = new Segment3D(edge.P0, edge.P1).MidPoint;
             Point2D q = plane.Project(middle + vOut * (edge.P0.DistanceTo(edge.P1) * 1e-3));
             int iCrossings = 0;
             foreach (CustomEdge ed in obj.ExtContourAdapt.Edges)
@@ -177,7 +177,7 @@ namespace RalnefenUnfoldCore
             double dReach = 2 * obj.DepthDirection.Length + UserMode._dTolerance;
             Func<ProcSurfaceObject, bool> standsOn = o =>
             {
-                Point3D middle = new Point3D((o.OrigEdgeP1.X + o.OrigEdgeP2.X) / 2, (o.OrigEdgeP1.Y + o.OrigEdgeP2.Y) / 2, (o.OrigEdgeP1.Z + o.OrigEdgeP2.Z) / 2);
+                Point3D middle = new Segment3D(o.OrigEdgeP1, o.OrigEdgeP2).MidPoint;
                 return Vector3D.AreParallel(new Vector3D(o.OrigEdgeP1, o.OrigEdgeP2), new Vector3D(edge.P0, edge.P1), 1e-3) &&
                     Math.Min(middle.DistanceTo(segment), (middle - obj.DepthDirection).DistanceTo(segment)) <= dReach;
             };
@@ -495,7 +495,7 @@ namespace RalnefenUnfoldCore
             else
                 sText = StringProcess.GetString(Math.Round(_measureFirstPoint.DistanceTo(point), 3));
             Line line = new Line(_measureFirstPoint, point);
-            Text text = new Text(new Point3D((_measureFirstPoint.X + point.X) / 2, (_measureFirstPoint.Y + point.Y) / 2, (_measureFirstPoint.Z + point.Z) / 2), sText, 5);
+            Text text = new Text(line.MidPoint, sText, 5);
             foreach (Entity measure in new Entity[] { line, text })
             {
                 _viewport.Entities.Add(measure, "0", Color.Yellow);

@@ -493,7 +493,6 @@ namespace RalnefenUnfoldCore
         /// </summary>
         internal void KeepDesign()
         {
-            _lKeptDesign = null;
             _lKeptDesign = ProcSurfaceObjectList.ProcSurfObj.Select(obj => new ProcSurfaceObject(obj)).ToList();
             _sKeptFileName = ViewportManager._viewportDesign_FileName.FullFileName;
             _bKeptFileSaved = ViewportManager._viewportDesign_FileName.FileSaved;

@@ -106,7 +106,7 @@ namespace devDept.Eyeshot
                 return;
             Camera camera = ActiveViewport.Camera;
             camera.GetFrame(out Vector3D right, out Vector3D up, out Vector3D toEye);
-            Point3D centre = new Point3D((min.X + max.X) / 2, (min.Y + max.Y) / 2, (min.Z + max.Z) / 2);
+            Point3D centre = Point3D.MidPoint(min, max);
             double uMin = double.MaxValue, uMax = double.MinValue, vMin = double.MaxValue, vMax = double.MinValue;
             foreach (double x in new[] { min.X, max.X })
                 foreach (double y in new[] { min.Y, max.Y })
