@@ -195,11 +195,7 @@ namespace devDept.Eyeshot.Entities
 
         public virtual bool SplitAt(double t, out ICurve lower, out ICurve upper)
         {
-            lower = upper = null;
-            if (t <= t0 + CurveTools.ParamTolerance || t >= t1 - CurveTools.ParamTolerance) return false;
-            SubCurve(t0, t, out lower);
-            SubCurve(t, t1, out upper);
-            return true;
+            return CurveTools.SplitAt(this, t, out lower, out upper);
         }
 
         public virtual bool SplitBy(Point3D pt, out ICurve lower, out ICurve upper)

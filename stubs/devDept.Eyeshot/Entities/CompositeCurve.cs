@@ -288,10 +288,7 @@ namespace devDept.Eyeshot.Entities
 
         public virtual bool SplitAt(double t, out ICurve lower, out ICurve upper)
         {
-            lower = upper = null;
-            Interval d = Domain;
-            if (t <= d.t0 + CurveTools.ParamTolerance || t >= d.t1 - CurveTools.ParamTolerance) return false;
-            return SubCurve(d.t0, t, out lower) & SubCurve(t, d.t1, out upper);
+            return CurveTools.SplitAt(this, t, out lower, out upper);
         }
 
         public virtual bool SplitBy(Point3D pt, out ICurve lower, out ICurve upper)

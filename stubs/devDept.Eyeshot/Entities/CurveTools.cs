@@ -92,6 +92,15 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Sorts the parameters of points projected on the curve and splits it there.</summary>
+        /// <summary>The parts of the curve before and after t; false when t is not inside its domain.</summary>
+        internal static bool SplitAt(ICurve c, double t, out ICurve lower, out ICurve upper)
+        {
+            lower = upper = null;
+            Interval d = c.Domain;
+            if (t <= d.t0 + ParamTolerance || t >= d.t1 - ParamTolerance) return false;
+            return c.SubCurve(d.t0, t, out lower) & c.SubCurve(t, d.t1, out upper);
+        }
+
         internal static bool SplitByPoints(ICurve c, IList<Point3D> points, out ICurve[] segments)
         {
             Interval d = c.Domain;

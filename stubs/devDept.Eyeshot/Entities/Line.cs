@@ -123,11 +123,7 @@ namespace devDept.Eyeshot.Entities
 
         public virtual bool SplitAt(double t, out ICurve lower, out ICurve upper)
         {
-            lower = upper = null;
-            if (t <= CurveTools.ParamTolerance || t >= Length() - CurveTools.ParamTolerance) return false;
-            SubCurve(0, t, out lower);
-            SubCurve(t, Length(), out upper);
-            return true;
+            return CurveTools.SplitAt(this, t, out lower, out upper);
         }
 
         public virtual bool SplitBy(Point3D pt, out ICurve lower, out ICurve upper)

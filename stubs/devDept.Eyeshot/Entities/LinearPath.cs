@@ -130,10 +130,7 @@ namespace devDept.Eyeshot.Entities
 
         public virtual bool SplitAt(double t, out ICurve lower, out ICurve upper)
         {
-            lower = upper = null;
-            double l = Length();
-            if (t <= CurveTools.ParamTolerance || t >= l - CurveTools.ParamTolerance) return false;
-            return SubCurve(0, t, out lower) & SubCurve(t, l, out upper);
+            return CurveTools.SplitAt(this, t, out lower, out upper);
         }
 
         public virtual bool SplitBy(Point3D pt, out ICurve lower, out ICurve upper)
