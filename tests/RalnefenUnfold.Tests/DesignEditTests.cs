@@ -170,6 +170,7 @@ namespace RalnefenUnfold.Tests
         [Fact]
         public void DxfRectangleOpensWithItsCornersAndHole()
         {
+            ViewModelLogic vm = NewViewModel();
             string sFileName = Path.Combine(_sFolder, "plate.dxf");
             Point3D[] p = { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0) };
             string sDxf = "0\nSECTION\n2\nTABLES\n0\nTABLE\n2\nLAYER\n0\nLAYER\n2\n0\n70\n0\n62\n7\n6\nCONTINUOUS\n0\nENDTAB\n0\nENDSEC\n0\nSECTION\n2\nENTITIES\n";
@@ -177,7 +178,8 @@ namespace RalnefenUnfold.Tests
                 sDxf += string.Format("0\nLINE\n8\n0\n10\n{0}\n20\n{1}\n11\n{2}\n21\n{3}\n", p[i].X, p[i].Y, p[(i + 1) % 4].X, p[(i + 1) % 4].Y);
             File.WriteAllText(sFileName, sDxf + "0\nCIRCLE\n8\n0\n10\n30\n20\n25\n40\n5\n0\nENDSEC\n0\nEOF\n");
 
-            ViewModelLogic vm = NewViewModel();
+            // The design viewport shown, as in the running program: 001 reads the DXF at once.
+            Assert.NotEqual(IntPtr.Zero, ProcSurfaceObjectList.SingleViewportLayout.Handle);
             Open(vm, sFileName);
 
             ProcSurfaceObject plate = Assert.Single(ProcSurfaceObjectList.ProcSurfObj);

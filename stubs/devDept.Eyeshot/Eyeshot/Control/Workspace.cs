@@ -121,8 +121,8 @@ namespace devDept.Eyeshot.Control
             }
         }
 
-        /// <summary>Runs the unit here and now, like StartWork.</summary>
-        public void DoWork(WorkUnit workUnit) { StartWork(workUnit); }
+        /// <summary>Runs the unit here and now, whether or not the control has its window.</summary>
+        public void DoWork(WorkUnit workUnit) { RunWork(workUnit); }
 
         /// <summary>Asks the running unit to stop (it sees it through UpdateProgressAndCheckCancelled).</summary>
         public void CancelWork()
