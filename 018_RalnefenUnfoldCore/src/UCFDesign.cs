@@ -30,6 +30,11 @@ namespace RalnefenUnfoldCore
         /// </summary>
         internal static UCFDesign Current;
 
+        /// <summary>
+        /// The flat sheet (.dxf) last opened as the design, which the unfold does not write over.
+        /// </summary>
+        internal static string OpenedDXFFileName;
+
         private ModeType _eCurrentMode = ModeType.Nothing;
 
         #region Events
@@ -476,7 +481,10 @@ namespace RalnefenUnfoldCore
             ProcSurfaceObjectList.addProcSurfObj(extContour, intContour, Vector3D.AxisZ);
             ProcSurfaceObjectList.RefreshGeometry(false);
             if (!bInsert)
+            {
                 ViewportManager._viewportDesign_FileName.SetViewportFileName(Path.ChangeExtension(sFileName, ".luf"), false, true);
+                OpenedDXFFileName = sFileName;
+            }
             ViewportManager.BSceneChanges = true;
             DesignLoaded();
             return 0;

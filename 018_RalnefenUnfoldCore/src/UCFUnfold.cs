@@ -24,6 +24,8 @@ namespace RalnefenUnfoldCore
         /// design's, in a sub folder "name_2D" when CreateOutputSubDirectories asks for one (1: always, 2: for
         /// more than one part); the name is the design's, joined to the part's by the separator as the
         /// DXFFileName* options say (ViewportFileName.GetFullCurrentBlockNameWithoutExtensionSub), with .dxf.
+        /// A file that would be the flat sheet the design was opened from goes to the sub folder "name_2D"
+        /// beside it instead, where 001 puts the unfold of a file outside PROFIRST (ViewportFileName.GetXDDirectory).
         /// </summary>
         private static string GetUnfoldFileName()
         {
@@ -46,6 +48,8 @@ namespace RalnefenUnfoldCore
                     : StringProcess.CleanFileName(ViewportFileName.GetFullCurrentBlockNameWithoutExtensionSub(sDesignName, ObjectSelection.CurrentAliasName, bOnlyOnePart));
                 sName += ".dxf";
             }
+            if (string.Equals(Path.Combine(sFolder, sName), UCFDesign.OpenedDXFFileName, System.StringComparison.OrdinalIgnoreCase))
+                sFolder = Path.Combine(sFolder, sDesignName + "_2D");
             return Path.Combine(sFolder, sName);
         }
 

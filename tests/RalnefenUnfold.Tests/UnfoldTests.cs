@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CysaDex;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
@@ -118,6 +119,29 @@ namespace RalnefenUnfold.Tests
             {
                 SettingsManager.LayOutType = (int)enumLayoutType.SingleView;
             }
+        }
+
+        [Fact]
+        public void TheUnfoldOfADesignOpenedFromADXFLeavesTheDXFAndGoesBesideIt()
+        {
+            ViewModelLogic vm = NewUnfoldViewModel(_sFolder, null);
+            string sDXF = Path.Combine(_sFolder, "plateA.dxf");
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(120, 0, 0), new Point3D(120, 80, 0), new Point3D(0, 80, 0) };
+            new WriteAutodesk(new WriteAutodeskParams(p.Select((q, i) => (Entity)new Line(q, p[(i + 1) % 4])).ToList(), new LayerKeyedCollection(), new BlockKeyedCollection()), sDXF).DoWork();
+            string sSource = File.ReadAllText(sDXF);
+            RecentFiles.AddToRecentFiles(sDXF);
+            vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "1"));
+
+            UnfoldEndEventArgs end = null;
+            vm.currentUF.UnfoldEnd += args => end = args;
+            vm.CMDUnfold.Execute(null);
+
+            // The 120 x 80 outline opened stays as it was; its flat pattern goes to the sub folder beside it.
+            Assert.Equal(sSource, File.ReadAllText(sDXF));
+            Assert.Equal(Path.Combine(_sFolder, "plateA_2D", "plateA.dxf"), end.FilePath);
+            List<Point3D> outline = Read(end.FilePath).Entities.OfType<Line>().SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList();
+            Assert.Equal(120, outline.Max(q => q.X) - outline.Min(q => q.X), 3);
+            Assert.Equal(80, outline.Max(q => q.Y) - outline.Min(q => q.Y), 3);
         }
 
         [Fact]
