@@ -84,7 +84,7 @@ namespace RalnefenUnfoldCore
                 {
                     sViewsFileName = Path.Combine(Path.GetTempPath(), "_views_" + Path.GetFileName(sFileName));
                     sOutputFileName4V = Path.Combine(Path.GetDirectoryName(sFileName), "_4v_" + Path.GetFileName(sFileName));
-                    FourViews.Write(ProcSurfaceObjectList.ProcSurfObj, sViewsFileName);
+                    FourViews.Write(ProcSurfaceObjectList.ProcSurfObj, _viewport.Entities, sViewsFileName);
                 }
                 Dictionary<string, string> drawingInfos = new Dictionary<string, string>() { { "DESC", Path.GetFileNameWithoutExtension(ViewportManager._viewportDesign_FileName.FullFileName) } };
                 UnfoldFileProcessingClass.UnfoldToPROfirst(sFileName, sBendFileName, sFileName, drawingInfos, sViewsFileName, null, sOutputFileName4V, _viewport);

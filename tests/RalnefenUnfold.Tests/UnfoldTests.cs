@@ -108,11 +108,22 @@ namespace RalnefenUnfold.Tests
                 UnfoldEndEventArgs end = Unfold("views");
 
                 ReadAutodesk reader = Read(Path.Combine(_sFolder, "_4v_views.dxf"));
-                Assert.Single(reader.Entities.OfType<BlockReference>(), b => b.BlockName == "4Views");
-                // The front view: the plate seen edge on (as long as 001 holds it) and the flange hanging 30 deep.
-                List<Line> views = reader.Blocks["4Views"].Entities.OfType<Line>().ToList();
-                Assert.Contains(views, l => Math.Abs(l.StartPoint.Y) < 1e-6 && Math.Abs(l.EndPoint.Y) < 1e-6 && Math.Abs(l.Length() - Plate()) < 1e-3);
-                Assert.Contains(views, l => Math.Abs(l.StartPoint.X - 100) < 1e-6 && Math.Abs(l.EndPoint.X - 100) < 1e-6 && Math.Abs(l.Length() - 30) < 1e-3);
+                BlockReference reference = Assert.Single(reader.Entities.OfType<BlockReference>(), b => b.BlockName == "4Views");
+                // The views, where the reference puts them, lie beside the unfold, not on it.
+                List<Line> views = reference.Explode(reader.Blocks).OfType<Line>().ToList();
+                devDept.Eyeshot.Environment.EvaluateBoundingBox(views.ToList<Entity>(), out Point3D viewsMin, out Point3D viewsMax);
+                devDept.Eyeshot.Environment.EvaluateBoundingBox(reader.Entities.Where(e => e != reference).ToList(), out Point3D unfoldMin, out Point3D unfoldMax);
+                Assert.True(viewsMax.X < unfoldMin.X || viewsMin.X > unfoldMax.X);
+                // The front view: the plate seen edge on (as long as 001 holds it), the fold's quarter arc of
+                // radius 2.56 from its end down to the flange, and the flange hanging 30 deep.
+                Line plate = views.First(l => Math.Abs(l.StartPoint.Y - l.EndPoint.Y) < 1e-6 && Math.Abs(l.Length() - Plate()) < 1e-3);
+                Point3D centre = new Point3D(Math.Max(plate.StartPoint.X, plate.EndPoint.X), plate.StartPoint.Y - 2.56, 0);
+                List<double> arc = views.Where(l => Math.Abs(l.StartPoint.DistanceTo(centre) - 2.56) < 1e-6 && Math.Abs(l.EndPoint.DistanceTo(centre) - 2.56) < 1e-6)
+                    .SelectMany(l => new[] { l.StartPoint, l.EndPoint }).Select(q => Math.Atan2(q.Y - centre.Y, q.X - centre.X) * 180 / Math.PI).ToList();
+                Assert.Equal(0, arc.Min(), 6);
+                Assert.Equal(90, arc.Max(), 6);
+                Assert.Contains(views, l => Math.Abs(l.StartPoint.X - centre.X - 2.56) < 1e-6 && Math.Abs(l.EndPoint.X - centre.X - 2.56) < 1e-6
+                    && Math.Abs(Math.Max(l.StartPoint.Y, l.EndPoint.Y) - centre.Y) < 1e-6 && Math.Abs(l.Length() - 30) < 1e-3);
                 Assert.True(File.Exists(end.FilePath));
             }
             finally
