@@ -33,9 +33,9 @@ namespace RalnefenUnfold.Tests
         /// Opens a 100 x 50 plate (in XY, 10 thick along +Z, seen from above), its outline turned as
         /// a DXF opens (clockwise seen from above), and, with bFold, the fold and 40 long flange pull
         /// mode makes on its right edge (the fold's edge as the outline runs, the flange going on the
-        /// way 001 turns the fold: down, away from the depth).
+        /// way 001 turns the fold: down, away from the depth), with the holes given.
         /// </summary>
-        private static ViewModelLogic OpenPlate(bool bFold)
+        private static ViewModelLogic OpenPlate(bool bFold, List<ICurve> holes = null)
         {
             SettingsManager.Init();
             Directory.CreateDirectory(_sFolder);
@@ -43,7 +43,7 @@ namespace RalnefenUnfold.Tests
             vm.Init_UCFDesign();
             vm.currentUC.Size = new Size(800, 600);
             vm.currentUC.ResetViewport();
-            AddBentPart(bFold ? 40 : 0);
+            AddBentPart(bFold ? 40 : 0, holes);
             SaveAndOpen(vm, Path.Combine(_sFolder, "plate.luf"));
             return vm;
         }
@@ -161,6 +161,17 @@ namespace RalnefenUnfold.Tests
             Assert.Empty(Objects);
             vm.CMDUndo.Execute(null);
             Assert.Equal(3, Objects.Count);
+        }
+
+        [Fact]
+        public void DeleteModeRemovesTheHoleBesideTheClick()
+        {
+            ViewModelLogic vm = OpenPlate(true, new List<ICurve>() { new Circle(new Point3D(30, 25, 0), 4) });
+            vm.currentUC.DeleteModeButton();
+            // On the face, 1 mm beside the d8 hole's edge (within the pick tolerance).
+            Click(new Point3D(35, 25, 10));
+            Assert.Equal(3, Objects.Count);
+            Assert.Empty(Objects[0].IntContour);
         }
 
         [Fact]

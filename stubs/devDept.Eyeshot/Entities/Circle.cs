@@ -122,13 +122,10 @@ namespace devDept.Eyeshot.Entities
 
         public double Length() { return Radius * (t1 - t0); }
 
-        /// <summary>Angle of point seen from the centre, brought into [t0, t0 + 2pi); true when it falls in Domain.</summary>
+        /// <summary>Angle of the closest point within Domain; false when point lies beyond an end of the arc.</summary>
         public bool Project(Point3D point, out double t)
         {
-            Vector3D d = new Vector3D(_plane.Origin, point);
-            double a = Math.Atan2(Vector3D.Dot(d, _plane.AxisY), Vector3D.Dot(d, _plane.AxisX));
-            t = NormalizeAngle(a);
-            return t <= t1 + CurveTools.ParamTolerance;
+            return CurveTools.Project(this, point, out t);
         }
 
         protected double NormalizeAngle(double a)
@@ -139,9 +136,12 @@ namespace devDept.Eyeshot.Entities
             return a;
         }
 
+        /// <summary>Angle of point seen from the centre, brought into [t0, t0 + 2pi); outside Domain, the nearer end.</summary>
         public bool ClosestPointTo(Point3D point, out double t)
         {
-            if (!Project(point, out t))
+            Vector3D d = new Vector3D(_plane.Origin, point);
+            t = NormalizeAngle(Math.Atan2(Vector3D.Dot(d, _plane.AxisY), Vector3D.Dot(d, _plane.AxisX)));
+            if (t > t1 + CurveTools.ParamTolerance)
             {
                 // Outside the arc: the nearer end.
                 t = PointAt(t0).DistanceTo(point) <= PointAt(t1).DistanceTo(point) ? t0 : t1;

@@ -195,11 +195,10 @@ namespace devDept.Eyeshot.Entities
             RegenMode = regenType.RegenAndCompile;
         }
 
-        /// <summary>Parameter of the nearest point over all pieces; true when it lies on the chain.</summary>
+        /// <summary>Parameter of the nearest point over all pieces; false when it lies beyond an end of an open chain.</summary>
         public bool Project(Point3D point, out double t)
         {
-            ClosestPointTo(point, out t);
-            return PointAt(t).DistanceTo(point) <= CurveTools.PointTolerance;
+            return CurveTools.Project(this, point, out t);
         }
 
         public bool ClosestPointTo(Point3D point, out double t)

@@ -135,13 +135,13 @@ namespace devDept.Eyeshot.Entities
             RegenMode = regenType.RegenAndCompile;
         }
 
-        public bool Project(Point3D point, out double t)
+        public bool Project(Point3D point, out double t) { return CurveTools.Project(this, point, out t); }
+
+        public bool ClosestPointTo(Point3D point, out double t)
         {
             t = CurveTools.ClosestParam(this, point, Domain.t0, Domain.t1);
             return true;
         }
-
-        public bool ClosestPointTo(Point3D point, out double t) { return Project(point, out t); }
 
         public bool GetParamFromLength(double length, ref double t)
         {

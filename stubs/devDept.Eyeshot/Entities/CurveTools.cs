@@ -36,6 +36,19 @@ namespace devDept.Eyeshot.Entities
             return c.PointAt(tm).DistanceTo(p) < bestD ? tm : best;
         }
 
+        /// <summary>
+        /// Project of the curves: the parameter of the point of the curve nearest p, within its
+        /// domain; false when p lies beyond an end of an open curve (its foot is off the curve).
+        /// </summary>
+        internal static bool Project(ICurve c, Point3D p, out double t)
+        {
+            c.ClosestPointTo(p, out t);
+            if (c.IsClosed) return true;
+            Interval d = c.Domain;
+            if (t <= d.t0 + ParamTolerance && Vector3D.Dot(new Vector3D(c.StartPoint, p), c.StartTangent) < -PointTolerance) return false;
+            return t < d.t1 - ParamTolerance || Vector3D.Dot(new Vector3D(c.EndPoint, p), c.EndTangent) <= PointTolerance;
+        }
+
         /// <summary>Length of the curve between two parameters, by adaptive Simpson on |C'(t)|.</summary>
         internal static double LengthBetween(ICurve c, double a, double b)
         {

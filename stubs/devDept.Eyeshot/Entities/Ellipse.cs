@@ -101,8 +101,7 @@ namespace devDept.Eyeshot.Entities
 
         public bool Project(Point3D point, out double t)
         {
-            t = CurveTools.ClosestParam(this, point, t0, t1);
-            return PointAt(t).DistanceTo(point) <= CurveTools.PointTolerance;
+            return CurveTools.Project(this, point, out t);
         }
 
         public bool ClosestPointTo(Point3D point, out double t)

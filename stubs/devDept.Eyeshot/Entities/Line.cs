@@ -77,17 +77,15 @@ namespace devDept.Eyeshot.Entities
             RegenMode = regenType.RegenAndCompile;
         }
 
-        /// <summary>Parameter of the orthogonal projection of point on the infinite line; true when it lies on the segment.</summary>
+        /// <summary>Parameter of the closest point of the segment; false when the orthogonal projection falls beyond its ends.</summary>
         public bool Project(Point3D point, out double t)
         {
-            t = Vector3D.Dot(new Vector3D(StartPoint, point), Direction);
-            return t >= -CurveTools.PointTolerance && t <= Length() + CurveTools.PointTolerance;
+            return CurveTools.Project(this, point, out t);
         }
 
         public bool ClosestPointTo(Point3D point, out double t)
         {
-            Project(point, out t);
-            t = Math.Max(0, Math.Min(Length(), t));
+            t = Math.Max(0, Math.Min(Length(), Vector3D.Dot(new Vector3D(StartPoint, point), Direction)));
             return true;
         }
 

@@ -83,8 +83,7 @@ namespace devDept.Eyeshot.Entities
 
         public bool Project(Point3D point, out double t)
         {
-            ClosestPointTo(point, out t);
-            return PointAt(t).DistanceTo(point) <= CurveTools.PointTolerance;
+            return CurveTools.Project(this, point, out t);
         }
 
         public bool ClosestPointTo(Point3D point, out double t)
