@@ -494,7 +494,7 @@ namespace UnfoldFileFormat
             int i = 0;
             // This looks for the parent outline edge that matches the flange edge in either
             // direction. After the break, i holds its index.
-            for (; i < ((parentObj.ExtContourAdapt.Edges.Count()) - 1); i++)
+            for (; i < parentObj.ExtContourAdapt.Edges.Count(); i++)
             {
                 if (((parentObj.ExtContourAdapt.Edges[i].P0.DistanceTo(p1) < dTolerance) &&
                     (parentObj.ExtContourAdapt.Edges[i].P1.DistanceTo(p2) < dTolerance)) ||

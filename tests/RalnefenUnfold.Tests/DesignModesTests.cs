@@ -175,6 +175,19 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
+        public void DeleteModeGivesThePlateItsEdgeBackWithTheFlange()
+        {
+            ViewModelLogic vm = OpenPlate(true);
+            Assert.True(Objects[0].ExtContourAdapt.Edges.Max(e => e.P0.X) < 99);
+            vm.currentUC.DeleteModeButton();
+            // On the flange, which is seen edge on from above.
+            Click(new Point3D(Objects[2].ExtContourAdapt.Edges[0].P0.X, 25, -20));
+            ProcSurfaceObject plate = Assert.Single(Objects);
+            Assert.Equal(100, Extent(plate, p => p.X), 6);
+            Assert.Equal(50, Extent(plate, p => p.Y), 6);
+        }
+
+        [Fact]
         public void MeasureAndHoleModesReportWhatIsUnderTheMouse()
         {
             ViewModelLogic vm = OpenPlate(false);
