@@ -94,6 +94,8 @@ namespace RalnefenUnfoldCore
         {
             DisableCurrentMode(eMode, false);
             _eCurrentMode = eMode;
+            // The clicks of an outline or a measure left unfinished are dropped at the next click.
+            _eClickedMode = ModeType.Nothing;
             UserMode.EDesignMode = eMode;
             RaiseVisibility(LTRStartModeVisibilityChanged, false);
             RaiseVisibility(LTRToolBarVisibilityChanged, true);
@@ -286,6 +288,7 @@ namespace RalnefenUnfoldCore
             ViewportManager._viewportDesign_FileName.Reset();
             ViewportManager.BSceneChanges = false;
             ResetMeasures();
+            _eClickedMode = ModeType.Nothing;
             _viewport.Invalidate();
             UpdateToolbarIcons();
         }

@@ -53,6 +53,11 @@ namespace RalnefenUnfold.Tests
         {
             ViewModelLogic vm = OpenPlate(false);
             vm.currentUC.ResetViewport();
+            // Three corners of an outline left unfinished, then New and Box: the next outline starts afresh.
+            vm.currentUC.CreateModeButton();
+            foreach (Point3D p in new[] { new Point3D(0, -40, 0), new Point3D(60, -40, 0), new Point3D(60, -20, 0) })
+                Click(p);
+            vm.currentUC.StartModeButton();
             vm.currentUC.CreateModeButton();
             foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(60, 0, 0), new Point3D(60, 30, 0), new Point3D(0, 30, 0) })
                 Click(p);
