@@ -295,7 +295,7 @@ namespace RalnefenUnfoldCore
             ModeChanged(sBase, ActionType.Extrude);
         }
 
-        /// <summary>A fold of dAngle degrees on the edge p1-p2 of sParent, going along vOut, and a flange dLength long after it; the flange's name or null.</summary>
+        /// <summary>A fold turning by dAngle degrees on the edge p1-p2 of sParent, going along vOut, and a flange dLength long after it; the flange's name or null.</summary>
         private static string AddFoldAndFlange(string sParent, ref Point3D p1, ref Point3D p2, Vector3D vOut, double dAngle, double dLength, Vector3D vNextTurn = null)
         {
             ProcSurfaceObject parent = ProcSurfaceObjectList.getProcSurObjByName(sParent);
@@ -303,7 +303,8 @@ namespace RalnefenUnfoldCore
             vOutUnit.Normalize();
             Vector3D vDepth = parent.DepthDirection.Clone() as Vector3D;
             vDepth.Normalize();
-            string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vOutUnit, vDepth, dAngle, 0, sParent, true);
+            // 001 takes the fold's angle as the included angle (GetCylindricalRadAngle: 180 - angle).
+            string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vOutUnit, vDepth, 180 - dAngle, 0, sParent, true);
             if (sFold == null || dLength <= UserMode._dTolerance)
                 return null;
             // The flange goes on from the fold's end edge, turned by the fold's angle the way 001 turns the

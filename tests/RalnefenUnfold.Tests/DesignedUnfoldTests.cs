@@ -64,5 +64,33 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(dPlate + 2 * dStrip + Extent(objects[2], p => p.Z) + Extent(objects[4], p => p.Z), outline.Max(q => q.X) - outline.Min(q => q.X), 3);
             Assert.Equal(50, outline.Max(q => q.Y) - outline.Min(q => q.Y), 3);
         }
+
+        [Fact]
+        public void AProfileTurning45DegreesFoldsBy45()
+        {
+            ViewModelLogic vm = NewUnfoldViewModel(_sFolder, "profile45.dxf");
+            SettingsManager.UnfoldFileDrawBoundingRectangle = false;
+            SettingsManager.UnfoldFileDrawFoldingLines = true;
+            vm.currentUC.Size = new Size(800, 600);
+            vm.currentUC.ResetViewport();
+            // The line 0,0 - 60,0 - 90,30 (ended by a click back on its last point), 50 wide.
+            vm.currentUC.ProfilModeButton();
+            UserMode.ProfilModeSet.Width = 50;
+            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(60, 0, 0), new Point3D(90, 30, 0), new Point3D(90, 30, 0) })
+                Click(p);
+            UnfoldEndEventArgs end = null;
+            vm.currentUF.UnfoldEnd += args => end = args;
+            vm.CMDUnfold.Execute(null);
+
+            // The plate as 001 cuts it back under the fold, the strip of a 45 degree fold and the flange's 30 x sqrt(2);
+            // the bend file gives the turn's angle.
+            double dK = SettingsManager.GetVESettings(true, 2, true).Single(x => Math.Abs(x._dIR - 2.56) < 1e-6)._dKFactor;
+            double dStrip = Math.PI / 4 * (2.56 + dK * 2);
+            ReadAutodesk reader = new ReadAutodesk(end.FilePath);
+            reader.DoWork();
+            List<Point3D> outline = reader.Entities.OfType<Line>().SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList();
+            Assert.Equal(Extent(ProcSurfaceObjectList.ProcSurfObj[0], p => p.X) + dStrip + 30 * Math.Sqrt(2), outline.Max(q => q.X) - outline.Min(q => q.X), 3);
+            Assert.Equal("-45 R=2.56 V=16", File.ReadLines(Path.ChangeExtension(end.FilePath, ".PLI")).First());
+        }
     }
 }
