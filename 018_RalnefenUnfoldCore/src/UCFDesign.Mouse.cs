@@ -273,7 +273,8 @@ namespace RalnefenUnfoldCore
             Point3D a = lPoints[0], b = lPoints[1];
             List<ICurve> lSides = new List<ICurve>() { new Line(a, b), new Line(b, b + vWidth), new Line(b + vWidth, a + vWidth), new Line(a + vWidth, a) };
             // The sheet's depth goes against the way the line turns: a fold made on the base face (the
-            // clicked line) turns away from the depth, so the folds turn the way the line does.
+            // clicked line) turns away from the depth, so the first fold turns the way the line does (a later
+            // turn towards a flange's depth side is folded on its offset face, see AddFoldAndFlange).
             Vector3D vDepth = Vector3D.Cross(new Vector3D(a, b), Vector3D.AxisZ);
             vDepth.Normalize();
             if (lPoints.Count > 2 && Vector3D.Dot(vDepth, new Vector3D(b, lPoints[2])) > 0)
@@ -287,7 +288,7 @@ namespace RalnefenUnfoldCore
                 Vector3D vPrevious = new Vector3D(lPoints[i - 2], lPoints[i - 1]), vNext = new Vector3D(lPoints[i - 1], lPoints[i]);
                 double dTurn = Vector3D.AngleBetween(vPrevious, vNext) * 180 / Math.PI;
                 Point3D p1 = lPoints[i - 1], p2 = lPoints[i - 1] + vWidth;
-                sLast = AddFoldAndFlange(sLast, ref p1, ref p2, vPrevious, dTurn, vNext.Length, i + 1 < lPoints.Count ? new Vector3D(lPoints[i], lPoints[i + 1]) : null);
+                sLast = AddFoldAndFlange(sLast, ref p1, ref p2, vPrevious, dTurn, vNext.Length, Vector3D.Dot(ProcSurfaceObjectList.getProcSurObjByName(sLast).DepthDirection, vNext) > 0);
             }
             // The folds and flanges join the plate's creation in the undo list: one undo takes the profile back.
             ProcSurfaceObjectList.AddToDrawingList(sBase);
@@ -295,16 +296,25 @@ namespace RalnefenUnfoldCore
             ModeChanged(sBase, ActionType.Extrude);
         }
 
-        /// <summary>A fold turning by dAngle degrees on the edge p1-p2 of sParent, going along vOut, and a flange dLength long after it; the flange's name or null.</summary>
-        private static string AddFoldAndFlange(string sParent, ref Point3D p1, ref Point3D p2, Vector3D vOut, double dAngle, double dLength, Vector3D vNextTurn = null)
+        /// <summary>
+        /// A fold turning by dAngle degrees on the edge p1-p2 of sParent's base face, going along vOut, and a
+        /// flange dLength long after it; the flange's name or null. With bTowardsDepth the fold goes on the
+        /// offset face's edge, its depth (from its inner face into the sheet) against the parent's.
+        /// </summary>
+        private static string AddFoldAndFlange(string sParent, ref Point3D p1, ref Point3D p2, Vector3D vOut, double dAngle, double dLength, bool bTowardsDepth = false)
         {
             ProcSurfaceObject parent = ProcSurfaceObjectList.getProcSurObjByName(sParent);
             Vector3D vOutUnit = vOut.Clone() as Vector3D;
             vOutUnit.Normalize();
             Vector3D vDepth = parent.DepthDirection.Clone() as Vector3D;
             vDepth.Normalize();
+            if (bTowardsDepth)
+            {
+                p1 = p1 + parent.DepthDirection;
+                p2 = p2 + parent.DepthDirection;
+            }
             // 001 takes the fold's angle as the included angle (GetCylindricalRadAngle: 180 - angle).
-            string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vOutUnit, vDepth, 180 - dAngle, 0, sParent, true);
+            string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vOutUnit, bTowardsDepth ? -1 * vDepth : vDepth, 180 - dAngle, 0, sParent, true);
             if (sFold == null || dLength <= UserMode._dTolerance)
                 return null;
             // The flange goes on from the fold's end edge, turned by the fold's angle the way 001 turns the
@@ -316,9 +326,6 @@ namespace RalnefenUnfoldCore
             Vector3D vFlange = vOutUnit * Math.Cos(dRad) + vDepth * (dSide * Math.Sin(dRad));
             Vector3D vFlangeDepth = vDepth * (-dSide * Math.Cos(dRad)) + vOutUnit * Math.Sin(dRad);
             vFlange.Length = dLength;
-            // In a profile, the flange's depth goes against the way the next fold turns (see ProfilClick).
-            if (vNextTurn != null && Vector3D.Dot(vFlangeDepth, vNextTurn) > 0)
-                vFlangeDepth.Negate();
             return ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vFlange, vFlangeDepth, 0, 1, sFold, true);
         }
         #endregion

@@ -71,15 +71,23 @@ namespace RalnefenUnfold.Tests
             vm.CMDUndo.Execute(null);
             Assert.Empty(Objects);
 
-            // Profile: the line 0,0 - 60,0 - 60,30 (ended by a click back on its last point), 40 wide.
+            // Profile: the Z line 0,0 - 60,0 - 60,30 - 100,30 (ended by a click back on its last point), 40 wide.
             vm.currentUC.ProfilModeButton();
             UserMode.ProfilModeSet.Width = 40;
-            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(60, 0, 0), new Point3D(60, 30, 0), new Point3D(60, 30, 0) })
+            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(60, 0, 0), new Point3D(60, 30, 0), new Point3D(100, 30, 0), new Point3D(100, 30, 0) })
                 Click(p);
-            Assert.Equal(3, Objects.Count);
+            Assert.Equal(5, Objects.Count);
             Assert.True(Objects[1].FoldingObject);
             Assert.Equal(40, Extent(Objects[2], p => p.Z), 6);
             Assert.Equal(0, Extent(Objects[2], p => p.X), 6);
+            // The middle flange's sheet goes on from its fold's end, outside the line (x 60 to 60 + thickness);
+            // the second fold stands on that outer face and turns right, the last flange on the line y = 30.
+            double dThickness = Objects[2].SheetThickness;
+            Assert.Equal(dThickness, Objects[2].DepthDirection.X, 6);
+            Assert.Equal(60 + dThickness, Objects[3].OrigEdgeP1.X, 6);
+            Assert.Equal(60 + dThickness + Objects[3].Radius, Objects[4].OrigEdgeP1.X, 6);
+            Assert.Equal(30, Objects[4].OrigEdgeP1.Y, 6);
+            Assert.True(Objects[4].Direction.X > 0);
             vm.CMDUndo.Execute(null);
             Assert.Empty(Objects);
         }
