@@ -925,7 +925,8 @@ namespace RalnefenUnfoldCore
         /// folded between two parts and a half one at each end. The folds and parts are built
         /// from the fold's start as the design builds any fold and face, each part ending on the
         /// next corner of the chords; they take the fold's place in the list, and its children
-        /// are moved onto the last fold's end. Nothing is split when GetBorder leaves no flat
+        /// are moved onto the last fold's end, the faces and folds beyond them with them
+        /// (CarryMovedFaces). Nothing is split when GetBorder leaves no flat
         /// between two folds, and the design is given back when a fold cannot be built.
         /// </summary>
         public void ComputeSplitRadius(string sObjectName, double dRadius, int iNbParts, UCFObjectSelection objectSelection)
@@ -985,15 +986,15 @@ namespace RalnefenUnfoldCore
                 lObjects.Insert(iFold + i, lNew[i]);
             fold.DisposeGeometry(false);
             fold.Dispose();
-            for (int i = iFold + lNew.Count; i < lObjects.Count; i++)
+            // Each child is given the last fold's end as its new start; CarryMovedFaces moves it there
+            // and the faces and folds beyond it with it.
+            foreach (ProcSurfaceObject child in lObjects.Where(o => o.ParentBlockName == sObjectName))
             {
-                if (lObjects[i].ParentBlockName == sObjectName)
-                {
-                    lObjects[i].ParentBlockName = sLastFold;
-                    Point3D pEnd1, pEnd2;
-                    ProcSurfaceObjectList.updateProcSurfObj(i, p1, p2, out pEnd1, out pEnd2, false);
-                }
+                child.ParentBlockName = sLastFold;
+                child.OrigEdgeP1 = p1;
+                child.OrigEdgeP2 = p2;
             }
+            CarryMovedFaces();
 
             ProcSurfaceObjectList.RefreshGeometry(true);
             ProcSurfaceObjectList.AddObjectToActionsList(sLastFold, ActionType.Create);

@@ -101,7 +101,7 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
-        public void RadiusChangeOnAChainMovesEachFoldWithTheFaceItStandsOn()
+        public void RadiusChangeAndSplitOnAChainMoveEachFoldWithTheFaceItStandsOn()
         {
             ViewModelLogic vm = NewViewModel();
             SettingsManager._settings.dInteriorRadius = 10;
@@ -137,6 +137,17 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(objects[2].ExtContourAdapt.Edges.Min(e => e.P0.Z), objects[3].OrigEdgeP1.Z, 6);
             Assert.Equal(0, objects[4].OrigEdgeP1.DistanceTo(pEnd1), 6);
             Assert.Equal(objects[3].OrigEdgeP1.Z - 3, objects[4].ExtContourAdapt.Edges.Max(e => e.P0.Z), 6);
+
+            // The first fold split in 4 (radius 1): the first flange moves onto the last new fold's end, and the
+            // second fold and flange go with it, still turning inwards.
+            vm.currentUC.ComputeSplitRadius(objects[1].ObjectName, 1, 4, vm.currentUC_OS);
+            objects = ProcSurfaceObjectList.ProcSurfObj.ToList();
+            Assert.Equal(13, objects.Count);
+            objects[11].getEndSurfaceFolding(out pEnd1, out pEnd2);
+            Assert.Equal(objects[10].OrigEdgeP1.X, objects[11].OrigEdgeP1.X, 6);
+            Assert.Equal(objects[10].ExtContourAdapt.Edges.Min(e => e.P0.Z), objects[11].OrigEdgeP1.Z, 6);
+            Assert.Equal(0, objects[12].OrigEdgeP1.DistanceTo(pEnd1), 6);
+            Assert.Equal(objects[11].OrigEdgeP1.X - 3, objects[12].ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
         }
 
         [Fact]
