@@ -294,9 +294,13 @@ namespace RalnefenUnfoldCore
                     UCFDesign.Current.ResetViewport();
                     bConverted = !string.IsNullOrEmpty(gu.DetectObject(iFirstSurface, new CustomIntersection()));
                     // Each pass takes the next face joined to the detected objects; it ends when
-                    // none is found or the detection adds nothing.
+                    // none is found or the detection adds nothing. 001 takes only the visible
+                    // faces: those of the object just detected are hidden, so that each is taken
+                    // once, and shown again at the end (they are the part's own faces).
                     while (bConverted)
                     {
+                        foreach (int i in gu._objectIndexFoldingPartList.Concat(gu._objectIndexExtrudedPartList))
+                            gu.Entities[i].IsVisible = false;
                         CustomIntersection ci;
                         gu.GetNextFoldingObject(out ci, true, false);
                         if (ci.EntityIndex < 0 || ci.ProcSurfaceObjectIndex < 0)
@@ -305,6 +309,7 @@ namespace RalnefenUnfoldCore
                         if (ci.EntityIndex < 0 || ci.ProcSurfaceObjectIndex < 0 || string.IsNullOrEmpty(gu.DetectObject(ci.EntityIndex, ci)) || ProcSurfaceObjectList.ProcSurfObj.Count == iCount)
                             break;
                     }
+                    gu.Entities.ForEach(ce => ce.IsVisible = true);
                     bConverted = bConverted && ProcSurfaceObjectList.ProcSurfObj.Count > 0;
                 }
                 if (bConverted)

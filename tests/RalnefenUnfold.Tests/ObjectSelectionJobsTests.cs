@@ -20,7 +20,8 @@ namespace RalnefenUnfold.Tests
     /// <summary>
     /// The object-selection jobs and the file opening, through 004's ViewModelLogic. The STEP reader
     /// of the stand-in reads nothing, so the viewport gets what it would give: an assembly block
-    /// holding a 100 x 50 x 2 plate twice and an 80 x 40 x 3 box, each made of planar faces.
+    /// holding a 100 x 50 x 2 plate twice and an 80 x 40 x 3 box, each made of planar faces (and a
+    /// bent bracket of planar and cylindrical faces).
     /// </summary>
     [Collection("UnfoldSettings")]
     public class ObjectSelectionJobsTests : IDisposable
@@ -107,6 +108,14 @@ namespace RalnefenUnfold.Tests
             ObjectSelection.SelectEntity(Find(ObjectSelection.Root, sBlockName));
         }
 
+        /// <summary>The sizes of the outline of a design's object, the smaller first.</summary>
+        private static IEnumerable<double> Sizes(ProcSurfaceObject obj)
+        {
+            CompositeCurve outline = obj.ExtContourAdapt.CompositeCurve;
+            outline.Regen(0.01);
+            return new[] { outline.BoxSize.X, outline.BoxSize.Y, outline.BoxSize.Z }.Where(d => d > 1e-6).OrderBy(d => d).Select(d => Math.Round(d, 6));
+        }
+
         [Fact]
         public void ConvertOfAPlanarPartGivesItsPlateAndAFailureKeepsTheDesign()
         {
@@ -119,9 +128,7 @@ namespace RalnefenUnfold.Tests
             vm.CMDConvert.Execute(null);
             ProcSurfaceObject plate = Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
             Assert.Equal(2, plate.SheetThickness, 6);
-            CompositeCurve outline = plate.ExtContourAdapt.CompositeCurve;
-            outline.Regen(0.01);
-            Assert.Equal(new[] { 50.0, 100.0 }, new[] { outline.BoxSize.X, outline.BoxSize.Y, outline.BoxSize.Z }.Where(d => d > 1e-6).OrderBy(d => d).Select(d => Math.Round(d, 6)));
+            Assert.Equal(new[] { 50.0, 100.0 }, Sizes(plate));
             Assert.Equal(1, iFoldProcess);
 
             // A part of one face only is no sheet: the plate stays, no success is raised.
@@ -135,6 +142,68 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(2, Assert.Single(ProcSurfaceObjectList.ProcSurfObj).SheetThickness, 6);
             Assert.EndsWith("Plate.luf", vm.FileName);
             Assert.Equal(1, iFoldProcess);
+        }
+
+        /// <summary>
+        /// The faces of a bracket 50 deep along Y: a 100 long plate of 2 bent up at 90 degrees with
+        /// inner radius 2 into a 30 high flange (outside sizes), the bend as two cylindrical faces,
+        /// and its two sides.
+        /// </summary>
+        private static Block Bracket()
+        {
+            // Its profile in the plane XZ, around the outside and back along the inside.
+            Point3D c = new Point3D(96, 0, 4);
+            double s = Math.Sqrt(0.5);
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(96, 0, 0), new Point3D(100, 0, 4), new Point3D(100, 0, 30), new Point3D(98, 0, 30), new Point3D(98, 0, 4), new Point3D(96, 0, 2), new Point3D(0, 0, 2) };
+            List<ICurve> profile = p.Select((q, i) => (ICurve)new Line(q, p[(i + 1) % p.Length])).ToList();
+            profile[1] = new Arc(p[1], c + 4 * new Vector3D(s, 0, -s), p[2]);
+            profile[5] = new Arc(p[5], c + 2 * new Vector3D(s, 0, -s), p[6]);
+            Vector3D w = 50 * Vector3D.AxisY;
+            Block block = new Block("Bracket");
+            foreach (ICurve edge in profile)
+            {
+                ICurve back = (ICurve)((Entity)edge).Clone();
+                ((Entity)back).Translate(w);
+                back.Reverse();
+                CompositeCurve loop = new CompositeCurve(new List<ICurve>() { edge, new Line(edge.EndPoint, back.StartPoint), back, new Line(back.EndPoint, edge.StartPoint) });
+                Arc arc = edge as Arc;
+                block.Entities.Add(arc != null ? new CylindricalSurf(c, Vector3D.AxisY, new Vector3D(c, edge.StartPoint), arc.Radius).GetSurface(new ICurve[] { loop })[0]
+                    : new Region(loop, new Plane(edge.StartPoint, Vector3D.AxisY, new Vector3D(edge.StartPoint, edge.EndPoint)), false).ConvertToSurface());
+            }
+            CompositeCurve side = new CompositeCurve(profile), other = (CompositeCurve)side.Clone();
+            other.Translate(w);
+            block.Entities.Add(new Region(side, new Plane(p[0], Vector3D.AxisX, Vector3D.AxisZ), false).ConvertToSurface());
+            block.Entities.Add(new Region(other, new Plane(p[0] + w, Vector3D.AxisZ, Vector3D.AxisX), false).ConvertToSurface());
+            return block;
+        }
+
+        [Fact]
+        public void ConvertOfABentPartTakesEachFaceOnce()
+        {
+            ViewModelLogic vm = NewViewModel();
+            Model model = (Model)vm.currentUC_OS.Controls[0];
+            vm.currentUC_OS.ResetViewport();
+            model.Blocks.Add(Bracket());
+            model.Entities.Add(new BlockReference(new Point3D(0, 0, 0), "Bracket", 0));
+            vm.currentUC_OS.InitObjectSelectionWindow(true);
+            SelectPart("Bracket");
+            vm.CMDConvert.Execute(null);
+
+            // The plate up to the bend (96 x 50), the fold (90 degrees, radius 2) and the flange
+            // beyond it (26 x 50).
+            List<ProcSurfaceObject> objects = ProcSurfaceObjectList.ProcSurfObj.ToList();
+            Assert.Equal(new[] { false, true, false }, objects.Select(obj => obj.FoldingObject));
+            Assert.Equal(new[] { 50.0, 96 }, Sizes(objects[0]));
+            Assert.Equal(new[] { 26.0, 50 }, Sizes(objects[2]));
+            Assert.Equal(90, objects[1].GetCylindricalRadAngle() * 180 / Math.PI, 6);
+            Assert.Equal(2, objects[1].Radius, 6);
+
+            // Unfolded: 96, the bend's strip (angle x (radius + K x thickness)) and 26.
+            UnfoldSettings.ApplicationContext.UnfoldDestFolder = _sFolder;
+            UnfoldSettings.ApplicationContext.UnfoldDestFileName = "bracket.dxf";
+            vm.CMDUnfold.Execute(null);
+            double dStrip = Math.PI / 2 * (2 + MathUtils.ComputeKFactor(objects[1].MaterialType, 2, 2) * 2);
+            Assert.Equal(96 + dStrip + 26, Width(Path.Combine(_sFolder, "bracket.dxf")), 3);
         }
 
         [Fact]
