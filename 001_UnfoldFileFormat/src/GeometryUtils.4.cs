@@ -701,8 +701,8 @@ namespace UnfoldFileFormat
 
                 // For a planar entity with a parent, the object is built without a bend radius.
                 // Its first extruded face becomes the only entry passed on as the main surface.
-                sParentName = CreateObjectWithoutRadius(out _objectIndexExtrudedPartList, ref iRefMainEntity, _dSheetThickness, extLoopList, out dPlanarThickness, ref ciParent, out vDepthDirection,
-                      out vDirection, out pOrigEdgeP1, out pOrigEdgeP2, out typeSampling);
+                sParentName = CreateObjectWithoutRadius(out _objectIndexExtrudedPartList, ref iRefMainEntity, _dSheetThickness, extLoopList, out dPlanarThickness, ref ciParent, out vDirection,
+                      out vDepthDirection, out pOrigEdgeP1, out pOrigEdgeP2, out typeSampling);
 
                 if (sParentName == null)
                     return null;
