@@ -115,7 +115,8 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// The solid of a part: the Brep its block holds, else the one 001 builds from its faces.
+        /// The solid of a part: the Brep its block holds, else the one 001 builds from copies of its
+        /// faces (building it changes them, and the faces stay the part's).
         /// </summary>
         private Brep GetSolid(string sBlockName)
         {
@@ -123,7 +124,7 @@ namespace RalnefenUnfoldCore
             if (!_dSolids.TryGetValue(sBlockName, out solid))
             {
                 List<Entity> lEntities = ObjectSelection.GetEntities(sBlockName);
-                solid = lEntities.OfType<Brep>().FirstOrDefault() ?? (lEntities.OfType<Surface>().Any() ? new CustomSolid3D(lEntities, _viewport).CreateBrep() : null);
+                solid = lEntities.OfType<Brep>().FirstOrDefault() ?? (lEntities.OfType<Surface>().Any() ? new CustomSolid3D(lEntities.Select(entity => (Entity)entity.Clone()).ToList(), _viewport).CreateBrep() : null);
                 _dSolids[sBlockName] = solid;
             }
             return solid;

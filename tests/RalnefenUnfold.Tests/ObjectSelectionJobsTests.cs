@@ -417,6 +417,23 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(new[] { 30.0, 30.0, 60.0, 60.0 }, AIManager.Welding.Select(w => w.GetWeldingLength()).OrderBy(d => d));
             Assert.All(AIManager.Welding, w => Assert.Equal(1, w._dWeldingThickness));
             Assert.Equal(6, ((Block)model.Blocks["Welding 1"]).Entities.Count);   // one bead per stitch
+
+            // One side on the welded plate: each Create gives the same 100 x 50 sheet of 2, and the
+            // plate's own faces stay where they are.
+            Func<string> faces = () => string.Join(" ", ((Block)model.Blocks["Plate"]).Entities.OfType<Surface>().SelectMany(face => face.ExtractEdges()).Select(c => c.StartPoint));
+            string sFaces = faces();
+            SelectPart("Plate");
+            vm.currentUC_OS.OneSideModeButton();
+            vm.currentUC_OS.OneSideModeValidateSelection(out _);
+            vm.currentUC_OS.SetSheetThickness(2);
+            for (int i = 0; i < 2; i++)
+            {
+                vm.currentUC_OS.OneSideModeConvert();
+                ProcSurfaceObject sheet = Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
+                Assert.Equal(new[] { 50.0, 100 }, Sizes(sheet));
+                Assert.Equal(2, Math.Abs(sheet.DepthDirection.Z), 6);
+            }
+            Assert.Equal(sFaces, faces());
             AIManager.Reset();
             WeldingSettings._dWeldingLength = WeldingSettings._dWeldingSpacing = 0;
         }
