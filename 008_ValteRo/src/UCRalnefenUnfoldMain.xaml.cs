@@ -551,8 +551,9 @@ namespace ValteRo
 		/// <summary>
 		/// Routes one path by LufMode. Automated modes send it through BatchMode as a one-item
 		/// list. Quotation mode treats it as a list source and loads its first file. Otherwise a
-		/// path containing ".ulf" (case-insensitive) is expanded by FileManagement.ReadULF and any
-		/// other path is imported alone. Nothing happens while currentUC is null.
+		/// path containing ".ulf" (case-insensitive) is expanded by FileManagement.ReadULF and its
+		/// files batched, whatever their number, and any other path is imported alone. Nothing
+		/// happens while currentUC is null.
 		/// </summary>
 		public void LaunchFileImport(string FilePath)
 		{
@@ -588,7 +589,7 @@ namespace ValteRo
 							if (FilePath.ToLower().Contains(".ulf"))
 							{
 								List<string> fileNames = FileManagement.ReadULF(FilePath);
-								viewModel.currentUC.LauchImportFromFileType(fileNames, false, false, false, false);
+								viewModel.currentUC.LauchImportFromFileType(fileNames, false, false, true, false);
 							}
 							else
 							{

@@ -343,14 +343,14 @@ namespace RalnefenUnfoldCore
         }
 
         /// <summary>
-        /// Opens recent file iIndex (1 is the newest). In object selection, or for a file that is
-        /// not a design, it goes to the import. A file that cannot be read keeps its place.
+        /// Opens recent file iIndex (1 is the newest). In object selection, a file that is not a
+        /// design nor a batch list goes to the import. A file that cannot be read keeps its place.
         /// </summary>
         public void Open(int iIndex, bool bObjectSelection)
         {
             List<string> lRecent = RecentFiles.SRecentFiles;
             string sFile = lRecent[lRecent.Count - iIndex];
-            if (bObjectSelection && !IsDesignFile(sFile))
+            if (bObjectSelection && !IsDesignFile(sFile) && !IsBatchList(sFile))
             {
                 RecentFiles.AddToRecentFiles(sFile);
                 Import3DFileChanged?.Invoke(new StringEventArgs(sFile));
@@ -364,13 +364,19 @@ namespace RalnefenUnfoldCore
             return Path.GetExtension(sFile).Equals(".luf", StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>A list of files for the batch (.ulf), whatever its length.</summary>
+        internal static bool IsBatchList(string sFile)
+        {
+            return Path.GetExtension(sFile).Equals(".ulf", StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>
         /// Routes files by type: a .luf is opened as the design, a .dxf becomes a flat sheet of
         /// the design, anything else goes to the object selection import. bInsert adds a .dxf to
         /// the design instead of replacing it; bPreview shows a design without naming it after
         /// its file, so that a save does not write over it; bBatch hands the whole list to the
-        /// batch, as does a list of more than one file; bQuotation loads it as the current file of
-        /// the quotation.
+        /// batch, as does a list of more than one file or one holding a .ulf; bQuotation loads it
+        /// as the current file of the quotation.
         /// </summary>
         public void LauchImportFromFileType(List<string> lFileNames, bool bInsert, bool bPreview, bool bBatch, bool bQuotation)
         {
@@ -382,7 +388,7 @@ namespace RalnefenUnfoldCore
         /// </summary>
         private List<string> ImportFiles(List<string> lFileNames, bool bInsert, bool bPreview, bool bBatch, bool bQuotation)
         {
-            if (bBatch || lFileNames.Count > 1)
+            if (bBatch || lFileNames.Count > 1 || lFileNames.Any(IsBatchList))
             {
                 Import3DFileListChanged?.Invoke(new ListStringEventArgs(lFileNames));
                 return lFileNames;

@@ -378,6 +378,8 @@ namespace RalnefenUnfold.Tests
                 File.Delete(sOld);
             string sList = Path.Combine(_sFolder, "list.ulf");
             File.WriteAllLines(sList, new[] { "# designs", SavePlate(vm, "ulf1.luf", 100, 50), Path.Combine(_sFolder, "missing.luf"), SavePlate(vm, "ulf2.luf", 70, 20), SaveSheetDXF("ulf3.dxf", 120, 30) });
+            string sOne = Path.Combine(_sFolder, "one.ulf");
+            File.WriteAllLines(sOne, new[] { SavePlate(vm, "ulf4.luf", 80, 40) });
             UnfoldSettings.ApplicationContext.UnfoldDestFolder = sOut;
 
             // 008 hands the list over as it is, in a one-item list.
@@ -386,6 +388,14 @@ namespace RalnefenUnfold.Tests
 
             Assert.Equal(new[] { "ulf1.dxf", "ulf2.dxf", "ulf3.dxf" }, Directory.GetFiles(sOut, "*.dxf").Select(Path.GetFileName).OrderBy(s => s));
             Assert.Equal(new[] { 100.0, 70.0, 120.0 }, new[] { "ulf1.dxf", "ulf2.dxf", "ulf3.dxf" }.Select(s => Width(Path.Combine(sOut, s))));
+
+            // A list of one design, opened from the recent list in the object selection, is
+            // batched too (008 hands the design viewport's list to the batch).
+            vm.currentUC.Import3DFileListChanged += args => BatchMode.ImportMultiFiles(args._sValue, vm.currentUC);
+            RecentFiles.AddToRecentFiles(sOne);
+            vm.OSTabIsSelected = true;
+            vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "1"));
+            Assert.Equal(80.0, Width(Path.Combine(sOut, "ulf4.dxf")));
         }
 
         [Fact]
