@@ -20,7 +20,8 @@ namespace RalnefenUnfold.Tests
     /// <summary>
     /// The object-selection jobs and the file opening, through 004's ViewModelLogic. The STEP reader
     /// of the stand-in reads nothing, so the viewport gets what it would give: an assembly block
-    /// holding a 100 x 50 x 2 plate twice and an 80 x 40 x 3 box, each made of planar faces.
+    /// holding a 100 x 50 x 2 plate twice and an 80 x 40 x 3 box, each made of planar faces (and a
+    /// bent bracket of planar and cylindrical faces).
     /// </summary>
     [Collection("UnfoldSettings")]
     public class ObjectSelectionJobsTests : IDisposable
@@ -107,6 +108,14 @@ namespace RalnefenUnfold.Tests
             ObjectSelection.SelectEntity(Find(ObjectSelection.Root, sBlockName));
         }
 
+        /// <summary>The sizes of the outline of a design's object, the smaller first.</summary>
+        private static IEnumerable<double> Sizes(ProcSurfaceObject obj)
+        {
+            CompositeCurve outline = obj.ExtContourAdapt.CompositeCurve;
+            outline.Regen(0.01);
+            return new[] { outline.BoxSize.X, outline.BoxSize.Y, outline.BoxSize.Z }.Where(d => d > 1e-6).OrderBy(d => d).Select(d => Math.Round(d, 6));
+        }
+
         [Fact]
         public void ConvertOfAPlanarPartGivesItsPlateAndAFailureKeepsTheDesign()
         {
@@ -119,9 +128,7 @@ namespace RalnefenUnfold.Tests
             vm.CMDConvert.Execute(null);
             ProcSurfaceObject plate = Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
             Assert.Equal(2, plate.SheetThickness, 6);
-            CompositeCurve outline = plate.ExtContourAdapt.CompositeCurve;
-            outline.Regen(0.01);
-            Assert.Equal(new[] { 50.0, 100.0 }, new[] { outline.BoxSize.X, outline.BoxSize.Y, outline.BoxSize.Z }.Where(d => d > 1e-6).OrderBy(d => d).Select(d => Math.Round(d, 6)));
+            Assert.Equal(new[] { 50.0, 100.0 }, Sizes(plate));
             Assert.Equal(1, iFoldProcess);
 
             // A part of one face only is no sheet: the plate stays, no success is raised.
@@ -135,6 +142,68 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(2, Assert.Single(ProcSurfaceObjectList.ProcSurfObj).SheetThickness, 6);
             Assert.EndsWith("Plate.luf", vm.FileName);
             Assert.Equal(1, iFoldProcess);
+        }
+
+        /// <summary>
+        /// The faces of a bracket 50 deep along Y: a 100 long plate of 2 bent up at 90 degrees with
+        /// inner radius 2 into a 30 high flange (outside sizes), the bend as two cylindrical faces,
+        /// and its two sides.
+        /// </summary>
+        private static Block Bracket()
+        {
+            // Its profile in the plane XZ, around the outside and back along the inside.
+            Point3D c = new Point3D(96, 0, 4);
+            double s = Math.Sqrt(0.5);
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(96, 0, 0), new Point3D(100, 0, 4), new Point3D(100, 0, 30), new Point3D(98, 0, 30), new Point3D(98, 0, 4), new Point3D(96, 0, 2), new Point3D(0, 0, 2) };
+            List<ICurve> profile = p.Select((q, i) => (ICurve)new Line(q, p[(i + 1) % p.Length])).ToList();
+            profile[1] = new Arc(p[1], c + 4 * new Vector3D(s, 0, -s), p[2]);
+            profile[5] = new Arc(p[5], c + 2 * new Vector3D(s, 0, -s), p[6]);
+            Vector3D w = 50 * Vector3D.AxisY;
+            Block block = new Block("Bracket");
+            foreach (ICurve edge in profile)
+            {
+                ICurve back = (ICurve)((Entity)edge).Clone();
+                ((Entity)back).Translate(w);
+                back.Reverse();
+                CompositeCurve loop = new CompositeCurve(new List<ICurve>() { edge, new Line(edge.EndPoint, back.StartPoint), back, new Line(back.EndPoint, edge.StartPoint) });
+                Arc arc = edge as Arc;
+                block.Entities.Add(arc != null ? new CylindricalSurf(c, Vector3D.AxisY, new Vector3D(c, edge.StartPoint), arc.Radius).GetSurface(new ICurve[] { loop })[0]
+                    : new Region(loop, new Plane(edge.StartPoint, Vector3D.AxisY, new Vector3D(edge.StartPoint, edge.EndPoint)), false).ConvertToSurface());
+            }
+            CompositeCurve side = new CompositeCurve(profile), other = (CompositeCurve)side.Clone();
+            other.Translate(w);
+            block.Entities.Add(new Region(side, new Plane(p[0], Vector3D.AxisX, Vector3D.AxisZ), false).ConvertToSurface());
+            block.Entities.Add(new Region(other, new Plane(p[0] + w, Vector3D.AxisZ, Vector3D.AxisX), false).ConvertToSurface());
+            return block;
+        }
+
+        [Fact]
+        public void ConvertOfABentPartTakesEachFaceOnce()
+        {
+            ViewModelLogic vm = NewViewModel();
+            Model model = (Model)vm.currentUC_OS.Controls[0];
+            vm.currentUC_OS.ResetViewport();
+            model.Blocks.Add(Bracket());
+            model.Entities.Add(new BlockReference(new Point3D(0, 0, 0), "Bracket", 0));
+            vm.currentUC_OS.InitObjectSelectionWindow(true);
+            SelectPart("Bracket");
+            vm.CMDConvert.Execute(null);
+
+            // The plate up to the bend (96 x 50), the fold (90 degrees, radius 2) and the flange
+            // beyond it (26 x 50).
+            List<ProcSurfaceObject> objects = ProcSurfaceObjectList.ProcSurfObj.ToList();
+            Assert.Equal(new[] { false, true, false }, objects.Select(obj => obj.FoldingObject));
+            Assert.Equal(new[] { 50.0, 96 }, Sizes(objects[0]));
+            Assert.Equal(new[] { 26.0, 50 }, Sizes(objects[2]));
+            Assert.Equal(90, objects[1].GetCylindricalRadAngle() * 180 / Math.PI, 6);
+            Assert.Equal(2, objects[1].Radius, 6);
+
+            // Unfolded: 96, the bend's strip (angle x (radius + K x thickness)) and 26.
+            UnfoldSettings.ApplicationContext.UnfoldDestFolder = _sFolder;
+            UnfoldSettings.ApplicationContext.UnfoldDestFileName = "bracket.dxf";
+            vm.CMDUnfold.Execute(null);
+            double dStrip = Math.PI / 2 * (2 + MathUtils.ComputeKFactor(objects[1].MaterialType, 2, 2) * 2);
+            Assert.Equal(96 + dStrip + 26, Width(Path.Combine(_sFolder, "bracket.dxf")), 3);
         }
 
         [Fact]
@@ -220,6 +289,13 @@ namespace RalnefenUnfold.Tests
             vm.currentUC_OS.OneSideModeConvert();
             Assert.Equal(new[] { false, true, false }, ProcSurfaceObjectList.ProcSurfObj.Select(obj => obj.FoldingObject));
             Assert.Equal(2, ProcSurfaceObjectList.ProcSurfObj[0].DepthDirection.Z, 6);
+            // Unfolded, the flange lies beyond the plate (as 001 holds it) and the fold's strip, as
+            // long as its 30 less the fold's inner radius and the thickness.
+            ProcSurfaceObject plate = ProcSurfaceObjectList.ProcSurfObj[0], fold = ProcSurfaceObjectList.ProcSurfObj[1];
+            FlatPattern flat = FlatPattern.Compute(ProcSurfaceObjectList.ProcSurfObj);
+            List<double> lX = flat.Outline.Concat(flat.InnerContours).SelectMany(c => new[] { c.StartPoint.X, c.EndPoint.X }).ToList();
+            double dK = SettingsManager.GetVESettings(true, 2, true).Single(x => Math.Abs(x._dIR - fold.Radius) < 1e-6)._dKFactor;
+            Assert.Equal(Sizes(plate).Max() + Math.PI / 2 * (fold.Radius + dK * 2) + 30 - (fold.Radius + 2), lX.Max() - lX.Min(), 3);
             SettingsManager.OneSideCreationMethod = 2;
             vm.currentUC_OS.OneSideModeConvert();
             Assert.Equal(-2, ProcSurfaceObjectList.ProcSurfObj[0].DepthDirection.Z, 6);
@@ -302,6 +378,8 @@ namespace RalnefenUnfold.Tests
                 File.Delete(sOld);
             string sList = Path.Combine(_sFolder, "list.ulf");
             File.WriteAllLines(sList, new[] { "# designs", SavePlate(vm, "ulf1.luf", 100, 50), Path.Combine(_sFolder, "missing.luf"), SavePlate(vm, "ulf2.luf", 70, 20), SaveSheetDXF("ulf3.dxf", 120, 30) });
+            string sOne = Path.Combine(_sFolder, "one.ulf");
+            File.WriteAllLines(sOne, new[] { SavePlate(vm, "ulf4.luf", 80, 40) });
             UnfoldSettings.ApplicationContext.UnfoldDestFolder = sOut;
 
             // 008 hands the list over as it is, in a one-item list.
@@ -310,6 +388,14 @@ namespace RalnefenUnfold.Tests
 
             Assert.Equal(new[] { "ulf1.dxf", "ulf2.dxf", "ulf3.dxf" }, Directory.GetFiles(sOut, "*.dxf").Select(Path.GetFileName).OrderBy(s => s));
             Assert.Equal(new[] { 100.0, 70.0, 120.0 }, new[] { "ulf1.dxf", "ulf2.dxf", "ulf3.dxf" }.Select(s => Width(Path.Combine(sOut, s))));
+
+            // A list of one design, opened from the recent list in the object selection, is
+            // batched too (008 hands the design viewport's list to the batch).
+            vm.currentUC.Import3DFileListChanged += args => BatchMode.ImportMultiFiles(args._sValue, vm.currentUC);
+            RecentFiles.AddToRecentFiles(sOne);
+            vm.OSTabIsSelected = true;
+            vm.CMDOpenRecent.Execute(Tuple.Create<object, object>(null, "1"));
+            Assert.Equal(80.0, Width(Path.Combine(sOut, "ulf4.dxf")));
         }
 
         [Fact]
@@ -341,6 +427,23 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(new[] { 30.0, 30.0, 60.0, 60.0 }, AIManager.Welding.Select(w => w.GetWeldingLength()).OrderBy(d => d));
             Assert.All(AIManager.Welding, w => Assert.Equal(1, w._dWeldingThickness));
             Assert.Equal(6, ((Block)model.Blocks["Welding 1"]).Entities.Count);   // one bead per stitch
+
+            // One side on the welded plate: each Create gives the same 100 x 50 sheet of 2, and the
+            // plate's own faces stay where they are.
+            Func<string> faces = () => string.Join(" ", ((Block)model.Blocks["Plate"]).Entities.OfType<Surface>().SelectMany(face => face.ExtractEdges()).Select(c => c.StartPoint));
+            string sFaces = faces();
+            SelectPart("Plate");
+            vm.currentUC_OS.OneSideModeButton();
+            vm.currentUC_OS.OneSideModeValidateSelection(out _);
+            vm.currentUC_OS.SetSheetThickness(2);
+            for (int i = 0; i < 2; i++)
+            {
+                vm.currentUC_OS.OneSideModeConvert();
+                ProcSurfaceObject sheet = Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
+                Assert.Equal(new[] { 50.0, 100 }, Sizes(sheet));
+                Assert.Equal(2, Math.Abs(sheet.DepthDirection.Z), 6);
+            }
+            Assert.Equal(sFaces, faces());
             AIManager.Reset();
             WeldingSettings._dWeldingLength = WeldingSettings._dWeldingSpacing = 0;
         }
