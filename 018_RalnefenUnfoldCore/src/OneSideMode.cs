@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -82,7 +83,8 @@ namespace RalnefenUnfoldCore
         /// <summary>
         /// The selected surfaces offset by the sheet thickness as the creation method says:
         /// 0 (auto) on the side of the normals, 1 (middle) half on each side, 2 (opposite) on the
-        /// other side; the normals inverted by the user turn the side over. Where a fold was
+        /// other side; the normals inverted by the user turn the side over, and the face behind is
+        /// turned over to face out of the sheet. Where a fold was
         /// deleted, the two faces are given apart, so that the conversion makes no fold there.
         /// </summary>
         internal List<Entity> GetSheetEntities()
@@ -109,6 +111,15 @@ namespace RalnefenUnfoldCore
                     if (_lSelection[i].Offset(dAmount, UserMode._dTolerance, ref offset))
                     {
                         offset.Translate(vApart);
+                        // The face behind (against the normals) faces out of the sheet, as a solid's
+                        // does: turned over with its contours (001's InvertOrientation), so that 001
+                        // reads the outline the way round it cuts the plate back under a fold.
+                        if (dAmount == Math.Min(dFrom, dTo))
+                        {
+                            CustomEntity back = new CustomEntity(offset);
+                            back.InvertOrientation();
+                            offset = back.GetSurface();
+                        }
                         lResult.Add(offset);
                     }
                 }
