@@ -13,10 +13,12 @@ namespace UnfoldFileFormat
             InBend = 7
         }
 
-        /// <summary> How the notch of a fold is measured (NotchFoldingType).</summary>
+        /// <summary> How the notch of a fold is measured (NotchFoldingType). Its own value: 0, 1 and 2 are
+        /// the notch kinds (Press As Bend, Notch Fold, Relief Bend), and only the external start
+        /// face's rule in ComputeVectorFromFoldingMeasureType gives a fold this one.</summary>
         public enum MeasureType : int
         {
-            InternalFace = 1
+            InternalFace = 3
         }
     }
 }

@@ -289,14 +289,14 @@ namespace RalnefenUnfold.Tests
             vm.currentUC_OS.OneSideModeConvert();
             Assert.Equal(new[] { false, true, false }, ProcSurfaceObjectList.ProcSurfObj.Select(obj => obj.FoldingObject));
             Assert.Equal(2, ProcSurfaceObjectList.ProcSurfObj[0].DepthDirection.Z, 6);
-            // Unfolded: the plate's 100 cut back under the fold (001 cuts from the inner corner, one
-            // thickness in, by the fold's inner radius and the thickness), the fold's strip, and the
-            // flange's 30 less the fold's inner radius and the thickness.
+            // Unfolded, one outline: the plate's 100 and the flange's 30 (outside sizes), each less the
+            // fold's inner radius and the thickness, and the fold's strip.
             ProcSurfaceObject fold = ProcSurfaceObjectList.ProcSurfObj[1];
-            FlatPattern flat = FlatPattern.Compute(ProcSurfaceObjectList.ProcSurfObj);
-            List<double> lX = flat.Outline.Concat(flat.InnerContours).SelectMany(c => new[] { c.StartPoint.X, c.EndPoint.X }).ToList();
             double dK = SettingsManager.GetVESettings(true, 2, true).Single(x => Math.Abs(x._dIR - fold.Radius) < 1e-6)._dKFactor;
-            Assert.Equal(100 - 2 - (fold.Radius + 2) + Math.PI / 2 * (fold.Radius + dK * 2) + 30 - (fold.Radius + 2), lX.Max() - lX.Min(), 3);
+            UnfoldSettings.ApplicationContext.UnfoldDestFolder = _sFolder;
+            UnfoldSettings.ApplicationContext.UnfoldDestFileName = "oneside.dxf";
+            vm.CMDUnfold.Execute(null);
+            Assert.Equal(100 - (fold.Radius + 2) + Math.PI / 2 * (fold.Radius + dK * 2) + 30 - (fold.Radius + 2), Width(Path.Combine(_sFolder, "oneside.dxf")), 3);
             SettingsManager.OneSideCreationMethod = 2;
             vm.currentUC_OS.OneSideModeConvert();
             Assert.Equal(-2, ProcSurfaceObjectList.ProcSurfObj[0].DepthDirection.Z, 6);

@@ -160,10 +160,18 @@ namespace devDept.Eyeshot.Entities
             return tabulated != null;
         }
 
-        /// <summary>Trimming needs the kernel: the surface is left as it is.</summary>
+        /// <summary>
+        /// Cuts the surface by the plane as Trim does, keeping what lies behind it (in front of it when
+        /// keepOtherSide): signal when it was cut, NoIntersection when the plane misses it.
+        /// </summary>
         public ssiFailureType TrimBy(Plane plane, double tolerance, bool keepOtherSide)
         {
-            return ssiFailureType.Failed;
+            if (keepOtherSide)
+            {
+                plane = (Plane)plane.Clone();
+                plane.Flip();
+            }
+            return Trim(new[] { this }, plane, tolerance) == ssiFailureType.NoFailure ? ssiFailureType.signal : ssiFailureType.NoIntersection;
         }
 
         public ssiFailureType TrimBy(Plane plane, double tolerance, out Surface[] pieces)
