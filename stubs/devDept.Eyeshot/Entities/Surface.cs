@@ -219,22 +219,17 @@ namespace devDept.Eyeshot.Entities
         private static Point3D CrossingWith(ICurve piece, Plane plane, double tolerance)
         {
             double t0 = piece.Domain.t0, t1 = piece.Domain.t1;
-            double d0 = SignedDistance(plane, piece.PointAt(t0)), d1 = SignedDistance(plane, piece.PointAt(t1));
+            double d0 = plane.DistanceTo(piece.PointAt(t0)), d1 = plane.DistanceTo(piece.PointAt(t1));
             if (Math.Abs(d0) <= tolerance)
                 return piece.PointAt(t0);
             if (Math.Abs(d1) <= tolerance || (d0 < 0) == (d1 < 0))
                 return null;
             for (int i = 0; i < 60; i++)
             {
-                double tm = (t0 + t1) / 2, dm = SignedDistance(plane, piece.PointAt(tm));
+                double tm = (t0 + t1) / 2, dm = plane.DistanceTo(piece.PointAt(tm));
                 if ((dm < 0) == (d0 < 0)) { t0 = tm; d0 = dm; } else t1 = tm;
             }
             return piece.PointAt((t0 + t1) / 2);
-        }
-
-        private static double SignedDistance(Plane plane, Point3D p)
-        {
-            return Vector3D.Dot(new Vector3D(plane.Origin, p), plane.AxisZ);
         }
 
         /// <summary>Copy moved along the normal by amount (exact for a planar surface).</summary>
@@ -276,14 +271,14 @@ namespace devDept.Eyeshot.Entities
                 foreach (ICurve loop in surface._edges)
                 {
                     ICurve[] pieces = loop.GetIndividualCurves();
-                    if (pieces.All(c => SignedDistance(plane, c.PointAt(c.Domain.Mid)) < 0 && SignedDistance(plane, c.StartPoint) <= tolerance))
+                    if (pieces.All(c => plane.DistanceTo(c.PointAt(c.Domain.Mid)) < 0 && plane.DistanceTo(c.StartPoint) <= tolerance))
                     {
                         loops.Add(loop);
                         continue;
                     }
                     bCut = true;
                     // Start the walk on a piece that begins behind the plane; none: the loop goes.
-                    int iStart = Array.FindIndex(pieces, c => SignedDistance(plane, c.StartPoint) < -tolerance);
+                    int iStart = Array.FindIndex(pieces, c => plane.DistanceTo(c.StartPoint) < -tolerance);
                     if (iStart < 0)
                         continue;
                     List<ICurve> kept = new List<ICurve>();
@@ -292,7 +287,7 @@ namespace devDept.Eyeshot.Entities
                     {
                         ICurve piece = (ICurve)((Entity)pieces[(iStart + k) % pieces.Length]).Clone();
                         Point3D crossing = CrossingWith(piece, plane, tolerance);
-                        bool bStartBehind = SignedDistance(plane, piece.StartPoint) < -tolerance;
+                        bool bStartBehind = plane.DistanceTo(piece.StartPoint) < -tolerance;
                         double t;
                         if (crossing != null && crossing.DistanceTo(piece.StartPoint) > tolerance && piece.ClosestPointTo(crossing, out t))
                         {
@@ -312,7 +307,7 @@ namespace devDept.Eyeshot.Entities
                                 kept.Add(upper);
                             }
                         }
-                        else if (bStartBehind || SignedDistance(plane, piece.EndPoint) < -tolerance)
+                        else if (bStartBehind || plane.DistanceTo(piece.EndPoint) < -tolerance)
                         {
                             if (exit != null)
                             {
