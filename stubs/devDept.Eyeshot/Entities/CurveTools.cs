@@ -104,7 +104,6 @@ namespace devDept.Eyeshot.Entities
             return pts;
         }
 
-        /// <summary>Sorts the parameters of points projected on the curve and splits it there.</summary>
         /// <summary>The parts of the curve before and after t; false when t is not inside its domain.</summary>
         internal static bool SplitAt(ICurve c, double t, out ICurve lower, out ICurve upper)
         {
@@ -114,6 +113,7 @@ namespace devDept.Eyeshot.Entities
             return c.SubCurve(d.t0, t, out lower) & c.SubCurve(t, d.t1, out upper);
         }
 
+        /// <summary>Sorts the parameters of points projected on the curve and splits it there.</summary>
         internal static bool SplitByPoints(ICurve c, IList<Point3D> points, out ICurve[] segments)
         {
             Interval d = c.Domain;
