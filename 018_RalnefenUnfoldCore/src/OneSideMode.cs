@@ -96,19 +96,26 @@ namespace RalnefenUnfoldCore
             for (int i = 0; i < _lSelection.Count; i++)
             {
                 // A face one of whose folds is deleted is moved away from the other face there by
-                // a tenth of the thickness, so that the two no longer meet.
+                // a tenth of the thickness, so that the two no longer meet. In the middle, a face
+                // grows at each of its folds to the other face's far side (half the thickness
+                // beyond it), so that the faces meet there as the other methods' do.
                 Vector3D vApart = new Vector3D();
+                List<Plane> lMeet = new List<Plane>();
                 ICurve[] edges = _lSelection[i].ExtractEdges();
                 Point3D pMiddle = new Point3D(edges.Average(c => c.StartPoint.X), edges.Average(c => c.StartPoint.Y), edges.Average(c => c.StartPoint.Z));
-                foreach (ConstraintOneSide location in _lFoldLocations.Where(c => !c._bCreateFold && (c._indexA == i || c._indexB == i)))
+                foreach (ConstraintOneSide location in _lFoldLocations.Where(c => c._indexA == i || c._indexB == i))
                 {
                     Plane other = _lSelection[location._indexA == i ? location._indexB : location._indexA].Plane;
-                    vApart += (other.DistanceTo(pMiddle) < 0 ? -0.1 : 0.1) * SheetThickness * other.AxisZ;
+                    if (!location._bCreateFold)
+                        vApart += (other.DistanceTo(pMiddle) < 0 ? -0.1 : 0.1) * SheetThickness * other.AxisZ;
+                    else if (dFrom != 0)
+                        lMeet.Add(other.Offset((other.DistanceTo(pMiddle) < 0 ? 1 : -1) * Math.Abs(dFrom)));
                 }
+                Surface surface = lMeet.Count > 0 ? new CustomEntity(_lSelection[i]).ExtendPlanar(lMeet).GetSurface() : _lSelection[i];
                 foreach (double dAmount in new[] { dFrom, dTo })
                 {
                     Surface offset = null;
-                    if (_lSelection[i].Offset(dAmount, UserMode._dTolerance, ref offset))
+                    if (surface.Offset(dAmount, UserMode._dTolerance, ref offset))
                     {
                         offset.Translate(vApart);
                         // The face behind (against the normals) faces out of the sheet, as a solid's

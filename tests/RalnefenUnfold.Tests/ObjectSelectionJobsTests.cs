@@ -279,27 +279,31 @@ namespace RalnefenUnfold.Tests
             OneSideMode._OneSideEditFoldChanged -= onState;
 
             // Without the fold the flange stays apart; with it, plate, fold and flange. The
-            // thickness goes along the normals (auto) or against them (opposite).
+            // thickness goes along the normals (auto), half on each side (middle) or against them
+            // (opposite): the plate's face below lies at 0, -1 or -2, the flange's outside at 100, 101 or 102.
             vm.currentUC_OS.SetSheetThickness(2);
             SettingsManager.OneSideCreationMethod = 0;
             vm.currentUC_OS.OneSideModeConvert();
             Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
             Click(model, new Point3D(99, 325, 0));
             vm.currentUC_OS.OneSideEditFold(true);
-            vm.currentUC_OS.OneSideModeConvert();
-            Assert.Equal(new[] { false, true, false }, ProcSurfaceObjectList.ProcSurfObj.Select(obj => obj.FoldingObject));
-            Assert.Equal(2, ProcSurfaceObjectList.ProcSurfObj[0].DepthDirection.Z, 6);
-            // Unfolded, one outline: the plate's 100 and the flange's 30 (outside sizes), each less the
-            // fold's inner radius and the thickness, and the fold's strip.
-            ProcSurfaceObject fold = ProcSurfaceObjectList.ProcSurfObj[1];
-            double dK = SettingsManager.GetVESettings(true, 2, true).Single(x => Math.Abs(x._dIR - fold.Radius) < 1e-6)._dKFactor;
             UnfoldSettings.ApplicationContext.UnfoldDestFolder = _sFolder;
             UnfoldSettings.ApplicationContext.UnfoldDestFileName = "oneside.dxf";
-            vm.CMDUnfold.Execute(null);
-            Assert.Equal(100 - (fold.Radius + 2) + Math.PI / 2 * (fold.Radius + dK * 2) + 30 - (fold.Radius + 2), Width(Path.Combine(_sFolder, "oneside.dxf")), 3);
-            SettingsManager.OneSideCreationMethod = 2;
-            vm.currentUC_OS.OneSideModeConvert();
-            Assert.Equal(-2, ProcSurfaceObjectList.ProcSurfObj[0].DepthDirection.Z, 6);
+            for (int iMethod = 0; iMethod < 3; iMethod++)
+            {
+                SettingsManager.OneSideCreationMethod = iMethod;
+                vm.currentUC_OS.OneSideModeConvert();
+                Assert.Equal(new[] { false, true, false }, ProcSurfaceObjectList.ProcSurfObj.Select(obj => obj.FoldingObject));
+                ProcSurfaceObject plate = ProcSurfaceObjectList.ProcSurfObj[0], fold = ProcSurfaceObjectList.ProcSurfObj[1], flange = ProcSurfaceObjectList.ProcSurfObj[2];
+                Point3D p = plate.ExtContourAdapt.CompositeCurve.StartPoint, f = flange.ExtContourAdapt.CompositeCurve.StartPoint;
+                Assert.Equal(-iMethod, Math.Min(p.Z, p.Z + plate.DepthDirection.Z), 6);
+                Assert.Equal(100 + iMethod, Math.Max(f.X, f.X + flange.DepthDirection.X), 6);
+                // Unfolded, one outline: the plate's 100 and the flange's 30 (outside sizes, iMethod more),
+                // each less the fold's inner radius and the thickness, and the fold's strip.
+                double dK = SettingsManager.GetVESettings(true, 2, true).Single(x => Math.Abs(x._dIR - fold.Radius) < 1e-6)._dKFactor;
+                vm.CMDUnfold.Execute(null);
+                Assert.Equal(100 + iMethod - (fold.Radius + 2) + Math.PI / 2 * (fold.Radius + dK * 2) + 30 + iMethod - (fold.Radius + 2), Width(Path.Combine(_sFolder, "oneside.dxf")), 3);
+            }
             SettingsManager.OneSideCreationMethod = 0;
         }
 
