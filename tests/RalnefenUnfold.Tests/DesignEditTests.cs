@@ -69,6 +69,42 @@ namespace RalnefenUnfold.Tests
             return sPlate;
         }
 
+        /// <summary>
+        /// A dWidth x dHeight plate clicked in create mode, a dFlange flange pulled on its right edge and,
+        /// when dSecond is not 0, a dSecond flange pulled on that flange's lower edge (seen from a corner),
+        /// folds of radius 10.
+        /// </summary>
+        private static void DrawPlateAndFlanges(ViewModelLogic vm, double dWidth, double dHeight, double dFlange, double dSecond)
+        {
+            SettingsManager._settings.dInteriorRadius = 10;
+            vm.currentUC.Size = new Size(800, 600);
+            vm.currentUC.ResetViewport();
+            vm.currentUC.CreateModeButton();
+            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(dWidth, 0, 0), new Point3D(dWidth, dHeight, 0), new Point3D(0, dHeight, 0), new Point3D(0, 0, 0) })
+                Click(p);
+            vm.currentUC.PullModeButton();
+            UserMode.ProfilModeSet.Width = dFlange;
+            Click(new Point3D(dWidth, dHeight / 2, 0));
+            if (dSecond == 0)
+                return;
+            ProcSurfaceObjectList.SingleViewportLayout.SetView(viewType.Isometric);
+            ProcSurfaceObjectList.SingleViewportLayout.ZoomFit();
+            UserMode.ProfilModeSet.Width = dSecond;
+            double dLowest = ProcSurfaceObjectList.ProcSurfObj[2].ExtContourAdapt.Edges.Min(e => e.P0.Z);
+            Click(new Point3D(dWidth, dHeight / 2, dLowest));
+        }
+
+        /// <summary>The edit panel, option Keep: each radius sOld replaced by sNew, then Compute.</summary>
+        private static void EditRadius(ViewModelLogic vm, string sOld, string sNew)
+        {
+            vm.EditRadiusOption = 0;
+            vm.CMDEditMode.Execute(null);
+            vm.EditRadiusOldValue = sOld;
+            vm.EditRadiusNewValue = sNew;
+            vm.EditRadiusReplace.Execute(null);
+            vm.ComputeEditRadius.Execute(null);
+        }
+
         [Fact]
         public void RadiusChangeKeepsThePlateWholeAndMovesTheFlanges()
         {
@@ -79,12 +115,7 @@ namespace RalnefenUnfold.Tests
             double dFoldX = fold.OrigEdgeP1.X;
             Assert.Equal(-10, flange.OrigEdgeP1.Z, 6);
 
-            vm.EditRadiusOption = 0;
-            vm.CMDEditMode.Execute(null);
-            vm.EditRadiusOldValue = "10";
-            vm.EditRadiusNewValue = "3";
-            vm.EditRadiusReplace.Execute(null);
-            vm.ComputeEditRadius.Execute(null);
+            EditRadius(vm, "10", "3");
 
             ProcSurfaceObject plate = ProcSurfaceObjectList.getProcSurObjByName(sPlate);
             fold = ProcSurfaceObjectList.ProcSurfObj[1];
@@ -104,30 +135,10 @@ namespace RalnefenUnfold.Tests
         public void RadiusChangeAndSplitOnAChainMoveEachFoldWithTheFaceItStandsOn()
         {
             ViewModelLogic vm = NewViewModel();
-            SettingsManager._settings.dInteriorRadius = 10;
-            vm.currentUC.Size = new Size(800, 600);
-            vm.currentUC.ResetViewport();
-            // A 100 x 50 plate clicked in create mode, a 30 mm flange pulled on its right edge, then a
-            // 20 mm flange pulled on that flange's lower edge (seen from a corner), folds of radius 10.
-            vm.currentUC.CreateModeButton();
-            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(100, 0, 0), new Point3D(100, 50, 0), new Point3D(0, 50, 0), new Point3D(0, 0, 0) })
-                Click(p);
-            vm.currentUC.PullModeButton();
-            UserMode.ProfilModeSet.Width = 30;
-            Click(new Point3D(100, 25, 0));
-            ProcSurfaceObjectList.SingleViewportLayout.SetView(viewType.Isometric);
-            ProcSurfaceObjectList.SingleViewportLayout.ZoomFit();
-            UserMode.ProfilModeSet.Width = 20;
-            double dLowest = ProcSurfaceObjectList.ProcSurfObj[2].ExtContourAdapt.Edges.Min(e => e.P0.Z);
-            Click(new Point3D(100, 25, dLowest));
+            DrawPlateAndFlanges(vm, 100, 50, 30, 20);
             Assert.Equal(new[] { false, true, false, true, false }, ProcSurfaceObjectList.ProcSurfObj.Select(o => o.FoldingObject));
 
-            vm.EditRadiusOption = 0;
-            vm.CMDEditMode.Execute(null);
-            vm.EditRadiusOldValue = "10";
-            vm.EditRadiusNewValue = "3";
-            vm.EditRadiusReplace.Execute(null);
-            vm.ComputeEditRadius.Execute(null);
+            EditRadius(vm, "10", "3");
 
             // The second fold stands where the first flange now ends, and the second flange on its end.
             List<ProcSurfaceObject> objects = ProcSurfaceObjectList.ProcSurfObj.ToList();
@@ -148,6 +159,22 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(objects[10].ExtContourAdapt.Edges.Min(e => e.P0.Z), objects[11].OrigEdgeP1.Z, 6);
             Assert.Equal(0, objects[12].OrigEdgeP1.DistanceTo(pEnd1), 6);
             Assert.Equal(objects[11].OrigEdgeP1.X - 3, objects[12].ExtContourAdapt.Edges.Max(e => e.P0.X), 6);
+        }
+
+        [Fact]
+        public void LargeRadiusKeepsTheDrawnPlatesFourCorners()
+        {
+            // A 100 x 60 plate with a 40 flange, alone or followed by a 15 flange turning back under the
+            // plate: the plate keeps its corners, cut back to the fold's start at 100 - R.
+            foreach (double dSecond in new[] { 0.0, 15 })
+                foreach (double dRadius in new[] { 50.0, 60 })
+                {
+                    ViewModelLogic vm = NewViewModel();
+                    DrawPlateAndFlanges(vm, 100, 60, 40, dSecond);
+                    EditRadius(vm, "10", dRadius.ToString());
+                    Assert.Equal(new[] { "0 0", "0 60", (100 - dRadius) + " 0", (100 - dRadius) + " 60" },
+                        ProcSurfaceObjectList.ProcSurfObj[0].ExtContourAdapt.Edges.Select(e => Math.Round(e.P0.X, 6) + " " + Math.Round(e.P0.Y, 6)).OrderBy(c => c));
+                }
         }
 
         [Fact]
