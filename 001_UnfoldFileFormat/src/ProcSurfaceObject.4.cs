@@ -436,8 +436,12 @@ namespace UnfoldFileFormat
         {
             extContourOrig.Replace(_origEdgeP1, parentEdgeSelectedP1);
             extContourOrig.Replace(_origEdgeP2, parentEdgeSelectedP2);
-            extContourOrig.Replace(_origEdgeP1 + direction, parentEdgeSelectedP1 + direction);
-            extContourOrig.Replace(_origEdgeP2 + direction, parentEdgeSelectedP2 + direction);
+            // Only an outline that has the far corners (an edge's ends + direction) gets them back:
+            // Replace moves the nearest corner of any other outline (a plate drawn or read) in their stead.
+            if (extContourOrig.Contains(_origEdgeP1 + direction))
+                extContourOrig.Replace(_origEdgeP1 + direction, parentEdgeSelectedP1 + direction);
+            if (extContourOrig.Contains(_origEdgeP2 + direction))
+                extContourOrig.Replace(_origEdgeP2 + direction, parentEdgeSelectedP2 + direction);
             extContourAdapt = new CustomContour(extContourOrig);
             OrigEdgeP1 = parentEdgeSelectedP1;
             OrigEdgeP2 = parentEdgeSelectedP2;

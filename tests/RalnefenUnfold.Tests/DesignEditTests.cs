@@ -4,8 +4,10 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using CysaDex;
+using RalnefenUnfoldCore;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using UnfoldFileFormat;
 using UnfoldSettings;
@@ -176,6 +178,45 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(lChain.Last().ObjectName, flange.ParentBlockName);
             Assert.Equal(-1, flange.Direction.Z / flange.Direction.Length, 6);
             Assert.InRange(flange.OrigEdgeP1.DistanceTo(pFlange), 0, 5);
+        }
+
+        [Fact]
+        public void SplitAfterARadiusChangeKeepsThePlateAndUnfoldsToOneOutline()
+        {
+            ViewModelLogic vm = NewUnfoldViewModel(_sFolder, "split55.dxf");
+            vm.currentUC.Size = new Size(800, 600);
+            vm.currentUC.ResetViewport();
+            // A 200 x 50 plate clicked in create mode and a 30 mm flange pulled on its right edge.
+            vm.currentUC.CreateModeButton();
+            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(200, 0, 0), new Point3D(200, 50, 0), new Point3D(0, 50, 0), new Point3D(0, 0, 0) })
+                Click(p);
+            vm.currentUC.PullModeButton();
+            UserMode.ProfilModeSet.Width = 30;
+            Click(new Point3D(200, 25, 0));
+
+            // Radius 55 through the edit panel, then the row picked in the grid and its fold split in 3 (radius 1.92).
+            vm.EditRadiusOption = 0;
+            vm.CMDEditMode.Execute(null);
+            vm.EditRadiusOldValue = "2.56";
+            vm.EditRadiusNewValue = "55";
+            vm.EditRadiusReplace.Execute(null);
+            vm.ComputeEditRadius.Execute(null);
+            vm.currentUC.EditRadiusObjectSelected(vm.EditRadius[0].SRadiusName);
+            vm.currentUC.ComputeSplitRadius(vm.EditRadiusSelectedItem.SRadiusName, 1.92, 3, vm.currentUC_OS);
+
+            // The plate ends where the first new fold starts, 1.92 before the radius 55 fold's start.
+            Assert.Equal(new[] { "0 0", "0 50", "143.08 0", "143.08 50" },
+                ProcSurfaceObjectList.ProcSurfObj[0].ExtContourAdapt.Edges.Select(e => Math.Round(e.P0.X, 6) + " " + Math.Round(e.P0.Y, 6)).OrderBy(c => c));
+            UnfoldEndEventArgs end = null;
+            vm.currentUF.UnfoldEnd += args => end = args;
+            vm.CMDUnfold.Execute(null);
+            ReadAutodesk reader = new ReadAutodesk(end.FilePath);
+            reader.DoWork();
+            List<Point3D> outline = reader.Entities.OfType<Line>().SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList();
+            Assert.Equal(4, end.ExternalContourEntitiesCount);
+            Assert.Equal(0, outline.Min(q => q.X), 6);
+            Assert.InRange(outline.Max(q => q.X), 200, 300);
+            Assert.Equal(50, outline.Max(q => q.Y) - outline.Min(q => q.Y), 6);
         }
 
         [Fact]
