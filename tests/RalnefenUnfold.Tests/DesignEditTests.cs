@@ -4,11 +4,11 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using CysaDex;
-using RalnefenUnfoldCore;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
+using RalnefenUnfoldCore;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using Xunit;
@@ -211,23 +211,10 @@ namespace RalnefenUnfold.Tests
         public void SplitAfterARadiusChangeKeepsThePlateAndUnfoldsToOneOutline()
         {
             ViewModelLogic vm = NewUnfoldViewModel(_sFolder, "split55.dxf");
-            vm.currentUC.Size = new Size(800, 600);
-            vm.currentUC.ResetViewport();
-            // A 200 x 50 plate clicked in create mode and a 30 mm flange pulled on its right edge.
-            vm.currentUC.CreateModeButton();
-            foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(200, 0, 0), new Point3D(200, 50, 0), new Point3D(0, 50, 0), new Point3D(0, 0, 0) })
-                Click(p);
-            vm.currentUC.PullModeButton();
-            UserMode.ProfilModeSet.Width = 30;
-            Click(new Point3D(200, 25, 0));
-
-            // Radius 55 through the edit panel, then the row picked in the grid and its fold split in 3 (radius 1.92).
-            vm.EditRadiusOption = 0;
-            vm.CMDEditMode.Execute(null);
-            vm.EditRadiusOldValue = "2.56";
-            vm.EditRadiusNewValue = "55";
-            vm.EditRadiusReplace.Execute(null);
-            vm.ComputeEditRadius.Execute(null);
+            // A 200 x 50 plate clicked in create mode and a 30 mm flange pulled on its right edge; radius 55 through
+            // the edit panel, then the row picked in the grid and its fold split in 3 (radius 1.92).
+            DrawPlateAndFlanges(vm, 200, 50, 30, 0);
+            EditRadius(vm, "10", "55");
             vm.currentUC.EditRadiusObjectSelected(vm.EditRadius[0].SRadiusName);
             vm.currentUC.ComputeSplitRadius(vm.EditRadiusSelectedItem.SRadiusName, 1.92, 3, vm.currentUC_OS);
 
