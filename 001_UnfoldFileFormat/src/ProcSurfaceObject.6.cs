@@ -607,7 +607,8 @@ namespace UnfoldFileFormat
                 cmpTrimmingPattern.CurveList != null &&
                 cmpTrimmingPattern.CurveList.Count > 0)
             {
-                customEntity = CustomLib3D.Trim(customEntity, cmpTrimmingPattern, false, null, false, false);
+                // The side kept is the one the fold's start vector points to, from its edge into this face.
+                customEntity = CustomLib3D.Trim(customEntity, cmpTrimmingPattern, false, bPretrim && !vStartFolding.IsZero ? vStartFolding : null, false, false);
             }
 
             // A failed or non-planar trim returns false with the outlines unchanged.

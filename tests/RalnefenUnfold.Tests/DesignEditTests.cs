@@ -211,15 +211,16 @@ namespace RalnefenUnfold.Tests
         public void SplitAfterARadiusChangeKeepsThePlateAndUnfoldsToOneOutline()
         {
             ViewModelLogic vm = NewUnfoldViewModel(_sFolder, "split55.dxf");
-            // A 200 x 50 plate clicked in create mode and a 30 mm flange pulled on its right edge; radius 55 through
-            // the edit panel, then the row picked in the grid and its fold split in 3 (radius 1.92).
-            DrawPlateAndFlanges(vm, 200, 50, 30, 0);
+            // A 110 x 60 plate clicked in create mode and a 40 mm flange pulled on its right edge; radius 55 through
+            // the edit panel, so that the fold takes as much as the plate keeps, then the row picked in the grid and
+            // its fold split in 4 (radius 1.92).
+            DrawPlateAndFlanges(vm, 110, 60, 40, 0);
             EditRadius(vm, "10", "55");
             vm.currentUC.EditRadiusObjectSelected(vm.EditRadius[0].SRadiusName);
-            vm.currentUC.ComputeSplitRadius(vm.EditRadiusSelectedItem.SRadiusName, 1.92, 3, vm.currentUC_OS);
+            vm.currentUC.ComputeSplitRadius(vm.EditRadiusSelectedItem.SRadiusName, 1.92, 4, vm.currentUC_OS);
 
             // The plate ends where the first new fold starts, 1.92 before the radius 55 fold's start.
-            Assert.Equal(new[] { "0 0", "0 50", "143.08 0", "143.08 50" },
+            Assert.Equal(new[] { "0 0", "0 60", "53.08 0", "53.08 60" },
                 ProcSurfaceObjectList.ProcSurfObj[0].ExtContourAdapt.Edges.Select(e => Math.Round(e.P0.X, 6) + " " + Math.Round(e.P0.Y, 6)).OrderBy(c => c));
             UnfoldEndEventArgs end = null;
             vm.currentUF.UnfoldEnd += args => end = args;
@@ -229,8 +230,8 @@ namespace RalnefenUnfold.Tests
             List<Point3D> outline = reader.Entities.OfType<Line>().SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList();
             Assert.Equal(4, end.ExternalContourEntitiesCount);
             Assert.Equal(0, outline.Min(q => q.X), 6);
-            Assert.InRange(outline.Max(q => q.X), 200, 300);
-            Assert.Equal(50, outline.Max(q => q.Y) - outline.Min(q => q.Y), 6);
+            Assert.Equal(178.91, outline.Max(q => q.X), 2);
+            Assert.Equal(60, outline.Max(q => q.Y) - outline.Min(q => q.Y), 6);
         }
 
         [Fact]
