@@ -263,7 +263,7 @@ namespace UnfoldFileFormat.AI
             //US survey feet
             else if (entitiesUnit.Equals(linearUnitsType.USSurveyFeet))
             {
-                dScalefactor = 1;
+                dScalefactor = 1200000.0 / 3937.0;
             }
             //undefined
             else if (entitiesUnit.Equals(linearUnitsType.Unitless))
@@ -818,6 +818,7 @@ namespace UnfoldFileFormat.AI
             if (rootBlock.Entities != null)
             {
                 List<Entity> lInnerEntities = new List<Entity>();
+                List<Entity> lInnerSurfaces = new List<Entity>();
                 //we remove unshareable blockReferenceEx added from the FR dwg reader
                 for (int i = 0; i < rootBlock.Entities.Count; i++)
                 {
@@ -884,20 +885,22 @@ namespace UnfoldFileFormat.AI
                     {
                         List<PlanarSurface> lPlanarSurfaces = ConvertMeshToSurfaces(ent as Mesh);
                         if (lPlanarSurfaces != null)
-                            lRemainingEntities.AddRange(lPlanarSurfaces);
+                            lInnerSurfaces.AddRange(lPlanarSurfaces);
+                        lInnerEntities.Add(ent);
                     }
                     else if (ent.GetType().Name == "Solid")
                     {
                         List<PlanarSurface> lPlanarSurfaces = ConvertSolidToSurfaces(ent as Solid);
                         if (lPlanarSurfaces != null)
-                            lRemainingEntities.AddRange(lPlanarSurfaces);
+                            lInnerSurfaces.AddRange(lPlanarSurfaces);
+                        lInnerEntities.Add(ent);
                     }
                     else
                     {
                         Surface sur = ent as Surface;
                         if (sur != null)
                         {
-                            lRemainingEntities.Add(ent);
+                            // A surface stays in its block, placed by the block's references.
                         }
                         else
                         {
@@ -910,6 +913,12 @@ namespace UnfoldFileFormat.AI
 
                 foreach (Entity ent in lInnerEntities)
                     rootBlock.Entities.Remove(ent);
+                // Surfaces converted from a mesh or solid take its place in the same block.
+                foreach (Entity ent in lInnerSurfaces)
+                {
+                    ent.LayerName = "main_layer";
+                    rootBlock.Entities.Add(ent);
+                }
             }
             return true;
         }
