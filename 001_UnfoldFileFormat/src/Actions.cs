@@ -63,6 +63,7 @@ namespace UnfoldFileFormat
                 if (actionsList.Count() > iMaxNbActions - 1)
                 {
                     actionsList.RemoveAt(0);
+                    iUndoRedoPosList = iUndoRedoPosList > 0 ? iUndoRedoPosList - 1 : 0;
                 }
 
                 // Clamps the position to 48 when the limit is 50, so the insert below lands at
