@@ -420,7 +420,7 @@ namespace UnfoldFileFormat
         {
             if(points != null && points.Count() > 1)
             {
-                for(Int32 i=0; i<points.Count(); i++)
+                for(Int32 i=0; i<points.Count() - 1; i++)
                 {
                     // The last two points are always emitted as one separate line, whatever the
                     // greedy pass merged before them.
@@ -437,8 +437,8 @@ namespace UnfoldFileFormat
                         List<Point3D> poly = new List<Point3D>();
                         poly.Add(points[i]);
                         // Greedy merge: points are added while the chain stays straight within 0.1
-                        // for IsLinear. At the first point that bends, a line from points[i] to
-                        // points[j-1] is emitted.
+                        // for IsLinear. At the first point that bends, or at the last point, a
+                        // line from points[i] to points[j-1] is emitted.
                         poly.Add(points[i + 1]);
                         for(Int32 j=i+2; j<points.Count(); j++)
                         {
@@ -446,7 +446,7 @@ namespace UnfoldFileFormat
                             ICurve polyline = new Curve(2, poly);
                             Segment3D linearSegment;
                             Boolean isLine = polyline.IsLinear(0.1, out linearSegment);
-                            if (isLine == false)
+                            if (isLine == false || j == points.Count() - 1)
                             {
                                 this._edges.Add(new CustomEdge(0, points[i], points[j - 1], null));
                                 // Setting i to j-2 makes the loop increment restart at
@@ -669,9 +669,7 @@ namespace UnfoldFileFormat
                         if (!(edge.P1.DistanceTo(minEdge.P0) < dTolerance &&
                             edge.P0.DistanceTo(minEdge.P1) < dTolerance))
                         {
-                            // vPoints does not depend on the edge, so the shorter-length test
-                            // never replaces the first parallel edge. The first parallel edge
-                            // found in list order is returned.
+                            // Among the parallel edges, the one nearest to point1 is returned.
                             Vector3D vPoints = new Vector3D(point1, point2);
                             Vector3D vEdge = new Vector3D(edge.P0, edge.P1);
 
@@ -681,16 +679,18 @@ namespace UnfoldFileFormat
                             Vector3D v = Vector3D.Cross(vPoints, vEdge);
                             if (v.IsZero)
                             {
+                                Segment3D sEdge = new Segment3D(edge.P0, edge.P1);
+                                Vector3D vToEdge = new Vector3D(point1, sEdge.PointAt(sEdge.ClosestPointTo(point1)));
                                 if (vMinBisVector == null)
                                 {
-                                    vMinBisVector = vPoints.Clone() as Vector3D;
+                                    vMinBisVector = vToEdge.Clone() as Vector3D;
                                     oppositeEdge = new Segment3D(edge.P0, edge.P1);
                                 }
                                 else
                                 {
-                                    if (vPoints.Length < vMinBisVector.Length)
+                                    if (vToEdge.Length < vMinBisVector.Length)
                                     {
-                                        vMinBisVector = vPoints.Clone() as Vector3D;
+                                        vMinBisVector = vToEdge.Clone() as Vector3D;
                                         oppositeEdge = new Segment3D(edge.P0, edge.P1);
                                     }
                                 }
@@ -998,6 +998,18 @@ namespace UnfoldFileFormat
                         lstResultEdges.Add(this._edges[i]);
                     }
                 }
+                if (iIndex == this._edges.Count - 1 &&
+                    object.ReferenceEquals(lstResultEdges.First(), this._edges[0]))
+                {
+                    if (this._edges[0].P1.DistanceTo(lNewEdges.Last().P1) > UserMode._dTolerance)
+                    {
+                        this._edges[0].P0 = lNewEdges.Last().P1.Clone() as Point3D;
+                    }
+                    else
+                    {
+                        lstResultEdges.RemoveAt(0);
+                    }
+                }
                 this._edges = lstResultEdges;
             }
         }
@@ -1098,21 +1110,20 @@ namespace UnfoldFileFormat
                                 newPoint + vCenterToOld,
                                 newPoint + vCenterToMid);
 
-                            // The original arc was already replaced in _edges[i], but the local
-                            // "edge" still holds it, so these offsets come from the arc that moved
-                            // and not from the neighbour being rebuilt.
+                            // The original arc was already replaced in _edges[i]. The offsets
+                            // below come from the neighbour being rebuilt.
                             for (int j = 0;j<this._edges.Count();j++)
                             {
                                 if(this._edges[j].P0.DistanceTo(pOrig) < dTolerance)
                                 {
                                     if(this._edges[j].IEdgeType == 1)
                                     {
-                                        Vector3D vOldToOther = new Vector3D(edge.P0, edge.P1);
-                                        Vector3D vOldToOtherMid = new Vector3D(edge.P0, edge.PM);
+                                        Vector3D vOldToOther = new Vector3D(this._edges[j].P0, this._edges[j].P1);
+                                        Vector3D vOldToOtherMid = new Vector3D(this._edges[j].P0, this._edges[j].PM);
                                         Point3D pxOrig = this._edges[j].P1.Clone() as Point3D;
 
                                         this._edges[j] = new CustomEdge(1,newPoint+vCenterToOld,newPoint+vCenterToOld+vOldToOther,
-                                            newPoint+vCenterToMid+vOldToOtherMid);
+                                            newPoint+vCenterToOld+vOldToOtherMid);
                                         for (int k = 0; k < this._edges.Count(); k++)
                                         {
                                             if (this._edges[k].P0.DistanceTo(pxOrig) < dTolerance)
@@ -1148,8 +1159,8 @@ namespace UnfoldFileFormat
                                 {
                                     if (this._edges[j].IEdgeType == 1)
                                     {
-                                        Vector3D vOldToOther = new Vector3D(edge.P1, edge.P0);
-                                        Vector3D vOldToOtherMid = new Vector3D(edge.P1, edge.PM);
+                                        Vector3D vOldToOther = new Vector3D(this._edges[j].P1, this._edges[j].P0);
+                                        Vector3D vOldToOtherMid = new Vector3D(this._edges[j].P1, this._edges[j].PM);
                                         Point3D pxOrig = this._edges[j].P0.Clone() as Point3D;
 
                                         this._edges[j] = new CustomEdge(1, newPoint + vCenterToOld + vOldToOther,
@@ -1355,12 +1366,12 @@ namespace UnfoldFileFormat
                                 {
                                     if (this._edges[j].IEdgeType == 1)
                                     {
-                                        Vector3D vOldToOther = new Vector3D(edge.P0, edge.P1);
-                                        Vector3D vOldToOtherMid = new Vector3D(edge.P0, edge.PM);
+                                        Vector3D vOldToOther = new Vector3D(this._edges[j].P0, this._edges[j].P1);
+                                        Vector3D vOldToOtherMid = new Vector3D(this._edges[j].P0, this._edges[j].PM);
                                         Point3D pxOrig = this._edges[j].P1.Clone() as Point3D;
 
                                         this._edges[j] = new CustomEdge(1, newPoint + vCenterToOld, newPoint + vCenterToOld + vOldToOther,
-                                            newPoint + vCenterToMid + vOldToOtherMid);
+                                            newPoint + vCenterToOld + vOldToOtherMid);
                                         for (int k = 0; k < this._edges.Count(); k++)
                                         {
                                             if (this._edges[k].P0.DistanceTo(pxOrig) < dTolerance)
@@ -1393,8 +1404,8 @@ namespace UnfoldFileFormat
                                 {
                                     if (this._edges[j].IEdgeType == 1)
                                     {
-                                        Vector3D vOldToOther = new Vector3D(edge.P1, edge.P0);
-                                        Vector3D vOldToOtherMid = new Vector3D(edge.P1, edge.PM);
+                                        Vector3D vOldToOther = new Vector3D(this._edges[j].P1, this._edges[j].P0);
+                                        Vector3D vOldToOtherMid = new Vector3D(this._edges[j].P1, this._edges[j].PM);
                                         Point3D pxOrig = this._edges[j].P0.Clone() as Point3D;
 
                                         this._edges[j] = new CustomEdge(1, newPoint + vCenterToOld + vOldToOther,
