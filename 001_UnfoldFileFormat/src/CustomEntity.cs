@@ -2450,7 +2450,7 @@ namespace UnfoldFileFormat
                     // take 1st segment as reference
                     Vector3D vZRef1 = ExtEdges.CurveList[0].StartTangent;
                     Vector3D vYRef1 = Vector3D.Cross(PlanarPlane.AxisZ, vZRef1);
-                    Vector3D vZRef2 = candidateEntity.ExtEdges.CurveList[0].StartTangent;
+                    Vector3D vZRef2 = candidateEntity.ExtEdges.CurveList[indRef].StartTangent;
                     Vector3D vYRef2 = Vector3D.Cross(candidateEntity.PlanarPlane.AxisZ, vZRef2);
                     // BBoxCenter is ok but is not the real center, but it doesn't matter for planar plane
                     Point3D bboxOrig1 = new Segment3D(this.BoundingBox._pA, this.BoundingBox._pB).MidPoint;
