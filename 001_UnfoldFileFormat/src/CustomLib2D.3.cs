@@ -89,7 +89,7 @@ namespace UnfoldFileFormat
                 p3DTemp2 = lCurves[idx].EndPoint.ProjectTo(startSeg);
                 if (p3DTemp2.DistanceTo(lCurves[idx].EndPoint) < _dTolerance && p3DTemp.DistanceTo(lCurves[idx].StartPoint) > _dTolerance && idx > 0)
                 {
-                    if (startSeg.P0.DistanceTo(lCurves[idx].EndPoint) <= startSeg.P0.DistanceTo(lCurves[idx].EndPoint))
+                    if (startSeg.P0.DistanceTo(lCurves[idx].EndPoint) <= startSeg.P0.DistanceTo(lCurves[nStart].EndPoint))
                         nStart = idx;
                 }
             }
