@@ -293,7 +293,7 @@ namespace UnfoldFileFormat
                 // kept. The sub-curve is then taken between the same points in the other
                 // direction.
                 if (eSubA.Length() < 10 * dWeld)
-                    eSubA = SubCurve(cc1, pr2F, cc1.StartPoint, dTol);
+                    eSubA = SubCurve(cc1, pr2F, pr1, dTol);
                 if (eSubB.Length() < 10 * dWeld)
                     eSubB = SubCurve(cc2, lp1n, lp2n, dTol);
                 List<ICurve> lc = new List<ICurve>();
