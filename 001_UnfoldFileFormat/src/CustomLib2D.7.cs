@@ -101,12 +101,11 @@ namespace UnfoldFileFormat
 						{
 							Point3D cutPoint = segA.P0 + dNorm3_2 * v1Mod;
 
-							double dMinP2 = cutPoint.X - segB.P0.X + cutPoint.Y - segB.P0.Y + cutPoint.Z - segB.P0.Z;
-							double dMaxP2 = v2.X + v2.Y + v2.Z;
+							double dMinP2 = (cutPoint.X - segB.P0.X) * v2.X + (cutPoint.Y - segB.P0.Y) * v2.Y + (cutPoint.Z - segB.P0.Z) * v2.Z;
+							double dMaxP2 = v2.X * v2.X + v2.Y * v2.Y + v2.Z * v2.Z;
 
-							// The component sums of the offset and of v2 give the parameter along
-							// segB. The division has no guard, so a segB whose components sum to
-							// zero divides by zero.
+							// The dot products of the offset and of v2 with v2 give the parameter
+							// along segB.
 							double dNormP2 = dMinP2 / dMaxP2;
 
 							// The range is widened by dTolerance_10_4 at both ends, so a crossing
@@ -143,8 +142,8 @@ namespace UnfoldFileFormat
 						{
 							Point3D cutPoint = segA.P1 - dNorm3_2 * v1Mod;
 
-							double dMinP2 = segB.P1.X - cutPoint.X + segB.P1.Y - cutPoint.Y + segB.P1.Z - cutPoint.Z;
-							double dMaxP2 = v2.X + v2.Y + v2.Z;
+							double dMinP2 = (segB.P1.X - cutPoint.X) * v2.X + (segB.P1.Y - cutPoint.Y) * v2.Y + (segB.P1.Z - cutPoint.Z) * v2.Z;
+							double dMaxP2 = v2.X * v2.X + v2.Y * v2.Y + v2.Z * v2.Z;
 
 							double dNormP2 = dMinP2 / dMaxP2;
 
@@ -262,8 +261,8 @@ namespace UnfoldFileFormat
 						{
 							Point3D cutPoint = segA.P0 + dNorm3_2 * v1Mod;
 
-							double dMinP2 = cutPoint.X - segB.P0.X + cutPoint.Y - segB.P0.Y + cutPoint.Z - segB.P0.Z;
-							double dMaxP2 = v2.X + v2.Y + v2.Z;
+							double dMinP2 = (cutPoint.X - segB.P0.X) * v2.X + (cutPoint.Y - segB.P0.Y) * v2.Y + (cutPoint.Z - segB.P0.Z) * v2.Z;
+							double dMaxP2 = v2.X * v2.X + v2.Y * v2.Y + v2.Z * v2.Z;
 
 							double dNormP2 = dMinP2 / dMaxP2;
 
@@ -586,15 +585,7 @@ namespace UnfoldFileFormat
 					t = (p2[1] - p1[1] + v2[1] * k) / v1[1];
 				}
 
-				double c;
-				if (Math.Abs(v1[0]) > Math.Abs(v1[2]))
-				{
-					c = (p2[0] - p1[0] + v2[0] * k) / v1[0];
-				}
-				else
-				{
-					c = (p2[2] - p1[2] + v2[2] * k) / v1[2];
-				}
+				double c = p2[2] - p1[2] + v2[2] * k - v1[2] * t;
 
 				Res[0] = p1[0] + v1[0] * t;
 				Res[1] = p1[1] + v1[1] * t;
