@@ -309,13 +309,13 @@ namespace UnfoldFileFormat
                                 lIdx2Remove.Add(iIdx2);
                                 if (k > iIdx1)
                                 {
-                                    for (int m = iIdx1; m < lList1.Count; m++)
+                                    for (int m = iIdx1; m < lList1.Count && m < k; m++)
                                     {
                                         lIdx1Remove.Add(m);
                                     }
                                 }
-                                iIdx1 = iIdx1 - 1 < 0 ? lList1.Count - 1 : iIdx1 - 1;
-                                iIdx2 = k - 1 < 0 ? lList2.Count - 1 : k - 1;
+                                iIdx1 = k - 1 < 0 ? lList1.Count - 1 : k - 1;
+                                iIdx2 = iIdx2 - 1 < 0 ? lList2.Count - 1 : iIdx2 - 1;
                                 break;
                             }
                         }
