@@ -493,9 +493,11 @@ namespace UnfoldFileFormat
                 else if (refCurve.GetType().Name == typeof(Arc).Name)
                 {
                     Arc _Arc = refCurve as Arc;
-                    // The new arc passes through the old midpoint, which keeps it on the same
-                    // side; this holds only while pNewStart lies before that midpoint.
-                    iCurve = new Arc(pNewStart, _Arc.MidPoint, _Arc.EndPoint);
+                    double tStart;
+                    _Arc.ClosestPointTo(pNewStart, out tStart);
+                    // The new arc passes through the point halfway between pNewStart and the old
+                    // end point, which keeps it on the same side.
+                    iCurve = new Arc(pNewStart, _Arc.PointAt((tStart + _Arc.Domain.t1) / 2.0), _Arc.EndPoint);
                 }
                 else if (refCurve.GetType().Name == typeof(Curve).Name)
                 {
