@@ -425,6 +425,7 @@ namespace UnfoldFileFormat
 										// The merged entity replaces slot i inside the caller's
 										// list, so the input list is changed in place.
 										lInputEntities[i] = mergedSurface;
+										currentEntity = mergedSurface;
 										lProcessed.Add(j);
 									}
 								}
@@ -577,7 +578,7 @@ namespace UnfoldFileFormat
 								}
 							}
 						}
-						else if (candidateEntity.GetType().Name == "ConicalSurface" && currentEntity.GetType().Name == "ConicalSurface")
+						else if (candidateEntity.IsConical && currentEntity.IsConical)
 						{
 							var cylSurf1 = candidateEntity;
 							var cylSurf2 = currentEntity;
