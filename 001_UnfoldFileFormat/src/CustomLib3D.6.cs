@@ -467,6 +467,7 @@ namespace UnfoldFileFormat
                     }
                     lAllPoints.Add(new Segment3D(eTemp.BoxMin, eTemp.BoxMax).MidPoint);
                 }
+                if (refSurface == null) return lTemp;
                 if (refSurface.BoxMin == null)
                 {
                     refSurface.Regen(dTolerance);
@@ -556,8 +557,11 @@ namespace UnfoldFileFormat
                             // Cones with a radius of 10000 or more are dropped.
                             if (cons.Radius < 10000)
                             {
-                                s[0].ColorMethod = refSurface.ColorMethod;
-                                s[0].Color = refSurface.Color;
+                                if (refSurface != null)
+                                {
+                                    s[0].ColorMethod = refSurface.ColorMethod;
+                                    s[0].Color = refSurface.Color;
+                                }
                                 s[0].Regen(dTolerance);
                                 lTemp.Add(s[0] as ConicalSurface);
                             }
@@ -580,8 +584,11 @@ namespace UnfoldFileFormat
                 CylindricalSurface cCer = CreateCylindricalSurface(sAxis, dDist, new List<CompositeCurve>() { cc }, null, true);
                 if (cCer != null)
                 {
-                    cCer.ColorMethod = refSurface.ColorMethod;
-                    cCer.Color = refSurface.Color;
+                    if (refSurface != null)
+                    {
+                        cCer.ColorMethod = refSurface.ColorMethod;
+                        cCer.Color = refSurface.Color;
+                    }
                     lTemp.Add(cCer);
                 }
             }
