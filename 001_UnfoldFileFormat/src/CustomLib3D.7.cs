@@ -747,7 +747,7 @@ namespace UnfoldFileFormat
                             // the loop extraction.
                             if (cTmp.IntLCCEdges.Count > 0)
                             {
-                                cTmp = CustomLib3D.JoinPlanar(surf1, lSurfaces[j], false);
+                                cTmp = CustomLib3D.JoinPlanar(surf1, lSurfaces[j], true);
                             }
                             lToMerge.Remove(surf1);
                             lToMerge.Add(cTmp);
