@@ -99,16 +99,16 @@ namespace UnfoldFileFormat
                         Circle circleItem = item as Circle;
                         Vector3D vecCenterToStart = new Vector3D(circleItem.Center, circleItem.StartPoint);
                         // The cross of the circle normal with the radius gives the in-plane
-                        // tangent at the start point. Start and opposite points shifted by a
-                        // radius along it give four corners of the circle's bounding square, not
-                        // points on the circle.
+                        // tangent at the start point. The center shifted by a radius along it,
+                        // with the start and opposite points, gives four points on the circle a
+                        // quarter turn apart.
                         Vector3D vecPerpCenterToStart = Vector3D.Cross(circleItem.Plane.AxisZ, vecCenterToStart);
                         vecPerpCenterToStart.Length = circleItem.Radius;
-                        lVertices.Add(circleItem.StartPoint + vecPerpCenterToStart);
-                        lVertices.Add(circleItem.StartPoint - vecPerpCenterToStart);
+                        lVertices.Add(circleItem.Center + vecPerpCenterToStart);
+                        lVertices.Add(circleItem.Center - vecPerpCenterToStart);
                         Point3D opPoint = circleItem.Center - vecCenterToStart;
-                        lVertices.Add(opPoint + vecPerpCenterToStart);
-                        lVertices.Add(opPoint - vecPerpCenterToStart);
+                        lVertices.Add(circleItem.StartPoint);
+                        lVertices.Add(opPoint);
                     }
                     else
                     {
