@@ -701,6 +701,7 @@ namespace UnfoldFileFormat
             if (cc != null && point0 != null && point1 != null)
             {
                 ICurve tmpC = null;
+                List<ICurve> headList = new List<ICurve>();
                 foreach (var c in cc.CurveList)
                 {
                     bool bP0 = false, bP1 = false;
@@ -764,12 +765,21 @@ namespace UnfoldFileFormat
                                 }
                             }
                         }
+                        else if (curveList.Count > 0)
+                        {
+                            curveList.Add(c);
+                        }
+                        else if (tmpC == null)
+                        {
+                            headList.Add(c);
+                        }
                     }
                 }
 
                 //missing points
                 if (tmpC != null && curveList.Count > 0)
                 {
+                    curveList.AddRange(headList);
                     if (tmpC.StartPoint.DistanceTo(curveList.Last().EndPoint) > _dTolerance)
                     {
                         curveList.Add(new Line(curveList.Last().EndPoint, tmpC.StartPoint));
