@@ -18,8 +18,8 @@ namespace UnfoldFileFormat
 		#region Public Methods
 
 		/// <summary>
-		/// Scans lines until the first CONVERSION_BASED_UNIT with two values and records a matching
-		/// unit in _StepFileUnits. If there is no such line, or the name is unknown, the unit stays
+		/// Scans lines until the first CONVERSION_BASED_UNIT with two values and a known name and records
+		/// that unit in _StepFileUnits. If there is no such line, the unit stays
 		/// Undefined. The returned value is always -1; read the static field for the result.
 		/// </summary>
 		public static int GetUnitFromSTEPFile(string sFileName)
@@ -55,9 +55,9 @@ namespace UnfoldFileFormat
 								}
 								else
 								{
-									// Only the first conversion unit found is considered, even
-									// when its name is not recognized.
-									break;
+									// Conversion units whose name is not recognized (such as
+									// angle units) are skipped.
+									continue;
 								}
 							}
 						}
