@@ -82,8 +82,8 @@ namespace UnfoldFileFormat
 
         /// <summary>
         /// Every exterior and interior loop is prepared in a first pass, before any face is built.
-        /// A null entry in the converted list adds nothing to _lccEXT or _llccINT. If that happens,
-        /// the indices in those lists no longer line up with _lConvSurfaces, which is indexed
+        /// A null entry in the converted list adds a null placeholder to _lccEXT and _llccINT, so
+        /// the indices in those lists line up with _lConvSurfaces, which is indexed
         /// directly in the second pass.
         /// </summary>
         int Process()
@@ -111,13 +111,21 @@ namespace UnfoldFileFormat
                     }
                     _llccINT.Add(CurrentSurface.IntLCCEdges);
                 }
+                else
+                {
+                    _lccEXT.Add(null);
+                    _llccINT.Add(null);
+                }
             }
 
             // Faces are built in surface order, and each one receives its index as the parent id
             // of its edges. Changing this order changes the edge and vertex numbering.
             for (int i = 0; i < _lConvSurfaces.Count; i++)
             {
-                ConvertSurfaceToFace(i);
+                if (_lConvSurfaces[i] != null)
+                {
+                    ConvertSurfaceToFace(i);
+                }
             }
 
             return 0;
