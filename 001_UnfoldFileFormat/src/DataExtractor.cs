@@ -336,10 +336,10 @@ namespace UnfoldFileFormat
                     if (iNamePos >= 0)
                     {
                         sDirectory = sInputFileName.Substring(0, iNamePos + 1);
-                        // A folder part longer than 248 characters is cut to 245 and marked "#1",
-                        // giving 247 characters with no trailing separator.
-                        if (iNamePos > (247))
-                            sDirectory = sDirectory.Substring(0, (245)) + "#1";
+                        // A folder part longer than 245 characters is cut to 242 and marked "#1\",
+                        // giving 245 characters that still end with the separator.
+                        if (iNamePos > (244))
+                            sDirectory = sDirectory.Substring(0, (242)) + "#1\\";
                     }
 
                     string sFile = sInputFileName.Substring(iNamePos + 1, sInputFileName.Length - iNamePos - 1);
