@@ -290,6 +290,8 @@ namespace UnfoldFileFormat
             {
                Vector3D tmp = obj.mesh_depth_direction.Clone() as Vector3D;
                int iIndex = ProcSurfaceObjectList.getProcSurfObjIndex(obj.parentBlockName);
+               if (iIndex < 0)
+                  return false;
                Plane p3 = new Plane(ProcSurfaceObjectList.ProcSurfObj[iIndex].OrigEdgeP1, obj.mesh_depth_direction);
                intType = MathUtils.Intersection(p2, p3, out outputSeg);
                if (intType == planeIntersectionType.OnNegativeSide)
