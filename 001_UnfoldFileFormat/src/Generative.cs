@@ -231,10 +231,9 @@ namespace UnfoldFileFormat
                         PlaneSurf.S_Ext.ExtractEdge(0, 2));
                 }
 
-                // In the triangle case one of S_Up or S_Down is null, so Promote on it throws.
-                // Only quads reach this method from TremieEp.
-                var surfup = PlaneSurf.S_Up.Promote();
-                var surfdn = PlaneSurf.S_Down.Promote();
+                // In the triangle case one of S_Up or S_Down is null and stays null.
+                var surfup = PlaneSurf.S_Up?.Promote();
+                var surfdn = PlaneSurf.S_Down?.Promote();
                 var surfdw = PlaneSurf.S_Dep.Promote();
                 var surfint = PlaneSurf.S_Fin.Promote();
                 PlaneSurf.S_Up = surfup;
@@ -246,10 +245,16 @@ namespace UnfoldFileFormat
                 PlaneSurf.S_Int.Color = UserMode._defaultColor;
                 PlaneSurf.S_Ext.ColorMethod = colorMethodType.byEntity;
                 PlaneSurf.S_Ext.Color = UserMode._defaultColor;
-                PlaneSurf.S_Up.ColorMethod = colorMethodType.byEntity;
-                PlaneSurf.S_Up.Color = UserMode._defaultColor;
-                PlaneSurf.S_Down.ColorMethod = colorMethodType.byEntity;
-                PlaneSurf.S_Down.Color = UserMode._defaultColor;
+                if (PlaneSurf.S_Up != null)
+                {
+                    PlaneSurf.S_Up.ColorMethod = colorMethodType.byEntity;
+                    PlaneSurf.S_Up.Color = UserMode._defaultColor;
+                }
+                if (PlaneSurf.S_Down != null)
+                {
+                    PlaneSurf.S_Down.ColorMethod = colorMethodType.byEntity;
+                    PlaneSurf.S_Down.Color = UserMode._defaultColor;
+                }
                 PlaneSurf.S_Dep.ColorMethod = colorMethodType.byEntity;
                 PlaneSurf.S_Dep.Color = UserMode._defaultColor;
                 PlaneSurf.S_Fin.ColorMethod = colorMethodType.byEntity;
@@ -580,9 +585,9 @@ namespace UnfoldFileFormat
                             p2 = LiSegBrutTemp[k].P1;
                             p3 = LiSegBrutTemp[k + m].P1;
                             p5 = PtParaTriangle(p2, p1, p3, jeu / 2);
-                            LiSegBrutTemp[k].P0 = p4;
-                            LiSegBrutTemp[k].P1 = p5;
-                            LiSegBrutTemp[k + m].P0 = p4;
+                            LiSegBrutTemp[k].P0 = p5;
+                            LiSegBrutTemp[k].P1 = p4;
+                            LiSegBrutTemp[k + m].P0 = p5;
                         }
                         else
                         {
@@ -663,8 +668,8 @@ namespace UnfoldFileFormat
                             Plane3D(p2, p1, LiSegBrutTemp[k + 1].P1, LiSegBrutTemp[k + 1].P0, false, -ep, ref PlaneSurf);
                             bo.Entities.Add(PlaneSurf.S_Int);
                             bo.Entities.Add(PlaneSurf.S_Ext);
-                            bo.Entities.Add(PlaneSurf.S_Up);
-                            bo.Entities.Add(PlaneSurf.S_Down);
+                            if (PlaneSurf.S_Up != null) bo.Entities.Add(PlaneSurf.S_Up);
+                            if (PlaneSurf.S_Down != null) bo.Entities.Add(PlaneSurf.S_Down);
                             if (k == 0)
                             {
                                 if (jeu > 0 || bConnect == 0)
@@ -689,6 +694,7 @@ namespace UnfoldFileFormat
                             for (; k < Math.Abs(LiSegBrutComp[i + 1]) + 1; k++)
                                 if (k + 2 < LiSegBrutTemp.Count())
                                 {
+                                    PlaneSurf2.S_Int = null;
                                     FilletRadiusTwoQuads(LiSegBrutTemp[k], LiSegBrutTemp[k + 1], LiSegBrutTemp[k + 2],
                                         ref PlaneSurf2, out var p3N, out var p4N, out var p1NFillet, out var p2NFillet,
                                         dLandMarkRadius, ep, out pSeg3d);
@@ -712,8 +718,8 @@ namespace UnfoldFileFormat
                                         Plane3D(p2, p1, p4N, p3N, false, -ep, ref PlaneSurf);
                                         bo.Entities.Add(PlaneSurf.S_Int);
                                         bo.Entities.Add(PlaneSurf.S_Ext);
-                                        bo.Entities.Add(PlaneSurf.S_Up);
-                                        bo.Entities.Add(PlaneSurf.S_Down);
+                                        if (PlaneSurf.S_Up != null) bo.Entities.Add(PlaneSurf.S_Up);
+                                        if (PlaneSurf.S_Down != null) bo.Entities.Add(PlaneSurf.S_Down);
                                         p1N = p1NFillet;
                                         p2N = p2NFillet;
                                         // When the next break is two ahead, the closing flat face
@@ -726,8 +732,8 @@ namespace UnfoldFileFormat
                                                 -ep, ref PlaneSurf);
                                             bo.Entities.Add(PlaneSurf.S_Int);
                                             bo.Entities.Add(PlaneSurf.S_Ext);
-                                            bo.Entities.Add(PlaneSurf.S_Up);
-                                            bo.Entities.Add(PlaneSurf.S_Down);
+                                            if (PlaneSurf.S_Up != null) bo.Entities.Add(PlaneSurf.S_Up);
+                                            if (PlaneSurf.S_Down != null) bo.Entities.Add(PlaneSurf.S_Down);
                                             k = Math.Abs(LiSegBrutComp[i + 1]);
                                         }
                                     }
