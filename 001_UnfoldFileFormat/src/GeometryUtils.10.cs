@@ -143,7 +143,7 @@ namespace UnfoldFileFormat
                         // Holes use the same inner segments, factor and translation as the outer
                         // contour, so they stay aligned with it; they are reversed but their start
                         // point is not changed.
-                        ComputeSamplingForTrimedFold_SubContour(startSegInt, endSegInt, out subContUnfCust, _vDir, obj.Radius, cylinderRef, e.CurveList, factor, true);
+                        ComputeSamplingForTrimedFold_SubContour(startSegInt, endSegInt, out subContUnfCust, _vDir, radiusBase, cylinderRef, e.CurveList, factor, true);
                         subContUnfCust.Translate(v);
                         subContUnfCust.Reverse();
 
