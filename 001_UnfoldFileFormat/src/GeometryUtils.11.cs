@@ -351,6 +351,10 @@ namespace UnfoldFileFormat
                         {
                             Curve nurbs = curve as Curve;
                             List<Point3D> polyLineMapping = new List<Point3D>();
+                            if (nurbs.Vertices == null)
+                            {
+                                nurbs.Regen(dTolerance);
+                            }
 
                             foreach (Point3D pPointNurbs in nurbs.Vertices)
                             {
@@ -471,7 +475,7 @@ namespace UnfoldFileFormat
 
             int iProcObject = ProcSurfaceObjectList.getProcSurfObjIndex(sFoldingObjectName);
 
-            if (iProcObject > 0)
+            if (iProcObject > -1)
             {
                 double dTol = UserMode._dTolerance;
 
@@ -880,7 +884,10 @@ namespace UnfoldFileFormat
                  */
                 if (TTIsClosedCurve && i == 1)
                 {
-                    curvePoint = MathUtils.InverseOrder(curvePoint);
+                    if (cEntity.GetType().Name != "Circle")
+                    {
+                        curvePoint = MathUtils.InverseOrder(curvePoint);
+                    }
                     contour.Edges.Add(new CustomEdge(EdgeType.Line,  contour.Edges[0].P1, curvePoint[0],  null));
                 }
 
