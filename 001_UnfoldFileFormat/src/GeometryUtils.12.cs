@@ -214,7 +214,7 @@ namespace UnfoldFileFormat
                                 // The larger face is the source and the smaller is overwritten.
                                 // The copy is always offset by -_dSheetThickness whichever index
                                 // holds it.
-                                if (_entities[iCurrentSurf].Area - _entities[iRetrievedOppSurf].Area < 0)
+                                if (_entities[iCurrentSurf].Area - _entities[iRetrievedOppSurf].Area > 0)
                                 {
                                     _entities[iRetrievedOppSurf] = new CustomEntity(_entities[iCurrentSurf]);
                                     _entities[iRetrievedOppSurf].Offset(-_dSheetThickness);
@@ -261,7 +261,7 @@ namespace UnfoldFileFormat
                 Color color = bEnable ? settings.GetUnsedColor() : Color.LightCyan;
                 foreach (Entity entity in block.Entities)
                 {
-                    entity.ColorMethod = colorMethodType.byLayer;
+                    entity.ColorMethod = colorMethodType.byEntity;
                     entity.Color = color;
                 }
                 // update block colorization in ai engine
