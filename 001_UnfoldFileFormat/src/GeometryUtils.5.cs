@@ -300,10 +300,8 @@ namespace UnfoldFileFormat
                     }
                     if (!bForbidden)
                     {
-                        // This adds the whole lConnFold list, not just the current entry, once for
-                        // each entry that passes. The same indices can therefore appear in
-                        // lExtrudedPartDivided more than once.
-                        lExtrudedPartDivided.AddRange(lConnFold);
+                        // Only the current entry is added when it passes.
+                        lExtrudedPartDivided.Add(iConnFold);
                     }
                 }
             }
