@@ -144,8 +144,8 @@ namespace UnfoldFileFormat
                   {
                     if (segSeg_2ndPassParent.Length < intcurve[ii].StartPoint.DistanceTo(intcurve[ii].EndPoint))
                     {
-                      lineIntersections.Add(candidateEdge.P0);
-                      lineIntersections.Add(candidateEdge.P1);
+                      lineIntersections.Add(segSeg_2ndPassParent.P0);
+                      lineIntersections.Add(segSeg_2ndPassParent.P1);
                     }
                     else
                     {
@@ -203,9 +203,11 @@ namespace UnfoldFileFormat
       }
 
       // With fewer than three points on the outer contour, the inner contours (holes) are searched
-      // instead, and the outer result is thrown away.
+      // instead, and the outer result is kept only when no inner contour matches.
       if (lineIntersections.Count < 3 && intersections.Count < 3)
       {
+        var outerLineIntersections = lineIntersections;
+        var outerIntersections = intersections;
         for (var ii = 0; ii < intcurve.Count(); ii++)
         {
           if (intcurve[ii].GetType().Name == "Line")
@@ -223,6 +225,12 @@ namespace UnfoldFileFormat
 
             if (lineIntersections.Count > 1 || intersections.Count > 1) break;
           }
+        }
+
+        if (lineIntersections.Count < 2 && intersections.Count < 2)
+        {
+          lineIntersections = outerLineIntersections;
+          intersections = outerIntersections;
         }
 
         // Null is returned when neither the outer contour nor any inner contour gave at least one
@@ -475,7 +483,8 @@ namespace UnfoldFileFormat
             CustomEntity currentFoldSurface2 = _entities[objectIndexFoldedPartList[x]];
             if (currentFoldSurface2.Center.DistanceTo(refCurrentFoldSurface.Center) < dTolerance && CustomLib3D.DistanceTo(currentFoldSurface2.Axis, refCurrentFoldSurface.Axis) < dTolerance)
             {
-              segments = currentFoldSurface2.IntersectWith(currentExtrudedSurface);
+              List<Segment3D> segments2 = currentFoldSurface2.IntersectWith(currentExtrudedSurface);
+              if (segments2.Count() > 0) segments = segments2;
               if (segments.Count() > 1)
               {
                 break;
