@@ -204,9 +204,10 @@ namespace UnfoldFileFormat
           // This object is invisible and is a copy of really unfolded object contour
           // It is useful to have a barrier preventing other surfaces to cross over it
 
-          vDirection.Length = dTrueTolerance / 10;
+          Vector3D vBarrierDirection = vDirection.Clone() as Vector3D;
+          vBarrierDirection.Length = dTrueTolerance / 10;
 
-          ProcSurfaceObject srf = new ProcSurfaceObject(sp0, sp1, vDirection.Clone() as Vector3D, vDepthDirection, 0, unfoldedObjectName, -1, false);
+          ProcSurfaceObject srf = new ProcSurfaceObject(sp0, sp1, vBarrierDirection, vDepthDirection, 0, unfoldedObjectName, -1, false);
           srf.FoldingObject = false;
           srf.ObjectName = ProcSurfaceObjectList.GetUnusedName();
           srf.CreateContours();
@@ -686,8 +687,8 @@ namespace UnfoldFileFormat
         if (objectIndexExtrudedPartList.Count > 0)
         {
           List<int> xtrdPartIdx = new List<int>();
-          xtrdPartIdx.Add(_objectIndexExtrudedPartList.First());
-          xtrdPartIdx.Add(_objectIndexExtrudedPartList.Last());
+          xtrdPartIdx.Add(objectIndexExtrudedPartList.First());
+          xtrdPartIdx.Add(objectIndexExtrudedPartList.Last());
           iNextFoldIndex = GetExtrudedPartIndex(objectIndexFoldingPartList, true, xtrdPartIdx);
         }
         if (iNextFoldIndex == -1)
