@@ -892,10 +892,8 @@ namespace UnfoldFileFormat
                                     mainEntity2.ClosestPointTo(tmpEntity.ExtEdges.StartPoint, out oPointOnMainSurface);
                                     double dDistSheetThickness = tmpEntity.ExtEdges.StartPoint.DistanceTo(oPointOnMainSurface);
                                     // Distance from the other cone's boundary start point to the
-                                    // main cone. The last such cone in the list wins; dMin is not
-                                    // compared against, so the result is not the smallest
-                                    // distance.
-                                    if (dDistSheetThickness > dDistanceTolerance)
+                                    // main cone. The nearest such cone in the list wins.
+                                    if (dDistSheetThickness > dDistanceTolerance && dDistSheetThickness < dMin)
                                     {
                                         dMin = dDistSheetThickness;
                                         iOppSurface = i;
