@@ -308,7 +308,7 @@ namespace UnfoldFileFormat
                 }
                 // This runs even when ReadSettings returned null, because it sits outside the null
                 // check.
-                UnfoldSettings.SettingsManager.GetVESettings(true, settings.Ep, true); 
+                UnfoldSettings.SettingsManager.GetVESettings(true, dSheetThickness, true); 
             }
 
             LogCustomManager.WriteLog("UpdateSettings(): End", true);
@@ -847,6 +847,8 @@ namespace UnfoldFileFormat
                     if (ceCand.IsPlanar && ceRef.IsPlanar)
                     {
                         bool bnormalsAreHarmonized = CustomLib3D.AreSimilarOrOp(ceRef.Normal(0, 0), ceCand.Normal(0, 0));
+                        if (bSameNormalDirection && Vector3D.Dot(ceRef.Normal(0, 0), ceCand.Normal(0, 0)) < 0)
+                            bnormalsAreHarmonized = false;
                         if (bnormalsAreHarmonized && CustomLib3D.DetectCommonEdges(ceRef, ceCand, bUseHoles, out segCommon) && segCommon.Length > dMinCommonLength+_dTolerance)
                         {
                             bool bOtherSurfaceChecker = false;
