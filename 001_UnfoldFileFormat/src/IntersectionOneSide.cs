@@ -26,6 +26,7 @@ namespace UnfoldFileFormat
             _lEndTrim = new List<Segment3D>();
             _lvY = new List<Vector3D>();
             _lNewRadius = new List<double>();
+            _lYScale = new List<double>();
             _lProcessed = new List<bool>();
         }
 
