@@ -628,8 +628,8 @@ namespace UnfoldFileFormat
                 {
                     if (mcMeasure2.End == MeasurePoint.EpureINT)
                     {
-                        // Both branches pass identical arguments, so the start type does not
-                        // change the result here.
+                        // An inner start adds the thickness to the second dimension; an outer
+                        // start uses it as given.
                         if (mcMeasure2.Start == MeasurePoint.EpureINT)
                         {
                             ResolveSystem(
@@ -644,7 +644,7 @@ namespace UnfoldFileFormat
                             ResolveSystem(
                                 dSheetThickness, 1.0, 0.0, 1.0,
                                 -dDim0, 1.0,
-                                (dDim1 + dSheetThickness),
+                                dDim1,
                                 out dResult
                             );
                         }
