@@ -383,7 +383,7 @@ namespace UnfoldFileFormat
 						pEnd = centralLineO.MidPoint;
 					}
 				}
-				else if (iCurrentObject != ProcSurfaceObjectList.ProcSurfObj.Count - 2)
+				else if (iCurrentObject < ProcSurfaceObjectList.ProcSurfObj.Count - 2)
 				{
 					ProcSurfaceObject procSurfacePlusOne = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject + 1];
 					Segment3D centralLine = new Segment3D(procSurfacePlusOne.OrigEdgeP1, procSurfacePlusOne.OrigEdgeP2);
@@ -394,7 +394,7 @@ namespace UnfoldFileFormat
 				}
 				else
 				{
-					ProcSurfaceObject procSurfacePlusOne = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject + 1];
+					ProcSurfaceObject procSurfacePlusOne = ProcSurfaceObjectList.ProcSurfObj[Math.Min(iCurrentObject + 1, ProcSurfaceObjectList.ProcSurfObj.Count - 1)];
 					Segment3D centralLine = new Segment3D(procSurfacePlusOne.OrigEdgeP1, procSurfacePlusOne.OrigEdgeP2);
 					pStart = centralLine.MidPoint;
 					pEnd = centralLine.MidPoint + procSurfacePlusOne.Direction;
