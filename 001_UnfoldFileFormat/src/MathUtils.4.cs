@@ -686,14 +686,14 @@ namespace UnfoldFileFormat
                             // add to test in this time
                             lToCheck.Add(j);
                             // EXIT
-                            if (current.EndPoint.DistanceTo(partialContour.First().StartPoint) < dTolerance &&
-                              current.StartPoint.DistanceTo(partialContour.First().EndPoint) > dTolerance)
+                            if (current.EndPoint.DistanceTo(partialContour.First().StartPoint) < dTolerance)
                             {
                               // very particular instance : two arcs forms a closed circular contour.
                               if (reference.GetType().Name == "Line" && current.GetType().Name == "Line")
                               {
                                 // take both, line, line. Exit.
-                                lChecked.Add(j);
+                                lChecked.AddRange(lToCheck);
+                                oJointCurves.Add(partialContour);
                                 bNotFinished = false;
                                 break;
                               }
