@@ -129,6 +129,7 @@ namespace UnfoldFileFormat
                         ccTmp = CustomLib2D.CreateCompositeCurve(tmpList);
                         if (CustomLib2D.IsClosedCurve(ccTmp))
                         {
+                            llCompositeCurves.RemoveAt(j);
                             break;
                         }
                         ccTmp = null;
@@ -276,6 +277,7 @@ namespace UnfoldFileFormat
                     ccTmp = CustomLib2D.CreateCompositeCurve(tmpList);
                     if (CustomLib2D.IsClosedCurve(ccTmp))
                     {
+                        llCompositeCurves.RemoveAt(j);
                         break;
                     }
                     ccTmp = null;
