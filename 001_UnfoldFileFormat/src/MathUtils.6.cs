@@ -254,7 +254,7 @@ namespace UnfoldFileFormat
             List<CylindricalSurface> lCylindricalSurfaces = new List<CylindricalSurface>();
             llRemainingContours = new List<List<ICurve>>();
 
-            if (llCylindricalContours == null)
+            if (llCylindricalContours == null || llCylindricalContours.Count == 0)
             {
                 return lCylindricalSurfaces;
             }
@@ -262,8 +262,8 @@ namespace UnfoldFileFormat
             Point2D param;
             List<List<ICurve>> llOrderedCylindricalContours = new List<List<ICurve>>(); // ordered side surfaces
             List<int> ldone = new List<int>();
-            // The first contour is used as the seed without any check, so an empty outer list, or
-            // an empty first contour, throws here.
+            // The first contour is used as the seed without any check, so an empty first contour
+            // throws here.
             llOrderedCylindricalContours.Add(llCylindricalContours[0]);
             ldone.Add(0);
             while (ldone.Count < llCylindricalContours.Count)
