@@ -434,7 +434,7 @@ namespace UnfoldFileFormat
 
         /// <summary>
         /// Paths longer than 250 characters are cut down to fit. The directory part is limited to
-        /// 245 characters plus "#1", and the file name keeps its last characters with "#1" in
+        /// 245 characters ending in "#1\", and the file name keeps its last characters with "#1" in
         /// front. Shorter or null input is returned unchanged.
         /// </summary>
         public static string ValidFullFileName(string sInputFileName)
@@ -451,12 +451,12 @@ namespace UnfoldFileFormat
 
                     string sDirName = (indexOfLastAntislash < 0) ? "" : sInputFileName.Substring(0, indexOfLastAntislash + 1);
 
-                    // A separator past index 247 means the directory alone would leave almost no
-                    // room for the name, so the directory is cut to 245 characters and "#1" is
+                    // A separator past index 244 means the directory alone would leave almost no
+                    // room for the name, so the directory is cut to 242 characters and "#1\" is
                     // added.
-                    if (indexOfLastAntislash > 247)
+                    if (indexOfLastAntislash > 244)
                     {
-                        sDirName = sDirName.Substring(0, 245) + "#1";
+                        sDirName = sDirName.Substring(0, 242) + "#1\\";
                     }
 
                     string sFileName = sInputFileName.Substring(indexOfLastAntislash + 1, sInputFileName.Length - indexOfLastAntislash - 1);
