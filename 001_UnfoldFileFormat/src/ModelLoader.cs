@@ -24,7 +24,7 @@ namespace UnfoldFileFormat
         {
             _dTolerance = dTolerance;
 
-            if (sInputFileName != null && progressBar != null)
+            if (sInputFileName != null)
             {
                 _progressBar = progressBar;
 
