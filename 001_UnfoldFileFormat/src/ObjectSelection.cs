@@ -267,7 +267,7 @@ namespace UnfoldFileFormat
             {
                 // For this case the item is skipped when its outermost parent reference is already
                 // selected, so a part and a piece of it are never both kept.
-                if ((item.GetType().Name == "Brep") && (item.Parents != null) && (item.Parents.Count > 0))
+                if ((item.Item != null) && (item.Item.GetType().Name == "Brep") && (item.Parents != null) && (item.Parents.Count > 0))
                 {
                     bool bContainsItem = false;
                     foreach (SelectedItem it in _lastSelectedItems)
@@ -1246,7 +1246,7 @@ namespace UnfoldFileFormat
                 // match.
                 if (item.Title.StartsWith(sPartNameKey))
                 {
-                    SetLastSelectedItems(SynchFromTreeToSelection(item, _viewport), false);
+                    _lastSelectedItems.Add(SynchFromTreeToSelection(item, _viewport));
                 }
                 for (int i = 0; i < item.Items.Count(); i++)
                 {
@@ -1594,7 +1594,7 @@ namespace UnfoldFileFormat
 
                         // A parent left empty by the detach is removed too, but only one level up.
                         // Its own parent keeps its reference to it.
-                        if (bl.Entities.Count == 0)
+                        if (bl.Entities.Count == 0 && !lsToBeRemoved.Contains(bl.Name))
                         {
                             lBlocks.Remove(bl);
                         }
