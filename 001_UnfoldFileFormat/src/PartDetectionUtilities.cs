@@ -250,7 +250,7 @@ namespace UnfoldFileFormat
         {
             // detect
             int i = sPartNameLower.IndexOf(sKeyWord);
-            if (i > -1)
+            while (i > -1)
             {
                 // check previous
                 bool bIsValidVPrevious = false;
@@ -284,6 +284,8 @@ namespace UnfoldFileFormat
                         return true;
                     }
                 }
+
+                i = sPartNameLower.IndexOf(sKeyWord, i + 1);
             }
 
             return false;
@@ -329,7 +331,7 @@ namespace UnfoldFileFormat
             // detect
             int i = sPartNameLower.IndexOf(sKeyWord);
             string sValueNextKeyWord = null;
-            if (i > -1)
+            while (i > -1 && sFullStandard == null)
             {
                 // check previous
                 bool bIsValidVPrevious = false;
@@ -374,6 +376,8 @@ namespace UnfoldFileFormat
                             sFullStandard = sKeyWord.ToUpper();
                     }
                 }
+
+                i = sPartNameLower.IndexOf(sKeyWord, i + 1);
             }
 
             return sFullStandard != null;
