@@ -165,8 +165,8 @@ namespace UnfoldFileFormat
                 if (bForceRegen || !lSurfaces.Any(x => x.DegreeU > 3 && x.DegreeV > 3))
                 // if we really want to force create custom entities or if the degree is 3 or less in at least one direction
                 {
-                    // Entities are appended to _lEntities, which is not cleared here. A second
-                    // Regen without InitMain adds them again and inflates the counts.
+                    // _lEntities is rebuilt here, so a second Regen does not duplicate entities.
+                    _lEntities = new List<CustomEntity>();
                     foreach (Surface s in lSurfaces) //Step 2: convert all Surface entity into CustomEntity object that brings better functions
                     {
                         CustomEntity ce = new CustomEntity(s);
