@@ -247,6 +247,9 @@ namespace UnfoldFileFormat
             if (_lOrigEntities != null)
             {
                 _transformation = trans;
+                _bTransformationApplied = false;
+                _lEntities = new List<CustomEntity>();
+                _lSections = new List<ICurve[]>();
 
                 Surface s;
                 CustomEntity cEnt;
@@ -335,6 +338,7 @@ namespace UnfoldFileFormat
                             // we can't continue the normal process for XPert because bbox has gone too far, the cylindrical entities rotations can't be guessed back, and they can be misscalculated in the future
                             // for example, in previous versions, a rotated tapping surface was assumed to be a rect surface and wrong values were sent to the PLC !
                             _lEntities[0].TransformBy(_transformation);
+                            _bTransformationApplied = true;
                         }
                     }
                     else
@@ -736,10 +740,11 @@ namespace UnfoldFileFormat
                             Segment3D segMaximized = CustomLib2D.MaximizeSeg(lP);
                             Segment3D segFinalToRemove;
                             List<Segment3D> lSeg2Add;
-                            if (CustomLib2D.AreColinearAndIntersected(segAnalysis, segMaximized, out segFinalToRemove, out lSeg2Add, UnfoldSettings.UserMode._dTolerance))
+                            if (CustomLib2D.AreColinearAndIntersected(seg, segMaximized, out segFinalToRemove, out lSeg2Add, UnfoldSettings.UserMode._dTolerance))
                             {
                                 lSegs.Remove(seg);
-                                lSegs.AddRange(lSeg2Add);
+                                // Only the pieces of seg itself are kept, not the hole's extent beyond it.
+                                lSegs.AddRange(lSeg2Add.Where(x => x.MidPoint.IsInsideSeg(seg, UnfoldSettings.UserMode._dTolerance)));
                                 bSegModified = true;
                                 break;
                             }
