@@ -125,10 +125,9 @@ namespace UnfoldFileFormat
                 // length, and the cast truncates it. For example, a 9.8 span with a step of 2
                 // gives 4.
                 int iPointNbProj = (int)(pStartProj.DistanceTo(pEndProj) / dProjLength);
-                // The step along the curve is its length over iResolution, so it does not depend
-                // on the count above. The samples then cover only the first part of the curve, and
-                // the last segment is closed at pEnd.
-                var dLengthToParam = item.Length() / iResolution;
+                // The step along the curve is its length over the count above, so the samples
+                // spread over the whole curve, and the last segment is closed at pEnd.
+                var dLengthToParam = item.Length() / iPointNbProj;
                 Point3D posStart = pStart.ProjectTo(startSeg);
                 Point3D posEnd = ((Point2D)pStart).Clone() as Point3D;
                 // Despite its name, angle holds a length here, the gap between the point and its
@@ -541,7 +540,7 @@ namespace UnfoldFileFormat
             // gives 4, which means 3 inner samples plus the closing segment.
             iNbPoints = (int)(pProjStart.DistanceTo(pProjEnd) / dLengthProj);
             double angle;
-            var dLengthToParam = edgeInput.Length() / iResolution;
+            var dLengthToParam = edgeInput.Length() / iNbPoints;
             Point3D posStart = pStart.ProjectTo(startSeg);
             Point3D posEnd = ((Point2D)pStart).Clone() as Point3D;
             // Ratio scales the arc distance before it becomes an angle. A value of 1 gives the
