@@ -240,7 +240,7 @@ namespace UnfoldFileFormat
             // each other.
             Plane p = new Plane(_origEdgeP1, (-1 * depthDirection));
             curves.Add((ICurve)_cExt);
-            curves.AddRange(_cInt);
+            if (_cInt != null) curves.AddRange(_cInt);
 
             PlanarSurface ps = CustomLib3D.CreatePlanarSurface(curves, p);
             if (ps == null)
@@ -261,7 +261,7 @@ namespace UnfoldFileFormat
             curves.Add((ICurve)_cBottom);
             // The bottom face uses the top-side hole curves, which were already shifted by
             // depthDirection and reversed.
-            curves.AddRange(_cIntTop);
+            if (_cIntTop != null) curves.AddRange(_cIntTop);
 
 
             PlanarSurface bottomps = CustomLib3D.CreatePlanarSurface(curves, p);
@@ -379,7 +379,7 @@ namespace UnfoldFileFormat
         /// <summary>
         /// Builds cloned bottom and top hole outlines and collects side, countersink, engraving and
         /// marking entities into lDrawingEntities. When there are no inner contours, both hole
-        /// lists come back null, and the caller's AddRange on them would throw.
+        /// lists come back null, and the caller skips them.
         /// </summary>
         public int UpdateCompositeCurvesFromCustomContours(out CompositeCurve extCCurve, out List<CompositeCurve> intCCurveBottom, out List<CompositeCurve> intCCurveTop, out List<Entity> lDrawingEntities, bool bPreviewMode)
         {
