@@ -605,7 +605,7 @@ namespace UnfoldFileFormat
 						{
 							Vector3D ajout = new Vector3D(ce.P0, NewPoint1);
 							Point3D newP1 = NewPoint0 + ajout;
-							if (bOld)
+							if (bOld && newExtContour.Edges.Count > 0)
 							{
 								newExtContour.Edges.Last().P1 = newP1;
 							}
