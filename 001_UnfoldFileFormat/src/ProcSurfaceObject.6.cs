@@ -221,10 +221,9 @@ namespace UnfoldFileFormat
                         Vector3D vDepth = Vector3D.Cross(vAlter, vWidth);
                         vDepth.Length = dDepth;
 
-                        // The exact comparison with PI/2 means only a corner that computes to
-                        // exactly square skips the intersection step; any rounding sends it
-                        // through the plane intersection path.
-                        if (angle1 != Math.PI / 2)
+                        // A corner within the tolerance of square skips the intersection step;
+                        // any other corner goes through the plane intersection path.
+                        if (Math.Abs(angle1 - Math.PI / 2) > dTol)
                         {
                             CustomEdge newEdge;
                             Point3D p1End = p1 + vDepth;
@@ -241,8 +240,6 @@ namespace UnfoldFileFormat
                                 // source outline, which is still copied later in the loop, so it
                                 // is edited there.
                                 extContourAdapt.Edges[extContourAdapt.Edges.Count - 1].P1 = pIntersection;
-                                newEdge = new CustomEdge(0, extContourAdapt.Edges[extContourAdapt.Edges.Count - 1].P0, pIntersection);
-                                newContourAdapt.AddEdge(newEdge);
                             }
                             else
                             {
@@ -272,7 +269,7 @@ namespace UnfoldFileFormat
                             newContourAdapt.AddEdge(newEdge);
                         }
 
-                        if (angle2 != Math.PI / 2)
+                        if (Math.Abs(angle2 - Math.PI / 2) > dTol)
                         {
                             CustomEdge newEdge;
                             Point3D p2Start = p2 + vDepth;
@@ -612,7 +609,7 @@ namespace UnfoldFileFormat
             }
 
             // A failed or non-planar trim returns false with the outlines unchanged.
-            if (customEntity != null && customEntity.IsPlanar)
+            if (customEntity != null && customEntity.IsPlanar && customEntity.ExtEdges != null)
             {
                 ExtContourAdapt.Dispose();
                 if (bIsOrigEdgeP1)
