@@ -47,8 +47,8 @@ namespace UnfoldFileFormat
         /// </summary>
         private void CheckCurve(ref IList<ICurve> edges)
         {
-            // Rebuilds the chain as straight lines: edge 0 is kept as is, each later edge becomes
-            // a line from the previous edge's end, and the last one closes back to edge 0's start.
+            // Rebuilds the chain: every edge is kept as is, and when the last edge does not end on
+            // edge 0's start, a closing line back to that start is added.
             IList<ICurve> newEdges = new List<ICurve>();
             for (int i = 0; i < edges.Count(); i++)
             {
@@ -60,16 +60,16 @@ namespace UnfoldFileFormat
 
                 if ((i == edges.Count() - 1))
                 {
-                    // The closing line uses the previous edge's end, not the last edge's own
-                    // geometry, so the final input edge is replaced by a segment back to the first
-                    // start point.
-                    newEdges.Add(new Line(edges[i - 1].EndPoint, edges[0].StartPoint));
+                    // The last edge is kept, and a segment back to the first start point is added
+                    // only when the chain is open.
+                    newEdges.Add(edges[i]);
+                    if (edges[i].EndPoint.DistanceTo(edges[0].StartPoint) > UnfoldSettings.UserMode._dTolerance)
+                        newEdges.Add(new Line(edges[i].EndPoint, edges[0].StartPoint));
                 }
                 else
                 {
-                    // Any curved edge after the first is flattened into a line between endpoints
-                    // here.
-                    newEdges.Add(new Line(edges[i - 1].EndPoint, edges[i].EndPoint));
+                    // Edges after the first keep their own geometry, curved or straight.
+                    newEdges.Add(edges[i]);
                 }
             }
 
@@ -297,11 +297,11 @@ namespace UnfoldFileFormat
                     }
                     else
                     {
+                        curves.Clear();
                         foreach (ICurve curve in listOfCurves)
                         {
-                            // curves is not cleared between surfaces, so matches from earlier
-                            // surfaces stay in the list and the count check below then fails; in
-                            // practice only a single surface can pass this path.
+                            // curves is cleared for each surface, so only this surface's matches
+                            // are counted below.
                             if ((curve.StartPoint.DistanceTo(sortedCurves.Last().EndPoint) < dTolerance)
                                 || (curve.EndPoint.DistanceTo(sortedCurves.Last().EndPoint) < dTolerance))
                                 curves.Add(curve);
