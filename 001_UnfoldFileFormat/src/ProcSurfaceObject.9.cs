@@ -201,9 +201,9 @@ namespace UnfoldFileFormat
                 }
             }
 
-            // The returned list always has one element, which is null when no conical surface was
-            // built, so callers adding it to an entity list may add a null entry.
-            return new List<Surface>() { surface };
+            // The returned list has one element when a conical surface was built, and is empty
+            // otherwise.
+            return surface != null ? new List<Surface>() { surface } : new List<Surface>();
         }
 
         public List<Entity> createConicalSurfaceFolding(EXPORT_TYPE exportType, Boolean bDoNotDisplaySpecificMarking)
