@@ -485,8 +485,11 @@ namespace UnfoldFileFormat
                                         p1 = parentPointProjected;
                                     }
                                     // recuperation du second object de voisinage
-                                    ProcSurfaceObject neighboor2 = ProcSurfaceObjectList.ProcSurfObj[iIndexNeighboor + 1];
-                                    p2 = neighboor2.OrigEdgeP1 + neighboor2.DepthDirection + neighboor2.Direction;
+                                    if (iIndexNeighboor + 1 < ProcSurfaceObjectList.ProcSurfObj.Count)
+                                    {
+                                        ProcSurfaceObject neighboor2 = ProcSurfaceObjectList.ProcSurfObj[iIndexNeighboor + 1];
+                                        p2 = neighboor2.OrigEdgeP1 + neighboor2.DepthDirection + neighboor2.Direction;
+                                    }
 
                                     if (p1 != null)
                                     {
@@ -718,10 +721,10 @@ namespace UnfoldFileFormat
                         if (o.ParentBlockName == po.ObjectName)
                         {
                             int iIndexNeighboor = ProcSurfaceObjectList.getProcSurfObjIndex(o.ObjectName);
-                            if (iIndexNeighboor > -1)
+                            if (iIndexNeighboor > -1 && iIndexNeighboor + 1 < procSurfObj.Count)
                             {
                                 // This takes the element after the child, not the child itself,
-                                // and it assumes such an element exists.
+                                // and it is skipped when no such element exists.
                                 ProcSurfaceObject orphan = procSurfObj[iIndexNeighboor + 1];
                                 objects.Add(orphan.ObjectName);
                             }
