@@ -158,7 +158,7 @@ namespace UnfoldFileFormat
                     SerializerXML.SerializeToXMLFile<IList<ProcSurfaceObject>>(procSurfObj, "RALNEFEN_UNFOLD_V" + FILE_VERSION, filename);
                 else
                     SerializerXML.SerializeToXMLFile<List<ProcSurfaceObject>>(lProcs, "RALNEFEN_UNFOLD_V" + FILE_VERSION, filename);
-            }catch (InvalidOperationException) { ; }
+            }catch (InvalidOperationException) { throw; }
         }
 
         /// <summary>
@@ -202,6 +202,7 @@ namespace UnfoldFileFormat
         {
             int error = -1;
             int idx = getProcSurfObjIndex(sObjectName);
+            if (idx < 0) return error;
             ProcSurfaceObject pso = procSurfObj[idx];
             // The surface is rebuilt only if at least one hole was accepted. The view is rendered
             // either way.

@@ -752,8 +752,9 @@ namespace UnfoldFileFormat
 
             if (FileManagement.CheckDirectory(_Directory, true))
             {
-                // Saving is skipped when the folder can neither be found nor created.
-                ProcSurfaceObjectList.SerializeToXMLFile(_FilePath, null);
+                // Saving is skipped when the folder can neither be found nor created. A design
+                // that cannot be serialized is not auto-saved, and the action goes on.
+                try { ProcSurfaceObjectList.SerializeToXMLFile(_FilePath, null); } catch (InvalidOperationException) { }
             }
         }
 
