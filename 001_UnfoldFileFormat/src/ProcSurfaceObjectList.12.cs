@@ -297,11 +297,12 @@ namespace UnfoldFileFormat
                     foreach (ICurve c in listCurve)
                     {
                         // Open leftovers are dropped silently; only closed curves become inner
-                        // contours, each reversed so holes run opposite to the outer loop.
+                        // contours, each oriented so holes run opposite to the outer loop.
                         if (CustomLib2D.IsClosedCurve(c) == true)
                         {
                             // Reverse orientation
-                            c.Reverse();
+                            if (!MathUtils.IsPlanarCurveOrientedClockwise(c, new Plane(c.StartPoint, -1.0 * vObjectDepthDirection)))
+                                c.Reverse();
                             intContour.Add(c);
                         }
                     }
