@@ -526,7 +526,7 @@ namespace UnfoldFileFormat
                                     Point3D newPointToInsert=null;
                                     lineToIntersect.IntersectWith(planeFolding, out newPointToInsert);
 
-                                    if (newPointToInsert != null && indexObjected+1< procSurfObj.Count())
+                                    if (newPointToInsert != null)
                                     {
                                         // The intersection is brought back to unfolded
                                         // coordinates, which move the contour corner and its
@@ -595,6 +595,10 @@ namespace UnfoldFileFormat
             int indexProcSurfObj = getProcSurfObjIndex(obj1.ObjectName);
             int indexParentObj = getProcSurfParentIndex(obj1.ObjectName);
 
+            if (procSurfObj[indexParentObj].SNeighbourList.Any(x => x.DetectionType == DetectionType.BissectorExt))
+            {
+                return 1;
+            }
 
             foreach (NeighboorDetection neighboor in procSurfObj[indexParentObj].SNeighbourList)
             {
