@@ -54,6 +54,8 @@ namespace UnfoldFileFormat
                                     // surface paired with that fold is what gets adapted.
                                     indx2++;
                                 }
+                                if (indx2 >= procSurfObj.Count())
+                                    continue;
                                 ProcSurfaceObject procSurfObj2 = procSurfObj[indx2];
 
                                 // Keep the neighbour link two-way and free of duplicates: each
@@ -402,9 +404,11 @@ namespace UnfoldFileFormat
                                     {
                                         vecBis.Length = obj1.Direction.Length / Math.Sin(dAngle);
 
-                                        // Here bisectP is not tested for null before it is used in
-                                        // the cross product, unlike in the P1 branch.
+                                        // As in the P1 branch, go on only if the contour holds a
+                                        // bisector point opposite the moved end.
                                         Point3D bisectP = obj1.ExtContourAdapt.GetBisPoint(obj1.OrigEdgeP1, obj1.OrigEdgeP2);
+                                        if (bisectP == null)
+                                            continue;
 
                                         // Remplacer
                                         ptBisPointRot = obj1.ExtContourAdapt.GetBisPoint(obj1.OrigEdgeP2, obj1.OrigEdgeP1);
