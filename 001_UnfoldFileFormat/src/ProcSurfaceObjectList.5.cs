@@ -133,11 +133,12 @@ namespace UnfoldFileFormat
                             Vector3D vDirFoldingSec = objSec.GetParentOrientedDepthDirection();
 
                             Point3D pEnd = new Point3D();
-                            // Choose the end point on the neighbour. With iAdj 2 it is the own
-                            // edge end closest to the neighbour edge; when exterior, both edges
-                            // are offset by their folding depth before projecting; otherwise pSelP
-                            // is projected onto the neighbour's folding end.
-                            if (iAdj == 2)
+                            // Choose the end point on the neighbour. With iAdj 2 on the exterior
+                            // side it is the own edge end closest to the neighbour edge; when
+                            // exterior, both edges are offset by their folding depth before
+                            // projecting; otherwise pSelP is projected onto the neighbour's
+                            // folding end.
+                            if (iAdj == 2 && bExt)
                             {
                                 Segment3D segment = new Segment3D(pSecP1, pSecP2);
                                 Point3D pIPrinc = pOrigEdgeP1.ProjectTo(segment);
