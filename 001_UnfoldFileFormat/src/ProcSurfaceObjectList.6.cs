@@ -40,7 +40,7 @@ namespace UnfoldFileFormat {
                 // Each neighbour edge is stretched by its own length on both sides, so a length of
                 // 4 becomes 12. Later intersections then do not fall off its ends. This mutates
                 // the segment returned by GetNeighBoursEdges.
-                Vector3D extVec = new Segment3D(neighBourP1.P0, neighBourP1.P1);
+                Vector3D extVec = new Vector3D(neighBourP1.P0, neighBourP1.P1);
                 neighBourP1.P0 -= extVec;
                 neighBourP1.P1 += extVec;
             }
@@ -52,7 +52,7 @@ namespace UnfoldFileFormat {
                 v2.Normalize();
                 double angle1 = Math.Abs(CustomLib3D.AngleBetween(v2, v1));
 
-                Vector3D extVec = new Segment3D(neighBourP2.P0, neighBourP2.P1);
+                Vector3D extVec = new Vector3D(neighBourP2.P0, neighBourP2.P1);
                 neighBourP2.P0 -= extVec;
                 neighBourP2.P1 += extVec;
             }
