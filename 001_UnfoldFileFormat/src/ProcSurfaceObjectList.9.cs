@@ -144,7 +144,7 @@ namespace UnfoldFileFormat
 
                                 foreach (Entities.ICurve edge in edges)
                                 {
-                                    if (!edge.StartPoint.Equals(P2) && !edge.EndPoint.Equals(P1))
+                                    if (!edge.StartPoint.Equals(P1) && !edge.StartPoint.Equals(P2) && !edge.EndPoint.Equals(P1) && !edge.EndPoint.Equals(P2))
                                     {
                                         if (bInOrder)
                                         {
@@ -595,10 +595,11 @@ namespace UnfoldFileFormat
                             {
                                 // The cross product of edge 0 reversed and edge 1 gives the normal
                                 // implied by the edge winding. Any planar surface whose stored
-                                // normal differs exactly makes the whole check return -1 at once.
+                                // normal differs beyond tolerance makes the whole check return -1 at once.
                                 Vector3D normalNow = Vector3D.Cross(new Vector3D(edgesContourFlatArea0[0].EndPoint, edgesContourFlatArea0[0].StartPoint), new Vector3D(edgesContourFlatArea0[1].StartPoint, edgesContourFlatArea0[1].EndPoint));
                                 normalNow.Normalize();
-                                if (!normalNow.Equals(surf.Normal(0, 0)))
+                                Vector3D normalStored = surf.Normal(0, 0);
+                                if (Math.Abs(normalNow.X - normalStored.X) > tolerance || Math.Abs(normalNow.Y - normalStored.Y) > tolerance || Math.Abs(normalNow.Z - normalStored.Z) > tolerance)
                                 {
                                     return -1;
                                 }
@@ -616,6 +617,13 @@ namespace UnfoldFileFormat
                 // without drawing anything.
                 if (singleViewportLayout.Layers.Contains("normals_layer"))
                 {
+                    for (int i = singleViewportLayout.Entities.Count - 1; i >= 0; i--)
+                    {
+                        if (singleViewportLayout.Entities[i].LayerName == "normals_layer")
+                        {
+                            singleViewportLayout.Entities.RemoveAt(i);
+                        }
+                    }
                     singleViewportLayout.Layers.Remove("normals_layer");
                     singleViewportLayout.Invalidate();
                     return;
@@ -795,9 +803,9 @@ namespace UnfoldFileFormat
                             procObjParent.DeleteSegment(obj.OrigEdgeP1, obj.OrigEdgeP2);
                         }
 
-                        // iReturn was computed before the child loop above removed entries. If any
-                        // removed child stood before this object, iReturn now points at a
-                        // different entry.
+                        // iReturn is re-calculated, as the child loop above may have removed
+                        // entries that stood before this object.
+                        iReturn = getProcSurfObjIndex(obj.ObjectName);
                         procSurfObj[iReturn].Dispose();
                         procSurfObj.RemoveAt(iReturn);
                     }
