@@ -446,7 +446,7 @@ namespace UnfoldFileFormat.Readers
                             if (Bulge == 0.0)
                             {
                                 AddEntity(new Eyeshot.Entities.Line(PStart.Clone() as Geometry.Point3D, PEnd.Clone() as Geometry.Point3D), LayerName, ColorToApply);
-                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                                 EntitiesCreated = true;
                             }
                             else
@@ -468,7 +468,7 @@ namespace UnfoldFileFormat.Readers
                                 var ArcMidPt = MidPoint + DeltaH * TranslationDirection;
                                 AddEntity(new Eyeshot.Entities.Arc(PStart.Clone() as Geometry.Point3D, ArcMidPt.Clone() as Geometry.Point3D, PEnd.Clone() as Geometry.Point3D, false), LayerName, ColorToApply);
                                 EntitiesCreated = true;
-                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                             }
                         }
                         PStart.X = PEnd.X;
@@ -596,15 +596,15 @@ namespace UnfoldFileFormat.Readers
                             // to the hole style, so the inner circle is drawn in the default
                             // colour.
                             AddEntity(new Eyeshot.Entities.Circle(PCenter.Clone() as Geometry.Point3D, D / 2.0), ColorToApply);
-                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                             CheckColor(BlockName, out ColorToApply, out LayerName);
                             AddEntity(new Eyeshot.Entities.Circle(PCenter.Clone() as Geometry.Point3D, DTappingInit / 2.0), ColorToApply);
-                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                         }
                         else
                         {
                             AddEntity(new Eyeshot.Entities.Circle(PCenter.Clone() as Geometry.Point3D, D / 2.0), ColorToApply);
-                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                         }
                     }
                     else
@@ -630,7 +630,7 @@ namespace UnfoldFileFormat.Readers
                             {
                                 // draw a circle
                                 AddEntity(new Eyeshot.Entities.Circle(PCenter.Clone() as Geometry.Point3D, D / 2.0), ColorToApply);
-                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                             }
                             else if (H < 0.01)
                             {
@@ -677,7 +677,7 @@ namespace UnfoldFileFormat.Readers
                             // turns a horizontal slot vertical.
                             ActiveContour.Rotate(Math.PI * W / 180.0, Geometry.Vector3D.AxisZ, PCenter);
                             AddEntity(ActiveContour, ColorToApply);
-                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                         }
                         // end of traitement sections rectangulaires
                     }
@@ -730,7 +730,7 @@ namespace UnfoldFileFormat.Readers
                         lTypeName = null;
                     AddEntity(new Eyeshot.Entities.Line(X1, Y1, 0, X2, Y2, 0), LayerName, ColorToApply);
                     Eyeshot.Entities.Entity en = null;
-                    if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                    if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                 }
             }
             return OutputError;
