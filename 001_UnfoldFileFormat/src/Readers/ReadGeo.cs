@@ -792,7 +792,10 @@ namespace UnfoldFileFormat.Readers
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                log.Warn(string.Format("Contour section {0} could not be decoded and was skipped", section.SectionCode), ex);
+            }
         }
 
         /// <summary>
