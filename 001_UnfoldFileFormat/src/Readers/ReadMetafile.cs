@@ -144,10 +144,11 @@ namespace UnfoldFileFormat.Readers
                             case EmfPlusRecordType.WmfLineTo:
                                 Y1 = reader.ReadInt16();
                                 X1 = reader.ReadInt16();
-                                // A line runs from the last MoveTo point; after a LineTo the
-                                // current point is not moved, so chained LineTo records all start
-                                // from the same point.
+                                // A line runs from the current point; after a LineTo the current
+                                // point moves to its end, so chained LineTo records form a path.
                                 AddEntity(new devDept.Eyeshot.Entities.Line(X0, Y0, X1, Y1), _LayerName, _Color);
+                                X0 = X1;
+                                Y0 = Y1;
                                 break;
 
                             case EmfPlusRecordType.WmfRectangle:
@@ -201,7 +202,9 @@ namespace UnfoldFileFormat.Readers
 
                                 // The pie record holds the end radial point, then the start point,
                                 // then the box, each as y before x; the first pair read here goes
-                                // to the start angle.
+                                // to the start angle, because y is not flipped here: the
+                                // counter-clockwise sweep of the y-down page runs from the end
+                                // point back to the start point in these coordinates.
                                 y1R = reader.ReadInt16();
                                 x1R = reader.ReadInt16();
                                 y2R = reader.ReadInt16();
@@ -225,6 +228,8 @@ namespace UnfoldFileFormat.Readers
 
                                 double angleStart = CustomLib3D.AngleBetween(Vector3D.AxisX, uu);
                                 double angleEnd = CustomLib3D.AngleBetween(Vector3D.AxisX, uu2);
+                                if (uu.Y < 0) angleStart = 2 * Math.PI - angleStart;
+                                if (uu2.Y < 0) angleEnd = 2 * Math.PI - angleEnd;
 
                                 AddEntity(new devDept.Eyeshot.Entities.EllipticalArc(xcR, ycR, 0, widthR / 2, heightR / 2, angleStart, angleEnd, true), _LayerName, _Color);
                                 break;
@@ -244,8 +249,9 @@ namespace UnfoldFileFormat.Readers
                                     Y0 = reader.ReadInt16();
                                     points[i] = new Point3D(X0, Y0, 0);
                                 }
-                                // A polygon is added as an open path; the closing segment is not
-                                // added.
+                                // A polygon is closed by repeating its first point at the end.
+                                if (recordType == EmfPlusRecordType.WmfPolygon && countPL > 0)
+                                    points = points.Concat(new[] { points[0] }).ToArray();
                                 AddEntity(new devDept.Eyeshot.Entities.LinearPath(points), _LayerName, _Color);
                                 break;
 
