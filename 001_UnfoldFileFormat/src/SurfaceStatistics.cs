@@ -93,6 +93,7 @@ namespace UnfoldFileFormat
                             iCarriageSectionIndex = -1;
                             iProductProfileIndex = -1;
                             sPTType = null;
+                            pdti = null;
                         }
                         else if (sLine.StartsWith("</Part>"))
                         {
@@ -148,9 +149,8 @@ namespace UnfoldFileFormat
                             }
                             else if (sTag == "PartName")
                             {
-                                // PartName starts a part only when no BlockName came before it;
-                                // pdti is never cleared after </Part>, so here it still holds the
-                                // previous part and the name becomes that part's alias.
+                                // PartName starts a part only when no BlockName came before it
+                                // in the same part; otherwise the name becomes that part's alias.
                                 if (pdti == null)
                                 {
                                     pdti = new PartDetectionTreeItem(sValue);
@@ -516,9 +516,10 @@ namespace UnfoldFileFormat
             {
                 using (var file = new StreamWriter(filename, false, Encoding.Default))
                 {
-                    // This header line is written as it stands, while the file itself uses the
-                    // system default encoding.
-                    file.WriteLine(@"<? xml version = ""1.0"" encoding = ""UTF - 8"" ?>");
+                    // The header line declares the same encoding the file is written with, the
+                    // system default one.
+                    file.WriteLine(@"<?xml version=""1.0"" encoding=""" + Encoding.Default.WebName + @"""?>");
+                    file.WriteLine("<Parts>");
                     if (llPdti != null)
                     {
                         foreach (List<PartDetectionTreeItem> lpdti in llPdti)
@@ -544,6 +545,8 @@ namespace UnfoldFileFormat
                             }
                         }
                     }
+
+                    file.WriteLine("</Parts>");
 
                     LogCustomManager.WriteLog("ExportToXML - End", true);
 
@@ -599,13 +602,17 @@ namespace UnfoldFileFormat
                         }
                     }
 
-                    // Welding blocks are added to the first group too; with no non-null list doc
-                    // is empty and doc[0] throws here.
+                    // Welding blocks are added to the first group too; with no non-null list a
+                    // group is opened for them first.
                     foreach (WeldingObjectsPair pair in UnfoldFileFormat.AI.AIManager.Welding)
                     {
                         lsLines = Export(pair);
                         if (lsLines != null && lsLines.Count > 0)
                         {
+                            if (doc.Count == 0)
+                            {
+                                doc.Add(new List<string> { ViewportManager._viewportImport3D_FileName.FullFileName });
+                            }
                             doc[0].AddRange(lsLines);
                         }
                     }
@@ -842,18 +849,20 @@ namespace UnfoldFileFormat
                 _timer = null;
             }
 
-            _timer = new System.Threading.Timer((o) =>
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer((o) =>
             {
                 if (ObjectSelection._PartDetection != null)
                 {
                     ExportManager.ExportToQLU(_sFilePath);
                 }
-                // The callback runs on a thread-pool thread and can race with AutoSave or
-                // NeedToSave replacing or disposing the same static timer.
-                _timer.Dispose();
-                _timer = null;
+                // The callback runs on a thread-pool thread, so it disposes only its own timer
+                // and clears the shared field only while it still holds that timer.
+                System.Threading.Interlocked.CompareExchange(ref _timer, null, timer);
+                timer.Dispose();
             }
             , null, 2000, -1);
+            _timer = timer;
         }
         #endregion
     }
