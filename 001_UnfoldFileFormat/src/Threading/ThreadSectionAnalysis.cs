@@ -41,7 +41,7 @@ namespace UnfoldFileFormat.Threading
                     Vector3D vBest;
                     // When the main bottom surface is cylindrical, slicing runs along its axis,
                     // sized to the box edge that axis matches; otherwise the longest box side
-                    // wins, with Z taken on any tie.
+                    // wins, with Z taken on any tie that includes Z and X on a tie of X and Y.
                     if (_stats._iMainBottomSurface > -1 && _stats.Entities[_stats._iMainBottomSurface].IsCylindrical &&
                         _stats.Entities[_stats._iMainBottomSurface].Axis != null)
                     {
@@ -59,7 +59,7 @@ namespace UnfoldFileFormat.Threading
                             vBest.Length = _stats.MainBB._dBoxSizeZ;
                         }
                     }
-                    else if (_stats.MainBB._dBoxSizeX >_stats.MainBB._dBoxSizeY && 
+                    else if (_stats.MainBB._dBoxSizeX >= _stats.MainBB._dBoxSizeY && 
                              _stats.MainBB._dBoxSizeX >_stats.MainBB._dBoxSizeZ)
                     {
                         vBest = _stats.MainBB._vX.Clone() as Vector3D;
