@@ -535,9 +535,9 @@ namespace UnfoldFileFormat
                 {
                     if (welding != null)
                     {
-                        // The color method is set to byLayer while a per-entity color is also set,
-                        // so what is shown depends on the welding layer's color.
-                        welding.ColorMethod = colorMethodType.byLayer;
+                        // The color method is set to byEntity so the per-entity color set here
+                        // is the one shown.
+                        welding.ColorMethod = colorMethodType.byEntity;
                         welding.Color = c;
                         ViewportManager.AddToViewport(welding, wop.GetWeldingBlockName(), viewport);
                     }
