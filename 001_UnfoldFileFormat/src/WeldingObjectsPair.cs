@@ -216,10 +216,10 @@ namespace UnfoldFileFormat
 
 			// A face with reversed sense gets its plane flipped, so AxisZ points the way the face
 			// points and the bead is offset to that side.
-			if( f1.Sense == false && surf1.PlanarPlane!= null )
+			if( f1.Sense == false && surf1 != null && surf1.PlanarPlane!= null )
 				surf1.PlanarPlane.Flip();
 
-			if( f2.Sense == false && surf2.PlanarPlane != null )
+			if( f2.Sense == false && surf2 != null && surf2.PlanarPlane != null )
 				surf2.PlanarPlane.Flip();
 
 			if( surf1 != null && surf2 != null )
