@@ -326,7 +326,7 @@ namespace UnfoldFileProcessing.Dimensions
             }
 
             br = new BlockReference(Position.Clone() as Point3D, arrowBlockName, angle);
-            br.ColorMethod = colorMethodType.byLayer;
+            br.ColorMethod = colorMethodType.byEntity;
             br.Color = dimStyle.DimensionLineColor;
             // Mirror transforms flip Z; CheckSymetry detects this so the block can be rebuilt
             // instead of drawn inverted.
