@@ -205,13 +205,13 @@ namespace UnfoldFileProcessing.Dimensions
         {
           // Outside the arc the text sits on a horizontal landing, pointing right or left
           // depending on which side of the centre the leader goes.
-          textAlignment = Text.alignmentType.TopLeft;
+          textAlignment = Text.alignmentType.BottomLeft;
           textDirVect.X = 1;
           textDirVect.Y = 0;
         }
         else
         {
-          textAlignment = Text.alignmentType.TopRight;
+          textAlignment = Text.alignmentType.BottomRight;
           textDirVect.X = -1;
           textDirVect.Y = 0;
         }
