@@ -235,7 +235,7 @@ namespace UnfoldFileProcessing
 
 			if (minX != double.MaxValue && minY != double.MaxValue && maxX != double.MinValue && maxY != double.MinValue)
 			{
-				Offset.X = 1.1 * (MaxX - MinX) / 2 + (maxX - minX) / 2 + 2 * dimStyle.TextSize;
+				Offset.X = (MaxX + MinX) / 2 - (maxX + minX) / 2 - (1.1 * (MaxX - MinX) / 2 + (maxX - minX) / 2 + 2 * dimStyle.TextSize);
 				Offset.Y = (MaxY + MinY) / 2 - (maxY + minY) / 2;
 			}
 
