@@ -255,7 +255,7 @@ namespace CAMData.CAMGeometry
                 nCArc = new NCArc(internalSub, this);
                 // The distance is compared against a tolerance of 1e-3 to decide whether the
                 // sub-curve starts where this arc starts.
-                if (nCArc.StartPoint.DistanceTo(StartPoint) < 1e-3)
+                if (nCArc.StartPoint.DistanceTo(StartPoint) >= 1e-3)
                 {
                     nCArc.PiercingType = PiercingType.ptNone;
                     nCArc.LeadInQuality = 0;
@@ -290,7 +290,7 @@ namespace CAMData.CAMGeometry
             if (r)
             {
                 nCArc = new NCArc(internalSub, this);
-                if (nCArc.StartPoint.DistanceTo(StartPoint) < 1e-3)
+                if (nCArc.StartPoint.DistanceTo(StartPoint) >= 1e-3)
                 {
                     nCArc.PiercingType = PiercingType.ptNone;
                     nCArc.LeadInQuality = 0;
