@@ -439,10 +439,10 @@ namespace CAMData.CAMGeometry
             if (ret)
             {
                 resTemp = new NCContour((tempSUB as CompositeCurve).CurveList, false, this);
-                // This clears piercing and lead-in quality when the sub-curve starts at this
-                // contour's start point. That is the opposite of the split methods, where only
+                // This clears piercing and lead-in quality when the sub-curve starts away from this
+                // contour's start point. That matches the split methods, where only
                 // later pieces lose them.
-                if (resTemp.StartPoint.DistanceTo(StartPoint) < 0.001)
+                if (resTemp.StartPoint.DistanceTo(StartPoint) >= 0.001)
                 {
                     (resTemp as NCContour).PiercingType = PiercingType.ptNone;
                     (resTemp as NCContour).LeadInQuality = 0;
@@ -481,7 +481,7 @@ namespace CAMData.CAMGeometry
                     resTemp = new NCContour(new List<ICurve> { tempSUB }, this);
                 }                
 
-                if (resTemp.StartPoint.DistanceTo(StartPoint) < 0.001)
+                if (resTemp.StartPoint.DistanceTo(StartPoint) >= 0.001)
                 {
                     (resTemp as NCContour).PiercingType = PiercingType.ptNone;
                     (resTemp as NCContour).LeadInQuality = 0;
