@@ -64,7 +64,7 @@ namespace CAMData.CAMGeometry
         /// </summary>
         public override object Clone()
         {
-            return new NCMultilineText(this);
+            return new NCMultilineText(this) { Quality = Quality, IsDone = IsDone };
         }
 
         #region IMachining members
