@@ -244,7 +244,7 @@ namespace CAMData.CAMGeometry
             {
                 lNewCurve = new NCSegment(ls, this);
                 // Points count as coincident when they are closer than 0.001.
-                if (lNewCurve.StartPoint.DistanceTo(this.StartPoint) < 0.001)
+                if (lNewCurve.StartPoint.DistanceTo(this.StartPoint) >= 0.001)
                 {
                     lNewCurve.PiercingType = PiercingType.ptNone;
                     lNewCurve.LeadInQuality = 0;
@@ -277,7 +277,7 @@ namespace CAMData.CAMGeometry
             if (res)
             {
                 lNewCurve = new NCSegment(ls, this);
-                if (lNewCurve.StartPoint.DistanceTo(this.StartPoint) < 0.001)
+                if (lNewCurve.StartPoint.DistanceTo(this.StartPoint) >= 0.001)
                 {
                     lNewCurve.PiercingType = PiercingType.ptNone;
                     lNewCurve.LeadInQuality = 0;
