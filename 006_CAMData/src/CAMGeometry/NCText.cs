@@ -62,7 +62,7 @@ namespace CAMData.CAMGeometry
 
         public override object Clone()
         {
-            return new NCText(this);
+            return new NCText(this) { Quality = Quality, IsDone = IsDone };
         }
         #region IMachining members
         [ProtoMember(1)] public byte Quality { get; set; }
