@@ -271,9 +271,9 @@ namespace CAMData.Data.Model
                 }
                 else if(Value is double)
                 {
-                    // Doubles are always written with two decimals in the invariant culture, so
-                    // 3.14159 is stored as "3.14" and any further precision is lost.
-                    ret = ((double)Value).ToString("f", CultureInfo.InvariantCulture);
+                    // Doubles are written in round-trip form in the invariant culture, so their
+                    // full precision is kept.
+                    ret = ((double)Value).ToString("R", CultureInfo.InvariantCulture);
                 }
                 else if(Value is bool)
                 {
@@ -375,7 +375,7 @@ namespace CAMData.Data.Model
         public double GetGeneralParameterAsDouble(string Name, string AlternateName = null, double DefaultValue = 0, System.IO.StreamWriter sw = null)
         {
             double Value = DefaultValue;
-            string ret = GetGeneralParameter(Name, AlternateName, DefaultValue.ToString(), sw);
+            string ret = GetGeneralParameter(Name, AlternateName, DefaultValue.ToString(CultureInfo.InvariantCulture), sw);
             if (!string.IsNullOrEmpty(ret))
             {
                 // The stored text is parsed with the invariant culture, for example "12.50"
@@ -524,7 +524,7 @@ namespace CAMData.Data.Model
         public double GetTechnologyParameterAsDouble(string Name, int IDThickness, int IDRule = 0, string AlternateName = null, double DefaultValue = 0, System.IO.StreamWriter sw = null)
         {
             double Value = DefaultValue;
-            string ret = GetTechnologyParameter(Name, IDThickness, IDRule, AlternateName, DefaultValue.ToString(), sw);
+            string ret = GetTechnologyParameter(Name, IDThickness, IDRule, AlternateName, DefaultValue.ToString(CultureInfo.InvariantCulture), sw);
             if (!string.IsNullOrEmpty(ret))
             {
                 double.TryParse(ret, NumberStyles.Any, CultureInfo.InvariantCulture, out Value);
