@@ -69,9 +69,8 @@ namespace CAMData.Data.Model
         {
             var result = false;
             if (this.CurrentMachine.DBMachine.Rules.Any(x => x.RuleCode == RuleName)) { return result; }
-            // Max throws when this material has no rules yet, so the first rule of a material
-            // cannot be added this way.
-            int id = this.CurrentMachine.DBMachine.Rules.Where(x => x.IDMATERIAL == this.CurrentMaterial.IDMATERIAL).Max(x => x.IDRule) + 1;
+            // When this material has no rules yet, the first rule gets id 1.
+            int id = this.CurrentMachine.DBMachine.Rules.Where(x => x.IDMATERIAL == this.CurrentMaterial.IDMATERIAL).Select(x => x.IDRule).DefaultIfEmpty().Max() + 1;
             TCutRule newRule = new TCutRule()
             {
                 RuleCaptions = new TRule[] { new TRule()
