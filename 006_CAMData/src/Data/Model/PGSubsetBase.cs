@@ -108,7 +108,7 @@ namespace CAMData.Data.Model
                     // value makes Enum.Parse throw.
                     string def = "";
                     if (defaultVar == null) def = string.Empty;
-                    else if (Enum.GetUnderlyingType(defaultVar.GetType()) == typeof(string)) def = defaultVar as string;
+                    else if (defaultVar is string) def = defaultVar as string;
                     else if(Enum.GetUnderlyingType(defaultVar.GetType()) == typeof(int)) def = ((int)defaultVar).ToString();
                     
                     var ret = this.CurrentMachine.GetGeneralParameter(PName, AltName, def);
