@@ -102,6 +102,7 @@ namespace CAMData.Data.Model
                     // BuildParameterString rounds to two decimals. A value such as 0.126 ends up
                     // as "0.13" in the string, while the field still holds 0.126.
                     _ExternalMJParameters = BuildParameterString(_ExternalContourMinSize, _ExternalContourMaxSize, _ExternalMJLength, _ExternalMJLeadOutLength);
+                    this.SetProperty<string>(_ExternalMJParameters, "ExternalMJParameters");
                 }
             }
         }
@@ -121,6 +122,7 @@ namespace CAMData.Data.Model
                 {
                     _ExternalContourMaxSize = value;
                     _ExternalMJParameters = BuildParameterString(_ExternalContourMinSize, _ExternalContourMaxSize, _ExternalMJLength, _ExternalMJLeadOutLength);
+                    this.SetProperty<string>(_ExternalMJParameters, "ExternalMJParameters");
                 }
             }
         }
@@ -141,6 +143,7 @@ namespace CAMData.Data.Model
                 {
                     _ExternalMJLength = value;
                     _ExternalMJParameters = BuildParameterString(_ExternalContourMinSize, _ExternalContourMaxSize, _ExternalMJLength, _ExternalMJLeadOutLength);
+                    this.SetProperty<string>(_ExternalMJParameters, "ExternalMJParameters");
                 }
             }
         }
@@ -160,6 +163,7 @@ namespace CAMData.Data.Model
                 {
                     _ExternalMJLeadOutLength = value;
                     _ExternalMJParameters = BuildParameterString(_ExternalContourMinSize, _ExternalContourMaxSize, _ExternalMJLength, _ExternalMJLeadOutLength);
+                    this.SetProperty<string>(_ExternalMJParameters, "ExternalMJParameters");
                 }
             }
         }
@@ -226,6 +230,7 @@ namespace CAMData.Data.Model
                     // string.
                     _InternalContourMinSize = value;
                     _InternalMJParameters = BuildParameterString(_InternalContourMinSize, _InternalContourMaxSize, _InternalMJLength, _InternalMJLeadOutLength);
+                    this.SetProperty<string>(_InternalMJParameters, "InternalMJParameters");
                 }
             }
         }
@@ -245,6 +250,7 @@ namespace CAMData.Data.Model
                 {
                     _InternalContourMaxSize = value;
                     _InternalMJParameters = BuildParameterString(_InternalContourMinSize, _InternalContourMaxSize, _InternalMJLength, _InternalMJLeadOutLength);
+                    this.SetProperty<string>(_InternalMJParameters, "InternalMJParameters");
                 }
             }
         }
@@ -265,6 +271,7 @@ namespace CAMData.Data.Model
                 {
                     _InternalMJLength = value;
                     _InternalMJParameters = BuildParameterString(_InternalContourMinSize, _InternalContourMaxSize, _InternalMJLength, _InternalMJLeadOutLength);
+                    this.SetProperty<string>(_InternalMJParameters, "InternalMJParameters");
                 }
             }
         }
@@ -284,6 +291,7 @@ namespace CAMData.Data.Model
                 {
                     _InternalMJLeadOutLength = value;
                     _InternalMJParameters = BuildParameterString(_InternalContourMinSize, _InternalContourMaxSize, _InternalMJLength, _InternalMJLeadOutLength);
+                    this.SetProperty<string>(_InternalMJParameters, "InternalMJParameters");
                 }
             }
         }
