@@ -36,7 +36,10 @@ namespace CAMData.Data.PartMetaData
             public void ReadXml(XmlReader reader)
             {
                 if (reader.IsEmptyElement)
+                {
+                    reader.Read();
                     return;
+                }
                 reader.Read();
                 // Each Deserialize call consumes one element and moves the reader on, so the loop
                 // ends at the parent's end tag.
