@@ -777,10 +777,10 @@ namespace CAMData.Data.Serialization
 						AddTextFunctionCall(context, t, ref IndexCtr, 2);
 				}
 
-				// vec already has length LineSpaceDistance, so this step is LineSpaceDistance
-				// squared; the reader measures line spacing from the stored points rather than
+				// vec already has length LineSpaceDistance, so each line is one spacing further
+				// on; the reader measures line spacing from the stored points rather than
 				// this value.
-				ip = ip + text.LineSpaceDistance * vec;
+				ip = ip + vec;
 
 				line = reader.ReadLine();
 			}
@@ -1049,12 +1049,14 @@ namespace CAMData.Data.Serialization
 
 			int index = 0;
 			bool isExternal = true;
+			List<NCContour> allContours = new List<NCContour>();
 
 			foreach (var contour in Contours)
 			{
 				index++;
 
 				var element = RebuildContour(contour, ref Elements, ref Points);
+				allContours.Add(element.Item1);
 
 				// The first contour whose colour maps to Internal is taken as the external
 				// contour, because serialization writes the external contour first with the same
@@ -1123,7 +1125,7 @@ namespace CAMData.Data.Serialization
 						{
 							// Chamfer entity indices come from the file, so both must lie inside
 							// this contour's curve list; out-of-range chamfers are skipped.
-							if (element.Item1.CurveList.Count > fChamf.Item2 && element.Item1.CurveList.Count > fChamf.Item3)
+							if (fChamf.Item2 >= 0 && fChamf.Item3 >= 0 && element.Item1.CurveList.Count > fChamf.Item2 && element.Item1.CurveList.Count > fChamf.Item3)
 							{
 								fChamf.Item4.StartPoint = element.Item1.CurveList[fChamf.Item2].StartPoint.Clone() as Point3D;
 								fChamf.Item4.EndPoint = element.Item1.CurveList[fChamf.Item3].EndPoint.Clone() as Point3D;
@@ -1149,11 +1151,10 @@ namespace CAMData.Data.Serialization
 			{
 				NCContour parent = null;
 
-				// The parent index is the 0-based CtrRef; it indexes result.Contours, which holds
-				// only top-level contours, so it holds only while sub-contours are written after
-				// every top-level contour, as the serializer does.
-				if (sub.Item2 >= 0 && sub.Item2 < result.Contours.Count)
-					parent = result.Contours[sub.Item2];
+				// The parent index is the 0-based CtrRef; it indexes every contour read, in file
+				// order, so sub-contours may also refer to other sub-contours.
+				if (sub.Item2 >= 0 && sub.Item2 < allContours.Count)
+					parent = allContours[sub.Item2];
 
 				// A negative parent index passes through here with parent still null, and the
 				// branches below then dereference it.
@@ -1172,6 +1173,8 @@ namespace CAMData.Data.Serialization
 				}
 				else if (sub.Item1.Type == ContourType.LeadOut)
 					parent.ForcedLeadOut = sub.Item1;
+				else if (sub.Item1.Type == ContourType.Protection && parent == null)
+					result.Add(sub.Item1);
 				else if (sub.Item1.Type == ContourType.Protection)
 					throw new NotImplementedException("Protection contour not implemented");
 				else
@@ -1199,10 +1202,15 @@ namespace CAMData.Data.Serialization
 			}
 
 			// Ordered contours are rebuilt from the stored cut positions, keeping only top-level
-			// contours (no parent reference) with a position >= 0, so this replaces any list built
-			// for chamfer parents in the loop above.
+			// contours (no parent reference) with a position >= 0; chamfer parents collected in
+			// the loop above are kept after them.
 			if (ParentSorting.Count > 0)
+			{
+				var chamferParents = result.OrderedContours;
 				result.OrderedContours = ParentSorting.Where(x => x.Item2 < 0 && !(x.Item3 < 0)).OrderBy(x => x.Item3).Select(x => x.Item1).ToList();
+				if (chamferParents != null)
+					result.OrderedContours.AddRange(chamferParents.Where(x => !result.OrderedContours.Contains(x)).ToList());
+			}
 			return result;
 		}
 
@@ -1580,7 +1588,7 @@ namespace CAMData.Data.Serialization
 
 				// Entity indices are written 1-based (0 means no match was found), so they are
 				// shifted to 0-based here; an unmatched index becomes -1 and the chamfer is later
-				// dropped by the CurveList bounds check only if it is out of range.
+				// dropped by the CurveList bounds check.
 				var mChamf = new Tuple<int, int, int, MChamferDefinition>(chamf.IDXCtrOriginal, chamf.IDXStartEnt - 1, chamf.IDXEndEnt - 1, def);
 
 				result.Add(mChamf);
@@ -1821,9 +1829,9 @@ namespace CAMData.Data.Serialization
 					else
 						orderedText = outColors.OrderByDescending(x => ParallelGroupXCriteria(x));
 
-					// Spacing is the distance from the first to the last line divided by the line
-					// count, e.g. 3 lines 20 apart end to end give 6.67.
-					var lineHeight = orderedText.First().InsertionPoint.DistanceTo(orderedText.Last().InsertionPoint) / outColors.Count;
+					// Spacing is the distance from the first to the last line divided by the gap
+					// count, e.g. 3 lines 20 apart end to end give 10.
+					var lineHeight = orderedText.First().InsertionPoint.DistanceTo(orderedText.Last().InsertionPoint) / (outColors.Count - 1);
 
 					string textString = "";
 					bool isFirst = true;
