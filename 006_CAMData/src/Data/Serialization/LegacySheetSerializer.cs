@@ -70,8 +70,8 @@ namespace CAMData.Data.Serialization
             public int NBElems;
             public int TypCtr;
             /// <summary>
-            /// Zero for a hole or stand-alone contour; otherwise one-based index of the owning hole
-            /// contour, so the lookup subtracts 1.
+            /// Zero for a hole or stand-alone contour; otherwise zero-based index of the owning hole
+            /// contour in the contour array.
             /// </summary>
             public int IDCtrRef;
         }
@@ -219,6 +219,7 @@ namespace CAMData.Data.Serialization
 
             var index = 0;
             var first_contour = true;
+            var holeModelsByContour = new Dictionary<int, SheetHoleModel>();
             foreach (var currentContour in Contours)
             {
                 var c = RebuildContour(currentContour, ref Elements, ref Points);
@@ -237,6 +238,7 @@ namespace CAMData.Data.Serialization
                     var toadd = new SheetHoleModel();
                     toadd.Hole = c;
                     toreturn.AddHoleModel(toadd);
+                    holeModelsByContour[index] = toadd;
 
                     //Search for positions and add them with reference to current geometry
                     var poss = Positions.Where(x => x.IDXCtr == index);
@@ -258,9 +260,10 @@ namespace CAMData.Data.Serialization
                 else
                 {
                     //Contour is not hole so find the HoleModel associated and add it to the sheet geometry
-                    if (toreturn.HoleModels != null && toreturn.HoleModels.Count >= currentContour.IDCtrRef)
+                    SheetHoleModel owner;
+                    if (holeModelsByContour.TryGetValue(currentContour.IDCtrRef, out owner))
                     {
-                        toreturn.HoleModels[currentContour.IDCtrRef - 1].AddOuterCut(c);
+                        owner.AddOuterCut(c);
                     }
                     else
                     {
