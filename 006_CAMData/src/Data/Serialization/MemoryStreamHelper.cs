@@ -90,9 +90,9 @@ namespace CAMData.Data.Serialization
             IntPtr TPointer = Marshal.AllocHGlobal(TSize);
             try
             {
-                // Passing true frees any old contents of the buffer first, even though the buffer
-                // was just allocated.
-                Marshal.StructureToPtr(item, TPointer, true);
+                // Passing false leaves the freshly allocated buffer's contents alone, since it
+                // holds nothing to free.
+                Marshal.StructureToPtr(item, TPointer, false);
                 Marshal.Copy(TPointer, byteArray, 0, TSize);
                 stream.Write(byteArray, 0, byteArray.Length);
             }
@@ -121,7 +121,7 @@ namespace CAMData.Data.Serialization
                 // its own slot in byteArray.
                 for (int i = 0; i < ArrayLength; i++)
                 {
-                    Marshal.StructureToPtr(Array[i], TPointer, true);
+                    Marshal.StructureToPtr(Array[i], TPointer, i > 0);
                     Marshal.Copy(TPointer, byteArray, i * SizeOfT, SizeOfT);
                 }
                 stream.Write(byteArray, 0, byteArray.Length); //BufferSize Vs. byteArray.Length
