@@ -18,6 +18,13 @@ namespace CAMData.Data.Serialization
         public Vector3D AxisY { get; set; }
 
         /// <summary>
+        /// Parameterless constructor used by protobuf-net when reading.
+        /// </summary>
+        PlaneSerializationSurrogate()
+        {
+        }
+
+        /// <summary>
         /// Private constructor, so instances come only from the implicit conversion from Plane.
         /// </summary>
         PlaneSerializationSurrogate(Point3D refOrigin, Vector3D vectX, Vector3D vectY)
