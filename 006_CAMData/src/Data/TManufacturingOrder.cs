@@ -820,7 +820,7 @@ namespace CAMData.Data
                 // to deliver becomes 7.
                 if (partRef.Part.TONEST.GetValueOrDefault() < partRef.TODELIVER.GetValueOrDefault())
                 {
-                    partRef.Part.TONEST = partRef.Part.TONEST + (partRef.TODELIVER - partRef.Part.TONEST.GetValueOrDefault());
+                    partRef.Part.TONEST = partRef.Part.TONEST.GetValueOrDefault() + (partRef.TODELIVER.GetValueOrDefault() - partRef.Part.TONEST.GetValueOrDefault());
 
                     // The part model kept by the detail gets the same nesting count when it is a
                     // different object from the element's part.
