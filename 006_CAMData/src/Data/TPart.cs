@@ -88,7 +88,7 @@ namespace CAMData.Data
             // Saved parts compare by IDPart. While IDPart is 0 they compare by NAME, so two
             // unsaved parts with the same name are equal. A saved part compares equal to an
             // unsaved one only when their IDs match, which never happens.
-            if (part != null && ((part.IDPart == IDPart && IDPart != 0) || (part.NAME == NAME && IDPart == 0)))
+            if (part != null && ((part.IDPart == IDPart && IDPart != 0) || (part.NAME == NAME && IDPart == 0 && part.IDPart == 0)))
             {
                 return true;
             }
