@@ -9,9 +9,9 @@ namespace CAMData.Data
     public class TSheetFormat
     {
         /// <summary>
-        /// Computed keeps the id out of inserts and updates, so the database must supply it.
+        /// Key keeps the id out of inserts and identifies the row for get, update and delete, so the database must supply it.
         /// </summary>
-        [Dapper.Contrib.Extensions.Computed]
+        [Dapper.Contrib.Extensions.Key]
         public virtual System.Int32 IDSHEETFORMAT { get; set; }
 
         public virtual System.Nullable<System.Boolean> STANDARD { get; set; }
