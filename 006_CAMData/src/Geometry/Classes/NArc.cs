@@ -375,7 +375,7 @@ namespace CAMData.Geometry.Classes
                     angStart = Domain.t0 % (2.0 * Math.PI);
                     if (angStart < 0.0)
                         angStart += 2.0 * Math.PI;
-                    angEnd = Domain.t1 % (2.0 * Math.PI);
+                    angEnd = angStart + (Domain.t1 - Domain.t0);
                 }
                 else
                 {
