@@ -38,7 +38,7 @@ namespace CAMData.VectorGraphics
                             Transformation t = new Transformation();
                             t.Identity();
                             if (Math.Abs(sh.Position.Angle) > NTolerance.AngularTolerance)
-                                t = new Rotation(sh.Position.Angle, Vector3D.AxisZ);
+                                t = new Rotation(Utility.DegToRad(sh.Position.Angle), Vector3D.AxisZ);
                             if (Math.Abs(sh.Position.Sx - 1.0d) > NTolerance.Tolerance
                                 || Math.Abs(sh.Position.Sy - 1.0d) > NTolerance.Tolerance)
                                 t = new Scaling(sh.Position.Sx, sh.Position.Sy, 1.0d) * t;
@@ -111,7 +111,7 @@ namespace CAMData.VectorGraphics
                             Transformation t = new Transformation();
                             t.Identity();
                             if (Math.Abs(sh.Position.Angle) > NTolerance.AngularTolerance)
-                                t = new Rotation(sh.Position.Angle, Vector3D.AxisZ);
+                                t = new Rotation(Utility.DegToRad(sh.Position.Angle), Vector3D.AxisZ);
                             if (Math.Abs(sh.Position.Sx - 1.0d) > NTolerance.Tolerance
                                 || Math.Abs(sh.Position.Sy - 1.0d) > NTolerance.Tolerance)
                                 t = new Scaling(sh.Position.Sx, sh.Position.Sy, 1.0d) * t;
