@@ -381,6 +381,12 @@ namespace CAMData.VectorGraphics
                 }
             }
 
+            if (_Options.DrawComments && _Geometry.Comments != null)
+            {
+                foreach (Text txt in _Geometry.Comments)
+                    this.DrawComments(txt, drc);
+            }
+
             // These open and common-cut contours are stroked as open polylines, so no closing
             // segment is added.
             foreach (var ctr in _Geometry.Contours
@@ -708,6 +714,7 @@ namespace CAMData.VectorGraphics
                     // handle and the source handle are both deleted below, so no GDI metafile
                     // handle outlives this method.
                     var newPath = CopyEnhMetaFile(hemf, _OutputPath);
+                    retValue = newPath != IntPtr.Zero;
 
                     DeleteEnhMetaFile(hemf);
                     DeleteEnhMetaFile(newPath);
