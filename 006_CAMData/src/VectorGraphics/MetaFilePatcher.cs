@@ -30,6 +30,13 @@ namespace CAMData.VectorGraphics
         public MetaFilePatcher()
         { }
 
+        private static RectangleF PixelsToMillimetres(Metafile metafile, RectangleF r)
+        {
+            MetafileHeader header = metafile.GetMetafileHeader();
+            return new RectangleF(r.X * 25.4f / header.DpiX, r.Y * 25.4f / header.DpiY,
+                r.Width * 25.4f / header.DpiX, r.Height * 25.4f / header.DpiY);
+        }
+
         /// <summary>
         /// Recolours every brush whose RGB matches oldColor and writes the result to
         /// OutputFilePath, replacing any existing file. The return value is always false.
@@ -53,6 +60,8 @@ namespace CAMData.VectorGraphics
                 {
                     GraphicsUnit units = GraphicsUnit.Millimeter;
                     rect = metafileTarget.GetBounds(ref units);
+                    if (units == GraphicsUnit.Pixel)
+                        rect = PixelsToMillimetres(metafileTarget, rect);
                     // The screen device context is only a reference for the new metafile; it is
                     // released after the metafile objects are disposed.
                     IntPtr hDC = g.GetHdc();
@@ -156,6 +165,8 @@ namespace CAMData.VectorGraphics
                 {
                     GraphicsUnit units = GraphicsUnit.Millimeter;
                     rect = metafileTarget.GetBounds(ref units);
+                    if (units == GraphicsUnit.Pixel)
+                        rect = PixelsToMillimetres(metafileTarget, rect);
                     IntPtr hDC = g.GetHdc();
                     using (Metafile metafileDest = new Metafile(hDC, rect, MetafileFrameUnit.Millimeter, EmfType.EmfOnly))
                     {
