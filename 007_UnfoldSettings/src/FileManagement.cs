@@ -346,7 +346,7 @@ namespace UnfoldSettings
                     string sPath = iIndex < 0 ? "" : sInputFileName.Substring(0, iIndex + 1);
                     // The folder part is itself too long, so it is cut and marked with "#1" before
                     // the filename is handled.
-                    if (iIndex > iMaxPathLength - 3)
+                    if (iIndex >= iMaxPathLength - 3)
                     {
                         sPath = sPath.Substring(0, iMaxPathLength - 5) + "#1";
                     }
