@@ -59,10 +59,9 @@ namespace UnfoldSettings
 
         /// <summary>
         /// Rebuilds all three lists from scratch on each call, so an earlier call's entries are
-        /// dropped. Three sources are possible. An empty or null path uses the registry or fixed
-        /// defaults, depending on ApplicationContext.CallerApp. An existing file supplies the
-        /// colors and pattern positions. A non-empty path to a missing file adds nothing for the
-        /// ten kinds, so the two trailing entries end up at positions 0 and 1.
+        /// dropped. Three sources are possible. An empty or null path, or a path to a missing
+        /// file, uses the registry or fixed defaults, depending on ApplicationContext.CallerApp.
+        /// An existing file supplies the colors and pattern positions.
         /// </summary>
         public static int InitLineTypesManager(string sColorFilePath)
         {
@@ -93,7 +92,7 @@ namespace UnfoldSettings
             // position 10 for construction.
             _lPatterns.Add(new LinePattern("DASHED2", fSmallStipples));
             _lPatterns.Add(new LinePattern("BORDER2", fOneBigOneSmallStipples));
-            if (string.IsNullOrEmpty(sColorFilePath))
+            if (string.IsNullOrEmpty(sColorFilePath) || !File.Exists(sColorFilePath))
             {
                 // When no caller application is set, three kinds can be overridden from the
                 // registry. An empty or missing value falls back to the hard-coded index string.
@@ -774,8 +773,7 @@ namespace UnfoldSettings
         }
         /// <summary>
         /// The enum value is used as a list position. A value at or beyond the number of added
-        /// entries throws ArgumentOutOfRangeException, which can happen after a missing color file
-        /// leaves only two entries.
+        /// entries throws ArgumentOutOfRangeException.
         /// </summary>
         public static string GetColorIndex(eLineType eLType)
         {
