@@ -267,10 +267,9 @@ namespace UnfoldSettings
                     }
                     else
                     {
-                        // Everything except ASCII digits and letters becomes "&#n;"; the cast to
-                        // byte keeps only the low 8 bits, so characters above 255 do not
-                        // round-trip through XMLToString.
-                        sOutput = sOutput + "&#" + (byte)c + ";";
+                        // Everything except ASCII digits and letters becomes "&#n;" with the full
+                        // character code, which XMLToString reads back.
+                        sOutput = sOutput + "&#" + (int)c + ";";
                     }
                 }
             }
@@ -449,7 +448,7 @@ namespace UnfoldSettings
                         int iNext;
                         // The loop walks backwards, and each earlier part must be one less than
                         // the part after it; the first break leaves bReturn false.
-                        for (int i = iLast - 1; i > 0; i--)
+                        for (int i = iLast - 1; i > 0 && iTestIndex >= 0; i--)
                         {
                             iNext = GetInteger(lParts[iTestIndex]);
                             if (iNext != iLast - 1)
