@@ -15,7 +15,14 @@ class GridSlot
     {
         // Runs on a worker thread; after a fixed two-second delay it pushes the stored step to the
         // viewport, and only when both a viewport and a positive step were set.
-        Thread.Sleep(2000);
+        try
+        {
+            Thread.Sleep(2000);
+        }
+        catch (ThreadInterruptedException)
+        {
+            return;
+        }
 
         if (dv != null && iGridStep > 0)
         {
@@ -41,7 +48,7 @@ class GridSlot
     {
         if (gridThread != null)
         {
-            gridThread.Suspend();
+            gridThread.Interrupt();
 
             gridThread = null;
         }
