@@ -177,8 +177,14 @@ namespace ValteRo
                     }
                 }
 
+                // No Ve lines for this thickness leaves splitting disabled.
+                if (this._VElines.Count == 0)
+                {
+                    return bRes;
+                }
+
                 this.SB_VeValue.Minimum = 0;
-                // With an empty list the maximum becomes -1 and indexing entry 0 fails.
+                // The list is not empty here, so the maximum is at least 0 and entry 0 exists.
                 this.SB_VeValue.Maximum = this._VElines.Count - 1;
                 this.SB_VeValue.SmallChange = 1.0;
                 // Falls back to the first reversed entry when the suggested radius is not in the
