@@ -716,7 +716,7 @@ namespace UnfoldSettings
 
         public static bool MeshMeasureDKeep { get { return GetBool("MeshMeasureDKeep", false); } set { SetBool("MeshMeasureDKeep", value); } }
         public static int MeshMeasureDMode { get { return GetInt("MeshMeasureDMode", 0); } }
-        public static bool MeshMeasureOSKeep { set { SetBool("MeshMeasureOSKeep", value); } }
+        public static bool MeshMeasureOSKeep { get { return GetBool("MeshMeasureOSKeep", false); } set { SetBool("MeshMeasureOSKeep", value); } }
         public static bool MeshMeasureDesignShowBoundingBox { set { SetBool("MeshMeasureDesignShowBoundingBox", value); } }
         public static bool MeshMeasureOSShowBoundingBox { get { return GetBool("MeshMeasureOSShowBoundingBox", false); } set { SetBool("MeshMeasureOSShowBoundingBox", value); } }
 

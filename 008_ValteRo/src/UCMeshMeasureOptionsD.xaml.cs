@@ -9,8 +9,9 @@ namespace ValteRo
         private CysaDex.ViewModelLogic MainVM;
         private bool _isLoaded;                
         /// <summary>
-        /// Same deferred setup as the other panels. It always restores from the fold-tab (D)
-        /// settings, whatever the Tag.
+        /// Same deferred setup as the other panels. The keep flag is restored from the OS settings
+        /// when the Tag is "OSTab" and from the fold-tab (D) settings otherwise; the mode always
+        /// comes from the fold-tab (D) settings.
         /// </summary>
         public void Load()
         {
@@ -26,7 +27,9 @@ namespace ValteRo
                 MainVM = this.DataContext as CysaDex.ViewModelLogic;
             }
             this.Visibility = Visibility.Hidden;
-            CheckBoxKeepMeasures.IsChecked = UnfoldSettings.SettingsManager.MeshMeasureDKeep;
+            CheckBoxKeepMeasures.IsChecked = (Tag as string) == "OSTab"
+                ? UnfoldSettings.SettingsManager.MeshMeasureOSKeep
+                : UnfoldSettings.SettingsManager.MeshMeasureDKeep;
             // Mode 0 selects distance; any other stored value selects angle.
             if (UnfoldSettings.SettingsManager.MeshMeasureDMode == 0)
                 RBDistance.IsChecked = true;
