@@ -741,12 +741,11 @@ namespace ValteRo
 				MaterialEntry me = _MainVM.PartDetectionTree[0].SelectedMaterialType;
 				int iTone = _MainVM.PartDetectionTree[0].SelectedMaterialToneIndex;
 				// bIsOK is true only when every row has the same material name and tone index as
-				// the first row. A row with a null material throws here, because only the first
-				// row is checked for null.
+				// the first row. A row with a null material counts as a different material.
 				for (int i = 0; i < _MainVM.PartDetectionTree.Count; i++)
 				{
 					PartDetectionTreeItem pdti = _MainVM.PartDetectionTree[i];
-					if (pdti.SelectedMaterialType.MaterialName != me.MaterialName || pdti.SelectedMaterialToneIndex != iTone)
+					if (pdti.SelectedMaterialType == null || pdti.SelectedMaterialType.MaterialName != me.MaterialName || pdti.SelectedMaterialToneIndex != iTone)
 					{
 						bIsOK = false;
 						break;
