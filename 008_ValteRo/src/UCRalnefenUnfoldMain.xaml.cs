@@ -826,7 +826,7 @@ namespace ValteRo
 					{
 						if (MainVM.FoldTabIsSelected)
 							e.Handled = DesignViewport.EscapePressed();
-						else if (MainVM.OSTabIsSelected)
+						else if (MainVM.OSTabIsSelected && ObjectSelectionViewport != null)
 							e.Handled = ObjectSelectionViewport.EscapePressed();
 					}
 					break;
@@ -837,7 +837,7 @@ namespace ValteRo
 					}
 					break;
 				case System.Windows.Forms.Keys.Delete:
-					if (ObjectSelectionViewportTab.IsSelected)
+					if (ObjectSelectionViewportTab.IsSelected && ObjectSelectionViewport != null)
 					{
 						e.Handled = ObjectSelectionViewport.DeleteSelectedBlocks();
 					}
@@ -866,7 +866,7 @@ namespace ValteRo
 							{
 								if (MainVM.FoldTabIsSelected)
 									e.Handled = DesignViewport.CommandKeyPressed("D", "CTRL");
-								else if (MainVM.OSTabIsSelected)
+								else if (MainVM.OSTabIsSelected && ObjectSelectionViewport != null)
 								{
 									ObjectSelectionViewport.DisplayModeToolbarButtonClick(null, null);
 									e.Handled = true;
@@ -879,7 +879,7 @@ namespace ValteRo
 							{
 								if (MainVM.FoldTabIsSelected)
 									e.Handled = DesignViewport.CommandKeyPressed("E", "CTRL");
-								else if (MainVM.OSTabIsSelected)
+								else if (MainVM.OSTabIsSelected && ObjectSelectionViewport != null)
 									e.Handled = ObjectSelectionViewport.DisplayNormals((ObjectSelectionViewport.NormalsAreShowed()) ? false : true);
 							}
 						}
@@ -887,7 +887,7 @@ namespace ValteRo
 						{
 							if (MainVM != null)
 							{
-								if (MainVM.OSTabIsSelected && ObjectSelectionViewport._OneSideMode != null)
+								if (MainVM.OSTabIsSelected && ObjectSelectionViewport != null && ObjectSelectionViewport._OneSideMode != null)
 									ObjectSelectionViewport._OneSideMode.InvertNormalsOnSelection();
 							}
 							e.Handled = true;
@@ -915,7 +915,7 @@ namespace ValteRo
 								DesignViewport.OnKeyDown(sender, e);
 								e.Handled = true;
 							}
-							else if (MainVM.OSTabIsSelected)
+							else if (MainVM.OSTabIsSelected && ObjectSelectionViewport != null)
 							{
 								ObjectSelectionViewport.OnKeyDown(sender, e);
 								e.Handled = true;
@@ -930,9 +930,9 @@ namespace ValteRo
 		{
 			switch (e.KeyCode)
 			{
-				case System.Windows.Forms.Keys.LControlKey: LeftCtrlDown = false; break;
+				case System.Windows.Forms.Keys.LControlKey: LeftCtrlDown = false; DesignViewport.BCtrlKey = RightCtrlDown; break;
 				case System.Windows.Forms.Keys.RControlKey:
-				case System.Windows.Forms.Keys.ControlKey: RightCtrlDown = false; ObjectSelection.BMultipleSelection = false; break;
+				case System.Windows.Forms.Keys.ControlKey: RightCtrlDown = false; DesignViewport.BCtrlKey = LeftCtrlDown; ObjectSelection.BMultipleSelection = false; break;
 				case System.Windows.Forms.Keys.LShiftKey: LeftShiftDown = false; break;
 				case System.Windows.Forms.Keys.RShiftKey:
 				case System.Windows.Forms.Keys.ShiftKey: RightShiftDown = false; break;
