@@ -116,9 +116,9 @@ namespace CAMDBMgt.DataRepository
                     if (CurPart != null)
                     {
                         // A rule name is resolved only when both the machine and the rule ids are
-                        // set and positive. Otherwise RULENAME keeps whatever the fresh row
+                        // set and positive and a material id is set. Otherwise RULENAME keeps whatever the fresh row
                         // mapped, and UpdateFrom copies that over.
-                        if (part.IDMACHINE != null && part.IDMACHINE > 0 && part.IDRULE != null && part.IDRULE > 0)
+                        if (part.IDMACHINE != null && part.IDMACHINE > 0 && part.IDRULE != null && part.IDRULE > 0 && part.IDMATERIAL != null)
                             part.RULENAME = MachineRepository.GetRuleCode(ListRules, (int)part.IDMACHINE, (int)part.IDMATERIAL, (int)part.IDRULE, IxreZa.IxreZa.DefaultSettings.PFLanguage);
                         CurPart.UpdateFrom(part);
                     }
@@ -245,9 +245,8 @@ namespace CAMDBMgt.DataRepository
                 }
 
                 // On a nullable int, "> 0" is false for null, so parts without a machine or rule
-                // are skipped. For the parts kept, IDMATERIAL.Value throws if the material id is
-                // null.
-                foreach (var p in result.Where(x => x.IDMACHINE > 0 && x.IDRULE > 0))
+                // are skipped. Parts without a material id are skipped as well.
+                foreach (var p in result.Where(x => x.IDMACHINE > 0 && x.IDRULE > 0 && x.IDMATERIAL != null))
                 {
                     p.RULENAME = MachineRepository.GetRuleCode(ListRules, (int)p.IDMACHINE, p.IDMATERIAL.Value, p.IDRULE.Value, IxreZa.IxreZa.DefaultSettings.PFLanguage);
                 }
@@ -845,8 +844,8 @@ namespace CAMDBMgt.DataRepository
                 catch (Exception ex)
                 {
                     // Exceptions are not rethrown. Any transaction is rolled back here, including
-                    // one passed in by the caller, and the method returns the result it had
-                    // reached.
+                    // one passed in by the caller, and the method returns false.
+                    result = false;
                     if (myTransaction != null)
                         myTransaction.Rollback();
                 }
@@ -910,7 +909,8 @@ namespace CAMDBMgt.DataRepository
                         {
                             // OnlyPartTable is true because the picture, fields and geometry were
                             // just copied and are not loaded on nPart.
-                            UpdatePART(nPart, mytransaction, true);
+                            if (!UpdatePART(nPart, mytransaction, true))
+                                return result;
                         }
                         result = (int)nPart.IDPart;
                         mytransaction.Commit();
