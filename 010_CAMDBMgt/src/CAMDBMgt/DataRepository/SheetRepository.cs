@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using Dapper.Contrib.Extensions;
 using System.Data.OleDb;
+using System.Globalization;
 
 namespace CAMDBMgt.DataRepository
 {
@@ -829,7 +830,7 @@ namespace CAMDBMgt.DataRepository
                                 // stored price is kept.
                                 if (Sheet.PRICEKG > 0)
                                 {
-                                    float PriceKg = CONTEXT.CNX.QuerySingleOrDefault<float>(string.Format("Select Price from Price where IDMaterialType = {0} and IDThickness = {1}", Sheet.IDMATERIALTYPE, Sheet.IDTHICKNESS));
+                                    float PriceKg = CONTEXT.CNX.Query<float>(string.Format("Select Price from Price where IDMaterialType = {0} and IDThickness = {1}", Sheet.IDMATERIALTYPE, Sheet.IDTHICKNESS)).FirstOrDefault();
                                     if (PriceKg > 0)
                                     {
                                         Sheet.PRICEKG = PriceKg;
@@ -901,7 +902,7 @@ namespace CAMDBMgt.DataRepository
                         result = CONTEXT.CNX.Query<dynamic>("SELECT MAX(val(CODE)) AS le_maximum_Code From Sheet Where IsNumeric(Code) AND SHEET.Code NOT LIKE '*.*'").FirstOrDefault();
                     }
 
-                    if (result == null)
+                    if (result == null || result.le_maximum_Code == null)
                     {
                         MaxCode = (long)1;
                     }
@@ -913,9 +914,9 @@ namespace CAMDBMgt.DataRepository
                 }
                 else
                 {
-                    // The stored counter is parsed as an unsigned 32-bit value, so it must hold a
-                    // non-negative integer within that range.
-                    MaxCode = Convert.ToUInt32(ResultRepos) + 1;
+                    // The stored counter is parsed as a signed 64-bit value, so it must hold an
+                    // integer within that range.
+                    MaxCode = Convert.ToInt64(ResultRepos) + 1;
                 }
 
                 GS.SaveToDBINFO("MaxSheetCode", MaxCode.ToString());
@@ -944,7 +945,7 @@ namespace CAMDBMgt.DataRepository
                 //Init
                 if (Sheet == null)
                 {
-                    oFieldString = ListDistinctValues.First();
+                    oFieldString = ListDistinctValues.FirstOrDefault() ?? oFieldString;
                 }
                 else
                 {
@@ -1013,7 +1014,7 @@ namespace CAMDBMgt.DataRepository
 
                 if (Sheet.Offsets != null)
                 {
-                    Sheet.Offsets.IDSHEET_SPECIFIC_OFFSETS = (int)InseredID;
+                    Sheet.Offsets.IDSHEET = (int)InseredID;
                     CONTEXT.CNX.Insert<TSheetSpecificOffset>(Sheet.Offsets, Transaction);
                 }
 
@@ -1222,11 +1223,11 @@ namespace CAMDBMgt.DataRepository
                 {
                     if (Environment.Is64BitProcess && CONTEXT.CNX is OleDbConnection)
                     {
-                        RecordIsSaved = CONTEXT.CNX.Execute("Insert into Sheet_Specific_Offset (IDSHEET, OffsetXmin, OffsetXmax, OffsetYmin, OffsetYmax, pOffset) VALUES(?IDSHEET?,?OFFSETXMIN?,?OFFSETXMAX?,?OFFSETYMIN?,?OFFSETYMAX?,?POFFSET?)", Offsets, Transaction) != 0; 
+                        RecordIsSaved = CONTEXT.CNX.Execute("Insert into SHEET_SPECIFIC_OFFSETS (IDSHEET, OffsetXmin, OffsetXmax, OffsetYmin, OffsetYmax, pOffset) VALUES(?IDSHEET?,?OFFSETXMIN?,?OFFSETXMAX?,?OFFSETYMIN?,?OFFSETYMAX?,?POFFSET?)", Offsets, Transaction) != 0; 
                     }
                     else
                     {                         
-                        RecordIsSaved = CONTEXT.CNX.Execute("Insert into Sheet_Specific_Offset (IDSHEET, OffsetXmin, OffsetXmax, OffsetYmin, OffsetYmax, pOffset) VALUES(@IDSHEET,@OFFSETXMIN,@OFFSETXMAX,@OFFSETYMIN,@OFFSETYMAX,@POFFSET)", Offsets, Transaction) != 0;
+                        RecordIsSaved = CONTEXT.CNX.Execute("Insert into SHEET_SPECIFIC_OFFSETS (IDSHEET, OffsetXmin, OffsetXmax, OffsetYmin, OffsetYmax, pOffset) VALUES(@IDSHEET,@OFFSETXMIN,@OFFSETXMAX,@OFFSETYMIN,@OFFSETYMAX,@POFFSET)", Offsets, Transaction) != 0;
                     }
                 }
                 else
@@ -1408,11 +1409,11 @@ namespace CAMDBMgt.DataRepository
                     
                     if (Offsets.Count == 0)
                     {
-                        CONTEXT.CNX.Execute("Insert into SHEET_SPECIFIC_OFFSETS (IDSHEET,OFFSETXMIN,OFFSETXMAX,OFFSETYMIN,OFFSETYMAX,POFFSET) VALUES(" + Offset.IDSHEET.ToString() + ",'" + Offset.OFFSETXMIN + "','" + Offset.OFFSETXMAX + "','" + Offset.OFFSETYMIN + "','" + Offset.OFFSETYMAX + "','" + Offset.POFFSET + "')");
+                        CONTEXT.CNX.Execute("Insert into SHEET_SPECIFIC_OFFSETS (IDSHEET,OFFSETXMIN,OFFSETXMAX,OFFSETYMIN,OFFSETYMAX,POFFSET) VALUES(" + Offset.IDSHEET.ToString() + ",'" + Convert.ToString(Offset.OFFSETXMIN, CultureInfo.InvariantCulture) + "','" + Convert.ToString(Offset.OFFSETXMAX, CultureInfo.InvariantCulture) + "','" + Convert.ToString(Offset.OFFSETYMIN, CultureInfo.InvariantCulture) + "','" + Convert.ToString(Offset.OFFSETYMAX, CultureInfo.InvariantCulture) + "','" + Convert.ToString(Offset.POFFSET, CultureInfo.InvariantCulture) + "')");
                     }
                     else
                     {
-                        CONTEXT.CNX.Execute("Update SHEET_SPECIFIC_OFFSETS set OFFSETXMIN = " + Offset.OFFSETXMIN + ",OFFSETXMAX = " + Offset.OFFSETXMAX + ",OFFSETYMIN = " + Offset.OFFSETYMIN + ",OFFSETYMAX = " + Offset.OFFSETYMAX + ",POFFSET = " + Offset.POFFSET + " Where IDSHEET = " + Offset.IDSHEET.ToString());
+                        CONTEXT.CNX.Execute("Update SHEET_SPECIFIC_OFFSETS set OFFSETXMIN = " + Convert.ToString(Offset.OFFSETXMIN, CultureInfo.InvariantCulture) + ",OFFSETXMAX = " + Convert.ToString(Offset.OFFSETXMAX, CultureInfo.InvariantCulture) + ",OFFSETYMIN = " + Convert.ToString(Offset.OFFSETYMIN, CultureInfo.InvariantCulture) + ",OFFSETYMAX = " + Convert.ToString(Offset.OFFSETYMAX, CultureInfo.InvariantCulture) + ",POFFSET = " + Convert.ToString(Offset.POFFSET, CultureInfo.InvariantCulture) + " Where IDSHEET = " + Offset.IDSHEET.ToString());
                     }
                 }
             }
@@ -1437,7 +1438,7 @@ namespace CAMDBMgt.DataRepository
                 {
                     // Sizes are matched as doubles parsed from the text with the current culture,
                     // so the separator the user types must match that culture.
-                    List<TSheetFormat> Formats = CONTEXT.CNX.Query<TSheetFormat>("Select IDSheetFormat,Standard from SHEET_FORMAT where IDMaterial = " + Sheet.IDMATERIAL.ToString() + " AND IDMaterialType = " + Sheet.IDMATERIALTYPE.ToString() + " AND IDThickness = " + Sheet.IDTHICKNESS.ToString() + " And pLength = @PLENGTH AND pHeight = @PHEIGHT", new { PLENGTH = Convert.ToDouble(TLongueur), PHEIGHT = Convert.ToDouble(THauteur) }).ToList();
+                    List<TSheetFormat> Formats = CONTEXT.CNX.Query<TSheetFormat>("Select * from SHEET_FORMAT where IDMaterial = " + Sheet.IDMATERIAL.ToString() + " AND IDMaterialType = " + Sheet.IDMATERIALTYPE.ToString() + " AND IDThickness = " + Sheet.IDTHICKNESS.ToString() + " And pLength = @PLENGTH AND pHeight = @PHEIGHT", new { PLENGTH = Convert.ToDouble(TLongueur), PHEIGHT = Convert.ToDouble(THauteur) }).ToList();
                     if (Formats.Count > 0)
                     {
                         // The reference is only repointed when the Standard flag actually changes.
