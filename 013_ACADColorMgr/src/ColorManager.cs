@@ -134,12 +134,13 @@ namespace ACADColorMgr
         /// <returns>The ACAD ACI associated to the color</returns>
         public int GetACIFromColor(Color InputColor, bool Strict = false)
         {
-            // TryGetValue overwrites this default with 0 when the colour is not found, so an
-            // unmatched colour yields 0, not 7.
+            // TryGetValue overwrites this default with 0 when the colour is not found; the strict
+            // branch puts 7 back for an unmatched colour.
             int aci = 7; // 7 = black
             if (Strict)
             {
-                _ColorToACI.TryGetValue(InputColor, out aci);
+                if (!_ColorToACI.TryGetValue(InputColor, out aci))
+                    aci = 7;
             }
             else
             {
