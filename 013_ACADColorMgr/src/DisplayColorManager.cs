@@ -22,9 +22,9 @@ namespace ACADColorMgr
 
         public Color GetDisplayColor(Color OriginalColor)
         {
-            // Equals compares the stored ARGB value and also the colour's name state, so a named
-            // colour and an equal FromArgb value do not match.
-            if (OriginalColor.Equals(BackgroundColor))
+            // Compare only the ARGB values, so a named colour and an equal FromArgb value
+            // match.
+            if (OriginalColor.ToArgb() == BackgroundColor.ToArgb())
                 return InvertColor(OriginalColor); // if pure background color => return inverted color
             else
                 return OriginalColor; // else return unchanged color
