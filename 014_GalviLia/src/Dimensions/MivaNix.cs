@@ -129,7 +129,7 @@ namespace GalviLia.Dimensions
         {
             get
             {
-                return !string.IsNullOrEmpty(ReferenceDim.TextOverride)
+                return (ReferenceDim != null) && !string.IsNullOrEmpty(ReferenceDim.TextOverride)
                     ? ReferenceDim.TextOverride
                     : GetMeasurement().ToString();
             }
@@ -289,7 +289,7 @@ namespace GalviLia.Dimensions
 
             BlockReference arrow = new BlockReference((Point3D)Position.Clone(), arrowblockname, angleRadians)
             {
-                ColorMethod = colorMethodType.byLayer,
+                ColorMethod = colorMethodType.byEntity,
                 Color = dimStyle.DimensionLineColor,
                 LayerName = dimensionLayerName
             };
