@@ -156,7 +156,7 @@ namespace GalviLia.Dimensions
                                                                this.DimensionStyle.TextSize);
 
                 this.ReferenceDim = tmpAngIn3DspaceDim;
-                tmpAngIn3DspaceDim.Regen(new RegenParams(this.tolerance, this._Model));
+                tmpAngIn3DspaceDim.Regen(new RegenParams(this.tolerance, model));
 
                 dimRef = tmpAngIn3DspaceDim;
             }
