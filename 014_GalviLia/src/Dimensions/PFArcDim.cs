@@ -131,7 +131,7 @@ namespace GalviLia.Dimensions
                 var newDim =
                     new AngularDim(newPlane, Extline2, ExtLine1, dim.DimLinePosition, DimensionStyle.TextSize);
                 ReferenceDim = newDim;
-                newDim.Regen(new RegenParams(tolerance, _Model));
+                newDim.Regen(new RegenParams(tolerance, model));
                 dim = newDim;
 
             }
