@@ -196,7 +196,10 @@ namespace GalviLia.Dimensions
                 // arrow lengths. For example, arrow length 2 and span 7 gives external placement.
                 // Other arrow types always stay internal in best fit.
                 if ((DimensionStyle.ArrowsType == ArrowType.Triangle || DimensionStyle.ArrowsType == ArrowType.FilledTriangle) && pt1.DistanceTo(pt2) < 4 * DimensionStyle.ArrowLength)
+                {
                     arrowType = elementPositionType.external;
+                    arrowSign = -1;
+                }
             }
             else
                 arrowType = DimensionStyle.ArrowsLocation;
@@ -335,7 +338,7 @@ namespace GalviLia.Dimensions
                 // The sum of distances exceeds the span only when the text lies outside pt1..pt2.
                 // A leader is then extended from the nearer end to run under the text. For
                 // example, span 10, d1 3 and d2 13 gives a leader from the pt1 side.
-                if ((d1 + d2) > pt1.DistanceTo(pt2))
+                if ((d1 + d2) > pt1.DistanceTo(pt2) + MivaNix.tolerance)
                 {
                     if (d1 < d2)
                     {
