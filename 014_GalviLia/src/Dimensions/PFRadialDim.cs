@@ -176,13 +176,13 @@ namespace GalviLia.Dimensions
                 // the leader points right, leftward otherwise.
                 if (dimDirection.X >= 0)
                 {
-                    txtAlign = Text.alignmentType.TopLeft;
+                    txtAlign = Text.alignmentType.BottomLeft;
                     txtDirection.X = 1;
                     txtDirection.Y = 0;
                 }
                 else
                 {
-                    txtAlign = Text.alignmentType.TopRight;
+                    txtAlign = Text.alignmentType.BottomRight;
                     txtDirection.X = -1;
                     txtDirection.Y = 0;
                 }
