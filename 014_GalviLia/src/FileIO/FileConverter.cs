@@ -49,8 +49,8 @@ namespace GalviLia.FileIO
             }
 
             // Readers for non-3D files come from FileIOManager and can be of any kind. When a
-            // reader is neither of the two checked types, WConfig stays null and is still passed
-            // to WriteAutodesk.
+            // reader is neither of the two checked types, WConfig stays null and nothing is
+            // written.
             ReadFileAsync reader = GetReader(inputFilePath);
             if (reader != null)
             {
@@ -75,19 +75,22 @@ namespace GalviLia.FileIO
                     myReader.Entities, myReader.Layers, myReader.Blocks, null, null, null, linearUnitsType.Meters, false, null, false, 1);
                 }
 
-                WriteAutodesk WR = new WriteAutodesk(WConfig, outputDXFFilePath);
-                WR.DoWork();
+                if (WConfig != null)
+                {
+                    WriteAutodesk WR = new WriteAutodesk(WConfig, outputDXFFilePath);
+                    WR.DoWork();
+                    converted = true;
+                }
             }
-            // After the reader path this returns the initial false, even when a file was written.
-            // Callers that need to know the outcome must check the output file.
+            // After the reader path this returns true once the writer has run, otherwise false.
             return converted;
         }
 
         public ReadFileAsync GetReader(String fileName)
         {
-            // Substring(1) throws when the file has no extension, because GetExtension then
+            // A file with no extension gives an empty string here, because GetExtension then
             // returns an empty string.
-            if (FileIOManager.Default.extensionManager.Is3D(Path.GetExtension(fileName).Substring(1)))
+            if (FileIOManager.Default.extensionManager.Is3D(Path.GetExtension(fileName).TrimStart('.')))
             {
                 switch (Path.GetExtension(fileName).ToLower())
                 {
