@@ -340,7 +340,8 @@ namespace GalviLia.FileIO
                 IsTemp = Path.StartsWith(System.IO.Path.GetTempPath());
                 if (!IsTemp)
                 {
-                    IsTemp = Path.StartsWith(ToShortPathName(System.IO.Path.GetTempPath()));
+                    string shortTempPath = ToShortPathName(System.IO.Path.GetTempPath());
+                    IsTemp = shortTempPath.Length > 0 && Path.StartsWith(shortTempPath);
                 }
                 if (!IsTemp)
                 {
