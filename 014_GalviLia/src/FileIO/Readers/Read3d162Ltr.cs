@@ -232,10 +232,10 @@ namespace GalviLia.FileIO.Readers
                         PlaneSurf.S_Fin = Surface.Ruled(PlaneSurf.S_Int.ExtractEdge(0, 2), PlaneSurf.S_Ext.ExtractEdge(0, 2));
                     }                   // result plan quad
                                         // promote to nurbsSurface
-                    Surface tmpSurface = PlaneSurf.S_Up.Promote();
+                    Surface tmpSurface = PlaneSurf.S_Up?.Promote();
                     PlaneSurf.S_Up = tmpSurface;
 
-                    tmpSurface = PlaneSurf.S_Down.Promote();
+                    tmpSurface = PlaneSurf.S_Down?.Promote();
                     PlaneSurf.S_Down = tmpSurface;
 
                     tmpSurface = PlaneSurf.S_Dep.Promote();
@@ -244,8 +244,8 @@ namespace GalviLia.FileIO.Readers
                     tmpSurface = PlaneSurf.S_Fin.Promote();
                     PlaneSurf.S_Fin = tmpSurface;
 
-                    PlaneSurf.S_Up.FlipNormal();
-                    PlaneSurf.S_Down.FlipNormal();
+                    PlaneSurf.S_Up?.FlipNormal();
+                    PlaneSurf.S_Down?.FlipNormal();
                     PlaneSurf.S_Dep.FlipNormal();
                     PlaneSurf.S_Fin.FlipNormal();
                 }
@@ -342,10 +342,10 @@ namespace GalviLia.FileIO.Readers
                 Seg3d = new Segment3D(P3NN, P4NN);
                 P1N = PtParaTriangle(P3p, P3m, Pint3, dist);
                 if (P1N == null)
-                    P1N = P3p;
+                    P1N = P3m;
                 P2N = PtParaTriangle(P3m, P3p, Pext3, dist);
                 if (P2N == null)
-                    P2N = P3m;
+                    P2N = P3p;
 
                 double val1 = 0;
                 double val2;
@@ -617,9 +617,9 @@ namespace GalviLia.FileIO.Readers
                                 P2 = LiSegCorrect[indseg].P1;
                                 P3 = LiSegCorrect[indseg + toForcage].P1;
                                 NewP4p = PtParaTriangle(P2, P1, P3, jeu / 2);
-                                LiSegCorrect[indseg].P0 = NewP3p;
-                                LiSegCorrect[indseg].P1 = NewP4p;
-                                LiSegCorrect[indseg + toForcage].P0 = NewP3p;
+                                LiSegCorrect[indseg].P0 = NewP4p;
+                                LiSegCorrect[indseg].P1 = NewP3p;
+                                LiSegCorrect[indseg + toForcage].P0 = NewP4p;
                             }
                             else
                             {
@@ -804,7 +804,7 @@ namespace GalviLia.FileIO.Readers
                                             // second plan objet
                                         }
                                         else
-                                            return;
+                                            break;
                                     }
                                 }
                                 // The span block is registered, and the main block references it,
