@@ -94,9 +94,9 @@ namespace GalviLia.FileIO.Readers
       //Create Triangles 
       List<SmoothTriangle> smoothT = new List<SmoothTriangle>(Vertexies.Count - 1);
 
-      // If the vertex count is not a multiple of three, the last triangle refers to indices past
-      // the end of the vertex array.
-      for (int idx = 0; idx < Vertexies.Count; idx += 3)
+      // If the vertex count is not a multiple of three, the leftover vertices at the end do not
+      // form a triangle.
+      for (int idx = 0; idx + 2 < Vertexies.Count; idx += 3)
       {
         smoothT.Add(new SmoothTriangle(idx, idx + 1, idx + 2));
       }
