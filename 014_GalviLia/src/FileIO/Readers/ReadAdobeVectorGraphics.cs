@@ -401,7 +401,7 @@ namespace GalviLia.FileIO.Readers
 
         /// <summary>
         /// Opens the file in its associated viewer and waits for it to close. Whatever image the
-        /// user left on the clipboard becomes the background picture. Always returns false, even
+        /// user left on the clipboard becomes the background picture. Returns true only
         /// when a picture is added.
         /// </summary>
         private bool OpenVectorFileAsBitmap(string FilePath)
@@ -451,6 +451,7 @@ namespace GalviLia.FileIO.Readers
                 TextStyles.AddRange(reader.TextStyles);
                 Blocks.AddRange(reader.Blocks);
                 ReadEntities.AddRange(reader.Entities);
+                res = true;
                 return res;
             }
             else
