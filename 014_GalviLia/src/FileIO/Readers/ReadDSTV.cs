@@ -409,10 +409,9 @@ namespace GalviLia.FileIO.Readers
             bool ExternalContourDrawn = false;
             foreach (var item in Content)
             {
-                // The match result is used even when the row does not match, since Groups is never
-                // null; all fields then parse from empty strings.
+                // Rows that do not match the pattern are skipped.
                 Match PatternFound =regExp.Match(item);
-                if ((PatternFound).Groups != null)
+                if (PatternFound.Success)
                 {
                     var groupNames = regExp.GetGroupNames();
                     double XPTX = 0;
@@ -733,7 +732,7 @@ namespace GalviLia.FileIO.Readers
                             cc.Add(new Line(P1.Clone() as Point3D, P1 + Vx));
                             cc.Add(new Line(P1 + Vx, P1 + Vx + Vny));
                             cc.Add(new Line(P1 + Vx + Vny, P1 + Vny));
-                            cc.Add(new Line(P1 + Vny, P1));
+                            cc.Add(new Line(P1 + Vny, P1.Clone() as Point3D));
                         }                        
                         
                         if (cc.Count > 0)
