@@ -176,9 +176,11 @@ namespace GalviLia.FileIO.Readers
                             Y1 = -br.ReadInt16();
                             X1 = br.ReadInt16();
 
-                            // Only X1/Y1 are updated, so consecutive LineTo records draw from the
-                            // last MoveTo point, not from the previous end.
+                            // The end point becomes the new current position, so consecutive
+                            // LineTo records draw from the previous end.
                             AddEntity(new Eyeshot.Entities.Line(X0, Y0, X1, Y1), _LayerName, _Color);
+                            X0 = X1;
+                            Y0 = Y1;
                             break;
                         case EmfPlusRecordType.WmfEllipse:
                             Y1 = -br.ReadInt16();
@@ -230,6 +232,8 @@ namespace GalviLia.FileIO.Readers
                             // passed with the full box radii.
                             SegRefAngle = Vector3D.AngleBetween(Vector3D.AxisX, SegRef);
                             SegEndAngle = Vector3D.AngleBetween(Vector3D.AxisX, SegEnd);
+                            if (SegRef.Y < 0) SegRefAngle = 2 * Math.PI - SegRefAngle;
+                            if (SegEnd.Y < 0) SegEndAngle = 2 * Math.PI - SegEndAngle;
 
                             AddEntity(new Eyeshot.Entities.EllipticalArc(cx, cy, 0, width / 2, height / 2, SegRefAngle, SegEndAngle, true), _LayerName, _Color);
                             break;
@@ -246,11 +250,13 @@ namespace GalviLia.FileIO.Readers
                             for (int i = 0; i < iCount; i++)
                             {
                                 // Polygon points are stored as x then y, unlike the other records;
-                                // polygons are not closed here.
+                                // polygons are closed after the loop.
                                 X0 = br.ReadInt16();
                                 Y0 = -br.ReadInt16();
                                 pts[i] = new Point3D(X0, Y0);
                             }
+
+                            if (recordType == EmfPlusRecordType.WmfPolygon && iCount > 0) pts = pts.Concat(new[] { pts[0] }).ToArray();
 
                             AddEntity(new Eyeshot.Entities.LinearPath(pts), _LayerName, _Color);
                             break;
