@@ -162,9 +162,9 @@ namespace GalviLia.FileIO.Readers
                 while ((ligne = str.ReadLine()) != null)
                 {
                     iLine++;
-                    // Line range check: iLine counts from 1 and is compared with deb, so a start
-                    // setting of 2 gives deb=1 and accepts line 1.
-                    if (Commence && iLine >= deb && iLine < fin && ligne.Trim() != "")
+                    // Line range check: iLine counts from 1 while deb and fin are 0-based, so a start
+                    // setting of 2 gives deb=1 and accepts line 2 onwards, up to and including the end line.
+                    if (Commence && iLine > deb && iLine <= fin + 1 && ligne.Trim() != "")
                     {
                         foreach (string sIgnore in Ignore.Where(x => !string.IsNullOrEmpty(x)))
                         {
@@ -175,9 +175,9 @@ namespace GalviLia.FileIO.Readers
                         }
                         //Apply separator
                         string[] list_PointRef = ligne.Split(new char[] { separ[0] }, StringSplitOptions.RemoveEmptyEntries);
-                        // Guarantees the highest configured column exists; default columns 1 and 2
-                        // are not checked while MaxCoordIDX stays -1.
-                        if (list_PointRef.Length >= MaxCoordIDX)
+                        // Guarantees the highest configured column exists, including the default
+                        // start columns when no mapping is configured.
+                        if (list_PointRef.Length >= Math.Max(MaxCoordIDX, Math.Max(iCoordXA, iCoordYA)))
                         {
                             if(iCoordXB == 0 && iCoordYB == 0)
                             {
