@@ -244,10 +244,12 @@ namespace GalviLia.FileIO.Writers
                         File.Delete(tempFile);
 
                     // The saved file is moved aside so the result can be written under the
-                    // original name. On an early return the drawing remains only under the .tmp
+                    // original name. On an early return the drawing is moved back to the original
                     // name.
                     File.Move(FileName, tempFile);
 
+                    try
+                    {
                     bool bOpenExcept = false;
                     try
                     {
@@ -300,10 +302,23 @@ namespace GalviLia.FileIO.Writers
                         TDDatabase.writeFile(FileName, SaveType.kDxf, DwgVersion.vAC21);
 
                     TDDatabase.Dispose();
+                    TDDatabase = null;
 
                     // The temp copy is deleted only after the new file has been written.
                     if (File.Exists(tempFile))
                         File.Delete(tempFile);
+                    }
+                    finally
+                    {
+                        if (TDDatabase is not null)
+                            TDDatabase.Dispose();
+                        if (File.Exists(tempFile))
+                        {
+                            if (File.Exists(FileName))
+                                File.Delete(FileName);
+                            File.Move(tempFile, FileName);
+                        }
+                    }
                 }
             }
         }
