@@ -291,9 +291,9 @@ namespace GalviLia.FileIO.Writers
                 {
                     Materiau = _ei["MAT"];
                     Type = _ei["MATTYP"];
-                    // A missing thickness defaults to "5". A value that is present but not numeric
-                    // makes double.Parse throw.
-                    Epaisseur = string.IsNullOrEmpty(_ei["THK"]) ? "5" : _ei["THK"];
+                    // A missing or non-numeric thickness defaults to "5".
+                    double thk;
+                    Epaisseur = string.IsNullOrEmpty(_ei["THK"]) || !double.TryParse(_ei["THK"], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out thk) ? "5" : _ei["THK"];
 
                     sw.WriteLine(_ei["IDPART"]);
                     sw.WriteLine(Commentaire);
@@ -385,9 +385,10 @@ namespace GalviLia.FileIO.Writers
                 sw.WriteLine("BEZCH@" + Commentaire);                      // Comment
                 sw.WriteLine("IDENT@" + _ei["IDPART"]);                    // Number of part
                 double dotd = 5.0d;
-                // If parsing fails, TryParse sets dotd to 0 and the 5.0 default is lost. Otherwise
+                // If parsing fails, dotd falls back to the 5.0 default. Otherwise
                 // the value becomes tenths, as in the part block.
-                double.TryParse(_ei["THK"], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out dotd);
+                if (!double.TryParse(_ei["THK"], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out dotd))
+                    dotd = 5.0d;
                 dotd *= 10;
                 dotd = Math.Round(dotd, 0);
                 sw.WriteLine("MAT@" + MaterialTypeGeoFormat(Type, Commentaire, dotd.ToString("#####0")));                            // Type material + thickness
