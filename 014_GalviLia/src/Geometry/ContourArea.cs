@@ -71,7 +71,7 @@ namespace GalviLia.Geometry
                 listAreas.Add(cntA);
             }
 
-            listAreas.OrderBy(x => x.SurfValue);
+            listAreas = listAreas.OrderByDescending(x => x.SurfValue).ToList();
             if (listAreas.Count() > 1)
             {
                 for (int i = 1; i < listAreas.Count(); ++i)
