@@ -248,15 +248,9 @@ namespace GalviLia.Geometry.CurveConverters
                     {
                         Seg segB = item2;
                         Point2DOpt resInter = default(Point2DOpt);
-                        if (segA.pt1.Y <= segB.pt2.Y && segB.pt1.Y <= segA.pt2.Y && Math.Min(segA.pt1.X, segA.pt2.X) <= Math.Max(segB.pt1.X, segB.pt2.X) && Math.Min(segB.pt1.X, segB.pt2.X) <= Math.Max(segA.pt1.X, segA.pt2.X) && CCInterSegSeg(segA.pt1, segA.pt2, segB.pt1, segB.pt2, ref resInter) == 2)
+                        if (Math.Min(segA.pt1.Y, segA.pt2.Y) <= Math.Max(segB.pt1.Y, segB.pt2.Y) && Math.Min(segB.pt1.Y, segB.pt2.Y) <= Math.Max(segA.pt1.Y, segA.pt2.Y) && Math.Min(segA.pt1.X, segA.pt2.X) <= Math.Max(segB.pt1.X, segB.pt2.X) && Math.Min(segB.pt1.X, segB.pt2.X) <= Math.Max(segA.pt1.X, segA.pt2.X) && CCInterSegSeg(segA.pt1, segA.pt2, segB.pt1, segB.pt2, ref resInter) == 2)
                         {
                             return 1;
-                        }
-                        // Segs are sorted by pt1.Y, so once a B edge starts above the top of the A
-                        // edge, no later B edge can reach it.
-                        if (segB.pt1.Y > segA.pt2.Y)
-                        {
-                            break;
                         }
                     }
                 }
@@ -316,7 +310,7 @@ namespace GalviLia.Geometry.CurveConverters
                 }
                 pLast = item;
             }
-            // The ascending pt1.Y order is what lets InterCtrCtr stop scanning early.
+            // Edges are not turned upward, so this order gives no safe early stop in InterCtrCtr.
             newStruct.Segs = newStruct.Segs.OrderBy((Seg A) => A.pt1.Y).ToList();
             return newStruct;
         }
@@ -777,6 +771,7 @@ namespace GalviLia.Geometry.CurveConverters
                     CAorigine = lstCtrAuto[lstCtrAuto.Count() - 1];
                     CAorigine.DeleteNextCtrInter(1);
                     NextInterAfterClick = CAorigine.NextCtrInter(1);
+                    ListInter = CAorigine.ListNextCtrInter(1);
                 }
                 if (CAorigine != null)
                 {
@@ -902,6 +897,10 @@ namespace GalviLia.Geometry.CurveConverters
                 // Clones keep the composite outline from sharing entities with lstCurvesCA.
                 lstCASansOrientation.Add((curv2 as Entity).Clone() as ICurve);
             }
+            if (lstCASansOrientation.Count() == 0)
+            {
+                return null;
+            }
             CompositeCurve CC = new CompositeCurve(lstCASansOrientation.ToList(), false);
             CopyEntityProperty(CC, lstCASansOrientation[0]);
             oEntityCtrExtern = CC;
@@ -981,6 +980,7 @@ namespace GalviLia.Geometry.CurveConverters
                 }
             }
             lstResult.AddRange(lstConnectedCandidatEntities);
+            lstResult.AddRange(lstText);
             return lstResult;
         }
 
