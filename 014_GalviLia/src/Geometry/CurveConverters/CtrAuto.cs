@@ -584,11 +584,11 @@ namespace GalviLia.Geometry.CurveConverters
                     lstPtPbis.Add(ptParami);
                 }
             }
-            // Intersections beyond the cut parameter are dropped; the new pieces' entries are
-            // appended unsorted, all with the node's parameter.
+            // Intersections past the cut parameter on the discarded side are dropped; the new
+            // pieces' entries are appended unsorted, all with the node's parameter.
             for (int n = (lstCtrInter.Count() - 1); n >= 0; n--)
             {
-                if (lstCtrInter[n].param > aParam + _Tolerance)
+                if (sens == 1 ? lstCtrInter[n].param > aParam + _Tolerance : lstCtrInter[n].param < aParam - _Tolerance)
                 {
                     lstCtrInter.RemoveAt(n);
                 }
@@ -649,7 +649,7 @@ namespace GalviLia.Geometry.CurveConverters
             Vector3D v2;
             if (curve is Arc)
             {
-                v2 = (curve as Arc).StartTangent;
+                v2 = curve.TangentAt(aParam);
             }
             else
             {
