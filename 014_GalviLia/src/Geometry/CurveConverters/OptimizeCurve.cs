@@ -169,6 +169,7 @@ namespace GalviLia.Geometry.CurveConverters
             {
                 foreach (Point3D pt in Spl.Vertices)
                 {
+                    yesOverlapped = false;
                     foreach (ICurve crv in plnSI.GetIndividualCurves())
                     {
                         if ((crv as Entity).BoxMin == null)
@@ -184,9 +185,8 @@ namespace GalviLia.Geometry.CurveConverters
                             break;
                         }
                     }
-                    // One vertex with no segment within tolerance ends the scan. The flag carries
-                    // over from the previous vertex, so after a vertex that matched, a later
-                    // vertex that misses leaves yesOverlapped true.
+                    // One vertex with no segment within tolerance ends the scan. The flag is reset
+                    // for each vertex, so a vertex that misses leaves yesOverlapped false.
                     if (!yesOverlapped)
                         break;
                 }
