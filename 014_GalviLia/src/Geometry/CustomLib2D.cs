@@ -568,7 +568,7 @@ namespace GalviLia.Geometry
                 if (pEndTmp.DistanceTo(lCopy[iPrevious].EndPoint) < _dTolerance && 
                     pStartTmp.DistanceTo(lCopy[iPrevious].StartPoint) > _dTolerance && 
                     iPrevious > 0 &&
-                    startSeg.P0.DistanceTo(lCopy[iPrevious].EndPoint) <= startSeg.P0.DistanceTo(lCopy[iPrevious].EndPoint))
+                    startSeg.P0.DistanceTo(lCopy[iPrevious].EndPoint) <= startSeg.P0.DistanceTo(lCopy[iIndiceRef1].EndPoint))
                     iIndiceRef1 = iPrevious;
             }
 
@@ -2015,15 +2015,14 @@ namespace GalviLia.Geometry
                         // First // Second condition
 
                         // coéx
-                        double dRatio = (vx1.X + vx1.Y + vx1.Z) / (vc.X + vc.Y + vc.Z);
+                        double dRatio = Vector3D.Dot(vx1, vc) / Vector3D.Dot(vc, vc);
                         if (dRatio > -_dTolerance && dRatio < 1 + _dTolerance)
                         {
 
                             Point3D pOut = segA.P0 + dRatio * va1;
 
-                            // Parameter along B from summed components. For the example above,
-                            // ((1-1)+(0+1)+0)/(0+2+0) = 0.5, which lies inside B.
-                            double dNormB = ((pOut.X - segB.P0.X) + (pOut.Y - segB.P0.Y) + (pOut.Z - segB.P0.Z)) / (vb1.X + vb1.Y + vb1.Z);
+                            // Parameter along B, from the projection of pOut onto B's direction.
+                            double dNormB = Vector3D.Dot(new Vector3D(segB.P0, pOut), vb1) / Vector3D.Dot(vb1, vb1);
 
                             //Third condition
                             if (dNormB > -_dTolerance && dNormB < 1 + _dTolerance)
@@ -2043,7 +2042,7 @@ namespace GalviLia.Geometry
                     // alors tester si les segments sont sécants et ont une direction similaire sinon prendre des coordonnéés barycentriques
 
                     Vector3D v5 = (v1.Clone() as Vector3D);
-                    v5.Normalize();
+                    v5.Normalize(); vb1.Normalize();
                     // Reached when P0B-P0A is parallel to B, so A's start lies on B's line. The
                     // point is kept only when B points back toward A's start.
                     if ((vb1.DistanceTo(-1 * v5) < _dTolerance))
