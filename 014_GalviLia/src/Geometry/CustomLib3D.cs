@@ -235,6 +235,7 @@ namespace GalviLia.Geometry
                 bool Pfirst, Psecond;
                 ICurve curvetemp;
                 ICurve alternative = null; // curve close to P
+                int iAlternative = -1;
                 foreach (var item in cc.CurveList)
                 {
                     Pfirst = false;
@@ -302,14 +303,23 @@ namespace GalviLia.Geometry
                             else
                             {
                                 alternative = curvetemp;
+                                iAlternative = cc.CurveList.IndexOf(item);
                             }
                         }
+                    }
+                    else if (lentities.Count > 0)
+                    {
+                        lentities.Add(item);
                     }
                 }
 
 
                 if (alternative != null && lentities.Count > 0)
                 {
+                    for (int k = 0; k < iAlternative; k++)
+                    {
+                        lentities.Add(cc.CurveList[k]);
+                    }
                     if (alternative.StartPoint.DistanceTo(lentities.Last().EndPoint) > _dTolerance)
                     {
                         lentities.Add(new Line(lentities.Last().EndPoint, alternative.StartPoint));
@@ -1267,10 +1277,10 @@ namespace GalviLia.Geometry
                 Point3D pP0 = pointsTemp[0];
                 Point3D pPCurrentStart = pointsTemp[iIndicatorStart];
                 Point3D pPCurrentEnd;
-                Segment3D segTemp, segDown;
+                Vector3D vAreaSum = new Vector3D(0, 0, 0);
                 int iCounter = 0;
-                // Fan walk from both ends of the vertex list: each step adds triangle area as base
-                // length times perpendicular height over two, then moves either the start corner
+                // Fan walk from both ends of the vertex list: each step adds the triangle's signed
+                // area vector (cross product of its sides), then moves either the start corner
                 // or the end index inward, alternating, until the two indices meet.
                 while (iIndicatorStart < iIndicatorEnd)
                 {
@@ -1285,13 +1295,7 @@ namespace GalviLia.Geometry
                         pPCurrentEnd = pointsTemp[iIndicatorStart];
                     }
 
-                    segTemp = new Segment3D(pP0, pPCurrentStart);
-                    // Height of the triangle is the distance from the new end point to its foot on
-                    // the base segment; for base (0,0)-(4,0) and end (1,3) the area added is 4*3/2
-                    // = 6.
-                    segDown = new Segment3D(pPCurrentEnd.ProjectTo(segTemp), pPCurrentEnd);
-
-                    dArea = dArea + (segTemp.Length * segDown.Length) / 2;
+                    vAreaSum = vAreaSum + Vector3D.Cross(new Vector3D(pP0, pPCurrentStart), new Vector3D(pP0, pPCurrentEnd));
 
                     if (bDirectionStart)
                     {
@@ -1306,6 +1310,7 @@ namespace GalviLia.Geometry
                     iCounter++;
 
                 }
+                dArea = vAreaSum.Length / 2;
 
             }
 
