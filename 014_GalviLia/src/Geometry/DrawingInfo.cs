@@ -94,8 +94,8 @@ namespace GalviLia.Geometry
         private TimeSpan _CuttingTimeTS = new TimeSpan(0, 0, 0);
 
         /// <summary>
-        /// Used for layers, blocks to explode and regeneration; Initialize reads its layers, so it
-        /// must be set before Initialize runs.
+        /// Used for layers, blocks to explode and regeneration; Initialize reads its layers only if
+        /// it is set before Initialize runs.
         /// </summary>
         private Model _Model;
         public Model Model
@@ -599,8 +599,8 @@ namespace GalviLia.Geometry
 
         /// <summary>
         /// Loads defaults from settings, fills the layer and preset lists and builds one preset per
-        /// drawing style. Model must be non-null, because its layers are enumerated, so the
-        /// parameterless constructor only works if that holds.
+        /// drawing style. Layers are listed only when Model is non-null, so the parameterless
+        /// constructor leaves the layer list empty.
         /// </summary>
         public void Initialize(ColorManager ACADColorMgr)
         {
@@ -622,12 +622,15 @@ namespace GalviLia.Geometry
 
 
             int count = 1;
-            foreach (Layer item in Model.Layers)
+            if (Model != null)
             {
-                // Entries look like "Name - 1". ComputeValues finds a layer again by cutting off
-                // the last four characters, so this only matches while the counter has one digit.
-                LayerNameList.Add(String.Format("{0} - {1}", item.Name, count));
-                count += 1;
+                foreach (Layer item in Model.Layers)
+                {
+                    // Entries look like "Name - 1". ComputeValues finds a layer again by cutting
+                    // off everything from the last " - ".
+                    LayerNameList.Add(String.Format("{0} - {1}", item.Name, count));
+                    count += 1;
+                }
             }
             // Preset numbers start again at 1 here, but ComputeValues labels presets by their
             // zero-based list index.
@@ -723,7 +726,7 @@ namespace GalviLia.Geometry
             {
                 // Finds the list entry whose label, minus its " - n" suffix, equals the entity's
                 // layer name.
-                LayerName = LayerNameList.Where(x => x.Count() > 4 && x.Remove(x.Count() - 4, 4) == RefEntity.LayerName).FirstOrDefault();
+                LayerName = LayerNameList.Where(x => x.LastIndexOf(" - ", StringComparison.Ordinal) >= 0 && x.Remove(x.LastIndexOf(" - ", StringComparison.Ordinal)) == RefEntity.LayerName).FirstOrDefault();
             }
 
             if (allSameLineWeight)
