@@ -235,12 +235,10 @@ namespace GalviLia.Geometry.Helpers
                         l2Search.Add(e);
                     }
                 }
-                // Only runs when the first candidate is a curve, because it seeds the minimum; if
-                // the first exploded entity is not an ICurve, null is returned even when later
-                // entities are curves.
-                if (l2Search != null && l2Search.Count() > 0 && l2Search[0] is ICurve)
+                // Only runs when some candidate is a curve; the first curve seeds the minimum.
+                if (l2Search != null && l2Search.Count() > 0 && l2Search.Any(x => x is ICurve))
                 {
-                    Entity closest = l2Search[0];
+                    Entity closest = l2Search.First(x => x is ICurve);
                     (closest as ICurve).ClosestPointTo(current, out double param);
                     Point3D thisClosest = (closest as ICurve).PointAt(param);
                     double distClosest = thisClosest.DistanceTo(current);
