@@ -25,10 +25,10 @@ namespace GalviLia.Geometry.Helpers
                 Arc arc = NurbsHelper.ConvertToArc(curve as Curve, dTolerance);
                 if (arc != null)
                 {
-                    // The remainder of the sweep angle modulo a full turn is compared with
+                    // The difference between the sweep angle and a full turn is compared with
                     // dTolerance, a length, used here as an angle; a full 2π sweep gives 0 and
                     // becomes a Circle.
-                    if (((arc.AngleInRadians % (2 * Math.PI)) < dTolerance))
+                    if (Math.Abs(arc.AngleInRadians - 2 * Math.PI) < dTolerance)
                     {
                         result = new Circle(arc.Plane, arc.Center, arc.Radius);
                     }
