@@ -76,6 +76,7 @@ namespace GalviLia.Geometry.Keep
         {
             ICurve newCurveEnt = null;
             ICurve tmpNewEnt;
+            bool removeFirst = false;
             // Visits index 0 first, then Count-1 down to 1, so the first comparison pairs the last
             // curve with the first one. This treats the list as a closed contour.
             for (int i = LstCurves.Count() + 1; --i > 0;)
@@ -106,7 +107,8 @@ namespace GalviLia.Geometry.Keep
                         {
                             tmpNewEnt.EndPoint.X = newCurveEnt.EndPoint.X;
                             tmpNewEnt.EndPoint.Y = newCurveEnt.EndPoint.Y;
-                            LstCurves.Remove(newCurveEnt);
+                            if (newCurveEnt == LstCurves[0]) removeFirst = true;
+                            else LstCurves.Remove(newCurveEnt);
                         }
                     }
                     else
@@ -117,12 +119,14 @@ namespace GalviLia.Geometry.Keep
                         {
                             tmpNewEnt.StartPoint.X = newCurveEnt.StartPoint.X;
                             tmpNewEnt.StartPoint.Y = newCurveEnt.StartPoint.Y;
-                            LstCurves.Remove(newCurveEnt);
+                            if (newCurveEnt == LstCurves[0]) removeFirst = true;
+                            else LstCurves.Remove(newCurveEnt);
                         }
                     }
                 }
                 newCurveEnt = tmpNewEnt;
             }
+            if (removeFirst) LstCurves.RemoveAt(0);
         }
         /// <summary>
         /// The distance between the chord midpoint and the arc midpoint is the arc's sagitta. Below
