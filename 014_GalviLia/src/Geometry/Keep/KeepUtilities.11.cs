@@ -67,10 +67,10 @@ namespace GalviLia.Geometry.Keep
             string ClickEntLigTyp = " ";
             // The first solid entry with a null line type forces every solid line to null
             // (continuous). Otherwise every solid line takes the line type of the first solid one.
-            foreach (var p in JTEM)
+            foreach (var p in JTEM.ToList())
             {
-                // Removing from the list being enumerated throws InvalidOperationException on the
-                // next step, so this line only runs safely when no entry has a null curve.
+                // The loop walks a copy of the list, so entries with a null curve can be removed
+                // from JTEM here.
                 if (p.Ic == null) JTEM.Remove(p);
                 // if 2 ou plusieurs types de lignes en contours --> continuous
                 if (p.SolidLine == true && p.LineTypeName == null)
@@ -827,13 +827,14 @@ namespace GalviLia.Geometry.Keep
                 }
             }
 
-            // Index 0 of this list is taken to be the outer contour, because simpleIC was put
-            // first, and it is skipped.
+            // The outer contour, added first below as simpleIC, is taken out of this list and of
+            // LstFinish whatever its colour.
             List<ICurve> LstFinishExt = Contours.Where(P => ((P as Entity).Color == KeepRGB[ColorsMapping.IDKEEPColors.CutCW] ||
                                                                 (P as Entity).Color == KeepRGB[ColorsMapping.IDKEEPColors.CutCCW] || 
                                                                 (P as Entity).Color == KeepRGB[ColorsMapping.IDKEEPColors.CutCW2] ||
                                                                 (P as Entity).Color == KeepRGB[ColorsMapping.IDKEEPColors.Open])).ToList();
-            LstFinishExt.RemoveAt(0);
+            LstFinishExt.Remove(simpleIC);
+            LstFinish.Remove(simpleIC);
           
             // For every closed inner cut contour, the reverse rule applies: marking and bending
             // pieces that fall inside the hole are removed, and pieces outside it are kept.
