@@ -183,14 +183,14 @@ namespace GalviLia.Geometry.Keep
                                 {
                                     if ((vv is Arc) && ((vv as Arc).Radius < krf))
                                     {
-                                        // The chords are added end-half first and start-half
-                                        // second, so the new segments run in reverse order within
-                                        // the rebuilt curve.
-                                        Line newL = new Line((vv as Arc).MidPoint, vv.EndPoint);
+                                        // The chords are added start-half first and end-half
+                                        // second, so the new segments keep the arc's direction
+                                        // within the rebuilt curve.
+                                        Line newL = new Line(vv.StartPoint, (vv as Arc).MidPoint);
                                         newL.Color = (vv as Entity).Color;
                                         newL.LayerName = (vv as Entity).LayerName;
                                         lstCurves.Add(newL);
-                                        newL = new Line(vv.StartPoint, (vv as Arc).MidPoint);
+                                        newL = new Line((vv as Arc).MidPoint, vv.EndPoint);
                                         newL.Color = (vv as Entity).Color;
                                         newL.LayerName = (vv as Entity).LayerName;
                                         lstCurves.Add(newL);
