@@ -343,7 +343,8 @@ namespace GalviLia.Geometry.Keep
 
                     // A square bounding box is the first filter; for example a 10 x 10.0005 box
                     // passes when _Tolerance is above 0.0005.
-                    if (Math.Abs(enti.BoxSize.X - enti.BoxSize.Y) < _Tolerance)
+                    if (Math.Abs(enti.BoxSize.X - enti.BoxSize.Y) < _Tolerance
+                        && jElt.Ic.StartPoint.DistanceTo(jElt.Ic.EndPoint) < _Tolerance)
                     {
                         bool IsNotCircle = false;
                         Point3D[] vert = ((Entity)jElt.Ic).Vertices;
