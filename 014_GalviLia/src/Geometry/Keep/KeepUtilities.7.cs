@@ -352,7 +352,7 @@ namespace GalviLia.Geometry.Keep
                     {
                         ListjEltsByColor.AddRange(LstInit);
                         ListjEltsByColor.AddRange(lstlineByColor);
-                        ListjEltsByColor = ListjEltsByColor.OrderBy(P => ((Line)P.Ic).Length()).ToList();
+                        ListjEltsByColor = ListjEltsByColor.OrderBy(P => ((Line)P.Ic).Length() + ((Line)P.Ic).BoxMin.X + ((Line)P.Ic).BoxMin.Y + ((Line)P.Ic).BoxMax.X + ((Line)P.Ic).BoxMax.Y).ToList();
                     }
                     else
                     {
@@ -364,7 +364,7 @@ namespace GalviLia.Geometry.Keep
                 else
                 {
                     ListjEltsByColor = lstlineByColor;
-                    ListjEltsByColor = ListjEltsByColor.OrderBy(P => ((Line)P.Ic).Length()).ToList();
+                    ListjEltsByColor = ListjEltsByColor.OrderBy(P => ((Line)P.Ic).Length() + ((Line)P.Ic).BoxMin.X + ((Line)P.Ic).BoxMin.Y + ((Line)P.Ic).BoxMax.X + ((Line)P.Ic).BoxMax.Y).ToList();
                 }
 
                 // Scans from the end and compares only with earlier entries. Removing the current
