@@ -304,7 +304,7 @@ namespace GalviLia.Geometry.Keep
                         max = _Tolerances[_X] * _Tolerances[_X];
                         if (_Tolerances[_X] > preciUse)
                         {
-                            preciUse = max;
+                            preciUse = _Tolerances[_X];
                         }
                     }
                     //' Sinon décochage avant de prendre contact avec boucle
@@ -328,6 +328,7 @@ namespace GalviLia.Geometry.Keep
                                     //' Permet de garder que au près la répète des lignes "fautive"
                                     //' sinon on ne récupère que la dernière qui est unique
                                     //' et du coup, on perd le contour
+                                    FlagLastSeg = false;
                                     for (int itemp = p; itemp <= j; itemp++)
                                     {
                                         _PointsTP.Add(_JointEltsPoint[itemp]);
@@ -774,15 +775,15 @@ namespace GalviLia.Geometry.Keep
 
         public bool IsContinuous(Model DevDeptModel, ICurve curve)
         {
-            string Name = (curve as Entity).LayerName;
-            // The line type is looked up by the entity's layer name. A line type with an empty
+            string Name = (curve as Entity).LineTypeName;
+            // The line type is looked up by the entity's line type name. A line type with an empty
             // pattern counts as continuous.
             if (DevDeptModel.LineTypes[Name].Pattern.Length == 0) return true;
             else return false;
         }
         public bool IsContinuous(Model DevDeptModel, Entity ent)
         {
-            string Name = ent.LayerName;
+            string Name = ent.LineTypeName;
             if (DevDeptModel.LineTypes[Name].Pattern.Length == 0) return true;
             else return false;
         }
