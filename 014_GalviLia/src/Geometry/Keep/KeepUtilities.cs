@@ -162,7 +162,7 @@ namespace GalviLia.Geometry.Keep
             }
             for (int i = Model.Entities.Count() - 1; i >= 0; i--)
             {
-                if ((Model.Entities[i].LayerName == "Cotation") && (Model.Entities[i].Color == System.Drawing.Color.Blue))
+                if ((Model.Entities[i].LayerName == "Cotation") && (((Model.Entities[i].ColorMethod == colorMethodType.byLayer) ? Model.Layers[Model.Entities[i].LayerName].Color : Model.Entities[i].Color).ToArgb() == System.Drawing.Color.Blue.ToArgb()))
                 {
                     Model.Entities[i].Selectable = false;
                 }
@@ -289,13 +289,12 @@ namespace GalviLia.Geometry.Keep
 
             try
             {
-                // Any exception raised while writing is swallowed, so a failed save gives no
-                // signal to the caller.
+                // Any exception raised while writing is passed on to the caller.
                 writeAutodesk.DoWork();
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
         #endregion
