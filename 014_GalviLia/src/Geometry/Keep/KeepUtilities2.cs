@@ -31,7 +31,7 @@ namespace GalviLia.Geometry.Keep {
 			// A single space means "no line type seen yet". Null means a solid element has no line
 			// type; that result wins and ends the scan.
 			string LineTypNameCtrExt = " ";
-			foreach (Data.JointElement JE in AllJntElts) {
+			foreach (Data.JointElement JE in AllJntElts.ToList()) {
 				if (JE.Ic == null) {
 					AllJntElts.Remove(JE);
 				}
