@@ -54,6 +54,9 @@ namespace GalviLia.Geometry.Lettering
                     case '|':
                         RetVal = "pipe";
                         break;
+                    case '*':
+                        RetVal = "asterisk";
+                        break;
                 } // switch Glyph
                 return RetVal;
             } // get GlyphCode
