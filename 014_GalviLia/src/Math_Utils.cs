@@ -102,12 +102,12 @@ namespace GalviLia
                 start_teta = teta_opt - tetaStep;
                 end_teta = teta_opt + tetaStep;
             }
-            // Turns the result so that the longer side lies along X. BoxSize is still written as
-            // found, so X is the narrower side when this branch runs.
+            // Turns the result so that the longer side lies along X. BoxSize is written to match,
+            // so X is always the longer side.
             if (w < h)
                 teta_opt -= (90 / 180.0) * Math.PI;
-            BoxSize.X = w;
-            BoxSize.Y = h;
+            BoxSize.X = Math.Max(w, h);
+            BoxSize.Y = Math.Min(w, h);
             return teta_opt;
         }
 
