@@ -86,7 +86,7 @@ namespace GalviLia.Texts.Informations
 
         /// <summary>
         /// Seeds every key that ChargeCartoucheTOL writes by index, such as MAT or DESC, so
-        /// PutValueMidPos does not hit a missing key. DELAY_* keys are not seeded.
+        /// PutValueMidPos does not hit a missing key. DELAY_* keys are seeded as well.
         /// </summary>
         private void InitDicoPF()
         {
@@ -111,6 +111,9 @@ namespace GalviLia.Texts.Informations
             AddCartouTxt("MAUTO", IxreZa.IxreZa.DefaultSettings.GetText(1895), "");
             AddCartouTxt("FAUTO", IxreZa.IxreZa.DefaultSettings.GetText(2007), "");
             AddCartouTxt("SHAPE", "Shape", "");
+            AddCartouTxt("DELAY_YEAR", IxreZa.IxreZa.DefaultSettings.GetText(241), "");
+            AddCartouTxt("DELAY_MONTH", IxreZa.IxreZa.DefaultSettings.GetText(241), "");
+            AddCartouTxt("DELAY_DAY", IxreZa.IxreZa.DefaultSettings.GetText(241), "");
         }
 
         /// <summary>
@@ -260,7 +263,7 @@ namespace GalviLia.Texts.Informations
                 {
                     symm = "2";
                 }
-                else if (testtEmp == strx || temp == stry || temp == "KEINE")
+                else if (testtEmp == strx || testtEmp == stry || testtEmp == "KEINE")
                 {
                     symm = "3";
                 }
@@ -320,8 +323,8 @@ namespace GalviLia.Texts.Informations
                 bTrouveTol = true;
             }
             // Due date in the form "A:yy M:mm J:dd". Year, month and day go into DELAY_YEAR,
-            // DELAY_MONTH and DELAY_DAY. Those keys are not seeded, so the assignment throws
-            // unless a caller added them; the catch then drops the date. The line still counts as
+            // DELAY_MONTH and DELAY_DAY. Those keys are seeded by InitDicoPF; if they are missing
+            // the assignment throws and the catch then drops the date. The line still counts as
             // found.
             if (ab.IndexOf(IxreZa.IxreZa.DefaultSettings.GetText(241)) == 0 || leCode == "#23")
             {
