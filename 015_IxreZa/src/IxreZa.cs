@@ -180,18 +180,17 @@ namespace IxreZa
 
         private void InitDrawingStyles()
         {
-            // Throws if the file is missing; DrawingStyleFilePath falls back to the .dae file but
-            // never checks that it exists.
-            string[] lines = File.ReadAllLines(this.DrawingStyleFilePath, System.Text.Encoding.Default);
+            // DrawingStyleFilePath falls back to the .dae file but never checks that it exists;
+            // a missing file gives an empty list.
+            string[] lines = File.Exists(this.DrawingStyleFilePath) ? File.ReadAllLines(this.DrawingStyleFilePath, System.Text.Encoding.Default) : new string[0];
             System.Text.RegularExpressions.Regex dsCheck = new System.Text.RegularExpressions.Regex(IxreZa.cstDrawingStylePattern);
             _DrawingStyles = new List<DrawingStyle>();
 
             foreach(string fileLine in lines)
             {
                 System.Text.RegularExpressions.Match lineMatch = dsCheck.Match(fileLine);
-                // Groups is never null, so this branch always runs: a line that does not match
-                // still adds a style with an empty name and pattern and colour 1.
-                if (lineMatch.Groups != null)
+                // A line that does not match the pattern is skipped.
+                if (lineMatch.Success)
                 {
                     // The default name is overwritten below by the Name group, so it never
                     // survives.
