@@ -478,19 +478,13 @@ namespace GalviLia.Geometry.Keep
                 foreach (Seg segB in CtrB.Segs)
                 {
                     Seg Seg2DB = segB;
-                    if (Seg2DA.pt1.Y <= Seg2DB.pt2.Y && Seg2DB.pt1.Y <= Seg2DA.pt2.Y
+                    if (Math.Min(Seg2DA.pt1.Y, Seg2DA.pt2.Y) <= Math.Max(Seg2DB.pt1.Y, Seg2DB.pt2.Y) && Math.Min(Seg2DB.pt1.Y, Seg2DB.pt2.Y) <= Math.Max(Seg2DA.pt1.Y, Seg2DA.pt2.Y)
                         && Math.Min(Seg2DA.pt1.X, Seg2DA.pt2.X) <= Math.Max(Seg2DB.pt1.X, Seg2DB.pt2.X)
                         && Math.Min(Seg2DB.pt1.X, Seg2DB.pt2.X) <= Math.Max(Seg2DA.pt1.X, Seg2DA.pt2.X)
                         && CCInterSegSeg(Seg2DA.pt1, Seg2DA.pt2, Seg2DB.pt1, Seg2DB.pt2, ref Int) == 2)
                     {
                         return true;
                     }
-
-                    // This relies on the segments of each outline being ordered by ascending pt1.Y
-                    // with pt1.Y <= pt2.Y. Once a B segment starts above the top of A, no later B
-                    // segment can meet it.
-                    if (Seg2DB.pt1.Y > Seg2DA.pt2.Y)
-                        break;
                 }
             }
             return false;
