@@ -97,5 +97,17 @@ namespace RalnefenUnfold.Tests
 
             Assert.Equal(new[] { "a.luf", "b.luf", "a.luf" }, RecentFiles.SRecentFiles);
         }
+
+        [Fact]
+        public void ValidFullFileNameShortensANameWhoseFolderEndsThreeBelowTheLimit()
+        {
+            string sFolder = new string('a', 247) + "\\";
+
+            string sOutput;
+            Assert.False(FileManagement.ValidFullFileName(sFolder + "plate.dxf", out sOutput));
+
+            Assert.True(sOutput.Length <= 250);
+            Assert.StartsWith(new string('a', 245) + "#1", sOutput);
+        }
     }
 }
