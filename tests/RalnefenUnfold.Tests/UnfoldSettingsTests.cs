@@ -109,5 +109,11 @@ namespace RalnefenUnfold.Tests
             Assert.True(sOutput.Length <= 250);
             Assert.StartsWith(new string('a', 245) + "#1", sOutput);
         }
+
+        [Fact]
+        public void StringToXMLKeepsCharactersAbove255()
+        {
+            Assert.Equal("T\u00F4le 2 \u20AC \u94A2", StringProcess.XMLToString(StringProcess.StringToXML("T\u00F4le 2 \u20AC \u94A2")));
+        }
     }
 }
