@@ -142,7 +142,7 @@ namespace UnfoldFileProcessing.Dimensions
             {
                 // Unlike GetDimensionText, this returns the raw override without the "<>"
                 // replacement or prefix and suffix.
-                if (!string.IsNullOrEmpty(ReferenceDim.TextOverride)) return ReferenceDim.TextOverride;
+                if (ReferenceDim != null && !string.IsNullOrEmpty(ReferenceDim.TextOverride)) return ReferenceDim.TextOverride;
                 return StringProcess.GetString(GetMeasurement());
             }
 
