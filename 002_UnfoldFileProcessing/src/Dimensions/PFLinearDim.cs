@@ -149,8 +149,8 @@ namespace UnfoldFileProcessing.Dimensions
             Vector3D dim2 = new Vector3D(proj1, proj2);
             dim2.Normalize();
 
-            // Sign applied to the arrow directions: with inside_if_fit set in the style the arrows
-            // are flipped relative to the other locations.
+            // Sign applied to the arrow directions: with inside_if_fit, set in the style or chosen
+            // below, the arrows are flipped relative to the other locations.
             double dimSubtr = 1;
             if (DimensionStyle.ArrowsLocation == elementPositionType.inside_if_fit) dimSubtr = -1;
 
@@ -164,6 +164,7 @@ namespace UnfoldFileProcessing.Dimensions
                     proj1.DistanceTo(proj2) < 4 * DimensionStyle.ArrowLength)
                 {
                     arrowLoc = elementPositionType.inside_if_fit;
+                    dimSubtr = -1;
                 }
             }
             else
@@ -293,11 +294,11 @@ namespace UnfoldFileProcessing.Dimensions
                         // runs beyond the first end, reaching under the text plus its offset;
                         // nearer proj2, it runs beyond the second end. Text inside the span leaves
                         // dictionaryLineLen at 0, so no leg is drawn.
-                        if (dim1TextDist + dim2TextDist > proj1.DistanceTo(proj2) && dim1TextDist < dim2TextDist)
+                        if (dim1TextDist + dim2TextDist > proj1.DistanceTo(proj2) + tolerance && dim1TextDist < dim2TextDist)
                         { liningright = true; dictionaryLineLen = dim1TextDist + textBoxWidth / 2 + DimensionStyle.TextOffset; }
                         else
                         {
-                            if (dim1TextDist + dim2TextDist > proj1.DistanceTo(proj2))
+                            if (dim1TextDist + dim2TextDist > proj1.DistanceTo(proj2) + tolerance)
                             { liningright = false; dictionaryLineLen = dim2TextDist + textBoxWidth / 2 + DimensionStyle.TextOffset; }
                         }
                         break;
