@@ -262,8 +262,10 @@ namespace UnfoldFileProcessing.FileIO.Writers
           }
 
           // The saved file is moved aside so the processed drawing can be written under the
-          // original name.
+          // original name; on an early return or an exception it is moved back.
           File.Move(this.FileName, tmpFileName);
+          try
+          {
           try
           {
             odDb = sys.readFile(tmpFileName);
@@ -275,7 +277,7 @@ namespace UnfoldFileProcessing.FileIO.Writers
           catch
           {
             // If a normal read throws, a recovery read is tried; if that also fails, the method
-            // returns and the file stays under the temporary name.
+            // returns and the file goes back under its own name.
             using (var stid = ss.createFile(tmpFileName, FileAccessMode.kFileRead, FileShareMode.kShareDenyNo))
             {
               try
@@ -325,9 +327,26 @@ namespace UnfoldFileProcessing.FileIO.Writers
           else odDb.writeFile(this.FileName, SaveType.kDxf, DwgVersion.vAC21);
 
           odDb.Dispose();
+          odDb = null;
           if (File.Exists(tmpFileName))
           {
             File.Delete(tmpFileName);
+          }
+          }
+          finally
+          {
+            if (odDb != null)
+            {
+              odDb.Dispose();
+            }
+            if (File.Exists(tmpFileName))
+            {
+              if (File.Exists(this.FileName))
+              {
+                File.Delete(this.FileName);
+              }
+              File.Move(tmpFileName, this.FileName);
+            }
           }
         }
       }
