@@ -18,8 +18,9 @@ namespace RalnefenUnfoldCore
     /// view), View3 (the side view the projection of the options gives: the left view for European, the
     /// right view for American) and View4 (an isometric view), side by side, each fold bent on its radius.
     /// Hidden lines are neither removed nor dashed: that is a renderer's work. 002's Insert4Views moves the
-    /// views left by their half width, the unfold's and a gap (its block's base point), as if both had one
-    /// centre: the views are laid with their centre on the unfold's (in X), so that they land on its left.
+    /// views (its block's base point) so that their centre lies right of the unfold's, by 1.1 times their
+    /// half width, the unfold's half width and two text heights; the views are laid with their centre on the
+    /// unfold's (in X).
     /// </summary>
     public static class FourViews
     {
