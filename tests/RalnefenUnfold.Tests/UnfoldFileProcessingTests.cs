@@ -16,9 +16,9 @@ namespace RalnefenUnfold.Tests
     {
         /// <summary>
         /// Sets the four UnfoldFileDraw* options, adds to the outline a hole of diameter 24 and two
-        /// bend lines, runs UnfoldToPROfirst with the given .PLI lines and reads the DXF it wrote.
+        /// bend lines, runs UnfoldToPROfirst with the given .PLI lines (and four-view file) and reads the DXF it wrote.
         /// </summary>
-        private static ReadAutodesk Export(bool bDraw, Entity[] outline, string[] pliLines, string outName, Dictionary<string, string> infos)
+        private static ReadAutodesk Export(bool bDraw, Entity[] outline, string[] pliLines, string outName, Dictionary<string, string> infos, string views4V = null)
         {
             // Without an install folder in the registry, IxreZa reads logicad3.dae and logicad.txe
             // from the current folder: the test host runs in the output folder, where the test
@@ -46,7 +46,7 @@ namespace RalnefenUnfold.Tests
                 model.Entities.Add(bend);
             }
 
-            UnfoldFileProcessingClass.UnfoldToPROfirst(Path.Combine(dir, "part.dxf"), pliFile, outFile, infos, null, null, null, model);
+            UnfoldFileProcessingClass.UnfoldToPROfirst(Path.Combine(dir, "part.dxf"), pliFile, outFile, infos, views4V, null, null, model);
 
             ReadAutodesk reader = new ReadAutodesk(outFile);
             reader.DoWork();
@@ -87,6 +87,24 @@ namespace RalnefenUnfold.Tests
             Assert.Empty(reader.Entities.OfType<Dimension>());
             Assert.Empty(reader.Entities.OfType<Text>());
             Assert.Equal(2, reader.Entities.OfType<Line>().Count());
+        }
+
+        [Fact]
+        public void UnfoldToPROfirstPutsTheFourViewsRightOfTheUnfold()
+        {
+            // A 40 x 20 views file centred on the 100 x 60 part, as 018's FourViews lays it.
+            string views = Path.Combine(Path.GetTempPath(), "UnfoldFileProcessingTests", "views.dxf");
+            Directory.CreateDirectory(Path.GetDirectoryName(views));
+            Point3D[] p = { new Point3D(30, 20), new Point3D(70, 20), new Point3D(70, 40), new Point3D(30, 40) };
+            new WriteAutodesk(new WriteAutodeskParams(p.Select((q, i) => (Entity)new Line(q, p[(i + 1) % 4])).ToList(), new LayerKeyedCollection(), new BlockKeyedCollection()), views).DoWork();
+            Entity[] outline = { new LinearPath(new[] { new Point3D(0, 0), new Point3D(100, 0), new Point3D(100, 60), new Point3D(0, 60), new Point3D(0, 0) }) };
+            ReadAutodesk reader = Export(false, outline, new[] { "90 R=2,5", "-45 R=1" }, "views_out", new Dictionary<string, string>(), views);
+
+            BlockReference reference = Assert.Single(reader.Entities.OfType<BlockReference>(), b => b.BlockName == "4Views");
+            devDept.Eyeshot.Environment.EvaluateBoundingBox(reference.Explode(reader.Blocks).ToList(), out Point3D viewsMin, out Point3D viewsMax);
+            devDept.Eyeshot.Environment.EvaluateBoundingBox(reader.Entities.Where(e => e != reference).ToList(), out Point3D unfoldMin, out Point3D unfoldMax);
+            Assert.True(viewsMin.X > unfoldMax.X);
+            Assert.Equal((unfoldMin.Y + unfoldMax.Y) / 2, (viewsMin.Y + viewsMax.Y) / 2, 6);
         }
     }
 }
