@@ -336,9 +336,9 @@ namespace UnfoldFileFormat
             Seg3d = new Segment3D(p5, p6);
 
             P1N = PtParaTriangle(P2t, P1t, P3t, decal);
-            if (P1N == null) P1N = P2t;
+            if (P1N == null) P1N = P1t;
             P2N = PtParaTriangle(P1t, P2t, P4t, decal);
-            if (P2N == null) P2N = P1t;
+            if (P2N == null) P2N = P2t;
 
             double pt_vx = 0;
             double angle;
