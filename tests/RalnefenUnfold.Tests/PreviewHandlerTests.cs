@@ -30,6 +30,8 @@ namespace RalnefenUnfold.Tests
             { "part.nc1", "ST\nORDER1\nDRAWING1\nPHASE1\nPART1\nS235JR\n1\nPL10\nB\n100.00\n50.00\n0.00\n0.00\n10.00\n"
                 + "AK\nv 0.00u 0.00 0.00\nv 100.00u 0.00 0.00\nv 100.00u 50.00 0.00\nv 0.00u 50.00 0.00\nv 0.00u 0.00 0.00\nEN\n" },
             { "part.3d162", "thick2\n0;0;0;0;1;0;50;0\n100;0;0;0;1;100;50;0\n" },
+            // Its two segments meet at (0, 50, 0), so the one face is a triangle.
+            { "triangle.3d162", "thick2\n0;0;0;0;1;0;50;0\n100;0;0;0;1;0;50;0\n" },
             // A backup file that is no DXF drawing.
             { "part.bak", "not a drawing\n" },
         };
@@ -39,6 +41,7 @@ namespace RalnefenUnfold.Tests
         [InlineData("part.geo", "100 x 50")]
         [InlineData("part.nc1", "100 x 50")]
         [InlineData("part.3d162", "100 x 50 x 2")]
+        [InlineData("triangle.3d162", "100 x 50 x 2")]
         [InlineData("part.luf", "100 x 50 x 3")]
         [InlineData("part.bak", "Invalid DXF file")]
         public void PreviewShowsTheOverallSizeOrThatTheFileIsInvalid(string fileName, string size)
