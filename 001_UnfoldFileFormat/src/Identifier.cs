@@ -332,9 +332,9 @@ namespace UnfoldFileFormat
                     if (iNamePos >= 0)
                     {
                         sDirectory = sInputFileName.Substring(0, iNamePos + 1);
-                        // A folder longer than 248 characters is cut to 245 and marked "#1".
-                        if (iNamePos > (247))
-                            sDirectory = sDirectory.Substring(0, (245)) + "#1";
+                        // A folder longer than 245 characters is cut to 242 and marked "#1\".
+                        if (iNamePos > (244))
+                            sDirectory = sDirectory.Substring(0, (242)) + "#1\\";
                     }
 
                     string sFile = sInputFileName.Substring(iNamePos + 1, sInputFileName.Length - iNamePos - 1);
