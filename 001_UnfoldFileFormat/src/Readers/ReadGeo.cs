@@ -710,7 +710,7 @@ namespace UnfoldFileFormat.Readers
                                         // Last() picks the circle just added. This only holds if
                                         // nothing else is added in between.
                                         cir = this.ReadEntities.Last<Entity>();
-                                        cir.LineTypeMethod = colorMethodType.byLayer;
+                                        cir.LineTypeMethod = colorMethodType.byEntity;
                                         cir.LineTypeName = lineTypeName;
                                     }
                                 }
@@ -730,7 +730,7 @@ namespace UnfoldFileFormat.Readers
                                 {
                                     Entity cir;
                                     cir = this.ReadEntities.Last<Entity>();
-                                    cir.LineTypeMethod = colorMethodType.byLayer;
+                                    cir.LineTypeMethod = colorMethodType.byEntity;
                                     cir.LineTypeName = lineTypeName;
                                 }
                             }
@@ -752,7 +752,7 @@ namespace UnfoldFileFormat.Readers
                         {
                             Entity cnt;
                             cnt = this.ReadEntities.Last<Entity>();
-                            cnt.LineTypeMethod = colorMethodType.byLayer;
+                            cnt.LineTypeMethod = colorMethodType.byEntity;
                             cnt.LineTypeName = lineTypeName;
                         }
                     }
@@ -771,7 +771,7 @@ namespace UnfoldFileFormat.Readers
                             {
                                 Entity cnt;
                                 cnt = this.ReadEntities.Last<Entity>();
-                                cnt.LineTypeMethod = colorMethodType.byLayer;
+                                cnt.LineTypeMethod = colorMethodType.byEntity;
                                 cnt.LineTypeName = lineTypeName;
                             }
                         }
@@ -785,7 +785,7 @@ namespace UnfoldFileFormat.Readers
                             {
                                 Entity cnt;
                                 cnt = this.ReadEntities.Last<Entity>();
-                                cnt.LineTypeMethod = colorMethodType.byLayer;
+                                cnt.LineTypeMethod = colorMethodType.byEntity;
                                 cnt.LineTypeName = lineTypeName;
                             }
                         }
