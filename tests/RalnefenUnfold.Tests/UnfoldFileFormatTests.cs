@@ -51,12 +51,20 @@ namespace RalnefenUnfold.Tests
             Assert.Contains("<PartName>Bracket</PartName>", xml);
             Assert.Contains("<Quantity>4</Quantity>", xml);
             Assert.Contains("<MaterialTone>S235</MaterialTone>", xml);
+            Assert.Single(System.Xml.Linq.XDocument.Load(sXml).Root.Elements("Part"));
 
             ExportManager.ReadQLU(sQlu, out List<string> lFiles, out List<List<PartDetectionTreeItem>> read);
             PartDetectionTreeItem readPart = read.Single().Single();
             Assert.Equal("BLOCK_1", readPart.PartName);
             Assert.Equal("Bracket", readPart.AliasName);
             Assert.Equal(4, readPart.Quantity);
+        }
+
+        [Fact]
+        public void StandardOfAPartNameIsFoundAfterItsLettersInsideAWord()
+        {
+            PartDetectionUtilities.DetectModelType("Armature M8", out string sModel, out string sType);
+            Assert.Equal("M 8", sType);
         }
 
         [Fact]
