@@ -188,7 +188,7 @@ namespace UnfoldFileFormat
             Plane plan;
             // Closed inner contours can contain null entries, which are dropped before building
             // the surface.
-            IEnumerable<ICurve> localIntContour2 = localClosedIntContour.Where(x => x != null);
+            IEnumerable<ICurve> localIntContour2 = localClosedIntContour?.Where(x => x != null) ?? new List<CompositeCurve>();
 
             // The outer contour must be first in the list, ahead of the holes.
             intContours.Add(localExtContour);
