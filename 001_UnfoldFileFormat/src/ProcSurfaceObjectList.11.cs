@@ -819,9 +819,10 @@ namespace UnfoldFileFormat
             {
                 if (CustomLib2D.IsClosedCurve(v))
                 {
-                    // Every closed interior curve is reversed without checking its orientation. It
-                    // ends up opposite to its input direction, not tested against the exterior.
-                    v.Reverse(); // //on changre le sens de rotation des contours intérieurs
+                    // Every closed interior curve is made to run clockwise in the exterior's plane,
+                    // so opposite to the exterior.
+                    if (!MathUtils.IsPlanarCurveOrientedClockwise(v, new Plane(v.StartPoint, -1 * vObjectDepthDirection)))
+                        v.Reverse(); // //on changre le sens de rotation des contours intérieurs
                     intContour.Add(v);
                 }
             }
