@@ -258,5 +258,24 @@ namespace RalnefenUnfold.Tests
             vm.CMDRedo.Execute(null);
             Assert.Single(ProcSurfaceObjectList.ProcSurfObj);
         }
+
+        [Fact]
+        public void DxfHoleRunsOppositeToTheOutline()
+        {
+            NewViewModel();
+            string sFileName = Path.Combine(_sFolder, "hole.dxf");
+            string sDxf = "0\nSECTION\n2\nTABLES\n0\nTABLE\n2\nLAYER\n0\nLAYER\n2\n0\n70\n0\n62\n7\n6\nCONTINUOUS\n0\nENDTAB\n0\nENDSEC\n0\nSECTION\n2\nENTITIES\n";
+            double[] x = { 0, 100, 100, 0 }, y = { 0, 0, 50, 50 };
+            for (int i = 0; i < 4; i++)
+                sDxf += string.Format("0\nLINE\n8\n0\n10\n{0}\n20\n{1}\n11\n{2}\n21\n{3}\n", x[i], y[i], x[(i + 1) % 4], y[(i + 1) % 4]);
+            File.WriteAllText(sFileName, sDxf + "0\nCIRCLE\n8\n0\n10\n30\n20\n25\n40\n5\n0\nENDSEC\n0\nEOF\n");
+
+            ProcSurfaceObjectList.LoadDXF(sFileName, Vector3D.AxisZ, out ICurve outline, out List<ICurve> holes);
+
+            // Seen against the depth, the outline runs counterclockwise and the hole clockwise.
+            Plane plane = new Plane(Point3D.Origin, -1 * Vector3D.AxisZ);
+            Assert.False(MathUtils.IsPlanarCurveOrientedClockwise(outline, plane));
+            Assert.True(MathUtils.IsPlanarCurveOrientedClockwise(Assert.Single(holes), plane));
+        }
     }
 }
