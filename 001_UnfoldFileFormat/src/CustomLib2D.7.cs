@@ -252,9 +252,8 @@ namespace UnfoldFileFormat
 					    || CustomLib3D.DistanceTo(v3_1, 1d * vParallelTest) < _dTolerance
 					)
 					{
-						// The division has no guard, so a v3 whose components sum to zero divides
-						// by zero.
-						double dNorm3_2 = (v3_2.X + v3_2.Y + v3_2.Z) / (v3.X + v3.Y + v3.Z);
+						// v3_2 and v3 are parallel here, so their ratio comes from the projection.
+						double dNorm3_2 = Vector3D.Dot(v3_2, v3) / Vector3D.Dot(v3, v3);
 
 						if (dNorm3_2 > -_dTolerance
 						    && dNorm3_2 < 1 + _dTolerance)
@@ -278,10 +277,8 @@ namespace UnfoldFileFormat
 				{
 					Vector3D v0P2Mod = v0P0P0.Clone() as Vector3D;
 					
-					v0P2Mod.Normalize();
+					v0P2Mod.Normalize(); v2.Normalize();
 
-					// v2 is not normalized while v0P2Mod is, so this comparison can only hold when
-					// segB has a length of about 1.
 					if (CustomLib3D.DistanceTo(v2, -1 * v0P2Mod) < _dTolerance)
 					{
 						double dNorm3_2 = Math.Sqrt((v3P0P0.X * v3P0P0.X + v3P0P0.Y * v3P0P0.Y + v3P0P0.Z * v3P0P0.Z) / (v3.X * v3.X + v3.Y * v3.Y + v3.Z * v3.Z));
