@@ -172,9 +172,11 @@ namespace GalviLia.Geometry
                 else if (refCurve.GetType().Name == "Arc")
                 {
                     Arc inArc = refCurve as Arc;
-                    // Rebuilt through three points, so the arc always passes through the old
-                    // midpoint; that point must still lie on the remaining part.
-                    subCurve = new Arc(pNewStart, inArc.MidPoint, inArc.EndPoint, false); // no need to determine, the orientation is reversed
+                    double tStart;
+                    inArc.ClosestPointTo(pNewStart, out tStart);
+                    // Rebuilt through three points: the middle one lies halfway between pNewStart
+                    // and the old end point, so it stays on the remaining part.
+                    subCurve = new Arc(pNewStart, inArc.PointAt((tStart + inArc.Domain.t1) / 2.0), inArc.EndPoint, false); // no need to determine, the orientation is reversed
                 }
                 else if (refCurve.GetType().Name == "Curve")
                 {
@@ -2293,11 +2295,7 @@ namespace GalviLia.Geometry
             else
                 t1 = (p2[1] - p1[1] + v2[1] * t) / v1[1];
 
-            double t2;
-            if (Math.Abs(v1[0]) > Math.Abs(v1[2]))
-                t2 = (p2[0] - p1[0] + v2[0] * t) / v1[0];
-            else
-                t2 = (p2[2] - p1[2] + v2[2] * t) / v1[2];
+            double t2 = p2[2] - p1[2] + v2[2] * t - v1[2] * t1;
 
             Res[0] = p1[0] + v1[0] * t1;
             Res[1] = p1[1] + v1[1] * t1;
