@@ -382,9 +382,8 @@ namespace UnfoldFileFormat.Readers
             {
                 //recup parametres pour creer la ligne
                 Match m = ParsingExpression.Match(ContentElement);
-                // Groups is never null. Since every group in the pattern may match empty, a line
-                // with no usable fields still passes, and its unparsed numbers stay at 0.
-                if (m.Groups != null)
+                // Rows that do not match the pattern are skipped.
+                if (m.Success)
                 {
                     var ListeGroupes = ParsingExpression.GetGroupNames();
                     double X = 0.0; // position
@@ -511,7 +510,7 @@ namespace UnfoldFileFormat.Readers
             {
                 //recup parametres pour creer la ligne
                 Match m = ParsingExpression.Match(ContentElement);
-                if (m.Groups != null)
+                if (m.Success)
                 {
                     var ListeGroupes = ParsingExpression.GetGroupNames();
                     var X = 0.0;
@@ -667,7 +666,7 @@ namespace UnfoldFileFormat.Readers
                             Cotours.Add(new Eyeshot.Entities.Line(PCenter.Clone() as Geometry.Point3D, PCenter + DHoriz));
                             Cotours.Add(new Eyeshot.Entities.Line(PCenter + DHoriz, PCenter + DHoriz + DVertical));
                             Cotours.Add(new Eyeshot.Entities.Line(PCenter + DHoriz + DVertical, PCenter + DVertical));
-                            Cotours.Add(new Eyeshot.Entities.Line(PCenter + DVertical, PCenter));
+                            Cotours.Add(new Eyeshot.Entities.Line(PCenter + DVertical, PCenter.Clone() as Geometry.Point3D));
                         }
 
                         if (Cotours.Count > 0)
