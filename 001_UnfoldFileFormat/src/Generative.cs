@@ -739,10 +739,10 @@ namespace UnfoldFileFormat
                                     }
                                     else
                                     {
-                                        // A fillet that could not be built stops the whole
-                                        // construction. The block keeps only the surfaces added so
-                                        // far, and the axes are not coloured.
-                                        return;
+                                        // A fillet that could not be built ends this run. The
+                                        // block keeps the surfaces added so far, and the axes are
+                                        // still added.
+                                        break;
                                     }
                                 }
                         }
