@@ -716,8 +716,8 @@ namespace GalviLia.FileIO.Readers
 
                                 BlockTremie.Entities.Add(PlaneSurf.S_Int);
                                 BlockTremie.Entities.Add(PlaneSurf.S_Ext);
-                                BlockTremie.Entities.Add(PlaneSurf.S_Up);
-                                BlockTremie.Entities.Add(PlaneSurf.S_Down);
+                                if (PlaneSurf.S_Up != null) BlockTremie.Entities.Add(PlaneSurf.S_Up);
+                                if (PlaneSurf.S_Down != null) BlockTremie.Entities.Add(PlaneSurf.S_Down);
                                 // The end caps of the whole outline are left off when it is closed
                                 // and has no gap, because the first and last plates meet there.
                                 if (i2 == 0)
@@ -755,6 +755,7 @@ namespace GalviLia.FileIO.Readers
                                 {
                                     if ((i2 + 2) < LiSegCorrect.Count())
                                     {
+                                        PlaneSurf2.S_Int = null;
                                         FilletRadiusTwoQuads(LiSegCorrect[i2], LiSegCorrect[i2 + 1], LiSegCorrect[i2 + 2],
                                                              ref PlaneSurf2,
                                                              out P3N, out P4N, out P1N, out P2N,
@@ -783,8 +784,8 @@ namespace GalviLia.FileIO.Readers
                                             Plane3D(P1, P2, P4N, P3N, false, -depth, ref PlaneSurf);
                                             BlockTremierep.Entities.Add(PlaneSurf.S_Int);
                                             BlockTremierep.Entities.Add(PlaneSurf.S_Ext);
-                                            BlockTremierep.Entities.Add(PlaneSurf.S_Up);
-                                            BlockTremierep.Entities.Add(PlaneSurf.S_Down);
+                                            if (PlaneSurf.S_Up != null) BlockTremierep.Entities.Add(PlaneSurf.S_Up);
+                                            if (PlaneSurf.S_Down != null) BlockTremierep.Entities.Add(PlaneSurf.S_Down);
                                             NewP1p = P1N;
                                             NewP2p = P2N;
                                             // When the next bend would run past the span end, the
@@ -797,8 +798,8 @@ namespace GalviLia.FileIO.Readers
                                                 Plane3D(NewP1p, NewP2p, LiSegCorrect[i2 + 1].P1, LiSegCorrect[i2 + 1].P0, false, -depth, ref PlaneSurf);
                                                 BlockTremierep.Entities.Add(PlaneSurf.S_Int);
                                                 BlockTremierep.Entities.Add(PlaneSurf.S_Ext);
-                                                BlockTremierep.Entities.Add(PlaneSurf.S_Up);
-                                                BlockTremierep.Entities.Add(PlaneSurf.S_Down);
+                                                if (PlaneSurf.S_Up != null) BlockTremierep.Entities.Add(PlaneSurf.S_Up);
+                                                if (PlaneSurf.S_Down != null) BlockTremierep.Entities.Add(PlaneSurf.S_Down);
                                                 i2 = Math.Abs(LiFlagCompute[i + 1]);
                                             }
                                             // second plan objet
