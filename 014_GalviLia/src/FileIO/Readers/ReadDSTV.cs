@@ -468,7 +468,7 @@ namespace GalviLia.FileIO.Readers
                                 if (!String.IsNullOrEmpty(linetype))
                                 {
                                     Entity lastEntity= ReadEntities.Last();
-                                    lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                    lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                     lastEntity.LineTypeName = linetype;
                                 }
                                 ExternalContourDrawn = true;
@@ -504,7 +504,7 @@ namespace GalviLia.FileIO.Readers
                                 if (!String.IsNullOrEmpty(linetype))
                                 {
                                     Entity lastEntity= ReadEntities.Last();
-                                    lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                    lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                     lastEntity.LineTypeName = linetype;
                                 }
                             }
@@ -654,7 +654,7 @@ namespace GalviLia.FileIO.Readers
                             if (!String.IsNullOrEmpty(linetype))
                             {
                                 Entity lastEntity= ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = linetype;
                             }
                             CheckColor(BlockName, out BlockColor, out ContourLayerName);
@@ -662,7 +662,7 @@ namespace GalviLia.FileIO.Readers
                             if (!String.IsNullOrEmpty(linetype))
                             {
                                 Entity lastEntity= ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = linetype;
                             }
                         }
@@ -672,7 +672,7 @@ namespace GalviLia.FileIO.Readers
                             if (!String.IsNullOrEmpty(linetype))
                             {
                                 Entity lastEntity= ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = linetype;
                             }
                         }
@@ -696,7 +696,7 @@ namespace GalviLia.FileIO.Readers
                                 if (!String.IsNullOrEmpty(linetype))
                                 {
                                     Entity lastEntity= ReadEntities.Last();
-                                    lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                    lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                     lastEntity.LineTypeName = linetype;
                                 }
                             }
@@ -745,7 +745,7 @@ namespace GalviLia.FileIO.Readers
                             if (!String.IsNullOrEmpty(linetype))
                             {
                                 Entity lastEntity= ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = linetype;
                             }
                         }
@@ -800,7 +800,7 @@ namespace GalviLia.FileIO.Readers
                     if (!String.IsNullOrEmpty(linetype))
                     {
                         Entity lastEntity= ReadEntities.Last();
-                        lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                        lastEntity.LineTypeMethod = colorMethodType.byEntity;
                         lastEntity.LineTypeName = linetype;
                     }
                 }
