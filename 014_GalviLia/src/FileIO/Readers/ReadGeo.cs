@@ -849,7 +849,7 @@ namespace GalviLia.FileIO.Readers
                                     // Line type is set on the entity just added, which relies on
                                     // AddEntity appending to ReadEntities.
                                     Entity lastEntity = ReadEntities.Last();
-                                    lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                    lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                     lastEntity.LineTypeName = LayerType;
                                 }
                             }
@@ -866,7 +866,7 @@ namespace GalviLia.FileIO.Readers
                         if (!string.IsNullOrEmpty(LayerType))
                         {
                             Entity lastEntity = ReadEntities.Last();
-                            lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                            lastEntity.LineTypeMethod = colorMethodType.byEntity;
                             lastEntity.LineTypeName = LayerType;
                         }
                     }
@@ -883,7 +883,7 @@ namespace GalviLia.FileIO.Readers
                             if (!string.IsNullOrEmpty(LayerType))
                             {
                                 Entity lastEntity = ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = LayerType;
                             }
                         }
@@ -895,7 +895,7 @@ namespace GalviLia.FileIO.Readers
                             if (!string.IsNullOrEmpty(LayerType))
                             {
                                 Entity lastEntity = ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = LayerType;
                             }
                         }
