@@ -546,7 +546,7 @@ namespace GalviLia.FileIO.Readers
             foreach (var item in Content)
             {
                 Match PatternFound = regExp.Match(item);
-                if ((PatternFound).Groups != null)
+                if (PatternFound.Success)
                 {
                     var groupNames = regExp.GetGroupNames();
                     double X = 0;
