@@ -73,15 +73,15 @@ namespace UnfoldFileProcessing
 		/// </summary>
 		private static List<DrawingStyle> PreselectionsPF = PROFIRSTSettings.DrawingStyles;
 
-		private static MivaNixStyle dimStyle = null;
+		private static PFDimStyle dimStyle = null;
 
 		private static Model newModel = null;
 
 		#region Methods
 		static UnfoldFileProcessingClass()
 		{
-			MivaNixStyle.colorMgr = LineTypesManager._colorMgr;
-			dimStyle = new MivaNixStyle();
+			PFDimStyle.colorMgr = LineTypesManager._colorMgr;
+			dimStyle = new PFDimStyle();
 			dimStyle.RefreshSettings();
 
 			foreach (var item in PreselectionsPF)
@@ -844,7 +844,7 @@ namespace UnfoldFileProcessing
 					Point3D maxOrigin = null;
 					Point3D minModel = null;
 					Point3D maxModel = null;
-					List<Entity> entitiesSansDim = newModel.Entities.Where(x => x.Visible && !(x is Text) && !(x is MultilineText) && !(x is MivaNix) && !(x is Dimension)).ToList();
+					List<Entity> entitiesSansDim = newModel.Entities.Where(x => x.Visible && !(x is Text) && !(x is MultilineText) && !(x is PFDim) && !(x is Dimension)).ToList();
 					newModel.Entities.Regen();
 					Environment.EvaluateBoundingBox(entitiesSansDim, out minOrigin, out maxOrigin);
 					Environment.EvaluateBoundingBox(newModel.Entities, out minModel, out maxModel);
@@ -989,7 +989,7 @@ namespace UnfoldFileProcessing
 			Point3D max = null;
 			Point3D origCartouche = null;
 			Point3D termCartouche = null;
-			List<Entity> entitiesSaufTexte = model.Entities.Where(x => x.Visible && !(x is Text) && !(x is MultilineText) && !(x is MivaNix) && !(x is Dimension)).ToList();
+			List<Entity> entitiesSaufTexte = model.Entities.Where(x => x.Visible && !(x is Text) && !(x is MultilineText) && !(x is PFDim) && !(x is Dimension)).ToList();
 			if (entitiesSaufTexte == null || entitiesSaufTexte.Count() == 0)
 			{
 				return;
@@ -1532,8 +1532,8 @@ namespace UnfoldFileProcessing
 				return;
 			}
 
-			MivaNixStyle dimStyle = new MivaNixStyle();
-			MivaNixStyle.colorMgr = LineTypesManager._colorMgr;
+			PFDimStyle dimStyle = new PFDimStyle();
+			PFDimStyle.colorMgr = LineTypesManager._colorMgr;
 
 			if (!dimStyle.IsInitialized)
 			{

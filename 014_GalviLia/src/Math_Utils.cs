@@ -299,13 +299,13 @@ namespace GalviLia
 
             if (SelectedEntities != null && SelectedEntities.Count() > 0)
             {
-                // Explodes block references, nested ones included, until none remain. MivaNix
+                // Explodes block references, nested ones included, until none remain. PFDim
                 // is a BlockReference but is kept whole. This modifies the caller's list in place.
-                while (SelectedEntities.Any(x => x is BlockReference && !(x is MivaNix)))
+                while (SelectedEntities.Any(x => x is BlockReference && !(x is PFDim)))
                 {
                     List<Entity> explodedRef = new List<Entity>();
                     List<Entity> toRemove = new List<Entity>();
-                    foreach (Entity ent in SelectedEntities.Where(x => x is BlockReference && !(x is MivaNix)).ToList())
+                    foreach (Entity ent in SelectedEntities.Where(x => x is BlockReference && !(x is PFDim)).ToList())
                     {
                         explodedRef.AddRange((ent as BlockReference).Explode(model.Blocks, true, false, null));
                         toRemove.Add(ent);
@@ -317,7 +317,7 @@ namespace GalviLia
                 IEnumerable<Entity> entitiesToConsider;
                 if (WithoutDimensions)
                 {
-                    entitiesToConsider = SelectedEntities.Where(x => !(x is MivaNix));
+                    entitiesToConsider = SelectedEntities.Where(x => !(x is PFDim));
                 }
                 else
                 {

@@ -335,7 +335,7 @@ namespace GalviLia
         /// <summary>
         /// Obtient les paramètres de dimensionnement.
         /// </summary>
-        public MivaNixStyle DimensionStyle { get; private set; }
+        public PFDimStyle DimensionStyle { get; private set; }
 
         /// <summary>
         /// Obtient les paramètres du module d'auto-dimensionnement.
@@ -361,12 +361,12 @@ namespace GalviLia
             this.SelectionColorInt = IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "CouleurSelection", "6");
             this.HighlightColorInt = IxreZa.DefaultSettings.GetGALVALIASetting("Settings", "CouleurSurbrillance", "4");
 
-            // Must come before the MivaNixStyle constructor, which reads colours through this
+            // Must come before the PFDimStyle constructor, which reads colours through this
             // static manager.
-            MivaNixStyle.colorMgr = colorMgr;
+            PFDimStyle.colorMgr = colorMgr;
             // New style and auto-dimension objects replace the old ones on every load, so
             // references held elsewhere keep the former settings.
-            this.DimensionStyle = new MivaNixStyle();
+            this.DimensionStyle = new PFDimStyle();
             this.AutoDimensionSettings = new PFAutoDimensionSettings();
         }
 
@@ -375,7 +375,7 @@ namespace GalviLia
         /// </summary>
         public PFCADSettings()
         {
-            // Replaces the static manager shared by all instances and by MivaNixStyle,
+            // Replaces the static manager shared by all instances and by PFDimStyle,
             // reloading the palette each time an instance is built.
             colorMgr = new global::ACADColorMgr.ColorManager();
             // The palette file is read from the install path; it must be loaded before

@@ -12,7 +12,7 @@ using Block = devDept.Eyeshot.Block;
 namespace UnfoldFileProcessing.Dimensions
 {
     [Serializable()]
-    public class PFDiametricDim : MivaNix
+    public class PFDiametricDim : PFDim
     {
         #region Constructor
 
@@ -24,7 +24,7 @@ namespace UnfoldFileProcessing.Dimensions
         /// <param name="orientedCircle">Circle measured by diameter dimension.</param>
         /// <param name="dimLinePosition">Position of dimension line.</param>
         /// <param name="BlkName">Clone block name.</param>
-        public static PFDiametricDim CreateNewClone(Environment model, CADSettings.MivaNixStyle style, Circle orientedCircle, Point3D dimLinePosition,  string BlkName)
+        public static PFDiametricDim CreateNewClone(Environment model, CADSettings.PFDimStyle style, Circle orientedCircle, Point3D dimLinePosition,  string BlkName)
         {
             // Unlike CreateNew, this does not regenerate geometry; it reuses the block already
             // registered under BlkName, so that block must exist in model.Blocks.
@@ -38,7 +38,7 @@ namespace UnfoldFileProcessing.Dimensions
             return dim;
         }
 
-        public static PFDiametricDim CreateNew(Environment model, CADSettings.MivaNixStyle style, Circle orientedCircle, Point3D dimLinePosition)
+        public static PFDiametricDim CreateNew(Environment model, CADSettings.PFDimStyle style, Circle orientedCircle, Point3D dimLinePosition)
         {
             // The suffix scan starts after the count of existing "Dimension - " blocks and steps
             // up until a free name is found, so gaps or deleted blocks never produce a duplicate
@@ -203,9 +203,9 @@ namespace UnfoldFileProcessing.Dimensions
                 {
                     cAlignment = DimensionStyle.ArrowsLocation;
                 }
-                BlockReference arBlockReference = MivaNix.GetArrow(radDimPoint1, -1 * normalVec, cAlignment, DimensionStyle, refDim.LayerName, model, ref centerEntPoint1, ref endEntPoint1);
+                BlockReference arBlockReference = PFDim.GetArrow(radDimPoint1, -1 * normalVec, cAlignment, DimensionStyle, refDim.LayerName, model, ref centerEntPoint1, ref endEntPoint1);
                 diaDimBlk.Entities.Add(arBlockReference);
-                arBlockReference = MivaNix.GetArrow(radDimPoint2, normalVec, cAlignment, DimensionStyle, refDim.LayerName, model, ref centerEntPoint2, ref endEntPoint2);
+                arBlockReference = PFDim.GetArrow(radDimPoint2, normalVec, cAlignment, DimensionStyle, refDim.LayerName, model, ref centerEntPoint2, ref endEntPoint2);
                 diaDimBlk.Entities.Add(arBlockReference);
 
 
@@ -284,9 +284,9 @@ namespace UnfoldFileProcessing.Dimensions
                     }
                 }
                 #endregion
-                BlockReference arBlockReference = MivaNix.GetArrow(radDimPoint1, normalVec, elementPositionType.Inside, DimensionStyle, refDim.LayerName, model, ref centerEntPoint1, ref endEntPoint1);
+                BlockReference arBlockReference = PFDim.GetArrow(radDimPoint1, normalVec, elementPositionType.Inside, DimensionStyle, refDim.LayerName, model, ref centerEntPoint1, ref endEntPoint1);
                 diaDimBlk.Entities.Add(arBlockReference);
-                arBlockReference = MivaNix.GetArrow(radDimPoint2, -1 * normalVec, elementPositionType.Inside, DimensionStyle, refDim.LayerName, model, ref centerEntPoint2, ref endEntPoint2);
+                arBlockReference = PFDim.GetArrow(radDimPoint2, -1 * normalVec, elementPositionType.Inside, DimensionStyle, refDim.LayerName, model, ref centerEntPoint2, ref endEntPoint2);
                 diaDimBlk.Entities.Add(arBlockReference);
 
                 Line lineEnt = new Line(centerEntPoint1, centerEntPoint2);

@@ -16,13 +16,13 @@ using Environment = devDept.Eyeshot.Environment;
 namespace UnfoldFileProcessing.Dimensions
 {
     [Serializable]
-    public class PFLinearDim : MivaNix
+    public class PFLinearDim : PFDim
     {
         /// <summary>
         /// Builds a copy that reuses the given block name and the model's existing block instead of
         /// regenerating it, so the clone shares the source's block.
         /// </summary>
-        protected static PFLinearDim CreateNewClone(Environment model, MivaNixStyle style, Plane drawingPlane, Point3D extLine1,
+        protected static PFLinearDim CreateNewClone(Environment model, PFDimStyle style, Plane drawingPlane, Point3D extLine1,
             Point3D extLine2, Point3D dimLinePosition, String BlkName)
         {
             PFLinearDim dim = new PFLinearDim(Point3D.Origin, BlkName, 0) 
@@ -40,7 +40,7 @@ namespace UnfoldFileProcessing.Dimensions
         /// </summary>
         /// <param name="model">The Eyeshot Model in which the dimension will be added</param>
         /// <param name="style">The dimension style</param>
-        public static PFLinearDim CreateNew(Environment model, MivaNixStyle style, Plane drawingPlane, Point3D extLine1, Point3D extLine2, Point3D dimLinePosition)
+        public static PFLinearDim CreateNew(Environment model, PFDimStyle style, Plane drawingPlane, Point3D extLine1, Point3D extLine2, Point3D dimLinePosition)
         {
             // Numbering starts after the count of existing "Dimension - " blocks and moves on
             // while a name is taken, so the new block name never clashes with an existing block.

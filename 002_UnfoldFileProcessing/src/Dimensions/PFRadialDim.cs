@@ -18,7 +18,7 @@ namespace UnfoldFileProcessing.Dimensions
   /// Radiam dimnesion
   /// </summary>
   [Serializable]
-  public class PFRadialDim : MivaNix
+  public class PFRadialDim : PFDim
   {
     /// <summary>
     /// Cree un clone
@@ -29,7 +29,7 @@ namespace UnfoldFileProcessing.Dimensions
     /// <param name="dimLinePosition">Position</param>
     /// <param name="BlkName">Nom du bloc</param>
     /// <returns>Dimension</returns>
-    protected static PFRadialDim CreateNewClone(devDept.Eyeshot.Environment model, MivaNixStyle style, Circle orientedArc, Point3D dimLinePosition, string BlkName)
+    protected static PFRadialDim CreateNewClone(devDept.Eyeshot.Environment model, PFDimStyle style, Circle orientedArc, Point3D dimLinePosition, string BlkName)
     {
       // The clone reuses the existing block by name instead of regenerating it, so the copy shares
       // the source's block geometry and requires that block to already exist in the model.
@@ -51,7 +51,7 @@ namespace UnfoldFileProcessing.Dimensions
     /// <param name="orientedArc">Cercle</param>
     /// <param name="dimLinePosition">Position de la ligne de dimension</param>
     /// <returns>Dimension radial</returns>
-    public static PFRadialDim CreateNew(devDept.Eyeshot.Environment model, MivaNixStyle style, Circle orientedArc, Point3D dimLinePosition)
+    public static PFRadialDim CreateNew(devDept.Eyeshot.Environment model, PFDimStyle style, Circle orientedArc, Point3D dimLinePosition)
     {
       // The counter starts from the number of blocks already using the prefix, then advances until
       // the name is free, so gaps or deleted blocks never cause a name collision.

@@ -16,13 +16,13 @@ namespace GalviLia.Dimensions
     /// kept in ReferenceDim.
     /// </summary>
     [System.Serializable]
-    public class PFAngularDim : MivaNix
+    public class PFAngularDim : PFDim
     {
         /// <summary>
         /// Reuses BlkName and the block already stored under that name in the model, so that block
         /// must already exist. No regeneration is done here.
         /// </summary>
-        protected static GalviLia.Dimensions.PFAngularDim CreateNewClone(Environment model, MivaNixStyle style, Plane plane, Point3D Extline1, Point3D ExtLine2, Point3D dimPosition, string BlkName)
+        protected static GalviLia.Dimensions.PFAngularDim CreateNewClone(Environment model, PFDimStyle style, Plane plane, Point3D Extline1, Point3D ExtLine2, Point3D dimPosition, string BlkName)
         {
             GalviLia.Dimensions.PFAngularDim NewDimension = new GalviLia.Dimensions.PFAngularDim(Point3D.Origin, BlkName, 0.0)
             {
@@ -46,7 +46,7 @@ namespace GalviLia.Dimensions
         /// skips names already taken. For example, with blocks 1, 2 and 4 the count is 3, so it
         /// tries 4, which is taken, and then uses 5.
         /// </summary>
-        public static GalviLia.Dimensions.PFAngularDim CreateNew(Environment model, MivaNixStyle style, Plane plane, Point3D Extline1, Point3D ExtLine2, Point3D dimPosition)
+        public static GalviLia.Dimensions.PFAngularDim CreateNew(Environment model, PFDimStyle style, Plane plane, Point3D Extline1, Point3D ExtLine2, Point3D dimPosition)
         {
             // On génére un nom de blocks unique.
             int nextRadDimIndex = (from x in model.Blocks where x.Name.StartsWith("Dimension - ") select x).Count();
@@ -122,7 +122,7 @@ namespace GalviLia.Dimensions
         }
         #endregion // CloneableInterface
 
-        // Overriden from MivaNix
+        // Overriden from PFDim
         protected override void RegenBlock(Environment model)
         {
             // Without a reference there is no geometry to build, so this throws instead of
@@ -286,7 +286,7 @@ namespace GalviLia.Dimensions
             }
 
             // Première flèche
-            BlockReference arrow = MivaNix.GetArrow(EP1,
+            BlockReference arrow = PFDim.GetArrow(EP1,
                                                         EP1Dir,
                                                         elementPositionType.End,
                                                         this.DimensionStyle,
@@ -299,7 +299,7 @@ namespace GalviLia.Dimensions
             newDashBlock.Entities.Add(arrow);
 
             // Seconde flèche
-            arrow = MivaNix.GetArrow(EP2,
+            arrow = PFDim.GetArrow(EP2,
                                          EP2Dir,
                                          elementPositionType.End,
                                          this.DimensionStyle,
@@ -370,7 +370,7 @@ namespace GalviLia.Dimensions
         /// Does nothing when there is no reference. Otherwise it tags the reference with the
         /// application name and the block name.
         /// </summary>
-        public override void FillXData() // Overriden from MivaNix
+        public override void FillXData() // Overriden from PFDim
         {
             if (this.ReferenceDim == null)
             {

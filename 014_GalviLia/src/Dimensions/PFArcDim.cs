@@ -12,13 +12,13 @@ using Line = devDept.Eyeshot.Entities.Line;
 namespace GalviLia.Dimensions
 {
     [Serializable]
-    public class PFArcDim : MivaNix
+    public class PFArcDim : PFDim
     {
         /// <summary>
         /// Reuses the existing block by name and skips RegenBlock, so the clone shares the block of
         /// the source and needs model to already hold BlkName.
         /// </summary>
-        protected static PFArcDim CreateNewClone(devDept.Eyeshot.Environment model, MivaNixStyle style, Plane plane,
+        protected static PFArcDim CreateNewClone(devDept.Eyeshot.Environment model, PFDimStyle style, Plane plane,
             Point3D Extline1, Point3D ExtLine2, Point3D dimPosition, string BlkName)
         {
             var arcDim = new PFArcDim(Point3D.Origin, BlkName, 0)
@@ -31,7 +31,7 @@ namespace GalviLia.Dimensions
             return arcDim;
         }
 
-        public static PFArcDim CreateNew(devDept.Eyeshot.Environment model, MivaNixStyle style, Plane plane,
+        public static PFArcDim CreateNew(devDept.Eyeshot.Environment model, PFDimStyle style, Plane plane,
             Point3D Extline1, Point3D ExtLine2, Point3D dimPosition)
         {
             // Counting existing "Dimension - " blocks only gives a starting guess; the loop below

@@ -12,11 +12,11 @@ using Environment = devDept.Eyeshot.Environment;
 namespace GalviLia.Dimensions
 {
     [Serializable()]
-    public class PFDiametricDim : MivaNix
+    public class PFDiametricDim : PFDim
     {
         // Create a PF diametric dimension by cloning 
         public static PFDiametricDim CreateNewClone(Environment model,
-                                                    MivaNixStyle style,
+                                                    PFDimStyle style,
                                                     Circle orientedCircle, 
                                                     Point3D dimLinePosition,
                                                     string BlkName)
@@ -35,7 +35,7 @@ namespace GalviLia.Dimensions
 
         // Create a new PF diametric dimension
         public static PFDiametricDim CreateNew(Environment model,
-                                               MivaNixStyle style,
+                                               PFDimStyle style,
                                                Circle orientedCircle,
                                                Point3D dimLinePosition)
         {
@@ -227,10 +227,10 @@ namespace GalviLia.Dimensions
 
                 // Outside the circle the arrows point against the direction, the reverse of the
                 // inside case, so their tips face the dimension line from beyond the circle.
-                BlockReference arBlockRight = MivaNix.GetArrow(posRight, -direction, arType, DimensionStyle, dim.LayerName, model, out posInRight, out posOutRight);
+                BlockReference arBlockRight = PFDim.GetArrow(posRight, -direction, arType, DimensionStyle, dim.LayerName, model, out posInRight, out posOutRight);
                 blk.Entities.Add(arBlockRight);
 
-                BlockReference arBlockLeft = MivaNix.GetArrow(posLeft, direction, arType, DimensionStyle, dim.LayerName, model, out posInLeft, out posOutLeft);
+                BlockReference arBlockLeft = PFDim.GetArrow(posLeft, direction, arType, DimensionStyle, dim.LayerName, model, out posInLeft, out posOutLeft);
                 blk.Entities.Add(arBlockLeft);
 
                 Line dimLine2 = null;
@@ -325,10 +325,10 @@ namespace GalviLia.Dimensions
 
                 // Inside the circle the arrows are always placed outside, so the line runs between
                 // their inner points.
-                BlockReference arBlockRight = MivaNix.GetArrow(posRight, direction, arType, DimensionStyle, dim.LayerName, model, out posInRight, out posOutRight);
+                BlockReference arBlockRight = PFDim.GetArrow(posRight, direction, arType, DimensionStyle, dim.LayerName, model, out posInRight, out posOutRight);
                 blk.Entities.Add(arBlockRight);
 
-                arBlockRight = MivaNix.GetArrow(posLeft, -direction, arType, DimensionStyle, dim.LayerName, model, out posInLeft, out posOutLeft);
+                arBlockRight = PFDim.GetArrow(posLeft, -direction, arType, DimensionStyle, dim.LayerName, model, out posInLeft, out posOutLeft);
                 blk.Entities.Add(arBlockRight);
 
                 Line dimLine = new Line(posInRight, posInLeft);

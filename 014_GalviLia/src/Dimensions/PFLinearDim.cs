@@ -16,10 +16,10 @@ namespace GalviLia.Dimensions
     /// dimension line and the text, all rebuilt from ReferenceDim and DimensionStyle.
     /// </summary>
     [Serializable]
-    public class PFLinearDim : MivaNix
+    public class PFLinearDim : PFDim
     {
         //static method to create new dimension using a specific model and plane
-        protected static PFLinearDim CreateNewClone(Environment model, MivaNixStyle style, Plane drawingPlane, Point3D extLine1, Point3D extLine2, Point3D dimLinePosition, string BlkName)
+        protected static PFLinearDim CreateNewClone(Environment model, PFDimStyle style, Plane drawingPlane, Point3D extLine1, Point3D extLine2, Point3D dimLinePosition, string BlkName)
         {
             // create new dimension (parameters to compute geometry will be assigned later in code)
             PFLinearDim dim = new PFLinearDim(Point3D.Origin, BlkName, 0);
@@ -41,7 +41,7 @@ namespace GalviLia.Dimensions
         }
 
         // static method to create new dimension using a specific drawing plane
-        public static PFLinearDim CreateNew(Environment model, MivaNixStyle style, Plane drawingPlane, Point3D extLine1, Point3D extLine2, Point3D dimLinePosition)
+        public static PFLinearDim CreateNew(Environment model, PFDimStyle style, Plane drawingPlane, Point3D extLine1, Point3D extLine2, Point3D dimLinePosition)
         {
             // find first free name to use for the new dimension block Dimension - #
             int nameNbr = model.Blocks.Count(x => x.Name.StartsWith("Dimension - ")) + 1;
@@ -257,13 +257,13 @@ namespace GalviLia.Dimensions
             // vertical component, its sign decides whether the text goes above. When it is
             // horizontal, the order of the points in Y decides.
             bool above = true;
-            if (Math.Abs(vDir.Y) >= MivaNix.tolerance)
+            if (Math.Abs(vDir.Y) >= PFDim.tolerance)
                 above = Math.Sign(vDir.Y) == 1;
             else
                 above = Math.Sign(pt2.Y - pt1.Y) == 1;
             int upSign = 1;
 
-            if (Math.Abs(vDir.Y) >= MivaNix.tolerance)
+            if (Math.Abs(vDir.Y) >= PFDim.tolerance)
                 upSign = Math.Sign(vDir.Y);
             else
             {
@@ -316,7 +316,7 @@ namespace GalviLia.Dimensions
             {
                 qpos = new Point3D((pt1.X + pt2.X) / 2, (pt1.Y + pt2.Y) / 2, 0) + (DimensionStyle.TextOffset * vDir * upSign);
                 text = new Text(qpos, dimensionString, DimensionStyle.TextSize, Text.alignmentType.BaselineCenter, tStltPFCAD.Name);
-                text.Regen(new RegenParams(MivaNix.tolerance, model));
+                text.Regen(new RegenParams(PFDim.tolerance, model));
                 textWidth = text.BoxSize.X;
                 // The angle is signed by the Y of the line direction, because AngleBetween returns
                 // an unsigned angle.
@@ -330,7 +330,7 @@ namespace GalviLia.Dimensions
                 // can lie outside the span.
                 qpos = refLinearDim.DimLinePosition.Clone() as Point3D + (DimensionStyle.TextOffset + addedSize) * vDir * upSign;
                 text = new Text(qpos, dimensionString, DimensionStyle.TextSize, Text.alignmentType.BaselineCenter, tStltPFCAD.Name);
-                text.Regen(new RegenParams(MivaNix.tolerance, model));
+                text.Regen(new RegenParams(PFDim.tolerance, model));
                 textWidth = text.BoxSize.X;
                 text.Rotate(Vector3D.AngleBetween(Vector3D.AxisX, vDimDir) * Math.Sign(vDimDir.Y) + rotCorrection, Vector3D.AxisZ, qpos);
                 var d1 = refLinearDim.DimLinePosition.DistanceTo(pt1);
@@ -338,7 +338,7 @@ namespace GalviLia.Dimensions
                 // The sum of distances exceeds the span only when the text lies outside pt1..pt2.
                 // A leader is then extended from the nearer end to run under the text. For
                 // example, span 10, d1 3 and d2 13 gives a leader from the pt1 side.
-                if ((d1 + d2) > pt1.DistanceTo(pt2) + MivaNix.tolerance)
+                if ((d1 + d2) > pt1.DistanceTo(pt2) + PFDim.tolerance)
                 {
                     if (d1 < d2)
                     {
@@ -356,7 +356,7 @@ namespace GalviLia.Dimensions
                 // first arrow by the text width plus two offsets.
                 qpos = pt1 - (DimensionStyle.TextOffset + addedSize) * vDimDir + DimensionStyle.TextOffset * vDir * upSign;
                 text = new Text(qpos, dimensionString, DimensionStyle.TextSize, Text.alignmentType.BaselineRight, tStltPFCAD.Name);
-                text.Regen(new RegenParams(MivaNix.tolerance, model));
+                text.Regen(new RegenParams(PFDim.tolerance, model));
                 textWidth = text.BoxSize.X;
                 text.Rotate(Vector3D.AngleBetween(Vector3D.AxisX, vDimDir) * Math.Sign(vDimDir.Y) + rotCorrection, Vector3D.AxisZ, qpos);
                 cont = true;
@@ -366,7 +366,7 @@ namespace GalviLia.Dimensions
             {
                 qpos = pt2 + (DimensionStyle.TextOffset + addedSize) * vDimDir + DimensionStyle.TextOffset * vDir * upSign;
                 text = new Text(qpos, dimensionString, DimensionStyle.TextSize, Text.alignmentType.BaselineLeft, tStltPFCAD.Name);
-                text.Regen(new RegenParams(MivaNix.tolerance, model));
+                text.Regen(new RegenParams(PFDim.tolerance, model));
                 textWidth = text.BoxSize.X;
                 text.Rotate(Vector3D.AngleBetween(Vector3D.AxisX, vDimDir) * Math.Sign(vDimDir.Y) + rotCorrection, Vector3D.AxisZ, qpos);
                 boundary = 2 * DimensionStyle.TextOffset + textWidth;

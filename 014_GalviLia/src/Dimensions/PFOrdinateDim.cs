@@ -16,10 +16,10 @@ namespace GalviLia.Dimensions
     /// serialises the underlying OrdinateDim.
     /// </summary>
     [Serializable]
-    public class PFOrdinateDim : MivaNix
+    public class PFOrdinateDim : PFDim
     {
         //static method to create new dimension using a specific model and plane
-        public static PFOrdinateDim CreateNewClone(Environment model, MivaNixStyle style, OrdinateDim ordDim, string BlkName)
+        public static PFOrdinateDim CreateNewClone(Environment model, PFDimStyle style, OrdinateDim ordDim, string BlkName)
         {
             // create new dimension (parameters to compute geometry will be assigned later in code)
             PFOrdinateDim dim = new PFOrdinateDim(Point3D.Origin, BlkName, 0);
@@ -37,7 +37,7 @@ namespace GalviLia.Dimensions
             return dim;
         }
         // static method to create new dimension using a specific model and plane
-        public static PFOrdinateDim CreateNew(Environment model, MivaNixStyle style, OrdinateDim ordDim)
+        public static PFOrdinateDim CreateNew(Environment model, PFDimStyle style, OrdinateDim ordDim)
         {
             // find first free name to use for the new dimension block Dimension - #
             int nameNbr = model.Blocks.Count(x => x.Name.StartsWith("Dimension - ")) + 1;

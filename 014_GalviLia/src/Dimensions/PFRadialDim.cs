@@ -17,7 +17,7 @@ using Environment = devDept.Eyeshot.Environment;
 namespace GalviLia.Dimensions
 {
     [Serializable()]
-    public class PFRadialDim : MivaNix
+    public class PFRadialDim : PFDim
     {
         #region static methody
 
@@ -25,7 +25,7 @@ namespace GalviLia.Dimensions
         /// Unlike CreateNew, this reuses an existing block name and block from the model and does
         /// not regenerate it, so the clone shares the source's block definition.
         /// </summary>
-        protected static PFRadialDim CreateNewClone(Environment model, MivaNixStyle style, Circle orientedArc, Point3D dimLinePosition, string BlkName)
+        protected static PFRadialDim CreateNewClone(Environment model, PFDimStyle style, Circle orientedArc, Point3D dimLinePosition, string BlkName)
         {
             return new PFRadialDim(Point3D.Origin, BlkName, 0)
             {
@@ -37,7 +37,7 @@ namespace GalviLia.Dimensions
         }
 
 
-        public static PFRadialDim CreateNew(Environment model, MivaNixStyle style, Circle orientedArc, Point3D dimLinePosition)
+        public static PFRadialDim CreateNew(Environment model, PFDimStyle style, Circle orientedArc, Point3D dimLinePosition)
         {
             // Counting existing "Dimension - " blocks gives only a starting guess; the loop below
             // keeps incrementing until the name is unused, so gaps left by deleted blocks cannot

@@ -671,7 +671,7 @@ namespace GalviLia.Geometry
 
             // Dimensions and plain text are not counted as geometry and are never cutting
             // contours.
-            List<Entity> EntitiesList = SelectEntities.Where(x => (!(x is MivaNix) && !(x is Text))).ToList();
+            List<Entity> EntitiesList = SelectEntities.Where(x => (!(x is PFDim) && !(x is Text))).ToList();
             if (EntitiesList == null || EntitiesList.Count() == 0)
             {
                 return;
@@ -777,7 +777,7 @@ namespace GalviLia.Geometry
                     count = XTextNumber;
                     XTextNumber = count + 1;
                 }
-                else if ((ent is BlockReference) && !(ent is MivaNix))
+                else if ((ent is BlockReference) && !(ent is PFDim))
                 {
                     count = BlocNumber;
                     BlocNumber = count + 1;
@@ -958,14 +958,14 @@ namespace GalviLia.Geometry
             foreach (var ent in entitiesList)
             {
                 double entityperimeter = 0;
-                if ((ent is BlockReference) && !(ent is MivaNix))
+                if ((ent is BlockReference) && !(ent is PFDim))
                 {
                     var exploded = (ent as BlockReference).Explode(_Model.Blocks, true, false).ToList();
-                    while (exploded.Any(x => (x is BlockReference) && !(x is MivaNix)))
+                    while (exploded.Any(x => (x is BlockReference) && !(x is PFDim)))
                     {
                         List<Entity> listToAdd = new List<Entity>();
                         List<Entity> toRemove = new List<Entity>();
-                        foreach (var br in exploded.Where(x => (x is BlockReference) && !(x is MivaNix)))
+                        foreach (var br in exploded.Where(x => (x is BlockReference) && !(x is PFDim)))
                         {
                             toRemove.Add(br);
                             listToAdd.AddRange((br as BlockReference).Explode(_Model.Blocks, true, false).ToList());

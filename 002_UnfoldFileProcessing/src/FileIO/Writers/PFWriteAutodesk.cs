@@ -63,14 +63,14 @@ namespace UnfoldFileProcessing.FileIO.Writers
 
         foreach (Entity ent in blk.Entities)
         {
-          if (ent is IMivaNix)
+          if (ent is IPFDim)
           {
-            (ent as IMivaNix).FillXData();
-            (ent as IMivaNix).ReferenceDim.LayerName = ent.LayerName;
+            (ent as IPFDim).FillXData();
+            (ent as IPFDim).ReferenceDim.LayerName = ent.LayerName;
             // Removal is deferred to a second loop because a collection cannot be changed while it
             // is being enumerated.
             dimsToUpdate.Add(ent);
-            savedDim.Add((ent as IMivaNix).ReferenceDim);
+            savedDim.Add((ent as IPFDim).ReferenceDim);
           }
         }
 
@@ -90,12 +90,12 @@ namespace UnfoldFileProcessing.FileIO.Writers
 
       foreach (Entity ent in this.entities)
       {
-        if (ent is IMivaNix)
+        if (ent is IPFDim)
         {
-          (ent as IMivaNix).FillXData();
-          (ent as IMivaNix).ReferenceDim.LayerName = ent.LayerName;
+          (ent as IPFDim).FillXData();
+          (ent as IPFDim).ReferenceDim.LayerName = ent.LayerName;
           dimsMemToUpdate.Add(ent);
-          savedMemDim.Add((ent as IMivaNix).ReferenceDim);
+          savedMemDim.Add((ent as IPFDim).ReferenceDim);
         }
       }
 

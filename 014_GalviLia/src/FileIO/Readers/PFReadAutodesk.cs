@@ -434,7 +434,7 @@ namespace GalviLia.FileIO.Readers
         }
         #endregion
 
-        else if (ent is MivaNix)
+        else if (ent is PFDim)
         {
           if (!Blocks.Contains((ent as BlockReference).BlockName))
           {

@@ -34,7 +34,7 @@ namespace GalviLia.FileIO.Writers
         }
 
         /// <summary>
-        /// Replaces every IMivaNix, both inside blocks and at top level, with its standard
+        /// Replaces every IPFDim, both inside blocks and at top level, with its standard
         /// ReferenceDim carrying the same layer. FillXData is called first so that the reopen pass
         /// can find the custom block.
         /// </summary>
@@ -47,7 +47,7 @@ namespace GalviLia.FileIO.Writers
 
                 foreach (Entity ent in block.Entities)
                 {
-                    if (ent is IMivaNix dim)
+                    if (ent is IPFDim dim)
                     {
                         dim.FillXData();
                         ((Entity)dim.ReferenceDim).LayerName = ent.LayerName;
@@ -74,7 +74,7 @@ namespace GalviLia.FileIO.Writers
 
             foreach (Entity ent in entities)
             {
-                if (ent is IMivaNix dim)
+                if (ent is IPFDim dim)
                 {
                     dim.FillXData();
                     ((Entity)dim.ReferenceDim).LayerName = ent.LayerName;

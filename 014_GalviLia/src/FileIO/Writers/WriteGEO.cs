@@ -86,12 +86,12 @@ namespace GalviLia.FileIO.Writers
                     // Texts, dimensions, points, and piercing or tapping circles are set aside.
                     // AutomaticKeep then sees only contour geometry, and these entities are put
                     // back once it has run.
-                    if (ent is Text || ent is MivaNix || ent is devDept.Eyeshot.Entities.Point || (ent is Circle && (ColorEqual(ent.Color, PFC.DefaultMappings[ColorsMapping.IDKEEPColors.Piercing]) || ColorEqual(ent.Color, PFC.DefaultMappings[ColorsMapping.IDKEEPColors.Tapping]))))
+                    if (ent is Text || ent is PFDim || ent is devDept.Eyeshot.Entities.Point || (ent is Circle && (ColorEqual(ent.Color, PFC.DefaultMappings[ColorsMapping.IDKEEPColors.Piercing]) || ColorEqual(ent.Color, PFC.DefaultMappings[ColorsMapping.IDKEEPColors.Tapping]))))
                     {
                         textOrDimensionsEntities.Add(_model.Entities[index]);
                         _model.Entities.RemoveAt(index);
                     }
-                    else if (ent is BlockReference && !(ent is MivaNix))
+                    else if (ent is BlockReference && !(ent is PFDim))
                     {
                         BlockReference bref = ent as BlockReference;
                         // Only block references whose name starts with "Dimension - " are treated

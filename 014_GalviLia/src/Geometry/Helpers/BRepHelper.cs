@@ -161,8 +161,8 @@ namespace GalviLia.Geometry.Helpers
 
         public static Line FindClosestSegment(BlockReference BRef, Point3D current, devDept.Eyeshot.Model Model)
         {
-            // MivaNix references are excluded and give null.
-            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.MivaNix))
+            // PFDim references are excluded and give null.
+            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.PFDim))
             {
                 List<Entity> exp = BRef.Explode(Model.Blocks).ToList();
                 List<Line> l2Search = new List<Line>();
@@ -214,7 +214,7 @@ namespace GalviLia.Geometry.Helpers
 
         public static Entity FindClosestEntity(BlockReference BRef, Point3D current, devDept.Eyeshot.Model Model)
         {
-            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.MivaNix))
+            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.PFDim))
             {
                 List<Entity> exp = BRef.Explode(Model.Blocks).ToList();
                 List<Entity> l2Search = new List<Entity>();
@@ -267,7 +267,7 @@ namespace GalviLia.Geometry.Helpers
 
         /// <summary>
         /// Returns the point on any exploded curve nearest to current, or null when nothing in the
-        /// reference is a curve. MivaNix references are not excluded here.
+        /// reference is a curve. PFDim references are not excluded here.
         /// </summary>
         public static Point3D FindClosestPointInBlockReference(Point3D current, BlockReference BRef, devDept.Eyeshot.Model Model)
         {

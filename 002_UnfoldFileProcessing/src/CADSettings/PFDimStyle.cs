@@ -6,7 +6,7 @@ using System.Globalization;
 namespace UnfoldFileProcessing.CADSettings
 {
     [Serializable]
-    public class MivaNixStyle
+    public class PFDimStyle
     {
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace UnfoldFileProcessing.CADSettings
         /// before the first instance is built, otherwise the colour lookup at the end of
         /// RefreshSettings fails. Sizes stay zero until Regen is called.
         /// </summary>
-        public MivaNixStyle()
+        public PFDimStyle()
         {
             this.IsInitialized = false;
             this.ReferenceSize = 0;

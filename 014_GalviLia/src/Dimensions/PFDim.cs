@@ -12,7 +12,7 @@ using Environment = devDept.Eyeshot.Environment;
 namespace GalviLia.Dimensions
 {
     [Serializable]
-    public class MivaNix : BlockReference, IMivaNix
+    public class PFDim : BlockReference, IPFDim
     {
         public const double tolerance = 0.010;
 
@@ -22,18 +22,18 @@ namespace GalviLia.Dimensions
 
 
         public devDept.Eyeshot.Entities.Dimension ReferenceDim { get; set; }
-        public MivaNixStyle DimensionStyle { get; set; } = null;
+        public PFDimStyle DimensionStyle { get; set; } = null;
 
         /// <summary>
         /// Constructeur pour la déserialization
         /// </summary>
-        public MivaNix(SerializationInfo info, StreamingContext ctxt) : base(info, ctxt)
+        public PFDim(SerializationInfo info, StreamingContext ctxt) : base(info, ctxt)
         {
             _DimensionBlock = null;
             _Model = null;
             // Only the style is read back; the cached model and block start empty and are picked
             // up again by Regen from the environment and BlockName.
-            DimensionStyle = info.GetValue("DimensionStyle", typeof(MivaNixStyle)) as MivaNixStyle;
+            DimensionStyle = info.GetValue("DimensionStyle", typeof(PFDimStyle)) as PFDimStyle;
         }
 
         /// <summary>
@@ -49,16 +49,16 @@ namespace GalviLia.Dimensions
         /// <summary>
         /// Copy constructor.
         /// </summary>
-        public MivaNix(BlockReference another) : base(another)
+        public PFDim(BlockReference another) : base(another)
         {
         }
 
-        public MivaNix(Point3D insPoint, string blockName, double rotationAngleInRadians) : base(insPoint, blockName, rotationAngleInRadians)
+        public PFDim(Point3D insPoint, string blockName, double rotationAngleInRadians) : base(insPoint, blockName, rotationAngleInRadians)
         {
         }
 
 
-        public void ApplyPFDimStyle(MivaNixStyle style)
+        public void ApplyPFDimStyle(PFDimStyle style)
         {
             DimensionStyle = style;
             // With no model cached yet, AddDimBlockToModel does nothing.
@@ -159,7 +159,7 @@ namespace GalviLia.Dimensions
         /// <summary>
         /// Fonction qui construit le bloc modèle d'une tête de flèche selon le style de cotation et l'ajoute au modèle.
         /// </summary>
-        private static void BuildTemplateArrowHead(string ArrowName, MivaNixStyle dimStyle, Environment model)
+        private static void BuildTemplateArrowHead(string ArrowName, PFDimStyle dimStyle, Environment model)
         {
             Block ArrowHead = new Block(ArrowName);
             Point3D[] points = null;
@@ -231,7 +231,7 @@ namespace GalviLia.Dimensions
 
         protected static BlockReference GetArrow(Point3D Position, Vector3D Direction,
             elementPositionType Orientation,
-            MivaNixStyle dimStyle,
+            PFDimStyle dimStyle,
             string dimensionLayerName,
             Environment model,
             ref Point3D LinePosition, ref Point3D ExtensionPosition)

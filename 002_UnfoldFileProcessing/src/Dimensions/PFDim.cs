@@ -15,17 +15,17 @@ namespace UnfoldFileProcessing.Dimensions
     ///  Main class used for custom dimensioning using a Dimension Block model
     /// </summary>
     [Serializable()]
-    public class MivaNix: BlockReference, IMivaNix
+    public class PFDim: BlockReference, IPFDim
     {
         public double tolerance = UserMode._dTolerance;
 
-        public MivaNix(SerializationInfo info, StreamingContext ctxt) : base(info, ctxt)
+        public PFDim(SerializationInfo info, StreamingContext ctxt) : base(info, ctxt)
         {
             // The cached model and block are not saved; Regen rebinds them from the environment
             // after loading.
             _DimensionBlock = null;
             _Model = null;
-            DimensionStyle = info.GetValue("DimensionStyle", typeof(MivaNixStyle)) as MivaNixStyle;
+            DimensionStyle = info.GetValue("DimensionStyle", typeof(PFDimStyle)) as PFDimStyle;
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
@@ -35,11 +35,11 @@ namespace UnfoldFileProcessing.Dimensions
             info.AddValue("DimensionStyle", DimensionStyle);
         }
 
-        public MivaNix(BlockReference another) : base(another)
+        public PFDim(BlockReference another) : base(another)
         {
 
         }
-        public MivaNix(Point3D insPoint, string blockName, double rotationAngleInRadians)
+        public PFDim(Point3D insPoint, string blockName, double rotationAngleInRadians)
             : base(insPoint, blockName, rotationAngleInRadians)
         {
         }
@@ -47,13 +47,13 @@ namespace UnfoldFileProcessing.Dimensions
         protected Block _DimensionBlock { get;  set; }
         protected Environment _Model { get; set; }
         public Dimension ReferenceDim { get; set; }
-        public MivaNixStyle DimensionStyle { get; set; }
+        public PFDimStyle DimensionStyle { get; set; }
 
         /// <summary>
         /// Call this method to apply a new PF Dimension Style to the Dimension
         /// </summary>
         /// <param name="style"></param>
-        public void ApplyPFDimStyle(MivaNixStyle style)
+        public void ApplyPFDimStyle(PFDimStyle style)
         {
             DimensionStyle = style;
             // Uses the last bound model; before the first Regen it is null and AddDimBlockToModel
@@ -169,7 +169,7 @@ namespace UnfoldFileProcessing.Dimensions
             AddDimBlockToModel();
         }
 
-        static void BuildTemplateArrowHead(string ArrowName, MivaNixStyle dimStyle, Environment model)
+        static void BuildTemplateArrowHead(string ArrowName, PFDimStyle dimStyle, Environment model)
         {
             Block arrow = new Block(ArrowName);
             Point3D[] pts = null;
@@ -255,7 +255,7 @@ namespace UnfoldFileProcessing.Dimensions
         }
 
         static protected BlockReference GetArrow(Point3D Position, Vector3D Direction, elementPositionType Orientation,
-            MivaNixStyle dimStyle, string dimensionLayerName, Environment model, ref Point3D LinePosition, ref Point3D ExtensionPosition)
+            PFDimStyle dimStyle, string dimensionLayerName, Environment model, ref Point3D LinePosition, ref Point3D ExtensionPosition)
         {
             BlockReference br = null;
             // Arrow templates are shared per arrow type and ArrowTag; a style that changes length

@@ -5,7 +5,7 @@ namespace GalviLia.Dimensions
     /// <summary>
     /// An interface which can be applied to a PFCad Dimension in PFCad in order to have a common interface for them, so that special PFCAd Dimensions can also work the same other Dimension Objects
     /// </summary>
-    internal interface IMivaNix
+    internal interface IPFDim
     {
         /// <summary>
         /// The "Parent" Property needed for working with Eyeshot library
@@ -13,9 +13,9 @@ namespace GalviLia.Dimensions
         /// </summary>
         Dimension ReferenceDim { get; set; }
         /// <summary>
-        /// The MivaNix Style in order to define the PFdDim style.
+        /// The PFDim Style in order to define the PFdDim style.
         /// </summary>
-        MivaNixStyle DimensionStyle { get; set; }
+        PFDimStyle DimensionStyle { get; set; }
         /// <summary>
         /// A method to override in any case
         /// </summary>
@@ -24,8 +24,8 @@ namespace GalviLia.Dimensions
         /// <summary>
         /// A method to define the PFDim Style
         /// </summary>
-        /// <param name="style">The MivaNixStyle to apply</param>
-        void ApplyPFDimStyle(MivaNixStyle style);
+        /// <param name="style">The PFDimStyle to apply</param>
+        void ApplyPFDimStyle(PFDimStyle style);
         /// <summary>
         /// A method to serialize the X Datas in Defined DWG File
         /// </summary>

@@ -7,15 +7,15 @@ namespace UnfoldFileProcessing.Dimensions
     /// Contract for annotation wrappers around an Eyeshot Dimension, pairing it with a style,
     /// measured value and extra data.
     /// </summary>
-    internal interface IMivaNix
+    internal interface IPFDim
     {
         Dimension ReferenceDim {get; set;}
-        MivaNixStyle DimensionStyle {get; set;}
+        PFDimStyle DimensionStyle {get; set;}
         /// <summary>
         /// Returns the measured value of the wrapped dimension.
         /// </summary>
         double GetMeasurement();
-        void ApplyPFDimStyle( MivaNixStyle style );
+        void ApplyPFDimStyle( PFDimStyle style );
         void FillXData();
     }
 }

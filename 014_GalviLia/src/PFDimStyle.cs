@@ -11,7 +11,7 @@ namespace GalviLia
     /// Gestion des dimensions ajoutées au dessin.
     /// </summary>
     [global::System.Serializable]
-    public class MivaNixStyle
+    public class PFDimStyle
     {
         /// <summary>
         /// Gestionnaire des couleurs de dessin.
@@ -185,9 +185,9 @@ namespace GalviLia
         private global::System.Drawing.Color _DimensionLineColor = global::System.Drawing.Color.Black;
 
         /// <summary>
-        /// Initialise une nouvelle instance de la classe <see cref="MivaNixStyle"/>.
+        /// Initialise une nouvelle instance de la classe <see cref="PFDimStyle"/>.
         /// </summary>
-        public MivaNixStyle()
+        public PFDimStyle()
         {
             // Order matters: both setters bump the arrow tag before RefreshSettings, which runs
             // through colorMgr.
