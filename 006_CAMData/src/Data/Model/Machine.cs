@@ -271,9 +271,9 @@ namespace CAMData.Data.Model
                 }
                 else if(Value is double)
                 {
-                    // Doubles are written in round-trip form in the invariant culture, so their
-                    // full precision is kept.
-                    ret = ((double)Value).ToString("R", CultureInfo.InvariantCulture);
+                    // Doubles are written in fixed-point form in the invariant culture, with at
+                    // least two decimals as before, so their full precision is kept.
+                    ret = ((double)Value).ToString("0.00##############", CultureInfo.InvariantCulture);
                 }
                 else if(Value is bool)
                 {
