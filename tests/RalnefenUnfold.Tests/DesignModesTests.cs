@@ -93,6 +93,30 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
+        public void UndoAfterAFullHistoryTakesBackOnlyTheNewStep()
+        {
+            // 50 plates fill the 50-step history; three are undone, one more is drawn, and Undo
+            // takes back that one alone, not one of the three undone before.
+            ViewModelLogic vm = OpenPlate(false);
+            vm.currentUC.CreateModeButton();
+            for (int i = 0; i < 51; i++)
+            {
+                double x = (i % 10) * 20, y = -40 - (i / 10) * 20;
+                foreach (Point3D p in new[] { new Point3D(x, y, 0), new Point3D(x + 10, y, 0), new Point3D(x + 10, y + 10, 0), new Point3D(x, y + 10, 0), new Point3D(x, y, 0) })
+                    Click(p);
+            }
+            Assert.Equal(52, Objects.Count);
+            for (int i = 0; i < 3; i++)
+                vm.CMDUndo.Execute(null);
+            Assert.Equal(49, Objects.Count);
+            foreach (Point3D p in new[] { new Point3D(0, 20, 0), new Point3D(10, 20, 0), new Point3D(10, 30, 0), new Point3D(0, 30, 0), new Point3D(0, 20, 0) })
+                Click(p);
+            Assert.Equal(50, Objects.Count);
+            vm.CMDUndo.Execute(null);
+            Assert.Equal(49, Objects.Count);
+        }
+
+        [Fact]
         public void PullAndNotchModesAddAFoldAndAFlangeOnTheFreeEdgeUnderTheMouse()
         {
             ViewModelLogic vm = OpenPlate(false);
