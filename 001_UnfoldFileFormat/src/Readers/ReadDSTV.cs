@@ -382,9 +382,8 @@ namespace UnfoldFileFormat.Readers
             {
                 //recup parametres pour creer la ligne
                 Match m = ParsingExpression.Match(ContentElement);
-                // Groups is never null. Since every group in the pattern may match empty, a line
-                // with no usable fields still passes, and its unparsed numbers stay at 0.
-                if (m.Groups != null)
+                // Rows that do not match the pattern are skipped.
+                if (m.Success)
                 {
                     var ListeGroupes = ParsingExpression.GetGroupNames();
                     double X = 0.0; // position
@@ -446,7 +445,7 @@ namespace UnfoldFileFormat.Readers
                             if (Bulge == 0.0)
                             {
                                 AddEntity(new Eyeshot.Entities.Line(PStart.Clone() as Geometry.Point3D, PEnd.Clone() as Geometry.Point3D), LayerName, ColorToApply);
-                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                                 EntitiesCreated = true;
                             }
                             else
@@ -468,7 +467,7 @@ namespace UnfoldFileFormat.Readers
                                 var ArcMidPt = MidPoint + DeltaH * TranslationDirection;
                                 AddEntity(new Eyeshot.Entities.Arc(PStart.Clone() as Geometry.Point3D, ArcMidPt.Clone() as Geometry.Point3D, PEnd.Clone() as Geometry.Point3D, false), LayerName, ColorToApply);
                                 EntitiesCreated = true;
-                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                             }
                         }
                         PStart.X = PEnd.X;
@@ -511,7 +510,7 @@ namespace UnfoldFileFormat.Readers
             {
                 //recup parametres pour creer la ligne
                 Match m = ParsingExpression.Match(ContentElement);
-                if (m.Groups != null)
+                if (m.Success)
                 {
                     var ListeGroupes = ParsingExpression.GetGroupNames();
                     var X = 0.0;
@@ -596,15 +595,15 @@ namespace UnfoldFileFormat.Readers
                             // to the hole style, so the inner circle is drawn in the default
                             // colour.
                             AddEntity(new Eyeshot.Entities.Circle(PCenter.Clone() as Geometry.Point3D, D / 2.0), ColorToApply);
-                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                             CheckColor(BlockName, out ColorToApply, out LayerName);
                             AddEntity(new Eyeshot.Entities.Circle(PCenter.Clone() as Geometry.Point3D, DTappingInit / 2.0), ColorToApply);
-                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                         }
                         else
                         {
                             AddEntity(new Eyeshot.Entities.Circle(PCenter.Clone() as Geometry.Point3D, D / 2.0), ColorToApply);
-                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                         }
                     }
                     else
@@ -630,7 +629,7 @@ namespace UnfoldFileFormat.Readers
                             {
                                 // draw a circle
                                 AddEntity(new Eyeshot.Entities.Circle(PCenter.Clone() as Geometry.Point3D, D / 2.0), ColorToApply);
-                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                                if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                             }
                             else if (H < 0.01)
                             {
@@ -667,7 +666,7 @@ namespace UnfoldFileFormat.Readers
                             Cotours.Add(new Eyeshot.Entities.Line(PCenter.Clone() as Geometry.Point3D, PCenter + DHoriz));
                             Cotours.Add(new Eyeshot.Entities.Line(PCenter + DHoriz, PCenter + DHoriz + DVertical));
                             Cotours.Add(new Eyeshot.Entities.Line(PCenter + DHoriz + DVertical, PCenter + DVertical));
-                            Cotours.Add(new Eyeshot.Entities.Line(PCenter + DVertical, PCenter));
+                            Cotours.Add(new Eyeshot.Entities.Line(PCenter + DVertical, PCenter.Clone() as Geometry.Point3D));
                         }
 
                         if (Cotours.Count > 0)
@@ -677,7 +676,7 @@ namespace UnfoldFileFormat.Readers
                             // turns a horizontal slot vertical.
                             ActiveContour.Rotate(Math.PI * W / 180.0, Geometry.Vector3D.AxisZ, PCenter);
                             AddEntity(ActiveContour, ColorToApply);
-                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                            if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                         }
                         // end of traitement sections rectangulaires
                     }
@@ -730,7 +729,7 @@ namespace UnfoldFileFormat.Readers
                         lTypeName = null;
                     AddEntity(new Eyeshot.Entities.Line(X1, Y1, 0, X2, Y2, 0), LayerName, ColorToApply);
                     Eyeshot.Entities.Entity en = null;
-                    if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byLayer; en.LineTypeName = lTypeName; }
+                    if (!string.IsNullOrEmpty(lTypeName)) { en = ReadEntities.Last(); en.LineTypeMethod = Eyeshot.Entities.colorMethodType.byEntity; en.LineTypeName = lTypeName; }
                 }
             }
             return OutputError;

@@ -172,9 +172,11 @@ namespace GalviLia.Geometry
                 else if (refCurve.GetType().Name == "Arc")
                 {
                     Arc inArc = refCurve as Arc;
-                    // Rebuilt through three points, so the arc always passes through the old
-                    // midpoint; that point must still lie on the remaining part.
-                    subCurve = new Arc(pNewStart, inArc.MidPoint, inArc.EndPoint, false); // no need to determine, the orientation is reversed
+                    double tStart;
+                    inArc.ClosestPointTo(pNewStart, out tStart);
+                    // Rebuilt through three points: the middle one lies halfway between pNewStart
+                    // and the old end point, so it stays on the remaining part.
+                    subCurve = new Arc(pNewStart, inArc.PointAt((tStart + inArc.Domain.t1) / 2.0), inArc.EndPoint, false); // no need to determine, the orientation is reversed
                 }
                 else if (refCurve.GetType().Name == "Curve")
                 {
@@ -568,7 +570,7 @@ namespace GalviLia.Geometry
                 if (pEndTmp.DistanceTo(lCopy[iPrevious].EndPoint) < _dTolerance && 
                     pStartTmp.DistanceTo(lCopy[iPrevious].StartPoint) > _dTolerance && 
                     iPrevious > 0 &&
-                    startSeg.P0.DistanceTo(lCopy[iPrevious].EndPoint) <= startSeg.P0.DistanceTo(lCopy[iPrevious].EndPoint))
+                    startSeg.P0.DistanceTo(lCopy[iPrevious].EndPoint) <= startSeg.P0.DistanceTo(lCopy[iIndiceRef1].EndPoint))
                     iIndiceRef1 = iPrevious;
             }
 
@@ -2015,15 +2017,14 @@ namespace GalviLia.Geometry
                         // First // Second condition
 
                         // coéx
-                        double dRatio = (vx1.X + vx1.Y + vx1.Z) / (vc.X + vc.Y + vc.Z);
+                        double dRatio = Vector3D.Dot(vx1, vc) / Vector3D.Dot(vc, vc);
                         if (dRatio > -_dTolerance && dRatio < 1 + _dTolerance)
                         {
 
                             Point3D pOut = segA.P0 + dRatio * va1;
 
-                            // Parameter along B from summed components. For the example above,
-                            // ((1-1)+(0+1)+0)/(0+2+0) = 0.5, which lies inside B.
-                            double dNormB = ((pOut.X - segB.P0.X) + (pOut.Y - segB.P0.Y) + (pOut.Z - segB.P0.Z)) / (vb1.X + vb1.Y + vb1.Z);
+                            // Parameter along B, from the projection of pOut onto B's direction.
+                            double dNormB = Vector3D.Dot(new Vector3D(segB.P0, pOut), vb1) / Vector3D.Dot(vb1, vb1);
 
                             //Third condition
                             if (dNormB > -_dTolerance && dNormB < 1 + _dTolerance)
@@ -2043,7 +2044,7 @@ namespace GalviLia.Geometry
                     // alors tester si les segments sont sécants et ont une direction similaire sinon prendre des coordonnéés barycentriques
 
                     Vector3D v5 = (v1.Clone() as Vector3D);
-                    v5.Normalize();
+                    v5.Normalize(); vb1.Normalize();
                     // Reached when P0B-P0A is parallel to B, so A's start lies on B's line. The
                     // point is kept only when B points back toward A's start.
                     if ((vb1.DistanceTo(-1 * v5) < _dTolerance))
@@ -2294,11 +2295,7 @@ namespace GalviLia.Geometry
             else
                 t1 = (p2[1] - p1[1] + v2[1] * t) / v1[1];
 
-            double t2;
-            if (Math.Abs(v1[0]) > Math.Abs(v1[2]))
-                t2 = (p2[0] - p1[0] + v2[0] * t) / v1[0];
-            else
-                t2 = (p2[2] - p1[2] + v2[2] * t) / v1[2];
+            double t2 = p2[2] - p1[2] + v2[2] * t - v1[2] * t1;
 
             Res[0] = p1[0] + v1[0] * t1;
             Res[1] = p1[1] + v1[1] * t1;

@@ -94,8 +94,8 @@ namespace GalviLia.Geometry
         private TimeSpan _CuttingTimeTS = new TimeSpan(0, 0, 0);
 
         /// <summary>
-        /// Used for layers, blocks to explode and regeneration; Initialize reads its layers, so it
-        /// must be set before Initialize runs.
+        /// Used for layers, blocks to explode and regeneration; Initialize reads its layers only if
+        /// it is set before Initialize runs.
         /// </summary>
         private Model _Model;
         public Model Model
@@ -599,8 +599,8 @@ namespace GalviLia.Geometry
 
         /// <summary>
         /// Loads defaults from settings, fills the layer and preset lists and builds one preset per
-        /// drawing style. Model must be non-null, because its layers are enumerated, so the
-        /// parameterless constructor only works if that holds.
+        /// drawing style. Layers are listed only when Model is non-null, so the parameterless
+        /// constructor leaves the layer list empty.
         /// </summary>
         public void Initialize(ColorManager ACADColorMgr)
         {
@@ -622,12 +622,15 @@ namespace GalviLia.Geometry
 
 
             int count = 1;
-            foreach (Layer item in Model.Layers)
+            if (Model != null)
             {
-                // Entries look like "Name - 1". ComputeValues finds a layer again by cutting off
-                // the last four characters, so this only matches while the counter has one digit.
-                LayerNameList.Add(String.Format("{0} - {1}", item.Name, count));
-                count += 1;
+                foreach (Layer item in Model.Layers)
+                {
+                    // Entries look like "Name - 1". ComputeValues finds a layer again by cutting
+                    // off everything from the last " - ".
+                    LayerNameList.Add(String.Format("{0} - {1}", item.Name, count));
+                    count += 1;
+                }
             }
             // Preset numbers start again at 1 here, but ComputeValues labels presets by their
             // zero-based list index.
@@ -668,7 +671,7 @@ namespace GalviLia.Geometry
 
             // Dimensions and plain text are not counted as geometry and are never cutting
             // contours.
-            List<Entity> EntitiesList = SelectEntities.Where(x => (!(x is MivaNix) && !(x is Text))).ToList();
+            List<Entity> EntitiesList = SelectEntities.Where(x => (!(x is PFDim) && !(x is Text))).ToList();
             if (EntitiesList == null || EntitiesList.Count() == 0)
             {
                 return;
@@ -723,7 +726,7 @@ namespace GalviLia.Geometry
             {
                 // Finds the list entry whose label, minus its " - n" suffix, equals the entity's
                 // layer name.
-                LayerName = LayerNameList.Where(x => x.Count() > 4 && x.Remove(x.Count() - 4, 4) == RefEntity.LayerName).FirstOrDefault();
+                LayerName = LayerNameList.Where(x => x.LastIndexOf(" - ", StringComparison.Ordinal) >= 0 && x.Remove(x.LastIndexOf(" - ", StringComparison.Ordinal)) == RefEntity.LayerName).FirstOrDefault();
             }
 
             if (allSameLineWeight)
@@ -774,7 +777,7 @@ namespace GalviLia.Geometry
                     count = XTextNumber;
                     XTextNumber = count + 1;
                 }
-                else if ((ent is BlockReference) && !(ent is MivaNix))
+                else if ((ent is BlockReference) && !(ent is PFDim))
                 {
                     count = BlocNumber;
                     BlocNumber = count + 1;
@@ -955,14 +958,14 @@ namespace GalviLia.Geometry
             foreach (var ent in entitiesList)
             {
                 double entityperimeter = 0;
-                if ((ent is BlockReference) && !(ent is MivaNix))
+                if ((ent is BlockReference) && !(ent is PFDim))
                 {
                     var exploded = (ent as BlockReference).Explode(_Model.Blocks, true, false).ToList();
-                    while (exploded.Any(x => (x is BlockReference) && !(x is MivaNix)))
+                    while (exploded.Any(x => (x is BlockReference) && !(x is PFDim)))
                     {
                         List<Entity> listToAdd = new List<Entity>();
                         List<Entity> toRemove = new List<Entity>();
-                        foreach (var br in exploded.Where(x => (x is BlockReference) && !(x is MivaNix)))
+                        foreach (var br in exploded.Where(x => (x is BlockReference) && !(x is PFDim)))
                         {
                             toRemove.Add(br);
                             listToAdd.AddRange((br as BlockReference).Explode(_Model.Blocks, true, false).ToList());

@@ -232,10 +232,10 @@ namespace GalviLia.FileIO.Readers
                         PlaneSurf.S_Fin = Surface.Ruled(PlaneSurf.S_Int.ExtractEdge(0, 2), PlaneSurf.S_Ext.ExtractEdge(0, 2));
                     }                   // result plan quad
                                         // promote to nurbsSurface
-                    Surface tmpSurface = PlaneSurf.S_Up.Promote();
+                    Surface tmpSurface = PlaneSurf.S_Up?.Promote();
                     PlaneSurf.S_Up = tmpSurface;
 
-                    tmpSurface = PlaneSurf.S_Down.Promote();
+                    tmpSurface = PlaneSurf.S_Down?.Promote();
                     PlaneSurf.S_Down = tmpSurface;
 
                     tmpSurface = PlaneSurf.S_Dep.Promote();
@@ -244,8 +244,8 @@ namespace GalviLia.FileIO.Readers
                     tmpSurface = PlaneSurf.S_Fin.Promote();
                     PlaneSurf.S_Fin = tmpSurface;
 
-                    PlaneSurf.S_Up.FlipNormal();
-                    PlaneSurf.S_Down.FlipNormal();
+                    PlaneSurf.S_Up?.FlipNormal();
+                    PlaneSurf.S_Down?.FlipNormal();
                     PlaneSurf.S_Dep.FlipNormal();
                     PlaneSurf.S_Fin.FlipNormal();
                 }
@@ -342,10 +342,10 @@ namespace GalviLia.FileIO.Readers
                 Seg3d = new Segment3D(P3NN, P4NN);
                 P1N = PtParaTriangle(P3p, P3m, Pint3, dist);
                 if (P1N == null)
-                    P1N = P3p;
+                    P1N = P3m;
                 P2N = PtParaTriangle(P3m, P3p, Pext3, dist);
                 if (P2N == null)
-                    P2N = P3m;
+                    P2N = P3p;
 
                 double val1 = 0;
                 double val2;
@@ -617,9 +617,9 @@ namespace GalviLia.FileIO.Readers
                                 P2 = LiSegCorrect[indseg].P1;
                                 P3 = LiSegCorrect[indseg + toForcage].P1;
                                 NewP4p = PtParaTriangle(P2, P1, P3, jeu / 2);
-                                LiSegCorrect[indseg].P0 = NewP3p;
-                                LiSegCorrect[indseg].P1 = NewP4p;
-                                LiSegCorrect[indseg + toForcage].P0 = NewP3p;
+                                LiSegCorrect[indseg].P0 = NewP4p;
+                                LiSegCorrect[indseg].P1 = NewP3p;
+                                LiSegCorrect[indseg + toForcage].P0 = NewP4p;
                             }
                             else
                             {
@@ -716,8 +716,8 @@ namespace GalviLia.FileIO.Readers
 
                                 BlockTremie.Entities.Add(PlaneSurf.S_Int);
                                 BlockTremie.Entities.Add(PlaneSurf.S_Ext);
-                                BlockTremie.Entities.Add(PlaneSurf.S_Up);
-                                BlockTremie.Entities.Add(PlaneSurf.S_Down);
+                                if (PlaneSurf.S_Up != null) BlockTremie.Entities.Add(PlaneSurf.S_Up);
+                                if (PlaneSurf.S_Down != null) BlockTremie.Entities.Add(PlaneSurf.S_Down);
                                 // The end caps of the whole outline are left off when it is closed
                                 // and has no gap, because the first and last plates meet there.
                                 if (i2 == 0)
@@ -755,6 +755,7 @@ namespace GalviLia.FileIO.Readers
                                 {
                                     if ((i2 + 2) < LiSegCorrect.Count())
                                     {
+                                        PlaneSurf2.S_Int = null;
                                         FilletRadiusTwoQuads(LiSegCorrect[i2], LiSegCorrect[i2 + 1], LiSegCorrect[i2 + 2],
                                                              ref PlaneSurf2,
                                                              out P3N, out P4N, out P1N, out P2N,
@@ -783,8 +784,8 @@ namespace GalviLia.FileIO.Readers
                                             Plane3D(P1, P2, P4N, P3N, false, -depth, ref PlaneSurf);
                                             BlockTremierep.Entities.Add(PlaneSurf.S_Int);
                                             BlockTremierep.Entities.Add(PlaneSurf.S_Ext);
-                                            BlockTremierep.Entities.Add(PlaneSurf.S_Up);
-                                            BlockTremierep.Entities.Add(PlaneSurf.S_Down);
+                                            if (PlaneSurf.S_Up != null) BlockTremierep.Entities.Add(PlaneSurf.S_Up);
+                                            if (PlaneSurf.S_Down != null) BlockTremierep.Entities.Add(PlaneSurf.S_Down);
                                             NewP1p = P1N;
                                             NewP2p = P2N;
                                             // When the next bend would run past the span end, the
@@ -797,14 +798,14 @@ namespace GalviLia.FileIO.Readers
                                                 Plane3D(NewP1p, NewP2p, LiSegCorrect[i2 + 1].P1, LiSegCorrect[i2 + 1].P0, false, -depth, ref PlaneSurf);
                                                 BlockTremierep.Entities.Add(PlaneSurf.S_Int);
                                                 BlockTremierep.Entities.Add(PlaneSurf.S_Ext);
-                                                BlockTremierep.Entities.Add(PlaneSurf.S_Up);
-                                                BlockTremierep.Entities.Add(PlaneSurf.S_Down);
+                                                if (PlaneSurf.S_Up != null) BlockTremierep.Entities.Add(PlaneSurf.S_Up);
+                                                if (PlaneSurf.S_Down != null) BlockTremierep.Entities.Add(PlaneSurf.S_Down);
                                                 i2 = Math.Abs(LiFlagCompute[i + 1]);
                                             }
                                             // second plan objet
                                         }
                                         else
-                                            return;
+                                            break;
                                     }
                                 }
                                 // The span block is registered, and the main block references it,

@@ -409,10 +409,9 @@ namespace GalviLia.FileIO.Readers
             bool ExternalContourDrawn = false;
             foreach (var item in Content)
             {
-                // The match result is used even when the row does not match, since Groups is never
-                // null; all fields then parse from empty strings.
+                // Rows that do not match the pattern are skipped.
                 Match PatternFound =regExp.Match(item);
-                if ((PatternFound).Groups != null)
+                if (PatternFound.Success)
                 {
                     var groupNames = regExp.GetGroupNames();
                     double XPTX = 0;
@@ -469,7 +468,7 @@ namespace GalviLia.FileIO.Readers
                                 if (!String.IsNullOrEmpty(linetype))
                                 {
                                     Entity lastEntity= ReadEntities.Last();
-                                    lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                    lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                     lastEntity.LineTypeName = linetype;
                                 }
                                 ExternalContourDrawn = true;
@@ -505,7 +504,7 @@ namespace GalviLia.FileIO.Readers
                                 if (!String.IsNullOrEmpty(linetype))
                                 {
                                     Entity lastEntity= ReadEntities.Last();
-                                    lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                    lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                     lastEntity.LineTypeName = linetype;
                                 }
                             }
@@ -547,7 +546,7 @@ namespace GalviLia.FileIO.Readers
             foreach (var item in Content)
             {
                 Match PatternFound = regExp.Match(item);
-                if ((PatternFound).Groups != null)
+                if (PatternFound.Success)
                 {
                     var groupNames = regExp.GetGroupNames();
                     double X = 0;
@@ -655,7 +654,7 @@ namespace GalviLia.FileIO.Readers
                             if (!String.IsNullOrEmpty(linetype))
                             {
                                 Entity lastEntity= ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = linetype;
                             }
                             CheckColor(BlockName, out BlockColor, out ContourLayerName);
@@ -663,7 +662,7 @@ namespace GalviLia.FileIO.Readers
                             if (!String.IsNullOrEmpty(linetype))
                             {
                                 Entity lastEntity= ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = linetype;
                             }
                         }
@@ -673,7 +672,7 @@ namespace GalviLia.FileIO.Readers
                             if (!String.IsNullOrEmpty(linetype))
                             {
                                 Entity lastEntity= ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = linetype;
                             }
                         }
@@ -697,7 +696,7 @@ namespace GalviLia.FileIO.Readers
                                 if (!String.IsNullOrEmpty(linetype))
                                 {
                                     Entity lastEntity= ReadEntities.Last();
-                                    lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                    lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                     lastEntity.LineTypeName = linetype;
                                 }
                             }
@@ -733,7 +732,7 @@ namespace GalviLia.FileIO.Readers
                             cc.Add(new Line(P1.Clone() as Point3D, P1 + Vx));
                             cc.Add(new Line(P1 + Vx, P1 + Vx + Vny));
                             cc.Add(new Line(P1 + Vx + Vny, P1 + Vny));
-                            cc.Add(new Line(P1 + Vny, P1));
+                            cc.Add(new Line(P1 + Vny, P1.Clone() as Point3D));
                         }                        
                         
                         if (cc.Count > 0)
@@ -746,7 +745,7 @@ namespace GalviLia.FileIO.Readers
                             if (!String.IsNullOrEmpty(linetype))
                             {
                                 Entity lastEntity= ReadEntities.Last();
-                                lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                                lastEntity.LineTypeMethod = colorMethodType.byEntity;
                                 lastEntity.LineTypeName = linetype;
                             }
                         }
@@ -801,7 +800,7 @@ namespace GalviLia.FileIO.Readers
                     if (!String.IsNullOrEmpty(linetype))
                     {
                         Entity lastEntity= ReadEntities.Last();
-                        lastEntity.LineTypeMethod = colorMethodType.byLayer;
+                        lastEntity.LineTypeMethod = colorMethodType.byEntity;
                         lastEntity.LineTypeName = linetype;
                     }
                 }

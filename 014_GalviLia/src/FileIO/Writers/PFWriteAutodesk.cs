@@ -34,7 +34,7 @@ namespace GalviLia.FileIO.Writers
         }
 
         /// <summary>
-        /// Replaces every IMivaNix, both inside blocks and at top level, with its standard
+        /// Replaces every IPFDim, both inside blocks and at top level, with its standard
         /// ReferenceDim carrying the same layer. FillXData is called first so that the reopen pass
         /// can find the custom block.
         /// </summary>
@@ -47,7 +47,7 @@ namespace GalviLia.FileIO.Writers
 
                 foreach (Entity ent in block.Entities)
                 {
-                    if (ent is IMivaNix dim)
+                    if (ent is IPFDim dim)
                     {
                         dim.FillXData();
                         ((Entity)dim.ReferenceDim).LayerName = ent.LayerName;
@@ -74,7 +74,7 @@ namespace GalviLia.FileIO.Writers
 
             foreach (Entity ent in entities)
             {
-                if (ent is IMivaNix dim)
+                if (ent is IPFDim dim)
                 {
                     dim.FillXData();
                     ((Entity)dim.ReferenceDim).LayerName = ent.LayerName;
@@ -244,10 +244,12 @@ namespace GalviLia.FileIO.Writers
                         File.Delete(tempFile);
 
                     // The saved file is moved aside so the result can be written under the
-                    // original name. On an early return the drawing remains only under the .tmp
+                    // original name. On an early return the drawing is moved back to the original
                     // name.
                     File.Move(FileName, tempFile);
 
+                    try
+                    {
                     bool bOpenExcept = false;
                     try
                     {
@@ -300,10 +302,23 @@ namespace GalviLia.FileIO.Writers
                         TDDatabase.writeFile(FileName, SaveType.kDxf, DwgVersion.vAC21);
 
                     TDDatabase.Dispose();
+                    TDDatabase = null;
 
                     // The temp copy is deleted only after the new file has been written.
                     if (File.Exists(tempFile))
                         File.Delete(tempFile);
+                    }
+                    finally
+                    {
+                        if (TDDatabase is not null)
+                            TDDatabase.Dispose();
+                        if (File.Exists(tempFile))
+                        {
+                            if (File.Exists(FileName))
+                                File.Delete(FileName);
+                            File.Move(tempFile, FileName);
+                        }
+                    }
                 }
             }
         }

@@ -161,8 +161,8 @@ namespace GalviLia.Geometry.Helpers
 
         public static Line FindClosestSegment(BlockReference BRef, Point3D current, devDept.Eyeshot.Model Model)
         {
-            // MivaNix references are excluded and give null.
-            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.MivaNix))
+            // PFDim references are excluded and give null.
+            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.PFDim))
             {
                 List<Entity> exp = BRef.Explode(Model.Blocks).ToList();
                 List<Line> l2Search = new List<Line>();
@@ -214,7 +214,7 @@ namespace GalviLia.Geometry.Helpers
 
         public static Entity FindClosestEntity(BlockReference BRef, Point3D current, devDept.Eyeshot.Model Model)
         {
-            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.MivaNix))
+            if (Model != null && BRef != null && current != null && !(BRef is UnfoldFileProcessing.Dimensions.PFDim))
             {
                 List<Entity> exp = BRef.Explode(Model.Blocks).ToList();
                 List<Entity> l2Search = new List<Entity>();
@@ -235,12 +235,10 @@ namespace GalviLia.Geometry.Helpers
                         l2Search.Add(e);
                     }
                 }
-                // Only runs when the first candidate is a curve, because it seeds the minimum; if
-                // the first exploded entity is not an ICurve, null is returned even when later
-                // entities are curves.
-                if (l2Search != null && l2Search.Count() > 0 && l2Search[0] is ICurve)
+                // Only runs when some candidate is a curve; the first curve seeds the minimum.
+                if (l2Search != null && l2Search.Count() > 0 && l2Search.Any(x => x is ICurve))
                 {
-                    Entity closest = l2Search[0];
+                    Entity closest = l2Search.First(x => x is ICurve);
                     (closest as ICurve).ClosestPointTo(current, out double param);
                     Point3D thisClosest = (closest as ICurve).PointAt(param);
                     double distClosest = thisClosest.DistanceTo(current);
@@ -269,7 +267,7 @@ namespace GalviLia.Geometry.Helpers
 
         /// <summary>
         /// Returns the point on any exploded curve nearest to current, or null when nothing in the
-        /// reference is a curve. MivaNix references are not excluded here.
+        /// reference is a curve. PFDim references are not excluded here.
         /// </summary>
         public static Point3D FindClosestPointInBlockReference(Point3D current, BlockReference BRef, devDept.Eyeshot.Model Model)
         {
