@@ -103,6 +103,27 @@ namespace RalnefenUnfold.Tests
         }
 
         /// <summary>
+        /// Two rims 100 apart and a small circle in the upper rim's plane: the outline of the
+        /// cylinder is cut along its axis, between the rims' centres.
+        /// </summary>
+        [Fact]
+        public void CylinderOutlineRunsAlongTheAxisOfTheRimsFarthestApart()
+        {
+            List<ICurve> rims = new List<ICurve>
+            {
+                new Circle(new Plane(Point3D.Origin, Vector3D.AxisZ), Point3D.Origin, 50),
+                new Circle(new Plane(new Point3D(0, 0, 100), Vector3D.AxisZ), new Point3D(0, 0, 100), 50),
+                new Circle(new Plane(new Point3D(20, 0, 100), Vector3D.AxisZ), new Point3D(20, 0, 100), 5),
+            };
+            CustomLib2D.segWeldLast = null;
+
+            CustomLib2D.ExtractLoops3D(rims, out CompositeCurve outline, out List<CompositeCurve> holes);
+
+            Assert.NotNull(outline);
+            Assert.Equal(2, outline.CurveList.Count(c => c is Line && Math.Abs(Math.Abs(c.EndPoint.Z - c.StartPoint.Z) - 100) < 1e-6));
+        }
+
+        /// <summary>
         /// The K-factor of a bend: forced, else the bend table's row of the radius, else the
         /// formula with the material's coefficient, kept within [1/3, 0.5].
         /// </summary>
