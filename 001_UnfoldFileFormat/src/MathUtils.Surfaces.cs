@@ -552,6 +552,16 @@ namespace UnfoldFileFormat
                 Plane pl = new Plane(ptA, tmp2);
 
                 lNewClosedCurves.Add(lBoundingContours[i]);
+                // The cut-outs that lie on this cylinder (at dRadius from its axis) are its inner
+                // contours; they are taken out of the ref list.
+                foreach (CompositeCurve ccInt in intLCCEdges)
+                {
+                    Point3D ptMid = ccInt.PointAt(ccInt.Domain.Mid);
+                    if (Math.Abs(ccInt.StartPoint.DistanceTo(ccInt.StartPoint.ProjectTo(lBoundingSegments[i])) - dRadius) < dTolerance
+                        && Math.Abs(ptMid.DistanceTo(ptMid.ProjectTo(lBoundingSegments[i])) - dRadius) < dTolerance)
+                        lNewClosedCurves.Add(ccInt);
+                }
+                intLCCEdges = intLCCEdges.Where(cc => !lNewClosedCurves.Contains(cc)).ToList();
                 Vector3D refDirection = new Vector3D();
                 foreach (ICurve ic in lBoundingContours[i].CurveList)
                 {

@@ -124,6 +124,27 @@ namespace RalnefenUnfold.Tests
         }
 
         /// <summary>
+        /// A 90° bend of radius 10 around the Y axis, 50 wide, with a cut-out on it: the cut-out
+        /// is kept as an inner contour of the bend's surface.
+        /// </summary>
+        [Fact]
+        public void CutOutOnABendIsKeptOnItsCylindricalSurface()
+        {
+            Func<double, double, Point3D> P = (dDeg, y) => new Point3D(10 * Math.Cos(dDeg * Math.PI / 180), y, 10 * Math.Sin(dDeg * Math.PI / 180));
+            List<List<ICurve>> sides = new List<List<ICurve>> { new List<ICurve> { new Arc(P(0, 0), P(45, 0), P(90, 0)) }, new List<ICurve> { new Arc(P(90, 50), P(45, 50), P(0, 50)) } };
+            List<Plane> orthoPlanes = new List<Plane> { new Plane(Point3D.Origin, Vector3D.AxisZ), new Plane(Point3D.Origin, Vector3D.AxisX) };
+            List<CompositeCurve> cutOuts = new List<CompositeCurve>
+            {
+                new CompositeCurve(new List<ICurve> { new Arc(P(30, 20), P(45, 20), P(60, 20)), new Line(P(60, 20), P(60, 30)), new Arc(P(60, 30), P(45, 30), P(30, 30)), new Line(P(30, 30), P(30, 20)) }, false)
+            };
+
+            List<CylindricalSurface> bends = MathUtils.CreateCylindricalSurfaces(sides, new Surface(), ref cutOuts, out List<List<ICurve>> rest, orthoPlanes, 0.001);
+
+            Assert.Contains(Assert.Single(bends).ExtractEdges(), c => c.PointAt(c.Domain.Mid).DistanceTo(P(45, 20)) < 1e-6);
+            Assert.Empty(cutOuts);
+        }
+
+        /// <summary>
         /// The K-factor of a bend: forced, else the bend table's row of the radius, else the
         /// formula with the material's coefficient, kept within [1/3, 0.5].
         /// </summary>
