@@ -357,8 +357,8 @@ namespace UnfoldFileFormat
             {
                 if (curves.Count() > 0)
                 {
-                    // The composite is built from the gathered curves, not from sortedCurves.
-                    CompositeCurve cc = CustomLib2D.CreateCompositeCurve(curves.ToList<ICurve>());
+                    // The composite is built from the oriented chain in sortedCurves.
+                    CompositeCurve cc = CustomLib2D.CreateCompositeCurve(sortedCurves.ToList<ICurve>());
                     return cc;
                 }
             }
