@@ -165,9 +165,9 @@ namespace UnfoldFileFormat
                 else
                     for (int i = indexStart + 1; i < indexEnd; i++) lPoints.Add(refCurve.Vertices[i]);
                 lPoints.Add(pEnd);
-                // The points are fitted with a degree-3 curve, so pStart and pEnd are always its
-                // exact endpoints.
-                devDept.Eyeshot.Entities.Curve cCurr = new devDept.Eyeshot.Entities.Curve(2 + 1, lPoints);
+                // The points are fitted with a degree-3 curve (of lower degree when there are
+                // fewer than four), so pStart and pEnd are always its exact endpoints.
+                devDept.Eyeshot.Entities.Curve cCurr = new devDept.Eyeshot.Entities.Curve(Math.Min(2 + 1, lPoints.Count - 1), lPoints);
                 // An arc replaces the fitted curve when the points fit one within 0.05.
                 devDept.Eyeshot.Entities.Arc arcc = ConvertToArc(cCurr, 0.05);
                 if (arcc != null) returnedCurve = arcc; else returnedCurve = cCurr;
@@ -304,7 +304,7 @@ namespace UnfoldFileFormat
                 if (dFoundEnd > _dTolerance) lCurrPoints.Add(pEnd);
                 if (lCurrPoints.Count > 0)
                 {
-                    returnedCurve = new devDept.Eyeshot.Entities.Curve(2 + 1, lCurrPoints);
+                    returnedCurve = new devDept.Eyeshot.Entities.Curve(Math.Min(2 + 1, lCurrPoints.Count - 1), lCurrPoints);
                     if (returnedCurve.Vertices == null) returnedCurve.Regen(_dTolerance);
                 }
             }

@@ -1483,7 +1483,7 @@ namespace GalviLia.Geometry
                 }
                 lVertices.Add(pEnd);
 
-                Curve exitCurve = new Curve(3, lVertices);
+                Curve exitCurve = new Curve(Math.Min(3, lVertices.Count - 1), lVertices);
                 Arc arcTmp = ConvertToArc(exitCurve, dTolerance);
                 if (arcTmp != null)
                 {
@@ -1665,7 +1665,7 @@ namespace GalviLia.Geometry
                 
                 if (lVertices1.Count > 0)
                 {
-                    cOutput = new Curve(3, lVertices1);
+                    cOutput = new Curve(Math.Min(3, lVertices1.Count - 1), lVertices1);
                     if (cOutput.Vertices == null)
                         cOutput.Regen(_dTolerance);
                 }
