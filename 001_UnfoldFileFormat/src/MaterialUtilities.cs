@@ -205,20 +205,20 @@ namespace UnfoldFileFormat
                 bool bIsSelectionInterOrExterior;
                 ObjectSelection.GetPartInformations(out iQttyOfSelectedPart, out bIsSelectionInterOrExterior);
 
-                using (StreamWriter swParamMat = new StreamWriter(Path.Combine(SettingsManager.GetPathUser(), "param_mat.txt"), false, System.Text.Encoding.Default))
+                if (sMaterialType != null)
                 {
-                    if (sMaterialType != null)
-                    {
-                        matTone = SettingsManager.GetMaterialEntry(sMaterialType, false);
-                    }
-                    else if (sMaterialTone != null)
-                    {
-                        // The lookup may replace sMaterialTone with the configured tone name, so
-                        // the written line uses that canonical spelling.
-                        matTone = GetMaterialEntryFromMaterialTone(ref sMaterialTone);
-                    }
+                    matTone = SettingsManager.GetMaterialEntry(sMaterialType, false);
+                }
+                else if (sMaterialTone != null)
+                {
+                    // The lookup may replace sMaterialTone with the configured tone name, so
+                    // the written line uses that canonical spelling.
+                    matTone = GetMaterialEntryFromMaterialTone(ref sMaterialTone);
+                }
 
-                    if (matTone != null)
+                if (matTone != null)
+                {
+                    using (StreamWriter swParamMat = new StreamWriter(Path.Combine(SettingsManager.GetPathUser(), "param_mat.txt"), false, System.Text.Encoding.Default))
                     {
                         if (sMaterialType == null)
                             sMaterialType = matTone.MaterialName;

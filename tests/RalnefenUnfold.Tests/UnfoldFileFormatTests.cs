@@ -85,6 +85,22 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
+        public void SetMaterialTypeOfAnUnlistedTypeKeepsParamMat()
+        {
+            SettingsManager._lMaterialSettings = new List<MaterialEntry>
+            {
+                new MaterialEntry("Steel", 3, new List<MaterialToneEntry> { new MaterialToneEntry("S235", 7) }, new List<MaterialThicknessEntry>())
+            };
+            string sParamMat = Path.Combine(SettingsManager.GetPathUser(), "param_mat.txt");
+            Directory.CreateDirectory(SettingsManager.GetPathUser());
+            File.WriteAllText(sParamMat, "Steel;3;S235;7;quantity=1" + Environment.NewLine, Encoding.Default);
+
+            MaterialUtilities.SetMaterialType("Brass", null);
+
+            Assert.Equal("Steel;3;S235;7;quantity=1", File.ReadAllLines(sParamMat, Encoding.Default).Single());
+        }
+
+        [Fact]
         public void ReadingAMissingOrCorruptDesignFileFailsAndKeepsTheDesign()
         {
             Display.Init(new devDept.Eyeshot.Model());
