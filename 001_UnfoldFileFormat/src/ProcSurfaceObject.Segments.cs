@@ -464,6 +464,7 @@ namespace UnfoldFileFormat
                 }
                 extContourAdapt.Dispose();
                 extContourAdapt = ct;
+                bRetVal = true;
             }
             return bRetVal;
         }

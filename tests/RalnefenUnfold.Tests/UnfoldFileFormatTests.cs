@@ -118,6 +118,18 @@ namespace RalnefenUnfold.Tests
             Assert.Equal(iCount, design.Count);
         }
 
+        [Fact]
+        public void DeletingTheVertexInAStraightSideReportsTheOutlineRebuilt()
+        {
+            Display.Init(new devDept.Eyeshot.Model());
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0), new Point3D(50, 0, 0) };
+            List<ICurve> sides = new List<ICurve> { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[4]), new Line(p[4], p[0]) };
+            ProcSurfaceObject plate = ProcSurfaceObjectList.getProcSurObjByName(ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(sides), new List<ICurve>(), Vector3D.AxisZ));
+
+            Assert.True(plate.DeleteSegment(p[4], p[0]));
+            Assert.Equal(4, plate.ExtContourAdapt.Edges.Count);
+        }
+
         /// <summary>
         /// Two rims 100 apart and a small circle in the upper rim's plane: the outline of the
         /// cylinder is cut along its axis, between the rims' centres.
