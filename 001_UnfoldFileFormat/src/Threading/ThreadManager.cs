@@ -201,6 +201,7 @@ namespace UnfoldFileFormat.Threading
         /// </summary>
         public SectionAnalysis(PartStatistics stats)
         {
+            _lSectionsResult = new List<devDept.Eyeshot.Entities.ICurve[]>();
             // Create the thread object, passing in the part statistics
             ThreadSectionAnalysis oSectionAnalysis = new ThreadSectionAnalysis(stats, SectionAnalysisResult_Callback);
             // Create a thread to execute the task, and then start the thread.
@@ -208,7 +209,6 @@ namespace UnfoldFileFormat.Threading
             SectionAnalysisThread.Start();
 
             bool bContinue = true;
-            _lSectionsResult = new List<devDept.Eyeshot.Entities.ICurve[]>();
             System.Diagnostics.Stopwatch stopWatch = System.Diagnostics.Stopwatch.StartNew();
 
             while (bContinue)
