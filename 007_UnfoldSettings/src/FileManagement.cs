@@ -344,11 +344,11 @@ namespace UnfoldSettings
                 {
                     int iIndex = sInputFileName.LastIndexOf('\\');
                     string sPath = iIndex < 0 ? "" : sInputFileName.Substring(0, iIndex + 1);
-                    // The folder part is itself too long, so it is cut and marked with "#1" before
-                    // the filename is handled.
-                    if (iIndex >= iMaxPathLength - 3)
+                    // The folder part is itself too long, so it is cut and marked with "#1\",
+                    // keeping the separator, before the filename is handled.
+                    if (iIndex >= iMaxPathLength - 5)
                     {
-                        sPath = sPath.Substring(0, iMaxPathLength - 5) + "#1";
+                        sPath = sPath.Substring(0, iMaxPathLength - 8) + "#1\\";
                     }
                     string sNewFileName = sInputFileName.Substring(iIndex + 1, sInputFileName.Length - iIndex - 1);
 

@@ -107,7 +107,7 @@ namespace RalnefenUnfold.Tests
             Assert.False(FileManagement.ValidFullFileName(sFolder + "plate.dxf", out sOutput));
 
             Assert.True(sOutput.Length <= 250);
-            Assert.StartsWith(new string('a', 245) + "#1", sOutput);
+            Assert.StartsWith(new string('a', 242) + "#1\\", sOutput);
         }
 
         [Fact]
