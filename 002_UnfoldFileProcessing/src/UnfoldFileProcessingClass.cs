@@ -934,6 +934,9 @@ namespace UnfoldFileProcessing
 			}
 			catch (Exception)
 			{
+				// The caller learns of a failed step from the exception, as the written file may then be
+				// missing or incomplete.
+				throw;
 			}
 		}
 

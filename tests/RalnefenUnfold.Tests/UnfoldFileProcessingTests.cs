@@ -90,6 +90,14 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
+        public void UnfoldToPROfirstWithABendLineWithoutItsRadiusThrows()
+        {
+            // The second line of the bend file has no radius value after "R", so its label cannot be made.
+            Entity[] outline = { new LinearPath(new[] { new Point3D(0, 0), new Point3D(100, 0), new Point3D(100, 60), new Point3D(0, 60), new Point3D(0, 0) }) };
+            Assert.Throws<ArgumentOutOfRangeException>(() => Export(false, outline, new[] { "90 R=2,5", "-45 R" }, "badbend_out", new Dictionary<string, string>()));
+        }
+
+        [Fact]
         public void UnfoldToPROfirstPutsTheFourViewsRightOfTheUnfold()
         {
             // A 40 x 20 views file centred on the 100 x 60 part, as 018's FourViews lays it.
