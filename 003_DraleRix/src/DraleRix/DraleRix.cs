@@ -190,6 +190,11 @@ namespace DraleRix
 				}
 				ls.Add(err.Message);
 			}
+			finally
+			{
+				if (connection != null)
+					connection.Dispose();
+			}
 
 			// Receives null lists when the connection failed, so callers have to handle null.
 			if (_callback != null)
