@@ -38,6 +38,8 @@ namespace RalnefenUnfold.Tests
 
         [Theory]
         [InlineData("part.dxf", "100 x 50")]
+        // In a folder whose name ends in another handled extension: the file's own extension decides.
+        [InlineData("x.step/part.dxf", "100 x 50")]
         [InlineData("part.geo", "100 x 50")]
         [InlineData("part.nc1", "100 x 50")]
         [InlineData("part.3d162", "100 x 50 x 2")]
@@ -49,6 +51,7 @@ namespace RalnefenUnfold.Tests
             string dir = Path.Combine(Path.GetTempPath(), "PreviewHandlerTests");
             Directory.CreateDirectory(dir);
             string path = Path.Combine(dir, fileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
 
             using (Form form = new Form { ClientSize = new Size(320, 240) })
             {
@@ -68,7 +71,7 @@ namespace RalnefenUnfold.Tests
                 }
                 else
                 {
-                    File.WriteAllText(path, Files[fileName]);
+                    File.WriteAllText(path, Files[Path.GetFileName(fileName)]);
                 }
 
                 // What Explorer does: the file, the window and its rectangle, then the preview.
