@@ -12,13 +12,14 @@ namespace CAMData.CAMGeometry
         public bool IsProgrammed { get; set; }
 
         /// <summary>
-        /// Programmed is not assigned, so IsProgrammed starts false.
+        /// Programmed sets IsProgrammed; it defaults to false.
         /// </summary>
         public MicroJoint( Point3D Start, Point3D End,double longdef=0.0, bool Programmed =false)
         {
             this.StartPoint = Start;
             this.EndPoint = End;
             this.Length = longdef;
+            this.IsProgrammed = Programmed;
         }
     }
 }
