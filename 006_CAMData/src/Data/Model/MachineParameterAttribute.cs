@@ -81,8 +81,8 @@ namespace CAMData.Data.Model
             set 
             {
                 // A thickness-linked value always implies a material link; setting ThicknessLinked
-                // to false still leaves MaterialLinked true.
-                if (!this.MaterialLinked) this.MaterialLinked = true;
+                // to false leaves MaterialLinked as it is.
+                if (value && !this.MaterialLinked) this.MaterialLinked = true;
                 this._ThicknessLinked = value; 
             }
         }
