@@ -15,6 +15,7 @@ namespace CAMData.Data.Model
         /// <summary>
         /// Traitement des boucles
         /// </summary>
+        [System.ComponentModel.DefaultValue(LoopType.Triangle)]
         [MachineParameter("CHMFLOOPTYPE", MaterialLinked = true, ThicknessLinked = true, RuleLinked = true)]
         public LoopType LoopType
         {
@@ -70,6 +71,7 @@ namespace CAMData.Data.Model
         /// <summary>
         /// Gestion de hauteur de chanfrein - Type de gestion verticale
         /// </summary>
+        [System.ComponentModel.DefaultValue(HeightControlType.Standard)]
         [MachineParameter("CHMFVERTICALHEIGHTCTRL", MaterialLinked = true, ThicknessLinked = true, RuleLinked = true)]
         public HeightControlType VerticalHeightControl
         {
@@ -82,6 +84,7 @@ namespace CAMData.Data.Model
         /// <summary>
         /// Gestion de hauteur de chanfrein - Type de hauteur de référence
         /// </summary>
+        [System.ComponentModel.DefaultValue(HeightControlType.Standard)]
         [MachineParameter("CHMFCHMFHEIGHTCTRL", MaterialLinked = true, ThicknessLinked = true, RuleLinked = true)]
         public HeightControlType ChamferHeightControl
         {
@@ -186,6 +189,7 @@ namespace CAMData.Data.Model
         /// <summary>
         /// Correction angulaire du kerf
         /// </summary>
+        [System.ComponentModel.DefaultValue(AngleCorrectionType.None)]
         [MachineParameter("CHMFANGLECORRMGT", MaterialLinked = true, ThicknessLinked = true, RuleLinked = true)]
         public AngleCorrectionType AngularCorrection
         {
@@ -197,6 +201,7 @@ namespace CAMData.Data.Model
         /// <summary>
         /// Type de compensation de constante d'arrêt 
         /// </summary>
+        [System.ComponentModel.DefaultValue(KACType.None)]
         [MachineParameter("CHMFKAC", MaterialLinked = true, ThicknessLinked = true, RuleLinked = true)]
         public KACType KAC
         {
