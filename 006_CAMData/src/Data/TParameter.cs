@@ -167,7 +167,7 @@ namespace CAMData.Data
 
         /// <summary>
         /// A public static array that is not readonly, so any caller can replace or edit it. It
-        /// holds duplicates (CHMFKAC, CHMFKACVERTICALCUT, CHMFZAUTOROT, CUTTINGWIDTHAVG) and one
+        /// holds duplicates (CHMFKAC, CHMFKACVERTICALCUT, CHMFZAUTOROT) and one
         /// entry with a space, so counts and exact-match lookups must allow for that.
         /// </summary>
         public static string[] StandardNames = {
@@ -287,7 +287,7 @@ namespace CAMData.Data
 "HC_YDIST",
 "CUTTINGWIDTH",
 "CUTTINGWIDTHAVG",
-"CUTTINGWIDTHAVG",
+"CUTTINGWIDTHSMALL",
 "MAXAVG",
 "MAXSMALL",
 "MAXCTR_LASSOREQUAL",

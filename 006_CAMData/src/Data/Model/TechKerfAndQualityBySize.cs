@@ -16,7 +16,8 @@ namespace CAMData.Data.Model
         }
 
         /// <summary>
-        /// Q4 and Q3 both read and write CUTTINGWIDTHAVG, so setting one also changes the other.
+        /// Q4 uses CUTTINGWIDTHAVG and Q3 CUTTINGWIDTHSMALL; Q3 reads CUTTINGWIDTHAVG while no
+        /// small-contour width is stored.
         /// </summary>
         [MachineParameter("CUTTINGWIDTHAVG", MaterialLinked = true, ThicknessLinked = true, RuleLinked = true)]
         public double CuttingWidthQ4
@@ -25,7 +26,7 @@ namespace CAMData.Data.Model
             set { SetProperty(value); }
         }
 
-        [MachineParameter("CUTTINGWIDTHAVG", MaterialLinked = true, ThicknessLinked = true, RuleLinked = true)]
+        [MachineParameter("CUTTINGWIDTHSMALL", AlternateName = "CUTTINGWIDTHAVG", MaterialLinked = true, ThicknessLinked = true, RuleLinked = true)]
         public double CuttingWidthQ3
         {
             get { return GetProperty<double>(); }
