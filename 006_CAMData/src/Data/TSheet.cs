@@ -407,11 +407,6 @@ namespace CAMData.Data
 		}
 		
 
-        /// <summary>
-        /// A second key marked ExplicitKey, so Dapper.Contrib expects the caller to supply its
-        /// value.
-        /// </summary>
-        [ExplicitKey]
         public virtual Nullable<int> IDPRODUCT_PROFILE
 		{
 			get;
