@@ -333,13 +333,13 @@ namespace CAMData.Geometry.Classes
                 // vector.
                 if (_localLength >= NTolerance.Tolerance && _localLength < _curveLength - NTolerance.Tolerance)
                 {
-                    item.GetParamFromLength(0, ref _param);
+                    item.GetParamFromLength(_localLength, ref _param);
                     InTangent = item.TangentAt(_param);
                     OutTangent = InTangent;
                 }
                 else if (Math.Abs(_curveLength - _localLength) <= NTolerance.Tolerance)
                 {
-                    item.GetParamFromLength(0, ref _param);
+                    item.GetParamFromLength(_curveLength, ref _param);
                     OutTangent = item.TangentAt(_param);
                 }
                 _cumulLength += _curveLength;
