@@ -664,7 +664,7 @@ namespace CAMDBMgt.DataRepository
                 // Rows are grouped by (IDMATERIAL, IDRULE), so each TCutRule holds every language
                 // caption of one rule. For example, three rows for material 5, rule 2 (languages
                 // e, f, de) become one rule with three captions.
-                var Results = Dapper.SqlMapper.Query<TRule>(dbctx.CNX, strSQL, new { Id = MachineId, Materials = Materials }, Transaction).GroupBy(x => new { x.IDMATERIAL, x.IDRULE }, x => x);
+                var Results = Dapper.SqlMapper.Query<TRule>(dbctx.CNX, strSQL, new { Id = MachineId, Materials = Materials?.Select(x => x.IDMATERIAL) }, Transaction).GroupBy(x => new { x.IDMATERIAL, x.IDRULE }, x => x);
 
                 // The grouped query is enumerated twice, once by Count() and once by the loop.
                 // Each enumeration re-runs the grouping over the buffered rows.
@@ -745,11 +745,11 @@ namespace CAMDBMgt.DataRepository
                     }
                     return parameterEntry;
                 },
-                new { MachineId = MachineId, Thicknesses = Thicknesses }, Transaction, splitOn: "pvIDParameter");
+                new { MId = MachineId, Thicks = Thicknesses?.Select(x => x.IDTHICKNESS) }, Transaction, splitOn: "pvIDParameter");
 
                 strSQL = "Select p.IDParameter as IDParameter, p.IDMachine as IDMachine, p.Name, p.MaterialLinked, p.UserParameter, p.DefaultValue, p.ValueInfo, p.LinkType as LINKTYPE, pmv.IDParameter as pmvIDParameter, pmv.IDMaterial, pmv.IDMachine as pmvIDMachine, pmv.Quality, pmv.StrValue ";
                 strSQL += "from PARAMETER p LEFT OUTER JOIN PARAMETER_MATERIAL_VALUE pmv on pmv.IDParameter = p.IDParameter Where p.LINKTYPE = 1 and p.IDMachine = @MId ";
-                if (Thicknesses != null)
+                if (Materials != null)
                 {
                     strSQL += "and pmv.IDMaterial in @Mats ";
                 }
@@ -779,7 +779,7 @@ namespace CAMDBMgt.DataRepository
                     }
                     return parameterEntry;
                 },
-                new { MachineId = MachineId, Materials = Materials }, Transaction, splitOn: "pmvIDParameter");
+                new { MId = MachineId, Mats = Materials?.Select(x => x.IDMATERIAL) }, Transaction, splitOn: "pmvIDParameter");
 
                 // The result is keyed by NAME, not by id. When two parameters share a name, a
                 // material-linked one replaces the earlier entry. Otherwise the first one seen is

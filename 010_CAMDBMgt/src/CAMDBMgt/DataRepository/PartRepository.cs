@@ -1045,7 +1045,7 @@ namespace CAMDBMgt.DataRepository
                     {
                         if (Environment.Is64BitProcess && dbcontext.CNX is System.Data.OleDb.OleDbConnection)
                         {
-                            if (dbcontext.CNX.Execute("Insert into PART_FIELDS (IDPART, FIELD1, FIELD2, FIELD3, FIELD4, FIELD5, FIELD6, FIELD7, FIELD8) VALUES (?IDPart?, ?FIELD1?, ?FIELD2?, ?FIELD3?, ?FIELD4?, ?FIELD5?, ?FIELD6?, ?FIELD7?, ?FIELD8?)", new { IDPART = fields.IDPART, FIELD1 = fields.FIELD1, FIELD2 = fields.FIELD2, FIELD3 = fields.FIELD3, FIELD4 = fields.FIELD4, FIELD5 = fields.FIELD5, FIELD6 = fields.FIELD6, FIELD7 = fields.FIELD7, FIELD8 = fields.FIELD8 }, myTransaction) == 0)
+                            if (dbcontext.CNX.Execute("Insert into PART_FIELDS (IDPART, FIELD1, FIELD2, FIELD3, FIELD4, FIELD5, FIELD6, FIELD7, FIELD8) VALUES (?IDPart?, ?FIELD1?, ?FIELD2?, ?FIELD3?, ?FIELD4?, ?FIELD5?, ?FIELD6?, ?FIELD7?, ?FIELD8?)", new { IDPart = fields.IDPART, FIELD1 = fields.FIELD1, FIELD2 = fields.FIELD2, FIELD3 = fields.FIELD3, FIELD4 = fields.FIELD4, FIELD5 = fields.FIELD5, FIELD6 = fields.FIELD6, FIELD7 = fields.FIELD7, FIELD8 = fields.FIELD8 }, myTransaction) == 0)
                             {
                                 if (Transaction == null)
                                 {
