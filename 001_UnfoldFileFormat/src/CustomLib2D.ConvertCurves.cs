@@ -470,7 +470,9 @@ namespace UnfoldFileFormat
                                         }
                                     }
 
-                                    correctedCurves.Add(CreateCompositeCurve(curvesList));
+                                    // Sorted and oriented, since with bConnectToStart the
+                                    // partner runs the other way round.
+                                    correctedCurves.Add(new CompositeCurve(curvesList, true));
                                     isFound = true;
                                     break;
                                 }

@@ -917,7 +917,9 @@ namespace GalviLia.Geometry
                                             lNewCurve.Add(bArrivalLast ? lCurves[k] : Modify(lCurves[k], lCurves[k].EndPoint, lCurves[k].StartPoint));
                                         }
                                     }
-                                    lCorrectedCurve.Add(CreateCompositeCurve(lNewCurve));
+                                    // Sorted and oriented, since with bArrivalFirst the
+                                    // partner is walked backwards.
+                                    lCorrectedCurve.Add(new CompositeCurve(lNewCurve, true));
                                     bMatch = true;
                                     break;
                                 }
