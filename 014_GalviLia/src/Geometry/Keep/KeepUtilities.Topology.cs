@@ -171,7 +171,8 @@ namespace GalviLia.Geometry.Keep
                         {
                             double parameter;
                                 bool remove = false;
-                            bool remove2 = false;
+                            // Stays true (no defect) unless both endpoints lie on the envelope and the body leaves it.
+                            bool remove2 = true;
                             ICtr.curve.ClosestPointTo(InfoCtrCour.curve.EndPoint,out parameter);
                             // First both endpoints must lie within _Tolerance of the envelope. If
                             // either one is off, the entity skips the defect path and is
