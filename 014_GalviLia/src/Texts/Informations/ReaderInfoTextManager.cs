@@ -172,8 +172,8 @@ namespace GalviLia.Texts.Informations
                     // Le bloc est regénéré, on met a jour le nom de texte et le point d'insertion.
                     reader.AddEntity(new Text((Position as Point2D).X, (Position as Point2D).Y, 0, DecorateText(InfoKey, DecoratedText), Textheight, Text.alignmentType.BaselineLeft, "STANDARD"),
                                            Texts2Layer, GalviLia.Texts.Informations.ReaderInfoTextManager.ColorMgr.GetColorFromACI(GalviLia.Constantes.PFCADConst.WHITEFONT));
-                    // La ligne suivante d'attributs est décalée de 50% de la hauteur du texte.
-                    NextTextPosition.Y += ((GalviLia.Constantes.PFCADConst.NUM_VALUE_2F * Textheight) / GalviLia.Constantes.PFCADConst.NUM_VALUE_3F); // 3 est un chriffre magique ref : COINBL
+                    // La ligne suivante d'attributs est décalée de 1,5 fois la hauteur du texte (50% d'interligne).
+                    NextTextPosition.Y += ((GalviLia.Constantes.PFCADConst.NUM_VALUE_3F * Textheight) / GalviLia.Constantes.PFCADConst.NUM_VALUE_2F); // 3 est un chriffre magique ref : COINBL
                 }
             }
             // Returns a copy of the position. The caller's point is never changed, so the position
