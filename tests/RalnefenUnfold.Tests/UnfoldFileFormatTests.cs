@@ -85,6 +85,22 @@ namespace RalnefenUnfold.Tests
         }
 
         [Fact]
+        public void SetMaterialTypeOfAnUnlistedTypeKeepsParamMat()
+        {
+            SettingsManager._lMaterialSettings = new List<MaterialEntry>
+            {
+                new MaterialEntry("Steel", 3, new List<MaterialToneEntry> { new MaterialToneEntry("S235", 7) }, new List<MaterialThicknessEntry>())
+            };
+            string sParamMat = Path.Combine(SettingsManager.GetPathUser(), "param_mat.txt");
+            Directory.CreateDirectory(SettingsManager.GetPathUser());
+            File.WriteAllText(sParamMat, "Steel;3;S235;7;quantity=1" + Environment.NewLine, Encoding.Default);
+
+            MaterialUtilities.SetMaterialType("Brass", null);
+
+            Assert.Equal("Steel;3;S235;7;quantity=1", File.ReadAllLines(sParamMat, Encoding.Default).Single());
+        }
+
+        [Fact]
         public void ReadingAMissingOrCorruptDesignFileFailsAndKeepsTheDesign()
         {
             Display.Init(new devDept.Eyeshot.Model());
@@ -100,6 +116,60 @@ namespace RalnefenUnfold.Tests
 
             Assert.Same(design, ProcSurfaceObjectList.ProcSurfObj);
             Assert.Equal(iCount, design.Count);
+        }
+
+        [Fact]
+        public void DeletingTheVertexInAStraightSideReportsTheOutlineRebuilt()
+        {
+            Display.Init(new devDept.Eyeshot.Model());
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(0, 50, 0), new Point3D(100, 50, 0), new Point3D(100, 0, 0), new Point3D(50, 0, 0) };
+            List<ICurve> sides = new List<ICurve> { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[4]), new Line(p[4], p[0]) };
+            ProcSurfaceObject plate = ProcSurfaceObjectList.getProcSurObjByName(ProcSurfaceObjectList.addProcSurfObj(new CompositeCurve(sides), new List<ICurve>(), Vector3D.AxisZ));
+
+            Assert.True(plate.DeleteSegment(p[4], p[0]));
+            Assert.Equal(4, plate.ExtContourAdapt.Edges.Count);
+        }
+
+        /// <summary>
+        /// Two rims 100 apart and a small circle in the upper rim's plane: the outline of the
+        /// cylinder is cut along its axis, between the rims' centres.
+        /// </summary>
+        [Fact]
+        public void CylinderOutlineRunsAlongTheAxisOfTheRimsFarthestApart()
+        {
+            List<ICurve> rims = new List<ICurve>
+            {
+                new Circle(new Plane(Point3D.Origin, Vector3D.AxisZ), Point3D.Origin, 50),
+                new Circle(new Plane(new Point3D(0, 0, 100), Vector3D.AxisZ), new Point3D(0, 0, 100), 50),
+                new Circle(new Plane(new Point3D(20, 0, 100), Vector3D.AxisZ), new Point3D(20, 0, 100), 5),
+            };
+            CustomLib2D.segWeldLast = null;
+
+            CustomLib2D.ExtractLoops3D(rims, out CompositeCurve outline, out List<CompositeCurve> holes);
+
+            Assert.NotNull(outline);
+            Assert.Equal(2, outline.CurveList.Count(c => c is Line && Math.Abs(Math.Abs(c.EndPoint.Z - c.StartPoint.Z) - 100) < 1e-6));
+        }
+
+        /// <summary>
+        /// A 90° bend of radius 10 around the Y axis, 50 wide, with a cut-out on it: the cut-out
+        /// is kept as an inner contour of the bend's surface.
+        /// </summary>
+        [Fact]
+        public void CutOutOnABendIsKeptOnItsCylindricalSurface()
+        {
+            Func<double, double, Point3D> P = (dDeg, y) => new Point3D(10 * Math.Cos(dDeg * Math.PI / 180), y, 10 * Math.Sin(dDeg * Math.PI / 180));
+            List<List<ICurve>> sides = new List<List<ICurve>> { new List<ICurve> { new Arc(P(0, 0), P(45, 0), P(90, 0)) }, new List<ICurve> { new Arc(P(90, 50), P(45, 50), P(0, 50)) } };
+            List<Plane> orthoPlanes = new List<Plane> { new Plane(Point3D.Origin, Vector3D.AxisZ), new Plane(Point3D.Origin, Vector3D.AxisX) };
+            List<CompositeCurve> cutOuts = new List<CompositeCurve>
+            {
+                new CompositeCurve(new List<ICurve> { new Arc(P(30, 20), P(45, 20), P(60, 20)), new Line(P(60, 20), P(60, 30)), new Arc(P(60, 30), P(45, 30), P(30, 30)), new Line(P(30, 30), P(30, 20)) }, false)
+            };
+
+            List<CylindricalSurface> bends = MathUtils.CreateCylindricalSurfaces(sides, new Surface(), ref cutOuts, out List<List<ICurve>> rest, orthoPlanes, 0.001);
+
+            Assert.Contains(Assert.Single(bends).ExtractEdges(), c => c.PointAt(c.Domain.Mid).DistanceTo(P(45, 20)) < 1e-6);
+            Assert.Empty(cutOuts);
         }
 
         /// <summary>
