@@ -1569,10 +1569,13 @@ namespace UnfoldFileFormat
             {
                 List<CompositeCurve> lccs = new List<CompositeCurve>() { _extEdges };
                 lccs.AddRange(_intLCCEdges);
-                // Conical faces are rebuilt with the cylinder constructor from the radius at
-                // _pCenter, so the half angle is not used.
+                // Conical faces are rebuilt as a cone from the radius at _pCenter and the half
+                // angle; the angular origin is the direction from the axis to the contour's start.
                 Segment3D segmentAxis = new Segment3D(_pCenter - (0.5) * _vAxis, _pCenter + (0.5) * _vAxis);
-                _ent = CustomLib3D.CreateCylindricalSurface(segmentAxis, _dRadius, lccs, null, true);
+                Vector3D vRefDir = new Vector3D(_extEdges.StartPoint.ProjectTo(segmentAxis), _extEdges.StartPoint);
+                vRefDir.Normalize();
+                Surface[] ss = new ConicalSurf(_pCenter, _vAxis, vRefDir, _dRadius, _dHalfAngle).GetSurface(lccs.ToArray(), false);
+                _ent = (ss != null && ss.Count() == 1) ? ss[0] : null;
             }
             else
             {

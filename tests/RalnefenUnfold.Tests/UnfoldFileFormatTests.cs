@@ -173,6 +173,29 @@ namespace RalnefenUnfold.Tests
         }
 
         /// <summary>
+        /// A quarter of a cone frustum (radius 50 at the base, 25 at 50 above) moved 10 along X:
+        /// its surface is rebuilt as the same cone, moved.
+        /// </summary>
+        [Fact]
+        public void MovedConeIsRebuiltAsTheSameCone()
+        {
+            double dHalfAngle = Math.Atan(0.5);
+            Func<double, double, Point3D> P = (dDeg, z) => new Point3D((50 - z / 2) * Math.Cos(dDeg * Math.PI / 180), (50 - z / 2) * Math.Sin(dDeg * Math.PI / 180), z);
+            CompositeCurve sector = new CompositeCurve(new List<ICurve> { new Arc(P(0, 0), P(45, 0), P(90, 0)), new Line(P(90, 0), P(90, 50)), new Arc(P(90, 50), P(45, 50), P(0, 50)), new Line(P(0, 50), P(0, 0)) }, false);
+            ConicalSurface cone = (ConicalSurface)new ConicalSurf(Point3D.Origin, Vector3D.AxisZ, Vector3D.AxisX, 50, dHalfAngle).GetSurface(new ICurve[] { sector })[0];
+            cone.Tip = new Point3D(0, 0, 100);
+            cone.Generatrix = new Line(P(0, 0), P(0, 50));
+            CustomEntity ent = new CustomEntity(cone);
+
+            ent.TransformBy(new Translation(10, 0, 0));
+
+            ConicalSurface moved = Assert.IsType<ConicalSurface>(ent.GetSurface());
+            Assert.Equal(dHalfAngle, moved.HalfAngle, 6);
+            Assert.Equal(50, moved.Radius, 6);
+            Assert.True(moved.Center.DistanceTo(new Point3D(10, 0, 0)) < 1e-6);
+        }
+
+        /// <summary>
         /// The K-factor of a bend: forced, else the bend table's row of the radius, else the
         /// formula with the material's coefficient, kept within [1/3, 0.5].
         /// </summary>
