@@ -1657,14 +1657,14 @@ namespace UnfoldFileFormat
                                     if (dMaxDiam < dTolerance)
                                     {
                                         lStartEdge.Add(otherEdge);
+                                        bRes = true;
                                         break;
                                     }
                                     else
                                     {
                                         lCenterEdge.Add(otherEdge);
-                                        // bRes turns true for a same-centre, different-radius arc
-                                        // or a straight match. A same-radius arc alone leaves it
-                                        // false.
+                                        // bRes turns true for any same-centre arc, whatever its
+                                        // radius, or a straight match.
                                         bRes = true;
                                     }
                                 }

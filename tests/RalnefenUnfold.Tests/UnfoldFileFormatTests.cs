@@ -196,6 +196,19 @@ namespace RalnefenUnfold.Tests
         }
 
         /// <summary>
+        /// A hole compared with a hole of the same centre and radius: it is found similar, as the
+        /// same contour.
+        /// </summary>
+        [Fact]
+        public void AHoleIsSimilarToAnIdenticalHole()
+        {
+            Func<CustomContour> Hole = () => new CustomContour(new List<ICurve> { new Circle(new Plane(new Point3D(20, 10, 0), Vector3D.AxisZ), new Point3D(20, 10, 0), 5) }, ContourType.Default);
+
+            Assert.True(Hole().GetSimilarHole(new List<CustomContour> { Hole() }, out List<CustomContour> lSame, out List<CustomContour> lSameEdges, out List<CustomContour> lSameCenter, 0.01));
+            Assert.Single(lSame);
+        }
+
+        /// <summary>
         /// The K-factor of a bend: forced, else the bend table's row of the radius, else the
         /// formula with the material's coefficient, kept within [1/3, 0.5].
         /// </summary>
