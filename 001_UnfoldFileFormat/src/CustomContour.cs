@@ -1678,16 +1678,12 @@ namespace UnfoldFileFormat
                         {
                             if(edge.IEdgeType == otherEdge.IEdgeType)
                             {
-                                // Non-arc edges need all four endpoint pairs within tolerance: P0
-                                // and P1 each near both ends of the other edge.
+                                // Non-arc edges match when both ends are within tolerance, in
+                                // either direction.
                                 if((otherEdge.P0.DistanceTo(edge.P0) < dTolerance &&
-                                    otherEdge.P1.DistanceTo(edge.P1) < dTolerance &&
-                                    otherEdge.P0.DistanceTo(edge.P1) < dTolerance &&
-                                    otherEdge.P1.DistanceTo(edge.P0) < dTolerance) ||
+                                    otherEdge.P1.DistanceTo(edge.P1) < dTolerance) ||
                                     (otherEdge.P1.DistanceTo(edge.P0) < dTolerance &&
-                                    otherEdge.P0.DistanceTo(edge.P1) < dTolerance &&
-                                    otherEdge.P1.DistanceTo(edge.P1) < dTolerance &&
-                                    otherEdge.P0.DistanceTo(edge.P0) < dTolerance))
+                                    otherEdge.P0.DistanceTo(edge.P1) < dTolerance))
                                 {
                                     lStartEdge.Add(otherEdge);
                                     bRes = true;

@@ -209,6 +209,21 @@ namespace RalnefenUnfold.Tests
         }
 
         /// <summary>
+        /// A square hole compared with the same square drawn the other way round: it is found
+        /// similar, as the same contour.
+        /// </summary>
+        [Fact]
+        public void ASquareHoleIsSimilarToTheSameSquare()
+        {
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(10, 0, 0), new Point3D(10, 10, 0), new Point3D(0, 10, 0) };
+            CustomContour square = new CustomContour(new List<ICurve> { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) }, ContourType.Default);
+            CustomContour reversed = new CustomContour(new List<ICurve> { new Line(p[0], p[3]), new Line(p[3], p[2]), new Line(p[2], p[1]), new Line(p[1], p[0]) }, ContourType.Default);
+
+            Assert.True(square.GetSimilarHole(new List<CustomContour> { reversed }, out List<CustomContour> lSame, out List<CustomContour> lSameEdges, out List<CustomContour> lSameCenter, 0.01));
+            Assert.Single(lSame);
+        }
+
+        /// <summary>
         /// The K-factor of a bend: forced, else the bend table's row of the radius, else the
         /// formula with the material's coefficient, kept within [1/3, 0.5].
         /// </summary>
