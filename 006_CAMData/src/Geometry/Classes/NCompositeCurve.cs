@@ -519,9 +519,11 @@ namespace CAMData.Geometry.Classes
                     }
                     else
                     {
-                        // The other composite touches by its end, so its member list is added in
-                        // reverse order. Only the order changes; each member is added as it is.
-                        _curves.AddRange((other as NCompositeCurve).CurveList.ToArray().Reverse());
+                        // The other composite touches by its end, so it is added reversed (a copy):
+                        // its members in reverse order, each one run backwards.
+                        NCompositeCurve _reversed = (other as NCompositeCurve).Clone() as NCompositeCurve;
+                        _reversed.Reverse();
+                        _curves.AddRange(_reversed.CurveList);
                     }
                 }
                 else
@@ -545,7 +547,9 @@ namespace CAMData.Geometry.Classes
                     }
                     else
                     {
-                        _curves.AddRange((other as NCompositeCurve).CurveList.ToArray().Reverse());
+                        NCompositeCurve _reversed = (other as NCompositeCurve).Clone() as NCompositeCurve;
+                        _reversed.Reverse();
+                        _curves.AddRange(_reversed.CurveList);
                     }
                 }
                 else
