@@ -528,7 +528,13 @@ namespace CAMData.Geometry.Classes
                 }
                 else
                 {
-                    // A non-composite curve is appended as it is, whichever of its ends touches.
+                    // A non-composite curve is appended as it is when its start touches, else as a
+                    // reversed copy.
+                    if (!NPoint3D.ArePointsEqual(base.EndPoint, other.StartPoint))
+                    {
+                        other = (other as Entity).Clone() as ICurve;
+                        other.Reverse();
+                    }
                     _curves.Add(other);
                 }
                 concatened = new NCompositeCurve(_curves);
@@ -554,6 +560,11 @@ namespace CAMData.Geometry.Classes
                 }
                 else
                 {
+                    if (!NPoint3D.ArePointsEqual(base.StartPoint, other.EndPoint))
+                    {
+                        other = (other as Entity).Clone() as ICurve;
+                        other.Reverse();
+                    }
                     _curves.Add(other);
                 }
                 _curves.AddRange(base.CurveList);
