@@ -207,7 +207,8 @@ namespace CAMData.Geometry.Classes
             res = base.SubCurve(startParam, endParam, out _subCurve);
             if (res)
             {
-                _sub = new NCompositeCurve(_subCurve as CompositeCurve);
+                // As in SubCurve by points, a plain curve from the base is put in a one-item list.
+                _sub = _subCurve is CompositeCurve ? new NCompositeCurve(_subCurve as CompositeCurve) : new NCompositeCurve(new List<ICurve>() { _subCurve });
                 sub = _sub;
                 res = true;
             }
