@@ -165,15 +165,15 @@ namespace CAMData.Data
         public static string FieldName6 { get; set; }
 
         /// <summary>
-        /// True only when SYMETRY is 3. Setting true stores 0 and setting false stores 3, so the
-        /// stored code is the inverse of the value that was set.
+        /// True only when SYMETRY is 0 (symmetric in X and Y). Setting true stores 0 and setting
+        /// false stores 3 (no symmetry), so the value read back is the value that was set.
         /// </summary>
         [Computed]
         public bool SymetryType
         {
             get
             {
-                return SYMETRY == 3;
+                return SYMETRY == 0;
             }
             set
             {
