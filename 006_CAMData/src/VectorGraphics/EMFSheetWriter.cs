@@ -33,7 +33,8 @@ namespace CAMData.VectorGraphics
                         // draws the hole once.
                         for (int i = 1; i <= sh.Heads || (sh.Heads == 0.0d && i <= 1); i++)
                         {
-                            // Order is rotate, then scale, then translate, so rotation and scaling
+                            // Order is scale, then rotate, then translate, the order in which
+                            // NTransformationUtility splits a position, so scaling and rotation
                             // act about the hole's own origin.
                             Transformation t = new Transformation();
                             t.Identity();
@@ -41,7 +42,7 @@ namespace CAMData.VectorGraphics
                                 t = new Rotation(Utility.DegToRad(sh.Position.Angle), Vector3D.AxisZ);
                             if (Math.Abs(sh.Position.Sx - 1.0d) > NTolerance.Tolerance
                                 || Math.Abs(sh.Position.Sy - 1.0d) > NTolerance.Tolerance)
-                                t = new Scaling(sh.Position.Sx, sh.Position.Sy, 1.0d) * t;
+                                t = t * new Scaling(sh.Position.Sx, sh.Position.Sy, 1.0d);
                             // Head i sits (i-1)*Pitch above Ty, for example Ty 10, Pitch 25, head
                             // 3 gives Y 60.
                             t = new Translation(sh.Position.Tx, sh.Position.Ty + (i - 1) * sh.Pitch, 0.0d) * t;
@@ -114,7 +115,7 @@ namespace CAMData.VectorGraphics
                                 t = new Rotation(Utility.DegToRad(sh.Position.Angle), Vector3D.AxisZ);
                             if (Math.Abs(sh.Position.Sx - 1.0d) > NTolerance.Tolerance
                                 || Math.Abs(sh.Position.Sy - 1.0d) > NTolerance.Tolerance)
-                                t = new Scaling(sh.Position.Sx, sh.Position.Sy, 1.0d) * t;
+                                t = t * new Scaling(sh.Position.Sx, sh.Position.Sy, 1.0d);
                             t = new Translation(sh.Position.Tx, sh.Position.Ty + (i - 1) * sh.Pitch, 0.0d) * t;
 
                             NCContour hole = sh.HoleModel.Hole.Clone() as NCContour;
