@@ -1776,7 +1776,7 @@ namespace CAMData.Data.Serialization
 		{
 			var callContours = partGeometry.Contours.Where(x => x.Type == ContourType.Evt600 && x.FunctionCalls != null && x.FunctionCalls.Count == 1 && x.FunctionCalls[0].Event.FunctionName == "PRINT_TEXT").ToList();
 
-			List<NCText> outColors = new List<NCText>();
+			List<List<NCText>> outColorGroups = new List<List<NCText>>();
 			List<NCText> AlphaNumSimple = new List<NCText>();
 			var color = ColorManager.GetColorFromACI(IxreZa.IxreZa.DefaultSettings.DrawingStyles[3].ACADColorIndex);
 
@@ -1795,76 +1795,84 @@ namespace CAMData.Data.Serialization
 				text.Color = color;
 
 				if ((double)ctrText.FunctionCalls[0].Event.Parameters["MARKONOFF"] > 0)
-					outColors.Add(text);
+				{
+					// MARKONOFF 1 starts the lines of a new multi-line text; 2 and 3 continue it.
+					if ((double)ctrText.FunctionCalls[0].Event.Parameters["MARKONOFF"] == 1 || outColorGroups.Count == 0)
+						outColorGroups.Add(new List<NCText>());
+					outColorGroups.Last().Add(text);
+				}
 				else
 					AlphaNumSimple.Add(text);
 			}
 
-			// Lines of a multi-line text are merged back only when there are two or more and all
-			// share one angle; otherwise they stay simple texts.
-			if (outColors.Count > 1)
+			foreach (var outColors in outColorGroups)
 			{
-				var distinctAngles = outColors.Select(x => x.Plane.AxisX.AngleInXY).Distinct().Count();
-				if (distinctAngles > 1)
+				// Lines of a multi-line text are merged back only when there are two or more and all
+				// share one angle; otherwise they stay simple texts.
+				if (outColors.Count > 1)
+				{
+					var distinctAngles = outColors.Select(x => x.Plane.AxisX.AngleInXY).Distinct().Count();
+					if (distinctAngles > 1)
+					{
+						foreach (var txt in outColors)
+							AlphaNumSimple.Add(txt);
+					}
+					else
+					{
+						var first = outColors.First();
+
+						var angle = first.Plane.AxisX.AngleInXY;
+
+						IEnumerable<Text> orderedText = null;
+
+						// The baseline direction picks the sort criterion and order so lines come out
+						// top to bottom along the text's own orientation.
+						if (Math.Abs(angle) > Math.PI / 2 + 0.1)
+							orderedText = outColors.OrderByDescending(x => ParallelGroupYCriteria(x));
+						else if (Math.Abs(angle) < Math.PI / 2 - 0.1)
+							orderedText = outColors.OrderBy(x => ParallelGroupYCriteria(x));
+						else if (angle > 0)
+							orderedText = outColors.OrderBy(x => ParallelGroupXCriteria(x));
+						else
+							orderedText = outColors.OrderByDescending(x => ParallelGroupXCriteria(x));
+
+						// Spacing is the distance from the first to the last line divided by the gap
+						// count, e.g. 3 lines 20 apart end to end give 10.
+						var lineHeight = orderedText.First().InsertionPoint.DistanceTo(orderedText.Last().InsertionPoint) / (outColors.Count - 1);
+
+						string textString = "";
+						bool isFirst = true;
+						int maxLength = int.MinValue;
+
+						foreach (var orderedTxt in orderedText)
+						{
+							if (isFirst)
+							{
+								textString = orderedTxt.TextString;
+								isFirst = false;
+							}
+							else
+							{
+								textString = textString + "\n" + orderedTxt.TextString;
+							}
+
+							if (orderedTxt.TextString.Length > maxLength)
+								maxLength = orderedTxt.TextString.Length;
+						}
+
+						var multiTxt = new NCMultilineText(orderedText.First().InsertionPoint, textString, 1.2 * maxLength * first.Height, first.Height, lineHeight);
+
+						multiTxt.Quality = first.Quality;
+						multiTxt.IsDone = first.IsDone;
+
+						partGeometry.AlphaNumMulti.Add(multiTxt);
+					}
+				}
+				else
 				{
 					foreach (var txt in outColors)
 						AlphaNumSimple.Add(txt);
 				}
-				else
-				{
-					var first = outColors.First();
-
-					var angle = first.Plane.AxisX.AngleInXY;
-
-					IEnumerable<Text> orderedText = null;
-
-					// The baseline direction picks the sort criterion and order so lines come out
-					// top to bottom along the text's own orientation.
-					if (Math.Abs(angle) > Math.PI / 2 + 0.1)
-						orderedText = outColors.OrderByDescending(x => ParallelGroupYCriteria(x));
-					else if (Math.Abs(angle) < Math.PI / 2 - 0.1)
-						orderedText = outColors.OrderBy(x => ParallelGroupYCriteria(x));
-					else if (angle > 0)
-						orderedText = outColors.OrderBy(x => ParallelGroupXCriteria(x));
-					else
-						orderedText = outColors.OrderByDescending(x => ParallelGroupXCriteria(x));
-
-					// Spacing is the distance from the first to the last line divided by the gap
-					// count, e.g. 3 lines 20 apart end to end give 10.
-					var lineHeight = orderedText.First().InsertionPoint.DistanceTo(orderedText.Last().InsertionPoint) / (outColors.Count - 1);
-
-					string textString = "";
-					bool isFirst = true;
-					int maxLength = int.MinValue;
-
-					foreach (var orderedTxt in orderedText)
-					{
-						if (isFirst)
-						{
-							textString = orderedTxt.TextString;
-							isFirst = false;
-						}
-						else
-						{
-							textString = textString + "\n" + orderedTxt.TextString;
-						}
-
-						if (orderedTxt.TextString.Length > maxLength)
-							maxLength = orderedTxt.TextString.Length;
-					}
-
-					var multiTxt = new NCMultilineText(orderedText.First().InsertionPoint, textString, 1.2 * maxLength * first.Height, first.Height, lineHeight);
-
-					multiTxt.Quality = first.Quality;
-					multiTxt.IsDone = first.IsDone;
-
-					partGeometry.AlphaNumMulti = new List<NCMultilineText>() { multiTxt };
-				}
-			}
-			else
-			{
-				foreach (var txt in outColors)
-					AlphaNumSimple.Add(txt);
 			}
 
 			partGeometry.AlphaNumSimple = AlphaNumSimple;
