@@ -782,7 +782,7 @@ namespace CAMData.Data.Serialization
 				// this value.
 				ip = ip + vec;
 
-				line = reader.ReadLine();
+				line = next;
 			}
 		}
 
