@@ -1828,9 +1828,9 @@ namespace CAMData.Data.Serialization
 						// The baseline direction picks the sort criterion and order so lines come out
 						// top to bottom along the text's own orientation.
 						if (Math.Abs(angle) > Math.PI / 2 + 0.1)
-							orderedText = outColors.OrderByDescending(x => ParallelGroupYCriteria(x));
-						else if (Math.Abs(angle) < Math.PI / 2 - 0.1)
 							orderedText = outColors.OrderBy(x => ParallelGroupYCriteria(x));
+						else if (Math.Abs(angle) < Math.PI / 2 - 0.1)
+							orderedText = outColors.OrderByDescending(x => ParallelGroupYCriteria(x));
 						else if (angle > 0)
 							orderedText = outColors.OrderBy(x => ParallelGroupXCriteria(x));
 						else
