@@ -1861,6 +1861,7 @@ namespace CAMData.Data.Serialization
 						}
 
 						var multiTxt = new NCMultilineText(orderedText.First().InsertionPoint, textString, 1.2 * maxLength * first.Height, first.Height, lineHeight);
+						multiTxt.Rotate(angle, Vector3D.AxisZ, multiTxt.InsertionPoint);
 
 						multiTxt.Quality = first.Quality;
 						multiTxt.IsDone = first.IsDone;
