@@ -108,7 +108,7 @@ namespace CAMDBMgt.DataRepository
                 {
                     IDMachines = Dapper.SqlMapper.Query<int>(dbctx.CNX, "Select IDMachine from Machine where Name in @names", new { names = MachineNames }, Transaction);
                 }
-                Machines = GetMachinesById(IDMachines, Materials, Thicknesses);
+                Machines = GetMachinesById(IDMachines, Materials, Thicknesses, Transaction);
             }
             return Machines;
         }
