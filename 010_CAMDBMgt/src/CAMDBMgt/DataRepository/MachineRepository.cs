@@ -297,9 +297,10 @@ namespace CAMDBMgt.DataRepository
                     {
                         Saved = Saved && SaveParametersChanges(DBMachine, trans);
                     }
-                    if (Transaction == null)
+                    if (Transaction == null && Saved)
                     {
-                        // Commit happens only for an owned transaction, even when Saved is false.
+                        // Commit happens only for an owned transaction, and only when every step
+                        // saved; otherwise disposing it below rolls it back.
                         trans.Commit();
                     }
                 }
