@@ -433,17 +433,17 @@ namespace CAMDBMgt.DataRepository
                     // PARAMETER_VALUE. The same test chooses the table on every path below.
                     if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)CAMData.LinkType.GenericRule)
                     {
-                        Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_MATERIAL_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
+                        dbctx.CNX.Execute("Delete from PARAMETER_MATERIAL_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction);
                     }
                     else
                     {
-                        Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
+                        dbctx.CNX.Execute("Delete from PARAMETER_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction);
                     }
                     // Child rows (values, then captions) are deleted before the PARAMETER row
                     // itself.
-                    Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_CAPTION where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
-                    // Each delete must affect at least one row for Saved to stay true. A parameter
-                    // with no values or no captions therefore sets Saved to false.
+                    dbctx.CNX.Execute("Delete from PARAMETER_CAPTION where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction);
+                    // Only the PARAMETER delete must affect a row for Saved to stay true, as a
+                    // parameter may have no values or no captions.
                     Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
                 }
                 // Only parameters whose state is not Unchanged are written. Removed parameters
@@ -606,10 +606,6 @@ namespace CAMDBMgt.DataRepository
                         }
                     }
                 }
-                // Saved is set to true here whatever the earlier steps returned, so the caller's
-                // result depends only on the PARAMETER update and on exceptions thrown before this
-                // point.
-                Saved = true;
             }
             return Saved;
         }
