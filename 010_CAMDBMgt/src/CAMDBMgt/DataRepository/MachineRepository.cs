@@ -713,8 +713,20 @@ namespace CAMDBMgt.DataRepository
                         // rows for the same id only add values to it.
                         lookup.Add(p.IDPARAMETER, parameterEntry = p);
                     }
+                    // Every parameter gets its captions, so that saving it re-inserts them all.
+                    if (parameterEntry.LocalCaptions == null)
+                    {
+                        if (captionsDico.ContainsKey(p.IDPARAMETER))
+                        {
+                            parameterEntry.LocalCaptions = captionsDico[p.IDPARAMETER];
+                        }
+                        else
+                        {
+                            parameterEntry.LocalCaptions = new List<TParameterCaption>();
+                        }
+                    }
                     // With the LEFT OUTER JOIN, a parameter with no value row arrives with pv
-                    // null. Its Values and LocalCaptions then stay null.
+                    // null. Its Values then stay null.
                     if (pv != null)
                     {
                         // The value's ids are copied from the parent row so that later deletes and
@@ -724,17 +736,6 @@ namespace CAMDBMgt.DataRepository
                         if (parameterEntry.Values == null)
                         {
                             parameterEntry.Values = new Dictionary<Tuple<int?, int?>, TParameterValue>();
-                        }
-                        if (parameterEntry.LocalCaptions == null)
-                        {
-                            if (captionsDico.ContainsKey(p.IDPARAMETER))
-                            {
-                                parameterEntry.LocalCaptions = captionsDico[p.IDPARAMETER];
-                            }
-                            else
-                            {
-                                parameterEntry.LocalCaptions = new List<TParameterCaption>();
-                            }
                         }
                         // Values are keyed by (IDTHICKNESS, QUALITY). Dictionary.Add throws if two
                         // rows share the same thickness and quality for one parameter.
@@ -760,6 +761,17 @@ namespace CAMDBMgt.DataRepository
                     if (!lookup.TryGetValue(p.IDPARAMETER, out parameterEntry))
                     {
                         lookup.Add(p.IDPARAMETER, parameterEntry = p);
+                    }
+                    if (parameterEntry.LocalCaptions == null)
+                    {
+                        if (captionsDico.ContainsKey(p.IDPARAMETER))
+                        {
+                            parameterEntry.LocalCaptions = captionsDico[p.IDPARAMETER];
+                        }
+                        else
+                        {
+                            parameterEntry.LocalCaptions = new List<TParameterCaption>();
+                        }
                     }
                     if (pmv != null)
                     {
