@@ -524,14 +524,12 @@ namespace CAMDBMgt.DataRepository
                 else
                 {
                     // When there is no exact match, this falls back to the smallest thickness of
-                    // the material and still sets Exist to true, so the flag only means that some
-                    // row was returned.
+                    // the material and Exist stays false, as the exact thickness is not there.
                     dtaTThickness = 
 						DbCommWSN.Query<TThickness>("Select Top 1 * from Thickness Where Idmaterial = " + IdMaterial.ToString() + " Order by Thickness", buffered: true);
 
                     if ((dtaTThickness != null) && (dtaTThickness.Count() > 0))
                     {
-                        Exist = true;
                         return dtaTThickness.First();
                     }
                     else
