@@ -1117,6 +1117,9 @@ namespace GalviLia.Geometry
                 v1.Normalize();
 
                 dAngleSize = Vector3D.AngleBetween(v0, v1);
+                // The profile is revolved positively about the first line's direction, so when v1
+                // lies on the negative side of it the sweep runs past half a turn.
+                if (Vector3D.Dot(Vector3D.Cross(v0, v1), new Vector3D(lineTemp0.StartPoint, lineTemp0.EndPoint)) < 0) dAngleSize = 2 * Math.PI - dAngleSize;
             }
 
             // A near-zero angle between the two lines is read as a full turn.
