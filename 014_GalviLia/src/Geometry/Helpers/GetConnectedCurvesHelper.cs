@@ -250,6 +250,7 @@ namespace GalviLia.Geometry.Helpers
             int i;
             Point2DOpt item3 = new Point2DOpt(0, 0);
             int tempReject = 0;
+            bool flagEnd = false;
 
             while (entitiesList.Count > 0)
             {
@@ -288,12 +289,14 @@ namespace GalviLia.Geometry.Helpers
                                 item3 = end;
                                 tempReject = i;
                                 flag3 = true;
+                                flagEnd = false;
                             }
                             else if ((item2.X - end.X) * (item2.X - end.X) + (item2.Y - end.Y) * (item2.Y - end.Y) < gap * gap)
                             {
                                 item3 = start;
                                 tempReject = i;
                                 flag3 = true;
+                                flagEnd = true;
                             }
                         }
                         if (flag3)
@@ -301,15 +304,17 @@ namespace GalviLia.Geometry.Helpers
                             if (b == 0)
                             {
                                 localPoints.Add(item3);
+                                // A curve met by its end at the tail, or by its start at the head,
+                                // is reversed in place, which also changes the caller's
+                                // JointElement curve. The stored start and end points are not
+                                // updated.
+                                if (flagEnd) entitiesList[tempReject].Ic.Reverse();
                                 localCurves.Add(entitiesList[tempReject].Ic);
                             }
                             else
                             {
                                 localPoints.Insert(0, item3);
-                                // Growing backward reverses the curve in place, which also changes
-                                // the caller's JointElement curve. The stored start and end points
-                                // are not updated.
-                                entitiesList[tempReject].Ic.Reverse();
+                                if (!flagEnd) entitiesList[tempReject].Ic.Reverse();
                                 localCurves.Insert(0, entitiesList[tempReject].Ic);
                             }
                             entitiesList.RemoveAt(tempReject);
