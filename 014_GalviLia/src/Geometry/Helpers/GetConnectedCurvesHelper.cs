@@ -77,20 +77,25 @@ namespace GalviLia.Geometry.Helpers
                 //we try to close the contours
                 List<ICurve> CurvesClose = new List<ICurve>();
                 bool bCurveAdded;
+                List<int> lPaired = new List<int>();
+                ICurve[] aAlone = new ICurve[inCurve.Count];
 
                 // Closed curves are copied through; each open curve is either joined with a
-                // shorter open partner, gap-closed on its own, or dropped.
+                // shorter open partner, taken in by a longer one, gap-closed on its own, or
+                // dropped.
                 for (int i = 0; i < inCurve.Count; i++)
                 {
+                    if (lPaired.Contains(i)) continue;
                     if (!inCurve[i].IsClosed)
                     {
                         bCurveAdded = false;
                         for (int j = 0; j < inCurve.Count; j++)
                         {
                             // Only a strictly shorter partner is accepted, so of two open curves
-                            // of equal length neither absorbs the other; the partner itself still
-                            // passes through the loop on its own turn.
-                            if (j != i && !inCurve[j].IsClosed && inCurve[j].Length() < inCurve[i].Length())
+                            // of equal length neither absorbs the other. A curve already in a pair
+                            // is not taken again and skips its own turn; a partner that had its
+                            // turn before has that contour replaced by the pair's.
+                            if (j != i && !lPaired.Contains(j) && !inCurve[j].IsClosed && inCurve[j].Length() < inCurve[i].Length())
                             {
                                 // case1: the partner runs the same way as curve i and fits head to
                                 // tail. case2: the partner runs the opposite way, end to end and
@@ -135,6 +140,9 @@ namespace GalviLia.Geometry.Helpers
                                     }
 
                                     CurvesClose.Add(new CompositeCurve(CompositeCurves));
+                                    CurvesClose.Remove(aAlone[j]);
+                                    lPaired.Add(i);
+                                    lPaired.Add(j);
 
                                     bCurveAdded = true;
                                     break;
@@ -172,7 +180,7 @@ namespace GalviLia.Geometry.Helpers
                             var tempCC = new CompositeCurve(CompositeCurves);
                             if (tempCC.IsClosed)
                             {
-                                CurvesClose.Add(tempCC);
+                                CurvesClose.Add(aAlone[i] = tempCC);
                                 continue;
                             }
                             // the CompositeCurve generated should be close, otherwise we will produce 2 seperate contours
@@ -194,7 +202,7 @@ namespace GalviLia.Geometry.Helpers
 
                             if (!(bNotCloseUp))
                             {
-                                CurvesClose.Add(tempCC);
+                                CurvesClose.Add(aAlone[i] = tempCC);
                             }
                         }
 
