@@ -1657,14 +1657,14 @@ namespace UnfoldFileFormat
                                     if (dMaxDiam < dTolerance)
                                     {
                                         lStartEdge.Add(otherEdge);
+                                        bRes = true;
                                         break;
                                     }
                                     else
                                     {
                                         lCenterEdge.Add(otherEdge);
-                                        // bRes turns true for a same-centre, different-radius arc
-                                        // or a straight match. A same-radius arc alone leaves it
-                                        // false.
+                                        // bRes turns true for any same-centre arc, whatever its
+                                        // radius, or a straight match.
                                         bRes = true;
                                     }
                                 }
@@ -1678,16 +1678,12 @@ namespace UnfoldFileFormat
                         {
                             if(edge.IEdgeType == otherEdge.IEdgeType)
                             {
-                                // Non-arc edges need all four endpoint pairs within tolerance: P0
-                                // and P1 each near both ends of the other edge.
+                                // Non-arc edges match when both ends are within tolerance, in
+                                // either direction.
                                 if((otherEdge.P0.DistanceTo(edge.P0) < dTolerance &&
-                                    otherEdge.P1.DistanceTo(edge.P1) < dTolerance &&
-                                    otherEdge.P0.DistanceTo(edge.P1) < dTolerance &&
-                                    otherEdge.P1.DistanceTo(edge.P0) < dTolerance) ||
+                                    otherEdge.P1.DistanceTo(edge.P1) < dTolerance) ||
                                     (otherEdge.P1.DistanceTo(edge.P0) < dTolerance &&
-                                    otherEdge.P0.DistanceTo(edge.P1) < dTolerance &&
-                                    otherEdge.P1.DistanceTo(edge.P1) < dTolerance &&
-                                    otherEdge.P0.DistanceTo(edge.P0) < dTolerance))
+                                    otherEdge.P0.DistanceTo(edge.P1) < dTolerance))
                                 {
                                     lStartEdge.Add(otherEdge);
                                     bRes = true;

@@ -173,6 +173,57 @@ namespace RalnefenUnfold.Tests
         }
 
         /// <summary>
+        /// A quarter of a cone frustum (radius 50 at the base, 25 at 50 above) moved 10 along X:
+        /// its surface is rebuilt as the same cone, moved.
+        /// </summary>
+        [Fact]
+        public void MovedConeIsRebuiltAsTheSameCone()
+        {
+            double dHalfAngle = Math.Atan(0.5);
+            Func<double, double, Point3D> P = (dDeg, z) => new Point3D((50 - z / 2) * Math.Cos(dDeg * Math.PI / 180), (50 - z / 2) * Math.Sin(dDeg * Math.PI / 180), z);
+            CompositeCurve sector = new CompositeCurve(new List<ICurve> { new Arc(P(0, 0), P(45, 0), P(90, 0)), new Line(P(90, 0), P(90, 50)), new Arc(P(90, 50), P(45, 50), P(0, 50)), new Line(P(0, 50), P(0, 0)) }, false);
+            ConicalSurface cone = (ConicalSurface)new ConicalSurf(Point3D.Origin, Vector3D.AxisZ, Vector3D.AxisX, 50, dHalfAngle).GetSurface(new ICurve[] { sector })[0];
+            cone.Tip = new Point3D(0, 0, 100);
+            cone.Generatrix = new Line(P(0, 0), P(0, 50));
+            CustomEntity ent = new CustomEntity(cone);
+
+            ent.TransformBy(new Translation(10, 0, 0));
+
+            ConicalSurface moved = Assert.IsType<ConicalSurface>(ent.GetSurface());
+            Assert.Equal(dHalfAngle, moved.HalfAngle, 6);
+            Assert.Equal(50, moved.Radius, 6);
+            Assert.True(moved.Center.DistanceTo(new Point3D(10, 0, 0)) < 1e-6);
+        }
+
+        /// <summary>
+        /// A hole compared with a hole of the same centre and radius: it is found similar, as the
+        /// same contour.
+        /// </summary>
+        [Fact]
+        public void AHoleIsSimilarToAnIdenticalHole()
+        {
+            Func<CustomContour> Hole = () => new CustomContour(new List<ICurve> { new Circle(new Plane(new Point3D(20, 10, 0), Vector3D.AxisZ), new Point3D(20, 10, 0), 5) }, ContourType.Default);
+
+            Assert.True(Hole().GetSimilarHole(new List<CustomContour> { Hole() }, out List<CustomContour> lSame, out List<CustomContour> lSameEdges, out List<CustomContour> lSameCenter, 0.01));
+            Assert.Single(lSame);
+        }
+
+        /// <summary>
+        /// A square hole compared with the same square drawn the other way round: it is found
+        /// similar, as the same contour.
+        /// </summary>
+        [Fact]
+        public void ASquareHoleIsSimilarToTheSameSquare()
+        {
+            Point3D[] p = { new Point3D(0, 0, 0), new Point3D(10, 0, 0), new Point3D(10, 10, 0), new Point3D(0, 10, 0) };
+            CustomContour square = new CustomContour(new List<ICurve> { new Line(p[0], p[1]), new Line(p[1], p[2]), new Line(p[2], p[3]), new Line(p[3], p[0]) }, ContourType.Default);
+            CustomContour reversed = new CustomContour(new List<ICurve> { new Line(p[0], p[3]), new Line(p[3], p[2]), new Line(p[2], p[1]), new Line(p[1], p[0]) }, ContourType.Default);
+
+            Assert.True(square.GetSimilarHole(new List<CustomContour> { reversed }, out List<CustomContour> lSame, out List<CustomContour> lSameEdges, out List<CustomContour> lSameCenter, 0.01));
+            Assert.Single(lSame);
+        }
+
+        /// <summary>
         /// The K-factor of a bend: forced, else the bend table's row of the radius, else the
         /// formula with the material's coefficient, kept within [1/3, 0.5].
         /// </summary>

@@ -207,7 +207,8 @@ namespace CAMData.Geometry.Classes
             res = base.SubCurve(startParam, endParam, out _subCurve);
             if (res)
             {
-                _sub = new NCompositeCurve(_subCurve as CompositeCurve);
+                // As in SubCurve by points, a plain curve from the base is put in a one-item list.
+                _sub = _subCurve is CompositeCurve ? new NCompositeCurve(_subCurve as CompositeCurve) : new NCompositeCurve(new List<ICurve>() { _subCurve });
                 sub = _sub;
                 res = true;
             }
@@ -519,14 +520,22 @@ namespace CAMData.Geometry.Classes
                     }
                     else
                     {
-                        // The other composite touches by its end, so its member list is added in
-                        // reverse order. Only the order changes; each member is added as it is.
-                        _curves.AddRange((other as NCompositeCurve).CurveList.ToArray().Reverse());
+                        // The other composite touches by its end, so it is added reversed (a copy):
+                        // its members in reverse order, each one run backwards.
+                        NCompositeCurve _reversed = (other as NCompositeCurve).Clone() as NCompositeCurve;
+                        _reversed.Reverse();
+                        _curves.AddRange(_reversed.CurveList);
                     }
                 }
                 else
                 {
-                    // A non-composite curve is appended as it is, whichever of its ends touches.
+                    // A non-composite curve is appended as it is when its start touches, else as a
+                    // reversed copy.
+                    if (!NPoint3D.ArePointsEqual(base.EndPoint, other.StartPoint))
+                    {
+                        other = (other as Entity).Clone() as ICurve;
+                        other.Reverse();
+                    }
                     _curves.Add(other);
                 }
                 concatened = new NCompositeCurve(_curves);
@@ -545,11 +554,18 @@ namespace CAMData.Geometry.Classes
                     }
                     else
                     {
-                        _curves.AddRange((other as NCompositeCurve).CurveList.ToArray().Reverse());
+                        NCompositeCurve _reversed = (other as NCompositeCurve).Clone() as NCompositeCurve;
+                        _reversed.Reverse();
+                        _curves.AddRange(_reversed.CurveList);
                     }
                 }
                 else
                 {
+                    if (!NPoint3D.ArePointsEqual(base.StartPoint, other.EndPoint))
+                    {
+                        other = (other as Entity).Clone() as ICurve;
+                        other.Reverse();
+                    }
                     _curves.Add(other);
                 }
                 _curves.AddRange(base.CurveList);

@@ -108,7 +108,7 @@ namespace CAMDBMgt.DataRepository
                 {
                     IDMachines = Dapper.SqlMapper.Query<int>(dbctx.CNX, "Select IDMachine from Machine where Name in @names", new { names = MachineNames }, Transaction);
                 }
-                Machines = GetMachinesById(IDMachines, Materials, Thicknesses);
+                Machines = GetMachinesById(IDMachines, Materials, Thicknesses, Transaction);
             }
             return Machines;
         }
@@ -297,9 +297,10 @@ namespace CAMDBMgt.DataRepository
                     {
                         Saved = Saved && SaveParametersChanges(DBMachine, trans);
                     }
-                    if (Transaction == null)
+                    if (Transaction == null && Saved)
                     {
-                        // Commit happens only for an owned transaction, even when Saved is false.
+                        // Commit happens only for an owned transaction, and only when every step
+                        // saved; otherwise disposing it below rolls it back.
                         trans.Commit();
                     }
                 }
@@ -432,17 +433,17 @@ namespace CAMDBMgt.DataRepository
                     // PARAMETER_VALUE. The same test chooses the table on every path below.
                     if (Parameter.MATERIALLINKED == true && Parameter.LINKTYPE == (short)CAMData.LinkType.GenericRule)
                     {
-                        Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_MATERIAL_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
+                        dbctx.CNX.Execute("Delete from PARAMETER_MATERIAL_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction);
                     }
                     else
                     {
-                        Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
+                        dbctx.CNX.Execute("Delete from PARAMETER_VALUE where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction);
                     }
                     // Child rows (values, then captions) are deleted before the PARAMETER row
                     // itself.
-                    Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER_CAPTION where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
-                    // Each delete must affect at least one row for Saved to stay true. A parameter
-                    // with no values or no captions therefore sets Saved to false.
+                    dbctx.CNX.Execute("Delete from PARAMETER_CAPTION where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction);
+                    // Only the PARAMETER delete must affect a row for Saved to stay true, as a
+                    // parameter may have no values or no captions.
                     Saved = Saved && dbctx.CNX.Execute("Delete from PARAMETER where IDPARAMETER = @IDPARAMETER", new { IDPARAMETER = Parameter.IDPARAMETER}, Transaction) != 0;
                 }
                 // Only parameters whose state is not Unchanged are written. Removed parameters
@@ -605,10 +606,6 @@ namespace CAMDBMgt.DataRepository
                         }
                     }
                 }
-                // Saved is set to true here whatever the earlier steps returned, so the caller's
-                // result depends only on the PARAMETER update and on exceptions thrown before this
-                // point.
-                Saved = true;
             }
             return Saved;
         }
@@ -716,8 +713,20 @@ namespace CAMDBMgt.DataRepository
                         // rows for the same id only add values to it.
                         lookup.Add(p.IDPARAMETER, parameterEntry = p);
                     }
+                    // Every parameter gets its captions, so that saving it re-inserts them all.
+                    if (parameterEntry.LocalCaptions == null)
+                    {
+                        if (captionsDico.ContainsKey(p.IDPARAMETER))
+                        {
+                            parameterEntry.LocalCaptions = captionsDico[p.IDPARAMETER];
+                        }
+                        else
+                        {
+                            parameterEntry.LocalCaptions = new List<TParameterCaption>();
+                        }
+                    }
                     // With the LEFT OUTER JOIN, a parameter with no value row arrives with pv
-                    // null. Its Values and LocalCaptions then stay null.
+                    // null. Its Values then stay null.
                     if (pv != null)
                     {
                         // The value's ids are copied from the parent row so that later deletes and
@@ -727,17 +736,6 @@ namespace CAMDBMgt.DataRepository
                         if (parameterEntry.Values == null)
                         {
                             parameterEntry.Values = new Dictionary<Tuple<int?, int?>, TParameterValue>();
-                        }
-                        if (parameterEntry.LocalCaptions == null)
-                        {
-                            if (captionsDico.ContainsKey(p.IDPARAMETER))
-                            {
-                                parameterEntry.LocalCaptions = captionsDico[p.IDPARAMETER];
-                            }
-                            else
-                            {
-                                parameterEntry.LocalCaptions = new List<TParameterCaption>();
-                            }
                         }
                         // Values are keyed by (IDTHICKNESS, QUALITY). Dictionary.Add throws if two
                         // rows share the same thickness and quality for one parameter.
@@ -763,6 +761,17 @@ namespace CAMDBMgt.DataRepository
                     if (!lookup.TryGetValue(p.IDPARAMETER, out parameterEntry))
                     {
                         lookup.Add(p.IDPARAMETER, parameterEntry = p);
+                    }
+                    if (parameterEntry.LocalCaptions == null)
+                    {
+                        if (captionsDico.ContainsKey(p.IDPARAMETER))
+                        {
+                            parameterEntry.LocalCaptions = captionsDico[p.IDPARAMETER];
+                        }
+                        else
+                        {
+                            parameterEntry.LocalCaptions = new List<TParameterCaption>();
+                        }
                     }
                     if (pmv != null)
                     {

@@ -77,20 +77,25 @@ namespace GalviLia.Geometry.Helpers
                 //we try to close the contours
                 List<ICurve> CurvesClose = new List<ICurve>();
                 bool bCurveAdded;
+                List<int> lPaired = new List<int>();
+                ICurve[] aAlone = new ICurve[inCurve.Count];
 
                 // Closed curves are copied through; each open curve is either joined with a
-                // shorter open partner, gap-closed on its own, or dropped.
+                // shorter open partner, taken in by a longer one, gap-closed on its own, or
+                // dropped.
                 for (int i = 0; i < inCurve.Count; i++)
                 {
+                    if (lPaired.Contains(i)) continue;
                     if (!inCurve[i].IsClosed)
                     {
                         bCurveAdded = false;
                         for (int j = 0; j < inCurve.Count; j++)
                         {
                             // Only a strictly shorter partner is accepted, so of two open curves
-                            // of equal length neither absorbs the other; the partner itself still
-                            // passes through the loop on its own turn.
-                            if (j != i && !inCurve[j].IsClosed && inCurve[j].Length() < inCurve[i].Length())
+                            // of equal length neither absorbs the other. A curve already in a pair
+                            // is not taken again and skips its own turn; a partner that had its
+                            // turn before has that contour replaced by the pair's.
+                            if (j != i && !lPaired.Contains(j) && !inCurve[j].IsClosed && inCurve[j].Length() < inCurve[i].Length())
                             {
                                 // case1: the partner runs the same way as curve i and fits head to
                                 // tail. case2: the partner runs the opposite way, end to end and
@@ -135,6 +140,9 @@ namespace GalviLia.Geometry.Helpers
                                     }
 
                                     CurvesClose.Add(new CompositeCurve(CompositeCurves));
+                                    CurvesClose.Remove(aAlone[j]);
+                                    lPaired.Add(i);
+                                    lPaired.Add(j);
 
                                     bCurveAdded = true;
                                     break;
@@ -172,7 +180,7 @@ namespace GalviLia.Geometry.Helpers
                             var tempCC = new CompositeCurve(CompositeCurves);
                             if (tempCC.IsClosed)
                             {
-                                CurvesClose.Add(tempCC);
+                                CurvesClose.Add(aAlone[i] = tempCC);
                                 continue;
                             }
                             // the CompositeCurve generated should be close, otherwise we will produce 2 seperate contours
@@ -194,7 +202,7 @@ namespace GalviLia.Geometry.Helpers
 
                             if (!(bNotCloseUp))
                             {
-                                CurvesClose.Add(tempCC);
+                                CurvesClose.Add(aAlone[i] = tempCC);
                             }
                         }
 
@@ -250,6 +258,7 @@ namespace GalviLia.Geometry.Helpers
             int i;
             Point2DOpt item3 = new Point2DOpt(0, 0);
             int tempReject = 0;
+            bool flagEnd = false;
 
             while (entitiesList.Count > 0)
             {
@@ -288,12 +297,14 @@ namespace GalviLia.Geometry.Helpers
                                 item3 = end;
                                 tempReject = i;
                                 flag3 = true;
+                                flagEnd = false;
                             }
                             else if ((item2.X - end.X) * (item2.X - end.X) + (item2.Y - end.Y) * (item2.Y - end.Y) < gap * gap)
                             {
                                 item3 = start;
                                 tempReject = i;
                                 flag3 = true;
+                                flagEnd = true;
                             }
                         }
                         if (flag3)
@@ -301,15 +312,17 @@ namespace GalviLia.Geometry.Helpers
                             if (b == 0)
                             {
                                 localPoints.Add(item3);
+                                // A curve met by its end at the tail, or by its start at the head,
+                                // is reversed in place, which also changes the caller's
+                                // JointElement curve. The stored start and end points are not
+                                // updated.
+                                if (flagEnd) entitiesList[tempReject].Ic.Reverse();
                                 localCurves.Add(entitiesList[tempReject].Ic);
                             }
                             else
                             {
                                 localPoints.Insert(0, item3);
-                                // Growing backward reverses the curve in place, which also changes
-                                // the caller's JointElement curve. The stored start and end points
-                                // are not updated.
-                                entitiesList[tempReject].Ic.Reverse();
+                                if (!flagEnd) entitiesList[tempReject].Ic.Reverse();
                                 localCurves.Insert(0, entitiesList[tempReject].Ic);
                             }
                             entitiesList.RemoveAt(tempReject);
