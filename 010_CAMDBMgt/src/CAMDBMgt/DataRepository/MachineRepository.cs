@@ -713,20 +713,8 @@ namespace CAMDBMgt.DataRepository
                         // rows for the same id only add values to it.
                         lookup.Add(p.IDPARAMETER, parameterEntry = p);
                     }
-                    // Every parameter gets its captions, so that saving it re-inserts them all.
-                    if (parameterEntry.LocalCaptions == null)
-                    {
-                        if (captionsDico.ContainsKey(p.IDPARAMETER))
-                        {
-                            parameterEntry.LocalCaptions = captionsDico[p.IDPARAMETER];
-                        }
-                        else
-                        {
-                            parameterEntry.LocalCaptions = new List<TParameterCaption>();
-                        }
-                    }
                     // With the LEFT OUTER JOIN, a parameter with no value row arrives with pv
-                    // null. Its Values then stay null.
+                    // null. Its Values then stay null, and its captions are set below.
                     if (pv != null)
                     {
                         // The value's ids are copied from the parent row so that later deletes and
@@ -736,6 +724,17 @@ namespace CAMDBMgt.DataRepository
                         if (parameterEntry.Values == null)
                         {
                             parameterEntry.Values = new Dictionary<Tuple<int?, int?>, TParameterValue>();
+                        }
+                        if (parameterEntry.LocalCaptions == null)
+                        {
+                            if (captionsDico.ContainsKey(p.IDPARAMETER))
+                            {
+                                parameterEntry.LocalCaptions = captionsDico[p.IDPARAMETER];
+                            }
+                            else
+                            {
+                                parameterEntry.LocalCaptions = new List<TParameterCaption>();
+                            }
                         }
                         // Values are keyed by (IDTHICKNESS, QUALITY). Dictionary.Add throws if two
                         // rows share the same thickness and quality for one parameter.
@@ -762,17 +761,6 @@ namespace CAMDBMgt.DataRepository
                     {
                         lookup.Add(p.IDPARAMETER, parameterEntry = p);
                     }
-                    if (parameterEntry.LocalCaptions == null)
-                    {
-                        if (captionsDico.ContainsKey(p.IDPARAMETER))
-                        {
-                            parameterEntry.LocalCaptions = captionsDico[p.IDPARAMETER];
-                        }
-                        else
-                        {
-                            parameterEntry.LocalCaptions = new List<TParameterCaption>();
-                        }
-                    }
                     if (pmv != null)
                     {
                         pmv.IDPARAMETER = p.IDPARAMETER;
@@ -796,6 +784,12 @@ namespace CAMDBMgt.DataRepository
                 Parameters = new Dictionary<string, TParameter>();
                 foreach (TParameter Value in lookup.Values)
                 {
+                    // Only a thickness-linked parameter with a value row got its captions above;
+                    // every parameter gets them, so that saving it re-inserts them all.
+                    if (Value.LocalCaptions == null)
+                    {
+                        Value.LocalCaptions = captionsDico.ContainsKey(Value.IDPARAMETER) ? captionsDico[Value.IDPARAMETER] : new List<TParameterCaption>();
+                    }
                     if (Parameters.ContainsKey(Value.NAME))
                     {
                         // The MATERIALLINKED != null test is redundant with == true on a nullable
